@@ -1,0 +1,27 @@
+using Ralsanex.Fip.Resources.Properties;
+using Ralsanex.Fip2;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace FipMobile.Ui.TestConfiguration
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AnalysisConfigurationFilter : ContentView
+    {
+        public AnalysisConfigurationFilter()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Headings bind to these properties through x:Reference This, so they resolve on the view
+        /// itself even though BindingContext holds the configuration model.
+        /// </summary>
+        public string InspectionTitle => Fip.Resources.InspectionTitle.ToUpper();
+        /// <summary>
+        /// ToUpper uses the current culture's casing rules.
+        /// </summary>
+        public string ContinuityAndPolarityTitle => Fip.Resources.ContinuityAndPolarityTitle.ToUpper();
+        public string ConnectorInformationsTitle => Fip.Resources.ConnectorInformationsTitle.ToUpper();
+    }
+}

@@ -1,0 +1,56 @@
+using Android.Content;
+using Android.Graphics;
+using Android.Views;
+using Ralsanex.Mvvm;
+using Xamarin.Forms.Platform.Android;
+using TableView = Xamarin.Forms.TableView;
+
+namespace Ralsanex.TestFlowNGMobile.App.CustomControlRenderer
+{
+    public class CustomTableViewModelRenderer : TableViewModelRenderer
+    {
+        public CustomTableViewModelRenderer(Context context, Android.Widget.ListView listView, TableView view)
+            : base(context,listView,view)
+        {
+
+        }
+
+        /// <summary>
+        /// Restyles only TextCell rows; other cell types keep the base view.
+        /// </summary>
+        public override View GetView(int position, View convertView, ViewGroup parent)
+        {
+            View viewForMap = base.GetView(position, convertView, parent);
+            var cell = GetCellForPosition(position);
+
+            // Exact type check, so subclasses of TextCell are left unstyled.
+            if (cell.GetType() != typeof(Xamarin.Forms.TextCell))
+                return viewForMap;
+            
+            // The casts assume the base layout: row > first child LinearLayout > its second child
+            // holding text and detail views. A layout change throws InvalidCastException.
+            var viewForMap2 = (Android.Widget.LinearLayout) viewForMap;
+            viewForMap2.ShowDividers = Android.Widget.ShowDividers.Beginning;
+            var textView =
+                (Android.Widget.TextView) ((Android.Widget.LinearLayout) ((Android.Widget.LinearLayout) viewForMap2.GetChildAt(0))
+                                           .GetChildAt(1)).GetChildAt(0);
+
+            var textView2 = (Android.Widget.TextView)((Android.Widget.LinearLayout)((Android.Widget.LinearLayout)viewForMap2.GetChildAt(0))
+                       .GetChildAt(1)).GetChildAt(1);
+
+            // The main text turns black only when the detail text is non-empty.
+            if (textView2 != null)
+                if (!string.IsNullOrEmpty(textView2.Text))
+                {
+                    textView.SetTextColor(Color.Black);
+
+                }
+            
+            // Second child of the row is the separator; making it transparent hides the per-row
+            // line.
+            var separator = viewForMap2.GetChildAt(1);
+            separator.SetBackgroundColor(global::Android.Graphics.Color.Transparent);
+            return viewForMap;
+        }
+    }
+}

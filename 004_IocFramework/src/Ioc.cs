@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using Ralsanex.Opm.Core;
+using SimpleInjector;
+using SimpleInjector.Advanced;
+using SimpleInjector.Diagnostics;
+
+namespace IocFramework
+{
+    public class Ioc : IIoc
+    {
+        private readonly Container container = new Container();
+        private bool disposedValue;
+
+        public bool AllowOverridingRegistrations
+        {
+            get => container.Options.AllowOverridingRegistrations;
+            set => container.Options.AllowOverridingRegistrations = value;
+        }
+
+        public void BindAsSingleton<T1, T2>() where T2 : T1
+        {
+            container.RegisterSingleton(typeof(T1), typeof(T2));
+        }
+
+        public void BindAsSingleton<T1, T2>(Action<IIoc, T2> onActivate, Action<IIoc, T2> onDeactivate) where T2 : T1
+        {
+            container.RegisterSingleton(typeof(T1), typeof(T2));
+            RegisterInitializer<T1, T2>(onActivate, onDeactivate);
+        }
+
+        public void BindToInstanceAsSingleton<T1>(T1 instance)
+        {
+            // The instance is returned as is on every resolve; the container does not construct
+            // it.
+            container.RegisterInstance(typeof(T1), instance);
+        }
+
+        public void BindToInstanceAsSingleton<T1, T2>(T2 instance) where T2 : T1
+        {
+            container.RegisterInstance(typeof(T1), instance);
+        }
+
+        public void BindToSelf<T>(bool suppressTransientWarning = false)
+        {
+            container.Register(typeof(T));
+
+            if (suppressTransientWarning)
+            {
+                var r = container.GetRegistration(typeof(T));
+                // Only transient registrations of disposable types raise this warning, because the
+                // container never disposes transient instances.
+                r.Registration.SuppressDiagnosticWarning(DiagnosticType.DisposableTransientComponent,
+                    "Reason of suppression");
+            }
+        }
+
+        public void BindToSelfAsSingleton<T>()
+        {
+            container.RegisterSingleton(typeof(T), typeof(T));
+        }
+
+        public void BindToSelfAsSingleton<T>(Action<IIoc, T> onActivate)
+        {
+            container.RegisterSingleton(typeof(T), typeof(T));
+            RegisterInitializer<T, T>(onActivate);
+        }
+
+        public void BindToSelfAsSingleton<T>(Action<IIoc, T> onActivate, Action<IIoc, T> onDeactivate)
+        {
+            // Delegates to the overload without callbacks so the singleton registration happens
+            // before the initializer is added.
+            BindToSelfAsSingleton<T>();
+            RegisterInitializer<T, T>(onActivate, onDeactivate);
+        }
+
+        public T Get<T>()
+        {
+            // Throws when T cannot be resolved, unlike IsBound, which reports false.
+            return (T) container.GetInstance(typeof(T));
+        }
+
+        public object Get(Type type)
+        {
+            return container.GetInstance(type);
+        }
+
+        public T Get<T>(Type type)
+        {
+            return (T) Get(type);
+        }
+
+        public T Get<T>(string argumentName, object argumentValue)
+        {
+            // Named constructor arguments cannot be passed through this container, so these
+            // overloads always throw.
+            throw new NotSupportedException();
+        }
+
+        public T Get<T>(Dictionary<string, object> arguments)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool IsBound<T>()
+        {
+            // GetRegistration returns null for types with no registration and no implicit way to
+            // build them, so concrete types that can be auto-created also count as bound.
+            return container.GetRegistration(typeof(T)) != null;
+        }
+
+        public void RebindAsSingleton<T1, T2>() where T2 : T1
+        {
+            throw new NotSupportedException();
+        }
+
+        public void RebindAsSingleton<T1, T2>(Action<IIoc, T2> onActivate, Action<IIoc, T2> onDeactivate)
+            where T2 : T1
+        {
+            throw new NotSupportedException();
+        }
+
+        public void RegisterAwaitAsyncInitialization()
+        {
+            // The lambda is async void under an Action, so the initializer returns at the first
+            // await; resolution does not wait for Initialization to finish, and a fault surfaces
+            // outside GetInstance.
+            container.RegisterInitializer<IAsyncInitialization>(async c => { await c.Initialization; });
+        }
+
+        private void RegisterInitializer<T1, T2>(Action<IIoc, T2> onActivate) where T2 : T1
+
+        {
+            RegisterInitializer<T1, T2>(onActivate, null);
+        }
+        
+        private void RegisterInitializer<T1, T2>(Action<IIoc, T2> onActivate, Action<IIoc, T2> onDeactivate)
+            where T2 : T1
+        {
+            // The predicate accepts every registration, so onActivate runs for any instance the
+            // container creates, and the cast to T2 throws for components that are not T2.
+            container.RegisterInitializer(i =>
+                {
+                    onActivate((IIoc)this, (T2)i.Instance);
+
+                    // Deactivation needs an active scope of the default scoped lifestyle; if none
+                    // is configured or active, this path throws during resolution.
+                    if (onDeactivate != null)
+                        container.Options.DefaultScopedLifestyle.GetCurrentScope(container)
+                            .WhenScopeEnds(() => onDeactivate((IIoc)this, (T2)i.Instance));
+                },
+                ic => true);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!disposedValue)
+            {
+                if (disposing)
+                {
+                    // Disposing the container also disposes the singletons it created.
+                    container.Dispose();
+                }
+
+                disposedValue = true;
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(disposing: true);
+        }
+    }
+}

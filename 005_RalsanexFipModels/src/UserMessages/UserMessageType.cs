@@ -1,0 +1,95 @@
+namespace Ralsanex.Fip.Models.UserMessages
+{
+	/// <summary>
+	/// Identifies a predefined user message; the Ask and Question members prompt for an answer, the
+	/// InProgress and Progress members report ongoing work.
+	/// </summary>
+	public enum UserMessageType
+	{
+		/// <summary>
+		/// None is the default value, zero.
+		/// </summary>
+		None,
+		AnalysisError,
+		AnalysisIncomplete,
+		AskApplyToAllWavelength,
+		AskDeleteMultipleFiles,
+		AskRegenerateReport,
+		AskSwapValue,
+		AskTestFlowOverwriteMessage,
+		AskTestOverwriteMessage,
+		AskToSaveDirtyFile,
+		AutonomousProbe,
+		Cancelling,
+		ChineseBitProtection,
+		CorruptedFileDetected,
+		CriticalBatteryLevel,
+		DeleteTestConfigQuestion,
+		DumpFileCreation,
+		Error,
+		ExportTestConfigError,
+		FileImportError,
+		FileImportSuccess,
+		FipAlreadyInUse,
+		FipConnectError,
+		FipConnectionLost,
+		FipConnectionInProgress,
+		FipCriticalError,
+		FipFirmwareCompleteReconnectNeeded,
+		FipFirmwareUpdateFailed,
+		FipFirmwareUpdateMajor,
+		FipFirmwareUpdateMinor,
+		FipFirmwareUpdateProgressUsb,
+		FipFirmwareUpdateProgressWiFi,
+		FipProtectionViolation,
+		FipTemperatureTooHigh,
+		IdentificationCustomIdentifierExists,
+		IdentificationInvalidCharacters,
+		ImportMfTestConfigError,
+		ImportTestConfigEmptyFileError,
+		ImportTestConfigInvalidFileError,
+		ImportTestConfigKeyError,
+		ImportTestConfigKeyQuestion,
+		ImportTestConfigNameWarning,
+		IncrementInvalidStartStopRange,
+		IncrementValueOutOfRange,
+		Information,
+		InvalidFilename,
+		InvalidFile,
+		MeasureLoadInProgress,
+		MeasureSaveInProgress,
+		MpAnalysisInProgress,
+		MpoCaptureError,
+		MpoDetectionError,
+		MustAcceptEula,
+		NullingLightDetected,
+		NullingProcedure,
+		NullingInProgress,
+		ProbeNotMfReady,
+		ReportGenerationInProgress,
+		RestoreToFactorySettingsConfirmation,
+		SimpleProgress,
+		SoftwareUpdateMajor,
+		SoftwareUpdateMinor,
+		SelectFileSharingFormat,
+		SharingFilesConversion,
+		TestFlowStoppedResponding,
+		OpmError,
+		OpmModuleChanged,
+		OpmNotPresent,
+		OpmInitError,
+		Warning,
+		HelpError,
+		NoHelpFound,
+		TestFlowTestAgain,
+		SourceOn,
+		SourceOff,
+		OptionsActivated,
+		/// <summary>
+		/// The member name is spelled this way; renaming it changes every reference and any text
+		/// that matches the name.
+		/// </summary>
+		FipKeyImportSucessfully, 
+		FipKeyImportFail
+	}
+}

@@ -1,0 +1,11 @@
+namespace Ralsanex.Olx.Core
+{
+    /// <summary>
+    /// SimOx1 pairs with the simulator settings, such as GattConstants.SimulatorMtu.
+    /// </summary>
+    public enum DeviceKind
+    {
+        Ox1,
+        SimOx1
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ralsanex.Olx.Core.Logs
+{
+    public abstract class LogBase
+    {
+        public LogBase() : base()
+        {
+        }
+    }
+}

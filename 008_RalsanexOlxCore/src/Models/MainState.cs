@@ -1,0 +1,13 @@
+namespace Ralsanex.Olx.Core.Models
+{
+    /// <summary>
+    /// Selects the active top-level screen.
+    /// </summary>
+    public enum MainState
+    {
+        RealTime,
+        OlxMeasurement,
+        PowerChecker,
+        Source
+    }
+}

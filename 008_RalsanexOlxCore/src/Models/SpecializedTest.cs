@@ -1,0 +1,11 @@
+namespace Ralsanex.Olx.Core.Models
+{
+    /// <summary>
+    /// None means no specialized test is selected.
+    /// </summary>
+    public enum SpecializedTest
+    {
+        None,
+        SplitterDetection
+    }
+}

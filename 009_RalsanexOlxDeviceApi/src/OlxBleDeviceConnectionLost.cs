@@ -1,0 +1,12 @@
+namespace Ralsanex.Olx.DeviceApi
+{
+    /// <summary>
+    /// Published when a Bluetooth device connection is lost.
+    /// </summary>
+    public class OlxBleDeviceConnectionLost : OlxBleDeviceEvent
+    {
+        public OlxBleDeviceConnectionLost()
+        {
+        }
+    }
+}

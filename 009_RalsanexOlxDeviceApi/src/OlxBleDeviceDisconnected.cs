@@ -1,0 +1,12 @@
+namespace Ralsanex.Olx.DeviceApi
+{
+    /// <summary>
+    /// Published when a Bluetooth device disconnects.
+    /// </summary>
+    public class OlxBleDeviceDisconnected : OlxBleDeviceEvent
+    {
+        public OlxBleDeviceDisconnected()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Ralsanex.Olx.DeviceApi
+{
+    /// <summary>
+    /// Published only after session initialization finishes without error.
+    /// </summary>
+    public class OlxDeviceSessionOpened : OlxDeviceEvent
+    {
+        public OlxDeviceSessionOpened()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Ralsanex.Olx.DeviceApi
+{
+    /// <summary>
+    /// Base type for the scan start and stop events.
+    /// </summary>
+    public class OlxScanEvent
+    {
+        public OlxScanEvent()
+        {
+        }
+    }
+}

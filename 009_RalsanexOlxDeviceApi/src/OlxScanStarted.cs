@@ -1,0 +1,12 @@
+namespace Ralsanex.Olx.DeviceApi
+{
+    /// <summary>
+    /// Published when scanning for devices starts.
+    /// </summary>
+    public class OlxScanStarted : OlxScanEvent
+    {
+        public OlxScanStarted()
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Ralsanex.Olx.DeviceApi
+{
+    public class ScanStopped: ScanEvent
+    {
+    }
+}

@@ -1,0 +1,19 @@
+namespace Ralsanex.Opm.BleDeviceApi
+{
+    public enum BleStatus
+    {
+        Unknown,
+
+        Unavailable,
+
+        Unauthorized,
+
+        TurningOn,
+
+        On,
+
+        TurningOff,
+
+        Off
+    }
+}

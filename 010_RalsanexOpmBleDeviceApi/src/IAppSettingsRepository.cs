@@ -1,0 +1,9 @@
+namespace Ralsanex.Opm.BleDeviceApi
+{
+    public interface IAppSettingsRepository
+    {
+        bool IsDeviceSimulatorEnabled { get; set; }
+
+        string DeviceSimulatorBaseAddress { get; }
+    }
+}

@@ -1,0 +1,55 @@
+namespace Ralsanex.TestFlow.Persistency
+{
+    using System;
+    using System.Globalization;
+
+    /// <summary>
+    /// Writing and parsing share one fixed format with seven fraction digits, so a stored value
+    /// reads back at full tick precision.
+    /// </summary>
+    internal static class Utility
+    {
+        public static string GetSqLiteDateString(DateTime dateTime)
+        {
+            // The 'Z' is a literal and the value is not converted to UTC; the caller must pass a
+            // UTC time or the stored string will claim a zone it is not in.
+            return dateTime.ToString(@"yyyy-MM-dd'T'HH:mm:ss.fffffff'Z'");
+        }
+
+        public static string GetSqLiteDateTimeOffsetString(DateTimeOffset dateTimeOffset)
+        {
+            // Formats the offset's clock time as it stands; the offset itself is dropped, not
+            // converted to UTC.
+            return dateTimeOffset.ToString(@"yyyy-MM-dd'T'HH:mm:ss.fffffff'Z'");
+        }
+
+        public static DateTime GetDateFromSqLiteString(string dateTime)
+        {
+            try
+            {
+                // A string with fewer than seven fraction digits or no trailing Z fails here; the
+                // result is read as UTC and comes back with Kind Utc.
+                return DateTime.ParseExact(dateTime, @"yyyy-MM-dd'T'HH:mm:ss.fffffff'Z'", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+            }
+            catch (Exception)
+            {
+                // Any parse failure, null included, yields DateTime.MinValue rather than an
+                // exception, so a bad stored time reads as the minimum date.
+                return default(DateTime);
+            }
+        }
+
+        public static DateTimeOffset GetDateTimeOffsetFromSqLiteString(string dateTimeOffset)
+        {
+            try
+            {
+                return DateTimeOffset.ParseExact(dateTimeOffset, @"yyyy-MM-dd'T'HH:mm:ss.fffffff'Z'", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+            }
+            catch (Exception)
+            {
+                // Any parse failure yields the default offset value instead of an exception.
+                return default(DateTimeOffset);
+            }
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Ralsanex.Olx.Core.Models;
+using Ralsanex.TestFlow.Plugin.OLX.Model;
+
+namespace Ralsanex.TestFlow.Plugin.OLX.Extensions
+{
+    public class AdvisoryModeExtensions
+    {
+        public bool IsSupportAdvisoryMode(ITestRecord testRecord)
+        {
+            if(testRecord.Mode == MeasurementType.AdvisorMode || testRecord.UseAdvisor == true)
+            {
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
+    }
+}

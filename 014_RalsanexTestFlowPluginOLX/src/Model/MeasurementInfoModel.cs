@@ -1,0 +1,32 @@
+using Newtonsoft.Json;
+using System.Runtime.Serialization;
+
+namespace Ralsanex.TestFlow.Plugin.OLX.Model
+{
+	/// <summary>
+	/// The payload sent for one measurement; brief and metadata are written without type-name
+	/// hints.
+	/// </summary>
+	[KnownType(typeof(Olm.OlmMeasurement))]
+	public class MeasurementInfoModel
+	{
+		public MeasurementInfoModel()
+		{
+		}
+
+		[JsonProperty("name")]
+		public string Name { get; set; }
+
+		[JsonProperty("metadata", TypeNameHandling = TypeNameHandling.None)]
+		public object Metadata { get; set; }
+
+		[JsonProperty("measurement")]
+		public object Measurement { get; set; }
+
+		[JsonProperty("brief", TypeNameHandling = TypeNameHandling.None)]
+		public object Brief { get; set; }
+
+		[JsonProperty("deviceid")]
+		public string DeviceId { get; set; }
+	}
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Globalization;
+using Ralsanex.Olx.Core.Models;
+using Xamarin.Forms;
+
+namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
+{
+    /// <summary>
+    /// Connector flags take priority; fibre flags are consulted only when no connector flag
+    /// matched.
+    /// </summary>
+    public class ElementRightIconConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var imageStatus = (LinkElementLeftRightImages)value;
+            string icon = "";
+
+            if ((imageStatus & LinkElementLeftRightImages.LeftConnectorOnLink) == LinkElementLeftRightImages.LeftConnectorOnLink)
+            {
+                icon = "ElementTypeConnectorOnLink.png";
+            }
+            else if ((imageStatus & LinkElementLeftRightImages.LeftConnectorOffLink) == LinkElementLeftRightImages.LeftConnectorOffLink)
+            {
+                icon = "ElementTypeConnectorOffLink.png";
+            }
+            else if (icon == "")
+            {
+                if ((imageStatus & LinkElementLeftRightImages.LeftFiberOnLink) == LinkElementLeftRightImages.LeftFiberOnLink)
+                {
+                    icon = "ElementTypeFiberOnLink.png";
+                }
+                else if ((imageStatus & LinkElementLeftRightImages.LeftFiberOffLink) == LinkElementLeftRightImages.LeftFiberOffLink)
+                {
+                    icon = "ElementTypeFiberOffLink.png";
+                }
+            }
+
+            // The parameter is prefixed to the file name, for example "Small" gives
+            // "SmallElementTypeConnectorOnLink.png".
+            if (parameter != null)
+            {
+                return parameter + icon;
+            }
+
+            return icon;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

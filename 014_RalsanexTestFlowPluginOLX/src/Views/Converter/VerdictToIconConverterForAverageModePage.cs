@@ -1,0 +1,39 @@
+using System;
+using System.Globalization;
+using Ralsanex.Olx.Core.Models;
+using Xamarin.Forms;
+
+namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
+{
+    /// <summary>
+    /// Larger global icons for the average mode page; anything that is not pass or fail counts as
+    /// no status.
+    /// </summary>
+    public class VerdictToIconConverterForAverageModePage : IValueConverter
+    {
+        private const string passImageName = "ic_Pass_Global.png";
+
+        private const string failImageName = "ic_Fail_Global.png";
+
+        private const string NoStatusImageName = "ic_NoStatus_Global.png";
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // The cast throws if the value is null or of another type.
+            switch ((TestVerdict)value)
+            {
+                case TestVerdict.Passed:
+                    return passImageName;
+                case TestVerdict.Failed:
+                    return failImageName;
+                default:
+                    return NoStatusImageName;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ralsanex.TestFlow.Plugin.Opm.Events
+{
+    /// <summary>
+    /// Message requesting the next measurement be selected. It carries no data.
+    /// </summary>
+    internal sealed class OnSelectNextMeasurement
+    {
+        
+    }
+}
