@@ -1,13 +1,13 @@
 namespace IocFramework
 {
-    public abstract class Factory
+    public abstract class Factory : Ralsanex.Mvvm.Factory
     {
         /// <summary>
         /// All resolutions go through this container, which subclasses share.
         /// </summary>
         protected readonly IIoc Kernel;
 
-        protected Factory(IIoc kernel)
+        protected Factory(IIoc kernel) : base(kernel)
         {
             Kernel = kernel;
         }

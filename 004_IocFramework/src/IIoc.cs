@@ -7,7 +7,7 @@ namespace IocFramework
     /// Disposing the container ends every singleton it owns, so dispose once, after all resolving
     /// is done.
     /// </summary>
-    public interface IIoc: IDisposable
+    public interface IIoc: Ralsanex.Mvvm.IIoc
     { 
         /// <summary>
         /// When false, a second registration for the same service type throws instead of replacing

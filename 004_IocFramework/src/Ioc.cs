@@ -55,6 +55,16 @@ namespace IocFramework
             }
         }
 
+        void Ralsanex.Mvvm.IIoc.BindToSelf<T>()
+        {
+            BindToSelf<T>();
+        }
+
+        public void BindTypeAsSingleton<T>(Type type)
+        {
+            container.RegisterSingleton(typeof(T), type);
+        }
+
         public void BindToSelfAsSingleton<T>()
         {
             container.RegisterSingleton(typeof(T), typeof(T));

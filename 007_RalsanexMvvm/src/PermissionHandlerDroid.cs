@@ -69,17 +69,17 @@ namespace Ralsanex.Mvvm {
             }
             // Each group flag adds its own permissions, and CheckPermissionToAdd drops duplicates,
             // so combined flags never request a location permission twice.
-            if(IsPermissionSet(permission, ApplicationPermission.STORAGE)) {
+            if(IsPermissionSet(permission, ApplicationPermission.Storage)) {
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.ReadExternalStorage);
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.WriteExternalStorage);
             }
-            if(IsPermissionSet(permission, ApplicationPermission.LOCATION)) {
+            if(IsPermissionSet(permission, ApplicationPermission.RequiredLocationPermission)) {
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.AccessCoarseLocation);
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.AccessFineLocation);
             }
             // The network and Bluetooth groups also need location, so a missing location grant
             // blocks them too.
-            if(IsPermissionSet(permission, ApplicationPermission.NETWORK)) {
+            if(IsPermissionSet(permission, ApplicationPermission.Network)) {
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.AccessWifiState);
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.AccessNetworkState);
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.ChangeNetworkState);
@@ -87,12 +87,12 @@ namespace Ralsanex.Mvvm {
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.AccessCoarseLocation);
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.AccessFineLocation);
             }
-            if(IsPermissionSet(permission, ApplicationPermission.BLUETOOTH)) {
+            if(IsPermissionSet(permission, ApplicationPermission.Bluetooth)) {
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.Bluetooth);
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.AccessCoarseLocation);
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.AccessFineLocation);
             }
-            if(IsPermissionSet(permission, ApplicationPermission.CAMERA)) {
+            if(IsPermissionSet(permission, ApplicationPermission.Camera)) {
                 CheckPermissionToAdd(refusedPermissions, permissionsToRequest, Manifest.Permission.Camera);
             }
 

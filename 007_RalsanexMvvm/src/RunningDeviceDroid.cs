@@ -23,7 +23,7 @@ namespace Ralsanex.Mvvm {
             var package = GetPackageInfo();
             return new PlatformInfo {
                 PlatformType = PlatformType.AndroidApp,
-                OsVersion = PlatformOS.ANDROID,
+                OsVersion = PlatformOS.Android,
                 SerialNumber = GetPlatformSerialNumer(),
                 PlatformManufacturer = GetDeviceManifacturer(),
                 ApplicationVersion = package.VersionName,

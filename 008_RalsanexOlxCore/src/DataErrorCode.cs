@@ -11,6 +11,8 @@ namespace Ralsanex.Olx.Core
         InvalidCommandArgs = 3,
         InvalidFormat = 4,
         InvalidId = 5,
-        UnexpectedError = 6
+        UnexpectedError = 6,
+        /// <summary>Set by the client when a data read returns nothing; the device never sends it.</summary>
+        NullData = 7
     }
 }

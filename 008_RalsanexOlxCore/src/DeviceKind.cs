@@ -6,6 +6,7 @@ namespace Ralsanex.Olx.Core
     public enum DeviceKind
     {
         Ox1,
-        SimOx1
+        SimOx1,
+        Fieldblox
     }
 }

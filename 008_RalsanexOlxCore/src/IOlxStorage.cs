@@ -8,7 +8,7 @@ namespace Ralsanex.Olx.Core
     public interface IOlxStorage
     {
 
-        Olm.OlmStorage.Json.JsonStorage JsonStorage { get; }
+        Olm.Json.JsonStorage JsonStorage { get; }
         Olm.OlmMeasurement LoadOlmMeasurement(Stream stream, Olm.OlxStorage.Options options);
         void SaveOlmMeasurement(Olm.OlmMeasurement olmMeasurement, Stream stream, Olm.OlxStorage.Options options);
 
@@ -21,7 +21,7 @@ namespace Ralsanex.Olx.Core
         /// With a nameLookup, short serialized ids are mapped back to property names, as returned
         /// by GetMeasureJsonLookup.
         /// </summary>
-        Olm.OlmMeasurement LoadOlmMeasurementFromJson(string json, Olm.OlmStorage.Json.PropertyNameLookup nameLookup = null);
+        Olm.OlmMeasurement LoadOlmMeasurementFromJson(string json, Olm.Json.PropertyNameLookup nameLookup = null);
 
         void SaveOlmMeasurement(Olm.OlmMeasurement olmMeasurement, string fileName);
         void SaveOlmMeasurement(Olm.OlmMeasurement olmMeasurement, string fileName, bool overwrite);

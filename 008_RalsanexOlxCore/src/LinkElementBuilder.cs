@@ -382,8 +382,8 @@ namespace Ralsanex.Olx.Core
                                     && OlmNextLinkElement == null))
                                 {
                                     LinkElementCore.ImagesCenter |= (linkElement.IsOnLink()
-                                        ? LinkElementCenterImages.Connector_On
-                                        : LinkElementCenterImages.Connector_Off);
+                                        ? LinkElementCenterImages.Bulkhead_On
+                                        : LinkElementCenterImages.Bulkhead_Off);
                                 }
                                 break;
 
@@ -397,14 +397,14 @@ namespace Ralsanex.Olx.Core
                                 if (linkElement.TwoByNSplitter)
                                 {
                                     LinkElementCore.ImagesCenter |= (linkElement.IsOnLink()
-                                        ? LinkElementCenterImages.Splitter2XN_On
-                                        : LinkElementCenterImages.Splitter2XN_Off);
+                                        ? LinkElementCenterImages.Splitter2N_On
+                                        : LinkElementCenterImages.Splitter2N_Off);
                                 }
                                 else
                                 {
                                     LinkElementCore.ImagesCenter |= (linkElement.IsOnLink()
-                                        ? LinkElementCenterImages.Splitter1XN_On
-                                        : LinkElementCenterImages.Splitter1XN_Off);
+                                        ? LinkElementCenterImages.Splitter1N_On
+                                        : LinkElementCenterImages.Splitter1N_Off);
                                 }
                                 break;
 
@@ -440,8 +440,8 @@ namespace Ralsanex.Olx.Core
 
                             default:
                                 LinkElementCore.ImagesCenter |= (linkElement.IsOnLink()
-                                    ? LinkElementCenterImages.Connector_On
-                                    : LinkElementCenterImages.Connector_Off);
+                                    ? LinkElementCenterImages.Bulkhead_On
+                                    : LinkElementCenterImages.Bulkhead_Off);
                                 break;
                         }
                     }

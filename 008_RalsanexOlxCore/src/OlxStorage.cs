@@ -1,6 +1,6 @@
 using System.IO;
 using Ralsanex.Olm;
-using Ralsanex.Olm.OlmStorage.Json;
+using Ralsanex.Olm.Json;
 
 namespace Ralsanex.Olx.Core
 {

@@ -15,5 +15,7 @@ namespace Ralsanex.Olx.DeviceApi
         On,
         TurningOff,
         Off,
+        /// <summary>A device is linked (connected); the radio states never map to it.</summary>
+        Linked,
     }
 }

@@ -4,7 +4,7 @@ namespace Ralsanex.Olx.DeviceApi
 {
     public class DeviceCommandResult
     {
-        public DeviceCommandResult(byte version, byte[] data, DataErrorCode errorCode = DataErrorCode.NoError)
+        public DeviceCommandResult(byte version, byte[] data, DataErrorCode errorCode = DataErrorCode.Success)
         {
             Version = version;
             // A null payload becomes an empty array, so callers can read Data without a null

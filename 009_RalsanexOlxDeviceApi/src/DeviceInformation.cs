@@ -10,7 +10,7 @@ namespace Ralsanex.Olx.DeviceApi
         /// Parameterless constructor, with empty identity fields, so the JSON repository can
         /// deserialize stored entries.
         /// </summary>
-        public DeviceInformation() : base(string.Empty, string.Empty, DeviceKind.Real)
+        public DeviceInformation() : base(string.Empty, string.Empty, DeviceKind.Ox1)
         {
         }
 

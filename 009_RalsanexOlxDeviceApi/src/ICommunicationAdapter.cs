@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Easy.MessageHub;
 using Ralsanex.Olx.Core;
 using Ralsanex.Olx.Core.Device;
-using OlxException = Ralsanex.Olx.Core.OlxException;
 
 namespace Ralsanex.Olx.DeviceApi
 {

@@ -23,7 +23,7 @@ namespace Ralsanex.Olx.DeviceApi
         /// <summary>
         /// Virtual so a simulator subclass can report a different kind.
         /// </summary>
-        public virtual DeviceKind Kind => DeviceKind.Real;
+        public virtual DeviceKind Kind => DeviceKind.Ox1;
 
         public virtual async Task<IDevice> ConnectAsync(CancellationToken cancellationToken = default)
         {

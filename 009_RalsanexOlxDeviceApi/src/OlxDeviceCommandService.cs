@@ -23,7 +23,7 @@ namespace Ralsanex.Olx.DeviceApi
     internal class OlxDeviceCommandService : OlxDeviceServiceBase, IOlxDeviceCommandService
     {
         private Stopwatch stopwatch = new Stopwatch();
-        private OlmStorage.Json.PropertyNameLookup encodedJsonNameLookup;
+        private Olm.Json.PropertyNameLookup encodedJsonNameLookup;
         private readonly Ralsanex.Olx.Core.IOlxStorage olxStorage;
         private readonly IHostEnvironment hostEnvironment;
         private DeviceConnectInfo deviceConnectInfo;
@@ -85,7 +85,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                          GattUuids.CommandData,
                                                          command,
                                                          cancellationToken);
-                if (deviceCommandResult.ErrorCode == DataErrorCode.Ok)
+                if (deviceCommandResult.ErrorCode == DataErrorCode.Success)
                 {
                     // This needs the lookup from GetAndStoreMeasureJsonLookupAsync. Until that has
                     // run, encodedJsonNameLookup is null.
@@ -141,7 +141,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                         null,
                                                         downloadProgress,
                                                         cancellationToken);
-                    if (deviceCommandResult.ErrorCode == DataErrorCode.Ok)
+                    if (deviceCommandResult.ErrorCode == DataErrorCode.Success)
                     {
                         OlmMeasurement olmMeasurement = null;
                         // An Ok reply with no body means there is no measurement. The result then
@@ -277,12 +277,12 @@ namespace Ralsanex.Olx.DeviceApi
                 if (deviceCommandResult.Version >= 1)
                 {
                     deviceConnectInfo = (DeviceConnectInfo)olxStorage.JsonStorage.DecodeToObject(null, deviceCommandResult.Data, typeof(DeviceConnectInfo));
-                    encodedJsonNameLookup = new OlmStorage.Json.PropertyNameLookup(deviceConnectInfo.EncodedJsonNameLookup);
+                    encodedJsonNameLookup = new Olm.Json.PropertyNameLookup(deviceConnectInfo.EncodedJsonNameLookup);
                 }
                 else
                 {
                     var encodedJsonNameLookupJson = deviceCommandResult.Data.DecodeToString();
-                    encodedJsonNameLookup = OlmStorage.Json.PropertyNameLookup.FromJson(encodedJsonNameLookupJson);
+                    encodedJsonNameLookup = Olm.Json.PropertyNameLookup.FromJson(encodedJsonNameLookupJson);
                     deviceConnectInfo = new DeviceConnectInfo();
                     deviceConnectInfo.SyncTimeZoneEnabled = true;
                     deviceConnectInfo.EncodedJsonNameLookup = encodedJsonNameLookup.Lookup;
@@ -335,7 +335,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                          null,
                                                          null,
                                                          cancellationToken);
-                    if (deviceCommandResult.ErrorCode == DataErrorCode.Ok)
+                    if (deviceCommandResult.ErrorCode == DataErrorCode.Success)
                     {
                         outputStream.Position = 0;
                         // Decoded without the name lookup. A null result, an error code or an

@@ -30,10 +30,10 @@ namespace Ralsanex.Olx.DeviceApi
             // A kind other than Real or Simulator yields null, so callers must check the result.
             switch (deviceIdentity.Kind)
             {
-                case DeviceKind.Real:
+                case DeviceKind.Ox1:
                     return new OlxDevice(_connectionAdapter, deviceIdentity.Uuid, deviceIdentity.Name);
 
-                case DeviceKind.Simulator:
+                case DeviceKind.SimOx1:
                     return new SimOlxDevice(_ioc, _msgHub, _connectionAdapter, _appSettingsRepo, deviceIdentity.Uuid, deviceIdentity.Name);
             }
 
@@ -49,9 +49,8 @@ namespace Ralsanex.Olx.DeviceApi
 
         internal static bool IsOlxSimulatorDevice(IDevice bleDevice)
         {
-            // Same prefix test as IsOlxDevice, so in CreateOlxDevice this branch is reached only
-            // when the first test has already failed.
-            return !string.IsNullOrEmpty(bleDevice.Name) && bleDevice.Name.ToUpperInvariant().StartsWith("OX1", StringComparison.Ordinal);
+            // Simulator sessions are named with the SIMOX1 prefix, which IsOlxDevice does not accept.
+            return !string.IsNullOrEmpty(bleDevice.Name) && bleDevice.Name.ToUpperInvariant().StartsWith(DeviceIdentity.SimOx1NamePrefix, StringComparison.Ordinal);
         }
 
         /// <summary>

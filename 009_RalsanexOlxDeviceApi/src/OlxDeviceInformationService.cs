@@ -3,8 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Easy.MessageHub;
 using Ralsanex.Olx.Core;
-using Ralsanex.Olx.Core.Abstractions;
-using Ralsanex.Olx.Core.Abstractions.Repositories;
 
 namespace Ralsanex.Olx.DeviceApi
 {

@@ -39,7 +39,7 @@ namespace Ralsanex.Olx.DeviceApi
         /// </summary>
         public virtual void Dispose()
         {
-            if (this.Session != null && this.Session.OlxDevice != null && this.Session.OlxDevice.Kind == DeviceKind.GATT)
+            if (this.Session != null && this.Session.OlxDevice != null && this.Session.OlxDevice.Kind == DeviceKind.Ox1)
             {
                 UnregisterAllNotifyCallbacks();
             }
@@ -68,7 +68,7 @@ namespace Ralsanex.Olx.DeviceApi
             }
         }
 
-        protected Task RegisterNotifyCallbackAsync(Guid chrId, Action<object, byte[]> callback, object state)
+        protected Task RegisterNotifyCallbackAsync(Guid chrId, Action<object, byte[]> callback, object state = null)
         {
             lock (_sync)
             {

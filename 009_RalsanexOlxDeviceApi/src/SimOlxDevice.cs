@@ -25,7 +25,7 @@ namespace Ralsanex.Olx.DeviceApi
             _appSettingsRepo = appSettingsRepo;
         }
 
-        public override DeviceKind Kind => DeviceKind.Simulator;
+        public override DeviceKind Kind => DeviceKind.SimOx1;
 
         public override async Task<IDevice> ConnectAsync(CancellationToken cancellationToken = default(CancellationToken))
         {

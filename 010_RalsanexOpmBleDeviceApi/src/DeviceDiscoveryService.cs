@@ -5,6 +5,7 @@ using Easy.MessageHub;
 using Ralsanex.Opm.Core;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
+using Plugin.BLE.Abstractions.EventArgs;
 
 namespace Ralsanex.Opm.BleDeviceApi
 {

@@ -137,8 +137,8 @@ namespace Ralsanex.Opm.BleDeviceApi
                 await GetCharacteristicAsync(GattUuids.ResultCommandControlPoint);
                 await GetCharacteristicAsync(GattUuids.ResultDataCharacteristic);
 
-                await RegisterNotifyCallbackAsync(GattUuids.ResultCommandControlPoint, ResultCommandControlPointNotified);
-                await RegisterNotifyCallbackAsync(GattUuids.ResultDataCharacteristic, ResultDataCharacteristicNotified);
+                await RegisterNotifyCallbackAsync(GattUuids.ResultCommandControlPoint, ResultCommandControlPointNotified, null);
+                await RegisterNotifyCallbackAsync(GattUuids.ResultDataCharacteristic, ResultDataCharacteristicNotified, null);
 
                 isNotifyCallbackRegistered = true;
             }
@@ -607,7 +607,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 
                 if (numberOfBytesExpectedForResultById == numberOfBytesReceivedForResultById)
                 {
-                    OpmMeasurement opmData = (compressionType == (int)CompressionType.None && !usesDictionary)
+                    OpmMeasurement opmData = (compressionType == (int)ResultCompressionType.None && !usesDictionary)
                         ? resultBuffer.FromByteArrayToObject<OpmMeasurement>()
                         : null;
 

@@ -16,7 +16,7 @@ namespace Ralsanex.Opm.Core
         /// </summary>
         /// <typeparam name="T">The type to deserialize to</typeparam>
         /// <param name="data">The byte array</param>
-        public static T FromByteArrayToObject<T>(byte[] data)
+        public static T FromByteArrayToObject<T>(this byte[] data)
         {
             if (data == null)
             {
@@ -42,7 +42,7 @@ namespace Ralsanex.Opm.Core
                 .ToArray();
         }
 
-        public static byte[] EncodeToByteArray(string[] data)
+        public static byte[] EncodeToByteArray(this string[] data)
         {
             var jsonData = JsonConvert.SerializeObject(new { SupportedTests = data });
             var bytes = Encoding.ASCII.GetBytes(jsonData);

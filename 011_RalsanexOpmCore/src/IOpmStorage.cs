@@ -1,6 +1,6 @@
 using System.IO;
 using System.Linq;
-using OpmJsonStorage.Json;
+using static Ralsanex.Opm.Core.OpmJsonStorage.Json;
 
 namespace Ralsanex.Opm.Core
 {

@@ -22,6 +22,11 @@ namespace Ralsanex.Opm.Core
         /// is used as an indication that it is possible to switch 
         /// between the two
         /// </summary>
-        Relative
+        Relative,
+
+        /// <summary>
+        /// optical return loss mode
+        /// </summary>
+        OpticalReturnLoss
     }
 }

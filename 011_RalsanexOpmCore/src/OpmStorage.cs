@@ -3,7 +3,7 @@ using System.Linq;
 using System.IO;
 using System.IO.Compression;
 using Ralsanex.Kernos;
-using OpmJsonStorage.Json;
+using static Ralsanex.Opm.Core.OpmJsonStorage.Json;
 
 namespace Ralsanex.Opm.Core
 {
@@ -43,7 +43,7 @@ namespace Ralsanex.Opm.Core
 
         /// <summary>
         /// Turns a corrupt or non-zip input into InvalidDataFormatException while rethrowing every
-        /// other exception unchanged. The type is matched on its full name through
+        /// other exception unchanged. The type is matched on its full name, on the exception itself or through
         /// GetBaseException, so a wrapped InvalidDataException is also caught.
         /// </summary>
         private static void TranslateInvalidFormatInvalidDataFormatException(Action action)
@@ -54,7 +54,7 @@ namespace Ralsanex.Opm.Core
             }
             catch (Exception ex)
             {
-                if (ex.GetBaseException().GetType().FullName == "System.IO.InvalidDataException")
+                if (ex.GetType().FullName == "System.IO.InvalidDataException" || ex.GetBaseException().GetType().FullName == "System.IO.InvalidDataException")
                 {
                     throw new InvalidDataFormatException(null, ex);
                 }

@@ -11,6 +11,7 @@ namespace Ralsanex.Opm.Core
         Valid,
         Overrange,
         Underrange,
-        Invalid
+        Invalid,
+        Unknown
     }
 }

@@ -86,7 +86,7 @@ namespace Ralsanex.TestFlow.Persistency
         /// <returns></returns>
         public IJob Read(Guid jobId)
         {
-            // The lock is taken before anything else, so a job held by another application throws
+            // The lock is taken before anything else, so a job whose lock is held elsewhere throws
             // here and the current handler and state stay as they were.
             CreateJobMutex(jobId.ToString());
             m_jobPersistencyHandler = GetNewJobPersistencyHandler(jobId);
@@ -468,8 +468,8 @@ namespace Ralsanex.TestFlow.Persistency
 
         private void CreateJobMutex(string key)
         {
-            // The Guid string is used as the system-wide semaphore name, so two applications
-            // reading the same job compete for the same lock.
+            // The Guid string is used as the semaphore key, so two readers of the same job
+            // compete for the same lock.
             if (!SemaphoreOperations.AcquireJobSemaphore(key, m_jobMutexTimeout))
             {
                 throw new JobAlreadyInUseException("Job is already in use by another application");

@@ -3,11 +3,12 @@ using System.Threading;
 namespace Ralsanex.TestFlow.Persistency
 {
     /// <summary>
-    /// Wraps named system semaphores with a count of 1, so they also work as locks between
-    /// applications. The job semaphore is static, so the whole process can hold only one at a time.
+    /// Wraps semaphores with a count of 1, one per key in this process (named system semaphores
+    /// are not supported on this runtime). The job semaphore is static, so the whole process can hold only one at a time.
     /// </summary>
     class SemaphoreOperations
     {
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, Semaphore> Semaphores = new System.Collections.Concurrent.ConcurrentDictionary<string, Semaphore>();
         private static Semaphore           JobSemaphore;
         public delegate void DelFunctionCallback();
         public static void SemaphoreOperationCallback(string key, DelFunctionCallback callback, 
@@ -17,9 +18,9 @@ namespace Ralsanex.TestFlow.Persistency
             bool acquired = false;
             try
             {
-                // A named semaphore is shared by every process that opens the same key. An initial
+                // One semaphore per key is shared by every caller that uses the same key. An initial
                 // count of 1 lets exactly one holder in.
-                sem = new Semaphore(1, 1, key);
+                sem = Semaphores.GetOrAdd(key, k => new Semaphore(1, 1));
                 // The uint timeout is cast to int, so values above int.MaxValue turn negative. A
                 // value of -1 means wait forever.
                 acquired = sem.WaitOne((int)millisecondsTimeout);              
@@ -57,7 +58,7 @@ namespace Ralsanex.TestFlow.Persistency
             if (JobSemaphore != null)
                 ReleaseJobSemaphore();
            
-            JobSemaphore = new Semaphore(1, 1, key);
+            JobSemaphore = Semaphores.GetOrAdd(key, k => new Semaphore(1, 1));
                                 
             // apparently it is possible that after wait we do not acquire hence 
             // we need to treat them as errors

@@ -36,13 +36,13 @@ namespace Ralsanex.TestFlow.Plugin.Opm
 
             SupportedFeatures = new List<SupportedFeature>
             {
-                SupportedFeature.Setup,
-                SupportedFeature.Tool
+                SupportedFeature.TestView,
+                SupportedFeature.ToolView
             };
 
             Permissions = new[]
             {
-                ExtensionPermission.Location
+                ExtensionPermission.GeoLocation
             };
         }
 

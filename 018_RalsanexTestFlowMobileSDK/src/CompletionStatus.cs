@@ -34,5 +34,10 @@ namespace Ralsanex.TestFlowMobile.SDK
         /// Test skipped
         /// </summary>
         Skipped = 5,
+
+        /// <summary>
+        /// Test in error
+        /// </summary>
+        Error = 6,
     }
 }

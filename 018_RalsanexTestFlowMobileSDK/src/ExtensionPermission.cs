@@ -33,6 +33,16 @@ namespace Ralsanex.TestFlowMobile.SDK
         /// <summary>
         /// Permission to use camera.
         /// </summary>
-        Camera
+        Camera,
+
+        /// <summary>
+        /// Coarse location permission.
+        /// </summary>
+        CoarseLocation,
+
+        /// <summary>
+        /// Extra location commands permission.
+        /// </summary>
+        ExtraLocation
     }
 }

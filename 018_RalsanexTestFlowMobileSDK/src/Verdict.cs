@@ -24,5 +24,10 @@ namespace Ralsanex.TestFlowMobile.SDK
         /// Verdict is unknown
         /// </summary>
         Unknown = 3,
+
+        /// <summary>
+        /// Test verdict is inconclusive, the result needs attention.
+        /// </summary>
+        Inconclusive = 4,
     }
 }

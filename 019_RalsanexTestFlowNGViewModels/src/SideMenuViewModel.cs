@@ -56,7 +56,7 @@ namespace Ralsanex.TestFlowNG.ViewModels
             var offJobItems = new List<ToolExtensionCommandViewModel>();
             TaskRunner.Current.RunNotOnUiThread(() =>
                 {
-                    foreach (var extension in extensionContainer.GetExtensionsByFeature(SupportedFeature.OffJob))
+                    foreach (var extension in extensionContainer.GetExtensionsByFeature(SupportedFeature.ToolView))
                     {
                         var offJobCommand = commandFactory.GetOpenOffJobExtensionCommand(extension);
                         offJobItems.Add(new ToolExtensionCommandViewModel(offJobCommand));

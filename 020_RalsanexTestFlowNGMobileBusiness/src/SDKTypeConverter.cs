@@ -74,7 +74,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                     return TestVerdict.Good;
                 case Verdict.Fail:
                     return TestVerdict.Bad;
-                case Verdict.NotSet:
+                case Verdict.Unknown:
                     return TestVerdict.None;
                 // Every SDK verdict other than Pass, Fail and NotSet maps to Issue, so the round
                 // trip is not exact: Inconclusive becomes Issue, and Issue comes back as
@@ -98,7 +98,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                 case TestVerdict.Bad:
                     return Verdict.Fail;
                 case TestVerdict.None:
-                    return Verdict.NotSet;
+                    return Verdict.Unknown;
                 // Issue, along with any other value not listed, maps to Inconclusive.
                 default:
                     return Verdict.Inconclusive;    

@@ -51,7 +51,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                 {
                     // An extension that lists the type but lacks the Test feature is passed over,
                     // and the search goes on to later extensions.
-                    var isFeatureSupported = testExtensionProxy.SupportedFeatures.Any(supportedFeature => supportedFeature == SupportedFeature.Test);
+                    var isFeatureSupported = testExtensionProxy.SupportedFeatures.Any(supportedFeature => supportedFeature == SupportedFeature.TestView);
                     if (isFeatureSupported)
                     {
                         return testExtensionProxy;

@@ -2465,5 +2465,413 @@ namespace Ralsanex.TestFlowNGMobile.MobileResources {
                 return ResourceManager.GetString("YOUREMAIL_ADDRESS_IS_NOT_ASSOCIATED_WITH_ANY_ACCOUNT", resourceCulture);
             }
         }
+        
+        public static string ADD_CAMERA_ATTACHMENT_TITLE {
+            get {
+                return ResourceManager.GetString("ADD_CAMERA_ATTACHMENT_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string ATTACHMENT_ALREADY_DELETE {
+            get {
+                return ResourceManager.GetString("ATTACHMENT_ALREADY_DELETE", resourceCulture);
+            }
+        }
+        
+        public static string ATTACHMENT_CANNOT_DELETE {
+            get {
+                return ResourceManager.GetString("ATTACHMENT_CANNOT_DELETE", resourceCulture);
+            }
+        }
+        
+        public static string ATTACHMENT_GENERAL_ERROR {
+            get {
+                return ResourceManager.GetString("ATTACHMENT_GENERAL_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string ATTACHMENT_JOB {
+            get {
+                return ResourceManager.GetString("ATTACHMENT_JOB", resourceCulture);
+            }
+        }
+        
+        public static string ATTACHMENT_PLUGIN_EXCEPTION_MESSAGE {
+            get {
+                return ResourceManager.GetString("ATTACHMENT_PLUGIN_EXCEPTION_MESSAGE", resourceCulture);
+            }
+        }
+        
+        public static string ATTACHMENT_UPLOAD_PERMISSION_CAMERA {
+            get {
+                return ResourceManager.GetString("ATTACHMENT_UPLOAD_PERMISSION_CAMERA", resourceCulture);
+            }
+        }
+        
+        public static string COMMAND_OPEN_MAP {
+            get {
+                return ResourceManager.GetString("COMMAND_OPEN_MAP", resourceCulture);
+            }
+        }
+        
+        public static string COMMENT_JOB {
+            get {
+                return ResourceManager.GetString("COMMENT_JOB", resourceCulture);
+            }
+        }
+        
+        public static string CREATE_NEW_JOB_FOURTH_STEP {
+            get {
+                return ResourceManager.GetString("CREATE_NEW_JOB_FOURTH_STEP", resourceCulture);
+            }
+        }
+        
+        public static string CREATE_NEW_JOB_NO_TEMPLATE_FIRST_STEP {
+            get {
+                return ResourceManager.GetString("CREATE_NEW_JOB_NO_TEMPLATE_FIRST_STEP", resourceCulture);
+            }
+        }
+        
+        public static string CREATE_NEW_JOB_NO_TEMPLATE_SECOND_STEP {
+            get {
+                return ResourceManager.GetString("CREATE_NEW_JOB_NO_TEMPLATE_SECOND_STEP", resourceCulture);
+            }
+        }
+        
+        public static string CREATE_NEW_JOB_NO_TEMPLATE_THIRD_STEP {
+            get {
+                return ResourceManager.GetString("CREATE_NEW_JOB_NO_TEMPLATE_THIRD_STEP", resourceCulture);
+            }
+        }
+        
+        public static string CREATE_NEW_JOB_SECOND_STEP {
+            get {
+                return ResourceManager.GetString("CREATE_NEW_JOB_SECOND_STEP", resourceCulture);
+            }
+        }
+        
+        public static string CREATE_NEW_JOB_THIRD_STEP {
+            get {
+                return ResourceManager.GetString("CREATE_NEW_JOB_THIRD_STEP", resourceCulture);
+            }
+        }
+        
+        public static string CUSTOM_PREDEFINED_VALUE {
+            get {
+                return ResourceManager.GetString("CUSTOM_PREDEFINED_VALUE", resourceCulture);
+            }
+        }
+        
+        public static string CompleteJob {
+            get {
+                return ResourceManager.GetString("CompleteJob", resourceCulture);
+            }
+        }
+        
+        public static string DELETE_JOB {
+            get {
+                return ResourceManager.GetString("DELETE_JOB", resourceCulture);
+            }
+        }
+        
+        public static string DISTANCE_IMPERIAL {
+            get {
+                return ResourceManager.GetString("DISTANCE_IMPERIAL", resourceCulture);
+            }
+        }
+        
+        public static string DISTANCE_METRIC {
+            get {
+                return ResourceManager.GetString("DISTANCE_METRIC", resourceCulture);
+            }
+        }
+        
+        public static string EDIT_JOB {
+            get {
+                return ResourceManager.GetString("EDIT_JOB", resourceCulture);
+            }
+        }
+        
+        public static string FAILED_MAP_INTERNET_ERROR_MESSAGE {
+            get {
+                return ResourceManager.GetString("FAILED_MAP_INTERNET_ERROR_MESSAGE", resourceCulture);
+            }
+        }
+        
+        public static string FAILED_RETRIEVE_LOCATION_ERROR_MESSAGE {
+            get {
+                return ResourceManager.GetString("FAILED_RETRIEVE_LOCATION_ERROR_MESSAGE", resourceCulture);
+            }
+        }
+        
+        public static string FORGOT_PASSWORD_SERVICE_NOT_AVAILABLE {
+            get {
+                return ResourceManager.GetString("FORGOT_PASSWORD_SERVICE_NOT_AVAILABLE", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_BACK {
+            get {
+                return ResourceManager.GetString("GENERAL_BACK", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_COMPLETE {
+            get {
+                return ResourceManager.GetString("GENERAL_COMPLETE", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_COMPLETE_JOB_MSG {
+            get {
+                return ResourceManager.GetString("GENERAL_COMPLETE_JOB_MSG", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_DELETE_JOB_ATTACHMENT_MSG {
+            get {
+                return ResourceManager.GetString("GENERAL_DELETE_JOB_ATTACHMENT_MSG", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_ERROR_MSG_COMPLETE_JOB_NOT_ASSIGN {
+            get {
+                return ResourceManager.GetString("GENERAL_ERROR_MSG_COMPLETE_JOB_NOT_ASSIGN", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_ERROR_MSG_TEMPLATE_OFFLINE {
+            get {
+                return ResourceManager.GetString("GENERAL_ERROR_MSG_TEMPLATE_OFFLINE", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_FIRST_TIME_LOGIN_MESSAGE {
+            get {
+                return ResourceManager.GetString("GENERAL_FIRST_TIME_LOGIN_MESSAGE", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_MESSAGE_DELETE_TEST {
+            get {
+                return ResourceManager.GetString("GENERAL_MESSAGE_DELETE_TEST", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_MESSAGE_HEADER_DELETE_JOB_ATTACHMENT {
+            get {
+                return ResourceManager.GetString("GENERAL_MESSAGE_HEADER_DELETE_JOB_ATTACHMENT", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_MSG_JOB_ALREADY_ASSIGN_TO_OTHER_USER {
+            get {
+                return ResourceManager.GetString("GENERAL_MSG_JOB_ALREADY_ASSIGN_TO_OTHER_USER", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_MSG_TEMPLATE_DELETED_FROM_SERVER {
+            get {
+                return ResourceManager.GetString("GENERAL_MSG_TEMPLATE_DELETED_FROM_SERVER", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_NOTIFICATION {
+            get {
+                return ResourceManager.GetString("GENERAL_NOTIFICATION", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_SERVER_NOT_AVAILABLE {
+            get {
+                return ResourceManager.GetString("GENERAL_SERVER_NOT_AVAILABLE", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_UPLOADING {
+            get {
+                return ResourceManager.GetString("GENERAL_UPLOADING", resourceCulture);
+            }
+        }
+        
+        public static string GENERAL_UPLOADING_OFFLINE {
+            get {
+                return ResourceManager.GetString("GENERAL_UPLOADING_OFFLINE", resourceCulture);
+            }
+        }
+        
+        public static string GenerateReport {
+            get {
+                return ResourceManager.GetString("GenerateReport", resourceCulture);
+            }
+        }
+        
+        public static string JOB_ATTACHMENT_DELETING_INPROGRESS {
+            get {
+                return ResourceManager.GetString("JOB_ATTACHMENT_DELETING_INPROGRESS", resourceCulture);
+            }
+        }
+        
+        public static string JOB_CATEGORY_CHANGE_TITLE {
+            get {
+                return ResourceManager.GetString("JOB_CATEGORY_CHANGE_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string JOB_TEMPLATE {
+            get {
+                return ResourceManager.GetString("JOB_TEMPLATE", resourceCulture);
+            }
+        }
+        
+        public static string LABEL_FORGET_PASSWORD {
+            get {
+                return ResourceManager.GetString("LABEL_FORGET_PASSWORD", resourceCulture);
+            }
+        }
+        
+        public static string LOCAL_REPORTS {
+            get {
+                return ResourceManager.GetString("LOCAL_REPORTS", resourceCulture);
+            }
+        }
+        
+        public static string LOCATION_NOT_AVAILABLE {
+            get {
+                return ResourceManager.GetString("LOCATION_NOT_AVAILABLE", resourceCulture);
+            }
+        }
+        
+        public static string LOCATION_SERVICE_MESSAGE {
+            get {
+                return ResourceManager.GetString("LOCATION_SERVICE_MESSAGE", resourceCulture);
+            }
+        }
+        
+        public static string LOCATION_SERVICE_TITLE {
+            get {
+                return ResourceManager.GetString("LOCATION_SERVICE_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string MAP_APPLICATION_NOT_AVAILABLE {
+            get {
+                return ResourceManager.GetString("MAP_APPLICATION_NOT_AVAILABLE", resourceCulture);
+            }
+        }
+        
+        public static string MsgFileDownloadError {
+            get {
+                return ResourceManager.GetString("MsgFileDownloadError", resourceCulture);
+            }
+        }
+        
+        public static string NEW_JOB_TEMPLATE {
+            get {
+                return ResourceManager.GetString("NEW_JOB_TEMPLATE", resourceCulture);
+            }
+        }
+        
+        public static string NO_TEMPLATE {
+            get {
+                return ResourceManager.GetString("NO_TEMPLATE", resourceCulture);
+            }
+        }
+        
+        public static string OPENING_MAP_WAIT_MESSAGE {
+            get {
+                return ResourceManager.GetString("OPENING_MAP_WAIT_MESSAGE", resourceCulture);
+            }
+        }
+        
+        public static string PLACEHOLDER_OPTIONAL {
+            get {
+                return ResourceManager.GetString("PLACEHOLDER_OPTIONAL", resourceCulture);
+            }
+        }
+        
+        public static string PLACEHOLDER_REQUIRED {
+            get {
+                return ResourceManager.GetString("PLACEHOLDER_REQUIRED", resourceCulture);
+            }
+        }
+        
+        public static string PREDEFINED_NONE {
+            get {
+                return ResourceManager.GetString("PREDEFINED_NONE", resourceCulture);
+            }
+        }
+        
+        public static string RECOVER_PASSWORD {
+            get {
+                return ResourceManager.GetString("RECOVER_PASSWORD", resourceCulture);
+            }
+        }
+        
+        public static string REPORT_DETAILS {
+            get {
+                return ResourceManager.GetString("REPORT_DETAILS", resourceCulture);
+            }
+        }
+        
+        public static string RESULT_FILES {
+            get {
+                return ResourceManager.GetString("RESULT_FILES", resourceCulture);
+            }
+        }
+        
+        public static string SELECT_EXISTING_TESTS_NOTE_FOR_TEMPLATE {
+            get {
+                return ResourceManager.GetString("SELECT_EXISTING_TESTS_NOTE_FOR_TEMPLATE", resourceCulture);
+            }
+        }
+        
+        public static string SHOW_REPORTING_FOOTER_TEXT {
+            get {
+                return ResourceManager.GetString("SHOW_REPORTING_FOOTER_TEXT", resourceCulture);
+            }
+        }
+        
+        public static string SYNCHRONIZATION_INPROGRESS {
+            get {
+                return ResourceManager.GetString("SYNCHRONIZATION_INPROGRESS", resourceCulture);
+            }
+        }
+        
+        public static string TEMPLATE {
+            get {
+                return ResourceManager.GetString("TEMPLATE", resourceCulture);
+            }
+        }
+        
+        public static string TEST_OLTS_TITLE {
+            get {
+                return ResourceManager.GetString("TEST_OLTS_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string TEST_OTDR_TITLE {
+            get {
+                return ResourceManager.GetString("TEST_OTDR_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string TOTAL_JOBS_COUNT {
+            get {
+                return ResourceManager.GetString("TOTAL_JOBS_COUNT", resourceCulture);
+            }
+        }
+        
+        public static string TestTypeOLTS {
+            get {
+                return ResourceManager.GetString("TestTypeOLTS", resourceCulture);
+            }
+        }
+        
+        public static string TestTypeOTDR {
+            get {
+                return ResourceManager.GetString("TestTypeOTDR", resourceCulture);
+            }
+        }
     }
 }

@@ -111,9 +111,9 @@ namespace Ralsanex.TestFlowNGMobile.App.TestExtensions
             // The last entry puts the token on its own line after a line break.
             var infos = new[]
                         {
-                            "IAM:" + TestFlowHandle.GetTestFlowInformation(TestFlowInformation.Iam),
-                            "T&M:" + TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TM),
-                            "TFS:" + TestFlowHandle.GetTestFlowInformation(TestFlowInformation.CaseManager),
+                            "IAM:" + TestFlowHandle.GetTestFlowInformation(TestFlowInformation.IAMServerAddress),
+                            "T&M:" + TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TAndMServerAddress),
+                            "TFS:" + TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TFSWebApiAddress),
                             "AccessToken:\n" + TestFlowHandle.TestFlowAuthenticationToken
                         };
             var page = new TokenModalPage(infos, command);

@@ -331,10 +331,10 @@ namespace Ralsanex.TestFlowNGMobile.App.TestExtensions
 
             // Waits 100000 ms (100 s) inside the open transaction before it commits, which keeps
             // the test shown as running.
-            var resultInProgress = new MockResult(Verdict.None, CompletionStatus.Running) {SleepBeforeCommit = 100000};
+            var resultInProgress = new MockResult(Verdict.Unknown, CompletionStatus.InProgress) {SleepBeforeCommit = 100000};
             SetTestInProgressCommand = new SendResultCommand(this, resultInProgress);
 
-            var resultAborted = new MockResult(Verdict.None, CompletionStatus.Aborted);
+            var resultAborted = new MockResult(Verdict.Unknown, CompletionStatus.Aborted);
             SetTestAbortedCommand = new SendResultCommand(this, resultAborted);
 
             SetAttentionRequestCommand = new DelegateCommand(SetAttentionRequest);

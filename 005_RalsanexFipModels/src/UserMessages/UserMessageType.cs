@@ -90,6 +90,8 @@ namespace Ralsanex.Fip.Models.UserMessages
 		/// that matches the name.
 		/// </summary>
 		FipKeyImportSucessfully, 
-		FipKeyImportFail
+		FipKeyImportFail,
+		Toast,
+		Countdown
 	}
 }

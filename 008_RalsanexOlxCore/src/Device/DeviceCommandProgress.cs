@@ -1,5 +1,5 @@
 using System;
-using Ralsanex.Olm.OlmStorage.Json;
+using Ralsanex.Olm.Json;
 using System.Runtime.Serialization;
 
 namespace Ralsanex.Olx.Core.Device
@@ -37,12 +37,14 @@ namespace Ralsanex.Olx.Core.Device
 
         #region ICloneable Members
 
-        public virtual Object Clone()
+        public virtual DeviceCommandProgress Clone()
         {
             DeviceCommandProgress result = (DeviceCommandProgress)this.MemberwiseClone();
             result.CloneReferenceMembers();
             return result;
         }
+
+        Object ICloneable.Clone() => Clone();
 
         protected virtual void CloneReferenceMembers()
         {

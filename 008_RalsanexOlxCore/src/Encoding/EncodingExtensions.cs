@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Ralsanex.Olm.OlmStorage.Json;
+using Ralsanex.Olm.Json;
 using System.IO;
 using System.IO.Compression;
 using System.Security.Cryptography;
@@ -155,7 +155,7 @@ namespace Ralsanex.Olx.Core.Encoding
         ///     This has to compute a full memory copy of the object to do the encode and then compute on it. It's therefore
         ///     quite slow for large objects.
         /// </remarks>
-        public static byte[] ComputeHash(string data)
+        public static byte[] ComputeHash(this string data)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -168,7 +168,7 @@ namespace Ralsanex.Olx.Core.Encoding
             }
         }
 
-        public static bool HashEquals(byte[] hash1, byte[] hash2)
+        public static bool HashEquals(this byte[] hash1, byte[] hash2)
         {
             if (hash1 != null && hash2 != null)
             {

@@ -15,13 +15,13 @@ namespace Ralsanex.Olx.Core.Extentions
         {
             switch (unit)
             {
-                case Unit.Meters:
+                case Unit.Meter:
                     return Resources.Meters;
-                case Unit.Kilometers:
+                case Unit.Kilometer:
                     return Resources.Kilometers;
-                case Unit.Feet:
+                case Unit.Foot:
                     return Resources.Feet;
-                case Unit.Kilofeet:
+                case Unit.Kilofoot:
                     return Resources.Kilofeet;
                 default:
                     return Ralsanex.Kernos.Convert.ToString(unit);
@@ -32,13 +32,13 @@ namespace Ralsanex.Olx.Core.Extentions
         {
             switch (unit)
             {
-                case Unit.Meters:
+                case Unit.Meter:
                     return Resources.DistanceUnitsMetricChoice;
-                case Unit.Kilometers:
+                case Unit.Kilometer:
                     return Resources.DistanceUnitsMetricChoice;
-                case Unit.Feet:
+                case Unit.Foot:
                     return Resources.DistanceUnitsImperialChoice;
-                case Unit.Kilofeet:
+                case Unit.Kilofoot:
                     return Resources.DistanceUnitsImperialChoice;
                 default:
                     return Ralsanex.Kernos.Convert.ToString(unit);

@@ -6,10 +6,10 @@ namespace Ralsanex.Olx.Core.Models
     /// Each image has On and Off bits. A, B and AB are single bits with no On or Off pair.
     /// </summary>
     [Flags]
-    public enum LinkElementCenterImages
+    public enum LinkElementCenterImages : long
     {
         /// <summary>
-        /// Values reach 0x1000000, which still fits an int.
+        /// Values reach 0x1000000000, so the enum is a long.
         /// </summary>
         None = 0,
         Unknown_On = 0x0001,
@@ -37,5 +37,17 @@ namespace Ralsanex.Olx.Core.Models
         Macrobend_Off = 0x400000,
         Group_On = 0x800000,
         Group_Off = 0x1000000,
+        Fiber_On = 0x2000000,
+        Fiber_Off = 0x4000000,
+        Other_On = 0x8000000,
+        Other_Off = 0x10000000,
+        Launch_On = 0x20000000,
+        Launch_Off = 0x40000000,
+        Restart_On = 0x80000000,
+        Restart_Off = 0x100000000,
+        EndFiber_On = 0x200000000,
+        EndFiber_Off = 0x400000000,
+        PreExistingFailure_On = 0x800000000,
+        PreExistingFailure_Off = 0x1000000000,
     }
 }

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using Ralsanex.Olx.Core.Serializer;
 using Ralsanex.Otdr;
 using Ralsanex.Otdr.Value;
 using Ralsanex.Olm;
@@ -371,7 +370,7 @@ namespace Ralsanex.Olx.Core.Models
                     // With selectFirstFail the window is ignored and every element is checked.
                     if (selectFirstFail || (single.Position >= positionToSelect.Item2 && single.Position <= positionToSelect.Item3))
                     {
-                        if ((thresholdsValidator.ValidateLinkElement(single) & EventTestValidity.Fail) == EventTestValidity.Fail)
+                        if ((thresholdsValidator.ValidateLinkElement(single) & Kernos.MeasureState.Fail) == Kernos.MeasureState.Fail)
                         {
                             failedOnes.Add(single);
                         }

@@ -7,7 +7,6 @@ using Ralsanex.Kernos;
 using Ralsanex.Otdr;
 using Ralsanex.Otdr.Value;
 using Ralsanex.Olx.Core.Models.TestFlow;
-using Ralsanex.Olx.Core.Controls;
 
 namespace Ralsanex.Olx.Core.Models
 {

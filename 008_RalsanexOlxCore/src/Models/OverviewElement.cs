@@ -1,7 +1,5 @@
 using Ralsanex.Kernos;
-using Ralsanex.Olm.Models.TestFlow;
 using Ralsanex.Otdr.Value;
-using Ralsanex.Testing.Models;
 
 namespace Ralsanex.Olx.Core.Models
 {

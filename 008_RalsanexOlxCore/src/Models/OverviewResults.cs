@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 
 using Ralsanex.Kernos;
-using Ralsanex.Olm.Models.TestFlow;
 using Ralsanex.Otdr.Value;
-using Ralsanex.Testing.Models;
 
 namespace Ralsanex.Olx.Core.Models
 {

@@ -1,4 +1,4 @@
-using Ralsanex.Otdr.OtdrFormatter;
+using static Ralsanex.Otdr.OtdrFormatter;
 using Ralsanex.Olx.Core.Models;
 using System;
 using System.ComponentModel;

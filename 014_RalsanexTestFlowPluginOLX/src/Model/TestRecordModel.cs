@@ -84,7 +84,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Model
             {
                 Verdict = TestVerdict.Fail;
             }
-            else if(verdict == TestFlowMobile.SDK.Verdict.NeedAttention)
+            else if(verdict == TestFlowMobile.SDK.Verdict.Inconclusive)
             {
                 Verdict = TestVerdict.NeedInvestigation;
             }

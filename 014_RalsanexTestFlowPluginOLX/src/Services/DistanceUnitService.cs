@@ -65,7 +65,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
         {
             if (handle == null) return;
 
-            if (string.Compare(handle.GetTestFlowInformation(TestFlowInformation.Measurement), imperial, StringComparison.InvariantCultureIgnoreCase) == 0)
+            if (string.Compare(handle.GetTestFlowInformation(TestFlowInformation.SelectedDistanceUnit), imperial, StringComparison.InvariantCultureIgnoreCase) == 0)
             {
                 CurrentUnit = Unit.Feet;
             }

@@ -164,15 +164,15 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
         {
             // A measurement server is used only when signed in. Without a token the address stays
             // empty.
-            baseAddressMeasurement = string.IsNullOrEmpty(tfmToken) ? string.Empty : appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TfsApiUrl);
+            baseAddressMeasurement = string.IsNullOrEmpty(tfmToken) ? string.Empty : appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TFSWebApiAddress);
         }
 
         private void PopulateReportingServerUrl()
         {
             // Without a token, a built-in address is chosen from the environment name. With a
             // token, the reporting API address comes from the TestFlow information.
-            baseAddressReporting = string.IsNullOrEmpty(tfmToken) ? SelectRightUrl(appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TfmEnvironmentName)) :
-                    appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.ReportingApiUrl);
+            baseAddressReporting = string.IsNullOrEmpty(tfmToken) ? SelectRightUrl(appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.EnvironmentName)) :
+                    appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TAndMReportingServerAddress);
         }
 
         private string SelectRightUrl(string tfmEnvironmentName)
@@ -203,7 +203,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
         {
             // The API key is used only without a token. A signed-in request sends the bearer token
             // instead.
-            xApiKeyValue = string.IsNullOrEmpty(tfmToken) ? SelectRightApiKey(appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TfmEnvironmentName)) : string.Empty;
+            xApiKeyValue = string.IsNullOrEmpty(tfmToken) ? SelectRightApiKey(appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.EnvironmentName)) : string.Empty;
             
         }
 

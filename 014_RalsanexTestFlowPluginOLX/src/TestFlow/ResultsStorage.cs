@@ -63,7 +63,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.TestFlow
             olxJsonConverter.SaveJsonToFile(path, measureCore, deviceName, uniqueId);
 
             testInfo.TestProperties.Results.Verdict = ConvertTestRecordVerdict(measureCore.TestRecord);
-            testInfo.TestProperties.Results.CompletionStatus = CompletionStatus.Complete;
+            testInfo.TestProperties.Results.CompletionStatus = CompletionStatus.Completed;
             testInfo.TestProperties.Results.AcquisitionUtcTime = measureCore.TestRecord.Timestamp.ToUniversalTime();
             
             var file = new TestFile { FilePath = path };
@@ -78,16 +78,16 @@ namespace Ralsanex.TestFlow.Plugin.OLX.TestFlow
         /// </summary>
         private Verdict ConvertTestRecordVerdict(ITestRecord testRecord)
         {
-            if (testRecord.UseAdvisor) return Verdict.Attention;
+            if (testRecord.UseAdvisor) return Verdict.Inconclusive;
 
             if (testRecord.Verdict == TestVerdict.Pass) return Verdict.Pass;
 
             if (testRecord.Verdict == TestVerdict.Failed) return Verdict.Fail;
 
             if (testRecord.Verdict == TestVerdict.Undetermined
-                || testRecord.Verdict == TestVerdict.UnableToMeasure) return Verdict.Attention;
+                || testRecord.Verdict == TestVerdict.UnableToMeasure) return Verdict.Inconclusive;
 
-            return Verdict.Attention;
+            return Verdict.Inconclusive;
         }
     }
 }

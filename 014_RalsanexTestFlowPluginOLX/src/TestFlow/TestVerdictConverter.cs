@@ -15,7 +15,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.TestFlow
         {
             var convertedVerdict = TestVerdict.Undetermined;
 
-            if (completionStatus == CompletionStatus.Complete)
+            if (completionStatus == CompletionStatus.Completed)
             {
                 if (verdict == Verdict.Pass)
                 {
@@ -25,7 +25,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.TestFlow
                 {
                     convertedVerdict = TestVerdict.Failed;
                 }
-                else if (verdict == Verdict.Attention)
+                else if (verdict == Verdict.Inconclusive)
                 {
                     convertedVerdict = TestVerdict.UnableToMeasure;
                 }

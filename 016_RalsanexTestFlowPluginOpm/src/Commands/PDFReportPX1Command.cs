@@ -91,7 +91,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Commands
         /// </summary>
         private bool ShowNetworkError()
         {
-            var urlSelection = appStates.TestFlowHandle.GetTestFlowInformation(Ralsanex.TestFlowMobile.SDK.TestFlowInformation.HostName);
+            var urlSelection = appStates.TestFlowHandle.GetTestFlowInformation(Ralsanex.TestFlowMobile.SDK.TestFlowInformation.SelectedReportGeneration);
             if (appStates.AppMode == ApplicationStates.ApplicationMode.Onjob && !NetConnectivityExtension.IsConnected())
             {
                 return true;

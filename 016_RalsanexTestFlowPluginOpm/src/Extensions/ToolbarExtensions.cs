@@ -138,7 +138,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Extensions
         /// </summary>
         private bool ShowNetworkError()
         {
-            var testFlowMode = appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.Mode);
+            var testFlowMode = appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.SelectedReportGeneration);
             if (appStates.AppMode == ApplicationStates.ApplicationMode.Onjob)
             {
                 return NetConnectivityExtension.IsConnected() == false;

@@ -76,19 +76,19 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Model
             Name = name;
             if (verdict == SdkVerdict.Pass)
             {
-                Verdict = TestVerdict.Good;                
+                Verdict = TestVerdict.Pass;                
             }
             if (verdict == SdkVerdict.Fail)
             {
-                Verdict = TestVerdict.Failed;                
+                Verdict = TestVerdict.Fail;                
             }
-            if (verdict == SdkVerdict.Warning)
+            if (verdict == SdkVerdict.Inconclusive)
             {
-                Verdict = TestVerdict.Warning;                
+                Verdict = TestVerdict.Undetermined;                
             }
-            if (verdict == SdkVerdict.NoTest)
+            if (verdict == SdkVerdict.Unknown)
             {
-                Verdict = TestVerdict.Undefined;                
+                Verdict = TestVerdict.Unknown;                
             }
         }
         private void OnPropertyChanged([CallerMemberName] string propertyName = null)

@@ -52,10 +52,10 @@ namespace Ralsanex.TestFlow.Plugin.Opm.OpmDataStructure
         {
             switch (measureState)
             {
-                case TestVerdict.PassState:
+                case TestVerdict.Pass:
                     return Verdict.Pass;
 
-                case TestVerdict.FailState:
+                case TestVerdict.Fail:
                     return Verdict.Fail;
 
                 default:

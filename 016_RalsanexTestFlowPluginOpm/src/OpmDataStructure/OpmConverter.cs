@@ -80,7 +80,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.OpmDataStructure
                 optiMeasurement.LastChangeDate = opmMeasurement.DateTime.ToUniversalTime();
                 // Both branches currently read the same status, because ApplyGlobalVerdict returns
                 // the status unchanged.
-                optiMeasurement.GlobalVerdict = opmMeasurement.Status == TestVerdict.NotTested
+                optiMeasurement.GlobalVerdict = opmMeasurement.Status == TestVerdict.None
                     ? ConverterCommon.ConvertToVerdict(ApplyGlobalVerdict(opmMeasurement)).ToString()
                     : ConverterCommon.ConvertToVerdict(opmMeasurement.Status).ToString();
                 optiMeasurement.Identification = ConverterCommon.CreateIdentification(opmMeasurement);
@@ -118,14 +118,14 @@ namespace Ralsanex.TestFlow.Plugin.Opm.OpmDataStructure
         private static LinkResults ToLinkResults(this IOpmMeasurement measurement)
         {
             if (measurement == null || measurement.Measurements[0] == null ||
-                measurement.Measurements[0].Type != MeasurementType.Attenuation)
+                measurement.Measurements[0].Type != MeasurementType.Loss)
             {
                 return null;
             }
 
             var linkResults = new LinkResults();
             foreach (Measurement opmMeasurement in measurement.Measurements.Where(opmMeasurement =>
-                         opmMeasurement.Type == MeasurementType.Attenuation))
+                         opmMeasurement.Type == MeasurementType.Loss))
             {
                 // Only readings with no Kind are reported; the "dB" suffix is stripped so Loss
                 // holds just the number, for example "3.21 dB" becomes "3.21".
@@ -155,7 +155,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.OpmDataStructure
         private static LinkThresholds ToLinkThresholds(this IOpmMeasurement measurement)
         {
             if (measurement == null || measurement.Measurements[0] == null ||
-                measurement.Measurements[0].Type != MeasurementType.Attenuation)
+                measurement.Measurements[0].Type != MeasurementType.Loss)
             {
                 return null;
             }
@@ -167,7 +167,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.OpmDataStructure
             try
             {
                 foreach (Measurement opmMeasurement in measurement.Measurements.Where(opmMeasurement =>
-                             opmMeasurement.Type == MeasurementType.Attenuation))
+                             opmMeasurement.Type == MeasurementType.Loss))
                 {
                     var wavelength = opmMeasurement.Wavelength.Formatted.Length;
                     LinkThresholdsPerWavelength thresholdsPerWavelength =
@@ -177,7 +177,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.OpmDataStructure
                     {
                         // Thresholds are written only for a Failed or Passed verdict; otherwise
                         // each wavelength entry is created but left without limits.
-                        if (measurement.Status == TestVerdict.Failed || measurement.Status == TestVerdict.Passed)
+                        if (measurement.Status == TestVerdict.Fail || measurement.Status == TestVerdict.Pass)
                         {
                             if (opmMeasurement.Thresholds.Min != null)
                             {

@@ -2,6 +2,8 @@ using Easy.MessageHub;
 using Ralsanex.Opm.BleDeviceApi;
 using Ralsanex.Opm.Core.Model;
 using Ralsanex.Opm.Core.ModelEnum;
+using FirmwareCheckForUpdateOpcode = Ralsanex.Opm.Core.ModelEnum.FirmwareCheckForUpdateOpcode;
+using FirmwareUpdateCommandResponseStatus = Ralsanex.Opm.Core.ModelEnum.FirmwareUpdateCommandResponseStatus;
 using Ralsanex.TestFlow.Plugin.Opm.Events;
 using Ralsanex.TestFlow.Plugin.Opm.Navigation;
 using Ralsanex.TestFlow.Plugin.Opm.Services.Contracts;

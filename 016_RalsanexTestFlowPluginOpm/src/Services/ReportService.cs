@@ -157,15 +157,15 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
         private void PopulateMeasurementServerUrl()
         {
             baseAddressMeasurement = string.IsNullOrEmpty(tfmToken) ? string.Empty :
-                appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.BACKEND_SERVER_URL);
+                appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TAndMMeasurementServerAddress);
         }
 
         private void PopulateReportingServerUrl()
         {
             // With no token, the reporting URL comes from the environment name, PROD, QA or DEV
             // compared case-insensitively; any other name gives an empty URL and validation fails.
-            baseAddressReporting = string.IsNullOrEmpty(tfmToken) ? SelectRightUrl(appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TFM_ENVIRONMENT_NAME))
-                : appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.BACKEND_REPORTING_SERVER_URL);
+            baseAddressReporting = string.IsNullOrEmpty(tfmToken) ? SelectRightUrl(appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.EnvironmentName))
+                : appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TAndMReportingServerAddress);
         }
 
         private static string SelectRightUrl(string tfmEnvironmentName)
@@ -190,7 +190,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
 
         private void PopulateXApiKey()
         {
-            xApiKeyValue = string.IsNullOrEmpty(tfmToken) ? SelectRightApiKey(appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TFM_ENVIRONMENT_NAME))
+            xApiKeyValue = string.IsNullOrEmpty(tfmToken) ? SelectRightApiKey(appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.EnvironmentName))
                 : string.Empty;
         }
         

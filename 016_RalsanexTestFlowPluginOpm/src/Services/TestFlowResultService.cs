@@ -80,7 +80,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
                 Reference reference = null;
                 // Only circuit-loss results carry a reference reading. Power results leave
                 // Reference null.
-                if (measurement.Type == MeasurementType.CircuitLoss)
+                if (measurement.Type == MeasurementType.Loss)
                 {
                     reference = new Reference
                     {
@@ -100,7 +100,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
                 {
                     Status = result.Verdict,
                     Timestamp = DateTime.TryParse(date, out var measureDate) ? measureDate : DateTime.Now,
-                    Unit = resultModel.ResultType == MeasurementType.CircuitLoss ? Resources.Resources.dBUnit : Resources.Resources.dBmUnit,
+                    Unit = resultModel.ResultType == MeasurementType.Loss ? Resources.Resources.dBUnit : Resources.Resources.dBmUnit,
                 };
                 reading.Formatted = new FormattedIntensity
                 {
@@ -108,9 +108,9 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
                     Linear = null,
                 };
                 reading.Validity = null;
-                if (result.Verdict == TestVerdict.FailState)
+                if (result.Verdict == TestVerdict.Fail)
                 {
-                    verdict = TestVerdict.FailState;
+                    verdict = TestVerdict.Fail;
                 }
 
                 var wavelength = new Wavelength
@@ -136,7 +136,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
             // Unknown remains only when no row failed and no row passed.
             if (verdict == TestVerdict.Unknown)
             {
-                verdict = resultModel.ManualResultModelCollection.Any(result => result.Verdict == TestVerdict.PassState) ? TestVerdict.PassState : TestVerdict.Unknown;
+                verdict = resultModel.ManualResultModelCollection.Any(result => result.Verdict == TestVerdict.Pass) ? TestVerdict.Pass : TestVerdict.Unknown;
             }
 
             var unit = new Unit

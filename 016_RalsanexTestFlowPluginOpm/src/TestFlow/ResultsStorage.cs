@@ -84,7 +84,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.TestFlow
 
 
                 testInfo.TestProperties.Results.Verdict = ConvertTestRecordVerdict(measureCore.TestRecord);
-                testInfo.TestProperties.Results.CompletionStatus = CompletionStatus.Ok;
+                testInfo.TestProperties.Results.CompletionStatus = CompletionStatus.Completed;
                 testInfo.TestProperties.Results.AcquisitionUtcTime = measureCore.TestRecord.DateTime.ToUniversalTime();
 
                 var testOutputFile = new TestFile {FilePath = jsonPath};
@@ -107,19 +107,19 @@ namespace Ralsanex.TestFlow.Plugin.Opm.TestFlow
         {
             if (testRecord != null)
             {
-                if (testRecord.Status == TestVerdict.Passed.ToString())
+                if (testRecord.Status == TestVerdict.Pass.ToString())
                     return Verdict.Pass;
-                if (testRecord.Status == TestVerdict.Failed.ToString())
+                if (testRecord.Status == TestVerdict.Fail.ToString())
                     return Verdict.Fail;
-                if (testRecord.Status == TestVerdict.Uncertain.ToString())
-                    return Verdict.Error;
+                if (testRecord.Status == TestVerdict.Undetermined.ToString())
+                    return Verdict.Inconclusive;
 
-                return testRecord.Status == TestVerdict.Unused.ToString()
-                    ? Verdict.None
-                    : Verdict.None;
+                return testRecord.Status == TestVerdict.None.ToString()
+                    ? Verdict.Unknown
+                    : Verdict.Unknown;
             }
 
-            return Verdict.None;
+            return Verdict.Unknown;
         }
     }
 }

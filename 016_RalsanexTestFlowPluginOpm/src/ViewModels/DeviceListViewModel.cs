@@ -161,7 +161,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                     return;
                 }
 
-                var activityCode = appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.TestFlowActivityName);
+                var activityCode = appStates.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.CurrentExtensionName);
                 if (string.CompareOrdinal(Resources.Resources.OpticalPowerMeter, activityCode) != 0)
                 {
                     return;

@@ -13,6 +13,7 @@ using System.Linq;
 using Ralsanex.TestFlow.Plugin.Opm.Navigation;
 using Xamarin.Forms;
 using Resources = Ralsanex.TestFlow.Plugin.Opm.Resources.Resources;
+using Unit = Ralsanex.Kernos.Unit;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
 {
@@ -337,10 +338,10 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                     case Validity.Invalid:
                         resultPerWavelength.ResultValue = INVALID_READING_VALUE;
                         resultPerWavelength.ResultUnit = string.Empty;
-                        resultPerWavelength.ResultValueVerdict = TestVerdict.NA;
+                        resultPerWavelength.ResultValueVerdict = TestVerdict.None;
                         break;
 
-                    case Validity.Low:
+                    case Validity.Underrange:
                         // For Power readings out of range, the localized Low or High text replaces
                         // the number and no unit is shown. Loss readings keep their numeric value
                         // and unit.
@@ -348,7 +349,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                         resultPerWavelength.ResultUnit = measurement.Type == MeasurementType.Power ? string.Empty : unit;
                         break;
 
-                    case Validity.High:
+                    case Validity.Overrange:
                         resultPerWavelength.ResultValue = measurement.Type == MeasurementType.Power ? Resources.High : result;
                         resultPerWavelength.ResultUnit = measurement.Type == MeasurementType.Power ? string.Empty : unit;
                         break;

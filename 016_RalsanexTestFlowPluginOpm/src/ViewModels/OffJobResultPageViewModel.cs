@@ -117,8 +117,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                 // The Min/Max prefix appears only for a single measurement that has a Minimum or
                 // Maximum reading. For example, "MinMax Power 1310 nm".
                 string displayType = IsMultiWavelength || measurement == null ||
-                       !measurement.Readings.Any(x => x.Kind == ReadingKind.Minimum ||
-                       x.Kind == ReadingKind.Maximum)
+                       !measurement.Readings.Any(x => x.Kind == ReadingKind.Min ||
+                       x.Kind == ReadingKind.Max)
                        ? string.Empty
                        : Resources.MinMax + " ";
                 typeLocalization = displayType + typeLocalization;

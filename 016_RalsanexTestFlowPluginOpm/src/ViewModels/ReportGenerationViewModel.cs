@@ -68,7 +68,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                 // report generation mode equal to "Local".
                 return string.IsNullOrEmpty(tfmToken) && appStates.TestFlowHandle != null &&
                        appStates.AppMode == ApplicationStates.ApplicationMode.Offjob &&
-                       appStates.TestFlowHandle.GetTestFlowInformation(TestFlowMobile.SDK.TestFlowInformation.ReportGenerationMode)
+                       appStates.TestFlowHandle.GetTestFlowInformation(TestFlowMobile.SDK.TestFlowInformation.SelectedReportGeneration)
                            .Equals(LOCAL_REPORT_VALUE);
             }
         }

@@ -15,6 +15,7 @@ using Xamarin.Forms;
 namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
 {
     using Resources = Ralsanex.TestFlow.Plugin.Opm.Resources.Resources;
+    using Unit = Ralsanex.Kernos.Unit;
 
     /// <summary>
     /// Shows the first reading of the first measurement of the current result, with its verdict,
@@ -311,7 +312,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
             string formattedReading;
             // Stability runs and wavelength or frequency units use the log string; other cases use
             // the linear one.
-            if (type == MeasurementType.Stability || currentPowerUnit == Ralsanex.Kernos.Unit.WAVELENGTH || currentPowerUnit == Ralsanex.Kernos.Unit.FREQUENCY)
+            if (type == MeasurementType.Loss || currentPowerUnit == Ralsanex.Kernos.Unit.WAVELENGTH || currentPowerUnit == Ralsanex.Kernos.Unit.FREQUENCY)
             {
                 formattedReading = reading.Formatted.Log;
             }
@@ -336,15 +337,15 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                     minMax.Verdict = TestVerdict.None;
                     minMax.Unit = string.Empty;
                     break;
-                case Validity.TooLow:
+                case Validity.Underrange:
                     // A Single measurement out of range shows a Low/High word with no unit; other
                     // types keep the number.
-                    minMax.Value = type == MeasurementType.Single ? Resources.Low : formattedReading;
-                    minMax.Unit = type == MeasurementType.Single ? string.Empty : unit;
+                    minMax.Value = type == MeasurementType.Power ? Resources.Low : formattedReading;
+                    minMax.Unit = type == MeasurementType.Power ? string.Empty : unit;
                     break;
-                case Validity.TooHigh:
-                    minMax.Value = type == MeasurementType.Single ? Resources.High : formattedReading;
-                    minMax.Unit = type == MeasurementType.Single ? string.Empty : unit;
+                case Validity.Overrange:
+                    minMax.Value = type == MeasurementType.Power ? Resources.High : formattedReading;
+                    minMax.Unit = type == MeasurementType.Power ? string.Empty : unit;
                     break;
                 default:
                     minMax.Value = formattedReading;
@@ -376,7 +377,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
         private void UpdateReferences(Measurement measurement)
         {
             // Reference power is shown only for stability measurements that have a reference.
-            IsReferenceViewVisible = measurement.Type == MeasurementType.Stability && measurement.Reference != null;
+            IsReferenceViewVisible = measurement.Type == MeasurementType.Loss && measurement.Reference != null;
             if (IsReferenceViewVisible)
             {
                 ReferencePowerValueWithUnit = measurement.Reference.Formatted.Log;
@@ -414,7 +415,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                 string formattedReading;
                 // On-job mode always shows the log form, whatever the unit.
                 if (appStates.AppMode == ApplicationStates.ApplicationMode.Onjob ||
-                    type == MeasurementType.Stability || currentPowerUnit == Ralsanex.Kernos.Unit.WAVELENGTH || currentPowerUnit == Ralsanex.Kernos.Unit.FREQUENCY)
+                    type == MeasurementType.Loss || currentPowerUnit == Ralsanex.Kernos.Unit.WAVELENGTH || currentPowerUnit == Ralsanex.Kernos.Unit.FREQUENCY)
                 {
                      formattedReading = reading.Formatted.Log;     
                 }
@@ -433,17 +434,17 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                         Unit = string.Empty;
                         ReferencePowerNotInRange = string.Empty;
                         break;
-                    case Validity.TooLow:
-                        Value = type == MeasurementType.Single ? Resources.Low : formattedReading;
-                        Unit = type == MeasurementType.Single ? string.Empty : unit;
+                    case Validity.Underrange:
+                        Value = type == MeasurementType.Power ? Resources.Low : formattedReading;
+                        Unit = type == MeasurementType.Power ? string.Empty : unit;
                         // The warning is reversed on purpose: a too-low reading reports high
                         // reference power, and a too-high reading reports low.
-                        ReferencePowerNotInRange = type == MeasurementType.Single ? string.Empty : Resources.HighPower;
+                        ReferencePowerNotInRange = type == MeasurementType.Power ? string.Empty : Resources.HighPower;
                         break;
-                    case Validity.TooHigh:
-                        Value = type == MeasurementType.Single ? Resources.High : formattedReading;
-                        Unit = type == MeasurementType.Single ? string.Empty : unit;
-                        ReferencePowerNotInRange = type == MeasurementType.Single ? string.Empty : Resources.LowPower;
+                    case Validity.Overrange:
+                        Value = type == MeasurementType.Power ? Resources.High : formattedReading;
+                        Unit = type == MeasurementType.Power ? string.Empty : unit;
+                        ReferencePowerNotInRange = type == MeasurementType.Power ? string.Empty : Resources.LowPower;
                         break;
                     default:
                         Value = formattedReading;

@@ -87,6 +87,6 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views
         /// Local mode holds only when the organization id equals "Local" in any case and no
         /// authentication token is set; both conditions are read again on every call.
         /// </summary>
-        public bool IsLocalReportEnabled => string.Compare(LOCAL_REPORT_VALUE, appState.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.OrganizationId), StringComparison.InvariantCultureIgnoreCase) == 0 && appState.TestFlowHandle.TestFlowAuthenticationToken==null;
+        public bool IsLocalReportEnabled => string.Compare(LOCAL_REPORT_VALUE, appState.TestFlowHandle.GetTestFlowInformation(TestFlowInformation.SelectedReportGeneration), StringComparison.InvariantCultureIgnoreCase) == 0 && appState.TestFlowHandle.TestFlowAuthenticationToken==null;
     }
 }

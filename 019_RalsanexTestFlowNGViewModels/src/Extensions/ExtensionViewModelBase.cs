@@ -156,7 +156,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Extensions
 			{
 				// Extensions without the AccessFmsAccess feature get an empty token. Throws if no
 				// extension info is set.
-				if (!GetTestExtensionInfo().SupportFeature(SupportedFeature.AccessFmsAccess))
+				if (!GetTestExtensionInfo().SupportFeature(SupportedFeature.FmsAuthentication))
 					return string.Empty;
 
 				return FmsAuthentication.Current.FmsAccessToken;
@@ -167,23 +167,23 @@ namespace Ralsanex.TestFlowNG.ViewModels.Extensions
 		{
 			switch (information)	
 			{
-				case TestFlowInformation.IAMAddress:
+				case TestFlowInformation.IAMServerAddress:
 					return ConfigurationService.Current.IAMServerAddress;
-				case TestFlowInformation.TFSAddress:
+				case TestFlowInformation.TFSWebApiAddress:
 					return ConfigurationService.Current.TFSWebApiAddress;
-				case TestFlowInformation.TMAddress:
+				case TestFlowInformation.TAndMServerAddress:
 					return ConfigurationService.Current.TMServerAddress;
-				case TestFlowInformation.TMMeasurementAddress:
+				case TestFlowInformation.TAndMMeasurementServerAddress:
 					return ConfigurationService.Current.TMMeasurementServerAddress;
-				case TestFlowInformation.TMReportingAddress:
+				case TestFlowInformation.TAndMReportingServerAddress:
 					return ConfigurationService.Current.TMReportingServerAddress;
-				case TestFlowInformation.ServerConfigurationName:
+				case TestFlowInformation.EnvironmentName:
 					return ConfigurationService.Current.Name;
-				case TestFlowInformation.DistanceUnit:
+				case TestFlowInformation.SelectedDistanceUnit:
 					return UserPreferences.DistanceUnit;
-				case TestFlowInformation.ExtensionName:
+				case TestFlowInformation.CurrentExtensionName:
 					return AppStates.CurrentExtensionName;
-				case TestFlowInformation.ReportMethod:
+				case TestFlowInformation.SelectedReportGeneration:
 					return GetSelectedReportMethod();
 				default:
 					// Unknown values yield an empty string rather than an error.

@@ -14,17 +14,17 @@ namespace Ralsanex.TestFlowNG.ViewModels.Extensions
         {
             switch (permission)
             {
-                case ExtensionPermission.Storage:
+                case ExtensionPermission.ExternalStorage:
                     return ApplicationPermission.Storage;
                 case ExtensionPermission.Camera:
                     return ApplicationPermission.Camera;
                 case ExtensionPermission.CoarseLocation:
                     return ApplicationPermission.CourseLocation;
-                case ExtensionPermission.FineLocation:
+                case ExtensionPermission.GeoLocation:
                     return ApplicationPermission.FineLocation;
                 case ExtensionPermission.ExtraLocation:
                         return ApplicationPermission.ExtraLocation;
-                case ExtensionPermission.Network:
+                case ExtensionPermission.ChangeNetwork:
                     return ApplicationPermission.Network;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(permission), permission, null);

@@ -740,7 +740,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
         {
             var verdict = SDKTypeConverter.GetVerdictFromTest(testObject.Verdict);
 
-            var results = new TestResults() { Verdict = Verdict.NotApplicable, CompletionStatus = CompletionStatus.Error, Files = new List<TestFile>() };
+            var results = new TestResults() { Verdict = Verdict.NA, CompletionStatus = CompletionStatus.Error, Files = new List<TestFile>() };
 
             if (testObject.Verdict == TestVerdict.Unknown)
             {
@@ -748,7 +748,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
             }
 
             results.Verdict = verdict;
-            results.CompletionStatus = CompletionStatus.Done;
+            results.CompletionStatus = CompletionStatus.Completed;
 
             var resultFiles = testObject.Results;
             // An empty workspacePath means GetWorkspacePath could not create the folder. The

@@ -41,7 +41,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels.ManualResult
             // being three items, which gives 132.
             PopulateList(TestVerdict.Pass);
             PopulateList(TestVerdict.Fail);
-            PopulateList(TestVerdict.NotDone);
+            PopulateList(TestVerdict.None);
 
             Height = ManualResultVerdictList.Count * ITEM_HEIGHT;
         }

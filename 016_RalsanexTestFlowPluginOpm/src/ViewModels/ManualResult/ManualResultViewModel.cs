@@ -129,7 +129,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels.ManualResult
         {
             Model.ManualResult model = new Model.ManualResult
             {
-                Verdict = TestVerdict.NotDone,
+                Verdict = TestVerdict.None,
                 CanRemove = isRemovableResult
             };
 
@@ -380,7 +380,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels.ManualResult
             {
                 // If the test is already Done, the user is asked before it is overwritten.
                 // Answering no throws away the entry.
-                if (testFlowResultService.CurrentTest.TestInfo.TestProperties.Results.CompletionStatus == CompletionStatus.Done)
+                if (testFlowResultService.CurrentTest.TestInfo.TestProperties.Results.CompletionStatus == CompletionStatus.Completed)
                 {
                     bool response = await appStates.DisplayUserResponseAlert(
                         Resources.Resources.ManualResultOverwriteTitle,

@@ -162,13 +162,13 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views.ManualResult
 
 
                     string currentId = radio.ClassId;
-                    if(currentId == TestVerdict.Good.ToString())
+                    if(currentId == TestVerdict.Pass.ToString())
                     {
-                        mr.SetVerdict(TestVerdict.Good);
+                        mr.SetVerdict(TestVerdict.Pass);
                     }
-                    else if (currentId == TestVerdict.Marginal.ToString())
+                    else if (currentId == TestVerdict.None.ToString())
                     {
-                        mr.SetVerdict(TestVerdict.Marginal);
+                        mr.SetVerdict(TestVerdict.None);
                     }
                     else
                     {

@@ -17,11 +17,11 @@ namespace FipMobile.Ui.TestConfiguration
         /// Headings bind to these properties through x:Reference This, so they resolve on the view
         /// itself even though BindingContext holds the configuration model.
         /// </summary>
-        public string InspectionTitle => Fip.Resources.InspectionTitle.ToUpper();
+        public string InspectionTitle => Ralsanex.Fip.Resources.Properties.Fip.Resources.InspectionTitle.ToUpper();
         /// <summary>
         /// ToUpper uses the current culture's casing rules.
         /// </summary>
-        public string ContinuityAndPolarityTitle => Fip.Resources.ContinuityAndPolarityTitle.ToUpper();
-        public string ConnectorInformationsTitle => Fip.Resources.ConnectorInformationsTitle.ToUpper();
+        public string ContinuityAndPolarityTitle => Ralsanex.Fip.Resources.Properties.Fip.Resources.ContinuityAndPolarityTitle.ToUpper();
+        public string ConnectorInformationsTitle => Ralsanex.Fip.Resources.Properties.Fip.Resources.ConnectorInformationsTitle.ToUpper();
     }
 }

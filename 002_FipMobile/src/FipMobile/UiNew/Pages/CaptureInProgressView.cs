@@ -1,4 +1,5 @@
 using FipApp.ViewModels;
+using Xamarin.Forms;
 
 namespace FipMobile.UiNew.Pages
 {

@@ -10,7 +10,7 @@ namespace FipMobile.UiNew.Pages
         /// button.
         /// </summary>
         public ConnectionInProgressView(ConnectionViewModel viewModel) 
-            : base(new ProgressView(Resources.ProbeConnectionTitle))
+            : base(new ProgressView(Ralsanex.Fip.Resources.Properties.Fip.Resources.ProbeConnectionTitle))
         {
             BindingContext = viewModel;
         }

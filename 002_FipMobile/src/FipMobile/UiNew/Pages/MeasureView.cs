@@ -111,7 +111,7 @@ namespace FipMobile.UiNew.Pages
 
                 var noResultLabel = new Label
                 {
-                    Text = Resources.NoResultTitle,
+                    Text = Ralsanex.Fip.Resources.Properties.Fip.Resources.NoResultTitle,
                     HorizontalTextAlignment = TextAlignment.Center,
                     FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                     HorizontalOptions = LayoutOptions.Center,
@@ -122,7 +122,7 @@ namespace FipMobile.UiNew.Pages
 
                 var noResultDescriptionLabel = new Label
                 {
-                    Text = Resources.NoResultDescriptionTestFlow,
+                    Text = Ralsanex.Fip.Resources.Properties.Fip.Resources.NoResultDescriptionTestFlow,
                     HorizontalTextAlignment = TextAlignment.Center,
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     HorizontalOptions = LayoutOptions.Center,

@@ -46,7 +46,7 @@ namespace FipMobile.UiNew.Pages
 
                 CancelButton = new ThreadSafeButton
                 {
-                    Text = Resources.Cancel,
+                    Text = Ralsanex.Fip.Resources.Properties.Fip.Resources.Cancel,
                     VerticalOptions = LayoutOptions.StartAndExpand,
                 };
 

@@ -31,12 +31,12 @@ namespace Alnerix.Plugin.Mobile.TestFlow
 
             SupportedFeatures = new List<SupportedFeature>()
             {
-                SupportedFeature.AutoTransfer
+                SupportedFeature.TestView
             };
 
             Permissions = new[]
             {
-                ExtensionPermission.InputFiles,
+                ExtensionPermission.ExternalStorage,
                 ExtensionPermission.GeoLocation,
             };
         }

@@ -17,13 +17,14 @@ using Ralsanex.Mvvm;
 using Ralsanex.TestFlowMobile.SDK;
 using Xamarin.Forms;
 using FipTest = Ralsanex.Fip.Models.Tests.FipTest;
+using Verdict = Ralsanex.TestFlowMobile.SDK.Verdict;
 
 namespace Alnerix.Plugin.Mobile.TestFlow
 {
     /// <summary>
     /// Fip to TestFlow view.
     /// </summary>
-    public class FipTestFlowTestView : ITestFlowTestView, ITestFlowFipCallback
+    public partial class FipTestFlowTestView : ITestFlowTestView, ITestFlowFipCallback
     {
         private readonly TestsSubject _testSubject;
         private readonly FipApp.States.ApplicationStatesSubject _applicationStates;
@@ -215,11 +216,11 @@ namespace Alnerix.Plugin.Mobile.TestFlow
         /// <param name="eventName">Name of the event.</param>
         public void NotifyLifeCycleEvent(string eventName)
         {
-            if (eventName == nameof(LifeCycleEvent.Sleep))
+            if (eventName == SDKConstants.LifeCycleEventSleep)
             {
                 _fipExtensionApplication.Pause();
             }
-            else if (eventName == nameof(LifeCycleEvent.Resume))
+            else if (eventName == SDKConstants.LifeCycleEventResume)
             {
                 // On resume the extension restarts only if the plug-in had focus when the app went
                 // to sleep.
@@ -318,6 +319,9 @@ namespace Alnerix.Plugin.Mobile.TestFlow
                 case FipApp.States.ModalState.Preferences:
                 case FipApp.States.ModalState.UserMessage:
                 case FipApp.States.ModalState.TestFlowUserPrefs:
+                case FipApp.States.ModalState.Identification:
+                case FipApp.States.ModalState.TestConfig:
+                case FipApp.States.ModalState.Result:
                     {
                         RequestModalView(appState.ModalState);
                         break;
@@ -393,7 +397,7 @@ namespace Alnerix.Plugin.Mobile.TestFlow
                 }
 
                 // FIP Summary view and values.
-                SetTestResult(Verdict.NotDone, CompletionStatus.InProgress);
+                SetTestResult(Verdict.Unknown, CompletionStatus.InProgress);
             }
         }
 
@@ -526,7 +530,7 @@ namespace Alnerix.Plugin.Mobile.TestFlow
                 // status goes back to Completed instead of Cancelled.
                 if (!_testSubject.MeasureTest.IsStateSet(FipTestState.FipResultsLoadedFromFile))
                 {
-                    SetTestResult(Verdict.NotDone, CompletionStatus.Cancelled);
+                    SetTestResult(Verdict.Unknown, CompletionStatus.Aborted);
                 }
                 else if (_testSubject.MeasureTest is TestFlowTest currentTestFlowModification)
                 {
@@ -666,8 +670,8 @@ namespace Alnerix.Plugin.Mobile.TestFlow
                 // Auto-advance happens only for a completed test: always for All, and for
                 // PassInProgress only when the verdict is Pass.
                 if (TestInfo.TestProperties.Results.CompletionStatus == CompletionStatus.Completed &&
-                    (navType == Ralsanex.Fip.Models.UserPreferences.AutoNavigateType.All
-                    || (navType == Ralsanex.Fip.Models.UserPreferences.AutoNavigateType.PassInProgress && TestInfo.TestProperties.Results.Verdict == Verdict.Pass)))
+                    (navType == Ralsanex.Fip.Models.UserPreferences.AutoNavigateType.Always
+                    || (navType == Ralsanex.Fip.Models.UserPreferences.AutoNavigateType.OnlyOnPass && TestInfo.TestProperties.Results.Verdict == Verdict.Pass)))
                 {
                     return FunctionOnTestFlowHandle(h => h.GoToNextTest());
                 }
@@ -723,6 +727,8 @@ namespace Alnerix.Plugin.Mobile.TestFlow
                     break;
             }
 
+            iocContainer.BindToSelfAsSingleton<FipApp.States.ApplicationStatesSubject>();
+            iocContainer.BindToSelfAsSingleton<FipApp.ViewModels.FipTabViewModel>();
             var fipApp = new FipExtensionApplication(iocContainer, overrides);
             // This registers the callback so FIP components can toast, wait for focus and validate
             // captures through this view.

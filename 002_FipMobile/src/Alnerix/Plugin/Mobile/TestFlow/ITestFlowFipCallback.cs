@@ -3,7 +3,7 @@ namespace Alnerix.Plugin.Mobile.TestFlow
     /// <summary>
     /// Toast function is for the global toasts that FIP creates, such as 'user preferences saved'.
     /// </summary>
-    public interface ITestFlowFipCallback
+    public partial interface ITestFlowFipCallback
     {
         /// <summary>
         /// Toasts the specified message.

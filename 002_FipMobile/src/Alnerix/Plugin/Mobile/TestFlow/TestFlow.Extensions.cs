@@ -22,7 +22,7 @@ namespace Alnerix.Plugin.Mobile.TestFlow
                 case Ralsanex.Fip.Models.Measures.Verdict.Inconclusive:
                     return Ralsanex.TestFlowMobile.SDK.Verdict.Inconclusive;
                 default:
-                    return Ralsanex.TestFlowMobile.SDK.Verdict.NotSet;
+                    return Ralsanex.TestFlowMobile.SDK.Verdict.Unknown;
             }
         }
     }

@@ -49,29 +49,29 @@ namespace Alnerix.Plugin.Mobile.TestFlow
         /// </summary>
         protected override void ShowMessage(UserMessageDetail message)
         {
-            MessageType possibleAnswers = message.PossibleAnswers & (~MessageType.DontAsk);
+            MessageType possibleAnswers = message.PossibleAnswers & (~MessageType.DontShowAgain);
             string msg = String.Empty;
 
             switch (message.UserMessageType)
             {
-                case UserMessageType.MajorFirmwareUpgrade:
+                case UserMessageType.FipFirmwareUpdateMajor:
                     msg = Ralsanex.Fip.Resources.Properties.Fip.Resources.MajorFirmwareUpgradeMsgTestFlow;
                     //Alert probe, so that test flow can show this message through its APIs
-                    Alert(message.UserMessageType, message.Title, msg, MessageType.OK);
+                    Alert(message.UserMessageType, message.Title, msg, MessageType.Ok);
 
                     break;
-                case UserMessageType.MinorFirmwareUpgrade:
+                case UserMessageType.FipFirmwareUpdateMinor:
                     msg = Ralsanex.Fip.Resources.Properties.Fip.Resources.MinorFirmwareUpgradeMsgTestFlow;
                     //Alert probe, so that test flow can show this message through its APIs
-                    Alert(message.UserMessageType, message.Title, msg, MessageType.OK); 
+                    Alert(message.UserMessageType, message.Title, msg, MessageType.Ok); 
                     break;
 
                 // The minor software upgrade prompt is accepted without asking the user.
-                case UserMessageType.MinorSoftwareUpgrade:
+                case UserMessageType.SoftwareUpdateMinor:
                     _displayedMessage.Complete(MessageType.Yes);
                     break;
 
-                case UserMessageType.MajorSoftwareUpgrade:
+                case UserMessageType.SoftwareUpdateMajor:
                     msg = Ralsanex.Fip.Resources.Properties.Fip.Resources.MajorSoftwareUpgradeMsgTestFlow;
                     Alert(message.UserMessageType, message.Title, msg, possibleAnswers);    //Alert probe, so that test flow can show this message through its APIs
                     break;
@@ -85,9 +85,9 @@ namespace Alnerix.Plugin.Mobile.TestFlow
 				{
 					// A three-choice OK/Cancel/No prompt becomes an action sheet: picking the OK
 					// text gives OK, and any other pick is stored in Choice and reported as Yes.
-					if (possibleAnswers == (MessageType.OK | MessageType.Cancel | MessageType.No))
+					if (possibleAnswers == (MessageType.Ok | MessageType.Cancel | MessageType.No))
 					{
-						var cancelText = GetText(MessageType.OK);
+						var cancelText = GetText(MessageType.Ok);
 						var actionSheetButtons = new string[] {
                         GetText(MessageType.Cancel),
 						GetText(MessageType.No),
@@ -96,7 +96,7 @@ namespace Alnerix.Plugin.Mobile.TestFlow
 						_messageConfirmation = new UserMessageConfirmation(answerTask, answer =>
 						{
 							if (answer == cancelText)
-								return MessageType.OK;
+								return MessageType.Ok;
 							message.Choice = answer;
 							return MessageType.Yes;
 						});
@@ -120,10 +120,10 @@ namespace Alnerix.Plugin.Mobile.TestFlow
         /// </summary>
         protected override Task AlertInternal(UserMessageType messageType, string message, string title = null, string buttonText = "OK")
         {
-            if (messageType == UserMessageType.MinorFirmwareUpgrade ||
-                messageType == UserMessageType.MajorFirmwareUpgrade ||
-                messageType == UserMessageType.MinorSoftwareUpgrade ||
-                messageType == UserMessageType.MajorSoftwareUpgrade)
+            if (messageType == UserMessageType.FipFirmwareUpdateMinor ||
+                messageType == UserMessageType.FipFirmwareUpdateMajor ||
+                messageType == UserMessageType.SoftwareUpdateMinor ||
+                messageType == UserMessageType.SoftwareUpdateMajor)
             {
                 buttonText = GetText(MessageType.Yes);
             }

@@ -174,7 +174,7 @@ namespace FipMobile.Ui.Controls.LiveVideo
             switchControl.SetBinding(Switch.IsToggledProperty, FipAutoCommand.PropertyValue, BindingMode.TwoWay);
             Children.Add(switchControl);
 
-            SetBinding(IsVisibleProperty, FipAutoCommand.PropertyVisible);
+            this.SetBinding(IsVisibleProperty, FipAutoCommand.PropertyVisible);
         }
 
         /// <summary>
@@ -338,7 +338,7 @@ namespace FipMobile.Ui.Controls.LiveVideo
             };
             Children.Add(highImage);
 
-            SetBinding(IsVisibleProperty, FipAutoCommand.PropertyVisible);
+            this.SetBinding(IsVisibleProperty, FipAutoCommand.PropertyVisible);
         }
     }
 }

@@ -1,0 +1,7 @@
+namespace FipMobile.Utilities
+{
+    public interface IDeviceInfo
+    {
+        string Locale();
+    }
+}

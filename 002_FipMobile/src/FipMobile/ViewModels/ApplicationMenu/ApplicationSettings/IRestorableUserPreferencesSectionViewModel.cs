@@ -1,0 +1,7 @@
+namespace FipMobile.ViewModels.ApplicationMenu.ApplicationSettings
+{
+    public interface IRestorableUserPreferencesSectionViewModel
+    {
+        void RestoreToFactorySettings();
+    }
+}

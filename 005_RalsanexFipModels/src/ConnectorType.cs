@@ -1,0 +1,9 @@
+namespace Ralsanex.Fip.Models
+{
+    public enum ConnectorType
+    {
+        None,
+        ThreeCaptures,
+        FourCaptures
+    }
+}

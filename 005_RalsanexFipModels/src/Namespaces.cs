@@ -1,0 +1,4 @@
+// Namespaces that the model files import and that hold no type these models use.
+namespace Ralsanex.Fip.Resources
+{
+}

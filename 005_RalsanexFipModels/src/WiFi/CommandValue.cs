@@ -1,0 +1,28 @@
+namespace Ralsanex.Fip.ApplicationTools
+{
+    /// <summary>
+    /// Parameter sent with a probe command.
+    /// </summary>
+    public class CommandValue
+    {
+        public CommandValue(object value)
+        {
+            Value = value;
+        }
+
+        public object Value { get; private set; }
+    }
+
+    /// <summary>
+    /// Acknowledgement the probe returned for the last command.
+    /// </summary>
+    public class AckCommandValue : CommandValue
+    {
+        public AckCommandValue(Models.WiFi.CommandType commandType, object value) : base(value)
+        {
+            CommandType = commandType;
+        }
+
+        public Models.WiFi.CommandType CommandType { get; private set; }
+    }
+}

@@ -1,0 +1,40 @@
+using Ralsanex.Fip.Models;
+using Ralsanex.Fip.Models.UserPreferences;
+using Ralsanex.Fip.ViewModels.Controllers;
+using Ralsanex.Mvvm;
+
+namespace Fip.App
+{
+    /// <summary>
+    /// The FIP application over the API container: Initialize loads the user preferences, Start
+    /// resumes the live video of a connected probe and Pause stops it.
+    /// </summary>
+    public class FipApplication
+    {
+        private readonly BindingOverrides _overrides;
+
+        public FipApplication(IIoc container, BindingOverrides overrides)
+        {
+            Container = container;
+            _overrides = overrides;
+        }
+
+        public IIoc Container { get; private set; }
+
+        public void Initialize()
+        {
+            var storage = Container.Get<IUserPreferencesStorage>();
+            storage.Load(Container.Get<UserPreferencesModel>());
+        }
+
+        public void Start()
+        {
+            Container.Get<IProbeController>().Resume();
+        }
+
+        public void Pause()
+        {
+            Container.Get<IProbeController>().Pause();
+        }
+    }
+}

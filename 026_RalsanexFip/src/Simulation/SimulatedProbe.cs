@@ -1,0 +1,195 @@
+// Stand-in for the FIP probe (a USB/Wi-Fi fibre inspection microscope): a simulated probe that the
+// detection lists, that connects, streams live frames and captures from the image files of its data
+// folder (FIP_PROBE_DATA, by default the FipProbe folder beside the program).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Ralsanex.Fip.Models.Fip;
+using Ralsanex.Fip.Models.Tests;
+using Ralsanex.Fip.Models.WiFi;
+using Ralsanex.Fip.ViewModels.Services;
+
+namespace Ralsanex.Fip.Simulation
+{
+    public class SimulatedProbe : IFipDevice
+    {
+        public const string DataFolderVariable = "FIP_PROBE_DATA";
+        public const int FrameIntervalInMs = 1000;
+
+        private static readonly FipDescriptor Probe = new FipDescriptor("FIP simulated probe", "SIM-0001");
+
+        private readonly object _lock = new object();
+        private readonly Dictionary<CommandType, object> _options = new Dictionary<CommandType, object>();
+        private List<FipDescriptor> _detectedFips = new List<FipDescriptor>();
+        private Timer _streamTimer;
+        private bool _connected;
+        private int _frameIndex;
+        private string _currentFrame;
+
+        public SimulatedProbe()
+        {
+            DataFolder = Environment.GetEnvironmentVariable(DataFolderVariable);
+            if (string.IsNullOrEmpty(DataFolder))
+                DataFolder = Path.Combine(AppContext.BaseDirectory, "FipProbe");
+        }
+
+        public string DataFolder { get; private set; }
+
+        public IList<FipDescriptor> DetectedFips
+        {
+            get { return _detectedFips; }
+        }
+
+        public event EventHandler DetectedFipsChanged;
+
+        public event EventHandler<IAlnerixDrawable> FrameReceived;
+
+        public event EventHandler ConnectionLost;
+
+        public int BatteryLevel
+        {
+            get { return 85; }
+        }
+
+        public IReadOnlyDictionary<CommandType, object> Options
+        {
+            get { return _options; }
+        }
+
+        /// <summary>
+        /// The probe is found when its data folder holds at least one image.
+        /// </summary>
+        public void StartDetection()
+        {
+            var found = GetImages().Any() ? new List<FipDescriptor> { Probe } : new List<FipDescriptor>();
+            if (found.SequenceEqual(_detectedFips))
+                return;
+
+            _detectedFips = found;
+            DetectedFipsChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void StopDetection()
+        {
+        }
+
+        public bool Connect(FipDescriptor fip)
+        {
+            Thread.Sleep(300);
+            lock (_lock)
+            {
+                _connected = Probe.Equals(fip) && GetImages().Any();
+                return _connected;
+            }
+        }
+
+        public void Disconnect()
+        {
+            StopStream();
+            lock (_lock)
+            {
+                _connected = false;
+            }
+        }
+
+        public void StartStream()
+        {
+            lock (_lock)
+            {
+                if (!_connected || _streamTimer != null)
+                    return;
+
+                _streamTimer = new Timer(_ => SendFrame(), null, 0, FrameIntervalInMs);
+            }
+        }
+
+        public void StopStream()
+        {
+            lock (_lock)
+            {
+                _streamTimer?.Dispose();
+                _streamTimer = null;
+            }
+        }
+
+        public bool SetOption(CommandType command, object value)
+        {
+            lock (_lock)
+            {
+                if (!_connected)
+                    return false;
+
+                if (command == CommandType.SetBrightness && (!(value is int brightness) || brightness < 0 || brightness > 100))
+                    return false;
+
+                _options[command] = value;
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The capture is a copy of the frame on display, kept under the temporary folder.
+        /// </summary>
+        public string Capture()
+        {
+            string frame;
+            lock (_lock)
+            {
+                if (!_connected)
+                    throw new InvalidOperationException("The probe is not connected.");
+
+                frame = _currentFrame ?? GetImages().First();
+            }
+
+            var folder = Path.Combine(Path.GetTempPath(), "FipCaptures");
+            Directory.CreateDirectory(folder);
+            var capture = Path.Combine(folder, Guid.NewGuid() + Path.GetExtension(frame));
+            File.Copy(frame, capture);
+            return capture;
+        }
+
+        private void SendFrame()
+        {
+            string frame;
+            lock (_lock)
+            {
+                var images = GetImages().ToList();
+                if (!_connected || images.Count == 0)
+                {
+                    if (_connected)
+                    {
+                        _connected = false;
+                        ConnectionLost?.Invoke(this, EventArgs.Empty);
+                    }
+
+                    return;
+                }
+
+                frame = images[_frameIndex++ % images.Count];
+                _currentFrame = frame;
+            }
+
+            FrameReceived?.Invoke(this, new Frame(frame));
+        }
+
+        private IEnumerable<string> GetImages()
+        {
+            if (!Directory.Exists(DataFolder))
+                return Enumerable.Empty<string>();
+
+            return Directory.GetFiles(DataFolder, "*.png").OrderBy(file => file, StringComparer.Ordinal);
+        }
+
+        private class Frame : IAlnerixDrawable
+        {
+            public Frame(string filePath)
+            {
+                Reference = filePath;
+            }
+
+            public object Reference { get; private set; }
+        }
+    }
+}

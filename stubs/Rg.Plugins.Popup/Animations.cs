@@ -1,0 +1,48 @@
+// Stand-in for Rg.Plugins.Popup's animations: the settings the XAML gives a popup's animation. A
+// console shows no motion, so they are kept for the page to carry and nothing is animated.
+using Rg.Plugins.Popup.Contracts;
+using Rg.Plugins.Popup.Enums;
+using Xamarin.Forms;
+
+namespace Rg.Plugins.Popup.Contracts
+{
+    public interface IPopupAnimation
+    {
+    }
+}
+
+namespace Rg.Plugins.Popup.Enums
+{
+    public enum MoveAnimationOptions
+    {
+        Center,
+        Left,
+        Right,
+        Top,
+        Bottom
+    }
+}
+
+namespace Rg.Plugins.Popup.Animations
+{
+    public class ScaleAnimation : IPopupAnimation
+    {
+        public MoveAnimationOptions PositionIn { get; set; }
+
+        public MoveAnimationOptions PositionOut { get; set; }
+
+        public double ScaleIn { get; set; } = 0.8;
+
+        public double ScaleOut { get; set; } = 0.8;
+
+        public uint DurationIn { get; set; } = 200;
+
+        public uint DurationOut { get; set; } = 200;
+
+        public Easing EasingIn { get; set; } = Easing.Linear;
+
+        public Easing EasingOut { get; set; } = Easing.Linear;
+
+        public bool HasBackgroundAnimation { get; set; } = true;
+    }
+}

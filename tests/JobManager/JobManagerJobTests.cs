@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Ralsanex.TestFlow.JobManager.Definitions;
+using Xunit;
+using Manager = Ralsanex.TestFlow.JobManager.Client.JobManager;
+
+namespace TestFlowMobile.Tests.JobManager
+{
+    /// <summary>
+    /// The jobs of the job manager against the running stand-in servers.
+    /// </summary>
+    [Collection("JobManager")]
+    public class JobManagerJobTests
+    {
+        private readonly JobManagerFixture fixture;
+
+        public JobManagerJobTests(JobManagerFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public void UserSignsIn()
+        {
+            var authentication = JobManagerFixture.Authentication;
+            Assert.True(authentication.IsLoggedIn());
+            Assert.Equal("tech1", authentication.CurrentLoginUser.UserId);
+            Assert.Equal("northfield", authentication.CurrentLoginUser.Tenant.AccountName);
+            Assert.False(string.IsNullOrEmpty(authentication.ServerSessionToken));
+        }
+
+        [Fact]
+        public void JobMadeOnDeviceIsUploadedListedAndDownloadedAgain()
+        {
+            var manager = fixture.CreateJob("Link 7");
+            var jobId = manager.Job.ObjectUniqueIdentifier;
+            JobManagerFixture.SyncAndWait(manager, false);
+            Manager.Release(jobId);
+
+            var listed = fixture.ServerJobs().Single(j => j.jobId == jobId.ToString());
+            Assert.Equal("Link 7", listed.job);
+            Assert.Equal("Active", listed.category);
+            Assert.True(Manager.GetLocalJobList().Single(s => s.JobId == jobId).IsSynced);
+
+            var again = JobManagerFixture.DownloadAgain(jobId);
+            Assert.Equal("Northfield", again.Job.GeneralProperties.Single(p => p.DisplayName == "Company").Value);
+            Assert.Equal(new[] { "F01", "F02" }, again.Job.TestIdentifiers.OrderBy(i => i.RowNr).Select(i => i.AggregatedIdentifier));
+            Assert.Equal(2, again.Job.Tests.Count());
+            Assert.Equal("OLX", again.Job.TestCategories.Single().Type);
+            Assert.Equal("tech1", again.Job.Author.UserId);
+            Manager.Release(jobId);
+        }
+
+        [Fact]
+        public void CommentVerdictAndAttachmentReachTheServerAndComeBack()
+        {
+            var manager = fixture.CreateJob("Link 8");
+            var jobId = manager.Job.ObjectUniqueIdentifier;
+            var factory = Manager.Factory;
+            var picture = Path.Combine(fixture.DataFolder, "splice.jpg");
+            File.WriteAllText(picture, "splice picture");
+            var testId = manager.Job.Tests.First().ObjectUniqueIdentifier;
+
+            manager.JobOperations.AddUserComments(factory.CreateUserComment("cabinet locked", "Access"));
+            var tests = manager.GetTestOperationsFor(testId);
+            tests.UpdateTestVerdict(TestVerdict.Passed, new DateTime(2026, 5, 1, 8, 0, 0, DateTimeKind.Utc));
+            Exception uploadError = new Exception("no callback");
+            tests.AddTestAttachment(factory.CreateTestAttachmentFile(picture), e => uploadError = e.FileUploadEventArgs.Exception);
+            Assert.Null(uploadError);
+            JobManagerFixture.SyncAndWait(manager, false);
+            Manager.Release(jobId);
+
+            var again = JobManagerFixture.DownloadAgain(jobId);
+            Assert.Equal("cabinet locked", again.Job.Comments.Single().Comment);
+            var test = again.Job.Tests.Single(t => t.ObjectUniqueIdentifier == testId);
+            Assert.Equal(TestVerdict.Passed, test.Verdict);
+            var attachment = test.AttachmentFiles.Single();
+            bool downloaded = false;
+            again.GetTestOperationsFor(testId).DownloadTestAttachment(attachment, e => downloaded = e.IsFileDownloaded);
+            Assert.True(downloaded);
+            var path = CommonUtils.GetTestAttachmentFilePath(attachment.FileName, again.JobOperations.GetLocalPersistencyPath(), jobId.ToString(), testId.ToString());
+            Assert.Equal("splice picture", File.ReadAllText(path));
+            Manager.Release(jobId);
+        }
+
+        [Fact]
+        public void SelfAssignmentAndCompletionReachTheServer()
+        {
+            var manager = fixture.CreateJob("Link 13");
+            var jobId = manager.Job.ObjectUniqueIdentifier;
+            JobManagerFixture.SyncAndWait(manager, false);
+            manager.SynchroActive = false;
+
+            // As 019's ConfirmSelfAssignCommand (through 020's Utility.AssignOperators) and CompleteJobCommand do it.
+            manager.JobOperations.AssignOperator(JobManagerFixture.Authentication.CurrentLoginUser, Operator.A);
+            JobManagerFixture.SyncAndWait(manager, false);
+            Assert.Equal("tech1", fixture.ServerJobs().Single(j => j.jobId == jobId.ToString()).operatorA);
+            manager.SynchroActive = false;
+
+            manager.JobOperations.UpdateJobCategory(JobCategory.JobPeriodicallyCompleted);
+            JobManagerFixture.SyncAndWait(manager, false);
+            Assert.Equal("JobPeriodicallyCompleted", fixture.ServerJobs().Single(j => j.jobId == jobId.ToString()).category);
+            Manager.Release(jobId);
+        }
+
+        [Fact]
+        public void TemplateIsDownloadedAndClonedIntoAnActiveJob()
+        {
+            var listed = fixture.ServerJobs().Single(j => j.category == "Template");
+            var templateId = new Guid(listed.jobId);
+            var template = Manager.For(templateId);
+            JobManagerFixture.SyncAndWait(template, true);
+            Assert.Contains(Manager.GetLocalTemplateList(), s => s.JobId == templateId);
+
+            // As 019's JobCreationService.CreateJobFromTemplate does it (through 020's Utility.CloneJob).
+            var clone = template.JobOperations.CloneJob("Link 12", JobCategory.ZalronexConsumer.ToString(), new Dictionary<string, string> { { "Customer", "Lakeside" } });
+            Manager.Release(templateId);
+            var manager = Manager.For(clone);
+            Assert.Equal(new[] { "OPM", "TwoStateTask" }, manager.Job.TestCategories.Select(c => c.Type).OrderBy(t => t));
+            Assert.Equal("Lakeside", manager.Job.GeneralProperties.Single(p => p.DisplayName == "Customer").Value);
+            JobManagerFixture.SyncAndWait(manager, false);
+            Manager.Release(clone.ObjectUniqueIdentifier);
+
+            var uploaded = fixture.ServerJobs().Single(j => j.jobId == clone.ObjectUniqueIdentifier.ToString());
+            Assert.Equal(new[] { "Link 12", "Active" }, new[] { uploaded.job, uploaded.category });
+        }
+
+        [Fact]
+        public void DeletedJobLeavesDeviceAndServer()
+        {
+            var manager = fixture.CreateJob("Link 9");
+            var jobId = manager.Job.ObjectUniqueIdentifier;
+            JobManagerFixture.SyncAndWait(manager, false);
+            Assert.Contains(fixture.ServerJobs(), j => j.jobId == jobId.ToString());
+
+            Assert.True(Manager.DeleteJob(jobId));
+
+            Assert.DoesNotContain(fixture.ServerJobs(), j => j.jobId == jobId.ToString());
+            Assert.DoesNotContain(Manager.GetLocalJobList(), s => s.JobId == jobId);
+            Assert.False(Manager.Exists(jobId));
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+using Ralsanex.Mvvm;
+using Xunit;
+
+namespace TestFlowMobile.Tests.Mvvm
+{
+    /// <summary>
+    /// The log as the app starts it: a file writer at Info level under the "App" tag.
+    /// </summary>
+    public class LogTests
+    {
+        private class DownloadService { }
+
+        [Fact]
+        public void FileKeepsWhatItsLevelLetsThrough()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "mvvm-log-" + Guid.NewGuid(), "client.log");
+            Log.Initialize(new FileWriter(path, " ", LogLevel.Info), "App");
+            Log.BindCategory(typeof(DownloadService), "Job");
+            var sender = new DownloadService();
+
+            Log.LogDebug(sender, "hidden debug");
+            Log.LogInfo(sender, "saved comment");
+            Log.LogError(sender, "WebException:", "42", "timeout");
+            Log.LogException(sender, new InvalidOperationException("broken", new TimeoutException("late")));
+
+            string[] lines = File.ReadAllText(path).Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            Assert.DoesNotContain(lines, l => l.Contains("hidden debug"));
+            Assert.EndsWith(" Info App Job saved comment", lines[0]);
+            Assert.EndsWith(" Error App Job WebException: 42 timeout", lines[1]);
+            Assert.Contains("InvalidOperationException: broken ---> System.TimeoutException: late", lines[2]);
+        }
+    }
+}

@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Ralsanex.Olm;
+using Ralsanex.Olx.Core;
+using Ralsanex.Olx.Core.Models;
+using Ralsanex.Olx.Core.Models.TestFlow;
+using Xunit;
+
+namespace TestFlowMobile.Tests.Olx
+{
+    /// <summary>
+    /// The OX1 jobs of 009 against the simulated OX1 of stubs/Servers: list, connect, records, measurements, sync flag,
+    /// job upload and Wi-Fi.
+    /// </summary>
+    public class Ox1DeviceJobsTests : IClassFixture<Ox1SimulatorFixture>
+    {
+        private const string JobId = "9a1d2e3f-4b5c-4d6e-8f70-1a2b3c4d5e6f";
+        private readonly Ox1SimulatorFixture fixture;
+
+        public Ox1DeviceJobsTests(Ox1SimulatorFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public async Task Session_opens_with_the_device_information_and_sets_the_clock()
+        {
+            var session = await fixture.ConnectAsync();
+
+            Assert.Equal("OX1", session.DeviceInformation.Model);
+            Assert.Equal("OX1SIM0001", session.DeviceInformation.Serial);
+            Assert.Equal("2.4.1", session.DeviceCommandService.DeviceConnectInfo.SoftwareVersion);
+            Assert.Equal(185, session.Mtu);
+            // The session start sent the clock and, the device having no time zone yet, the phone's time zone.
+            var state = JObject.Parse(File.ReadAllText(Path.Combine(fixture.SessionFolder, "state.json")));
+            Assert.Equal(TimeZoneInfo.Local.ToSerializedString(), (string)state["TimeZone"]);
+            Assert.True(Math.Abs((double)state["ClockOffsetSeconds"]) < 60);
+        }
+
+        [Fact]
+        public async Task Off_job_record_downloads_into_a_measure_core_matching_the_device_file()
+        {
+            var session = await fixture.ConnectAsync();
+
+            var records = await session.DeviceCommandService.GetOffJobTestRecordsSummaryAsync(CancellationToken.None);
+            var record = Assert.Single(records);
+            Assert.Equal("Feeder A-12", record.Name);
+            Assert.Equal(MeasurementType.LinkMapper, record.Mode);
+
+            var measure = await session.DeviceCommandService.GetMeasureAsync(record, CancellationToken.None);
+
+            Assert.Equal(DataErrorCode.Success, measure.ErrorCode);
+            var file = new Ralsanex.Olm.OlxStorage().LoadOlmMeasurement(Path.Combine(fixture.SessionFolder, "measurements", "feeder-a12.json"));
+            var elements = measure.OlmMeasurement.LinkElements;
+            Assert.Equal(file.LinkElements.Select(e => (e.Type, e.Position)), elements.Select(e => (e.Type, e.Position)));
+            Assert.Equal(0.92, elements[3].PhysicalEvents[0].PhysicalEvent.Loss);
+            Assert.Equal(8, elements[2].SplitterRatio);
+            Assert.Equal(4020.5, measure.OlmMeasurement.LinkLength);
+            // The cursor starts on the link start; the connector at 3100 m (0.92 dB, threshold 0.75 dB) is the first fail.
+            Assert.Equal(0.0, measure.SelectedLinkElement.Position);
+            Assert.Equal(TestVerdict.Pass, measure.SelectedLinkElementCore.TestVerdict);
+            measure.TryToSelectSpecificElement(0, true);
+            Assert.Equal(3100.0, measure.SelectedLinkElement.Position);
+            Assert.Equal(TestVerdict.Fail, measure.SelectedLinkElementCore.TestVerdict);
+        }
+
+        [Fact]
+        public async Task Unsynced_job_records_are_listed_downloaded_and_marked_synced()
+        {
+            var session = await fixture.ConnectAsync();
+            var commands = session.DeviceCommandService;
+
+            var unsynced = await commands.GetJobUnsyncTestRecordsSummaryAsync(Guid.Parse(JobId), Guid.Empty, CancellationToken.None);
+            var record = Assert.Single(unsynced);
+            Assert.Equal("3e8a9b2c-1d4f-4a6b-9c0d-7e5f6a4b3c21", record.ResultId);
+
+            var progress = new List<int>();
+            var measure = await commands.GetUnsyncMeasureAsync(record, new Progress<Ralsanex.Olx.Core.Device.DeviceCommandProgress>(p => progress.Add(p.Percentage)), CancellationToken.None);
+            Assert.Equal(2, measure.OlmMeasurement.LinkElements.Count);
+            Assert.True(measure.OlmMeasurement.IsMeasurementType("Fiber Ranger"));
+            Assert.Same(record, measure.TestRecord);
+
+            await commands.SetUnsyncMeasureSyncedFlagAsync(record, true, CancellationToken.None);
+            Assert.Empty(await commands.GetJobUnsyncTestRecordsSummaryAsync(Guid.Parse(JobId), Guid.Empty, CancellationToken.None));
+            await commands.SetUnsyncMeasureSyncedFlagAsync(record, false, CancellationToken.None);
+            Assert.Single(await commands.GetJobUnsyncTestRecordsSummaryAsync(Guid.Parse(JobId), Guid.Empty, CancellationToken.None));
+            // Records after the last one the app knows: none after this one.
+            Assert.Empty(await commands.GetJobUnsyncTestRecordsSummaryAsync(Guid.Parse(JobId), Guid.Parse(record.ResultId), CancellationToken.None));
+        }
+
+        [Fact]
+        public async Task Unknown_record_gives_the_device_error_code()
+        {
+            var session = await fixture.ConnectAsync();
+            var missing = (await session.DeviceCommandService.GetOffJobTestRecordsSummaryAsync(CancellationToken.None)).Single();
+            missing.Id = 999;
+
+            var measure = await session.DeviceCommandService.GetMeasureAsync(missing, CancellationToken.None);
+
+            Assert.Null(measure.OlmMeasurement);
+            Assert.Equal(DataErrorCode.InvalidId, measure.ErrorCode);
+        }
+
+        [Fact]
+        public async Task Job_sent_to_the_device_is_stored_there_and_hashed()
+        {
+            var session = await fixture.ConnectAsync();
+            var job = new Job { JobId = Guid.NewGuid(), Name = "Street cabinet 7" };
+
+            await session.DeviceCommandService.SendJobAsync(job, CancellationToken.None);
+
+            var stored = JObject.Parse(File.ReadAllText(Path.Combine(fixture.SessionFolder, "jobs", job.JobId + ".json")));
+            Assert.Equal("Street cabinet 7", (string)stored["Name"]);
+            Assert.Equal(20, (await session.DeviceCommandService.GetJobHashCodeAsync(job.JobId, CancellationToken.None)).Length);
+        }
+
+        [Fact]
+        public async Task Wlan_state_change_is_notified()
+        {
+            var session = await fixture.ConnectAsync();
+            var down = new TaskCompletionSource<WlanState>();
+            EventHandler<WlanStateEventArgs> handler = (o, e) => { if (e.State == WlanState.Down) down.TrySetResult(e.State); };
+            session.DeviceStateService.WlanStateChanged += handler;
+            try
+            {
+                await session.DeviceSettingsService.TurnWlanDownAsync();
+                Assert.Same(down.Task, await Task.WhenAny(down.Task, Task.Delay(5000)));
+                Assert.Equal(WlanState.Down, await session.DeviceStateService.GetWlanStateAsync());
+            }
+            finally
+            {
+                session.DeviceStateService.WlanStateChanged -= handler;
+                await session.DeviceSettingsService.TurnWlanUpAsync();
+            }
+        }
+
+        [Fact]
+        public async Task Wifi_network_is_scanned_joined_and_forgotten()
+        {
+            var session = await fixture.ConnectAsync();
+            var settings = session.DeviceSettingsService;
+
+            await settings.TurnWlanUpAsync();
+            await settings.BeginWlanScanAsync();
+            var scanned = await settings.GetWlanScannedNetworksAsync(CancellationToken.None);
+            Assert.Equal(new[] { "FieldOffice", "Van-Hotspot" }, scanned.Select(n => n.Ssid));
+
+            await settings.ConnectWlanNetworkAsync(new WifiConnRequest { Ssid = "FieldOffice", Auth = WifiAuth.Wpa2Psk, NewPsk = "secret" }, CancellationToken.None);
+            var connected = await settings.GetWlanConnectedNetworkAsync(CancellationToken.None);
+            Assert.Equal("FieldOffice", connected.Ssid);
+            Assert.True((await session.DeviceStateService.GetWlanStateAsync() & WlanState.Connected) == WlanState.Connected);
+
+            await settings.ForgetWlanNetworkAsync(connected.Id);
+            Assert.Null(await settings.GetWlanConnectedNetworkAsync(CancellationToken.None));
+            Assert.Empty(await settings.GetWlanSavedNetworksAsync(CancellationToken.None));
+        }
+    }
+}
