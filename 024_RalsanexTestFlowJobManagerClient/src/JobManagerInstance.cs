@@ -35,6 +35,12 @@ namespace Ralsanex.TestFlow.JobManager.Client
         private volatile SynchroLevel synchroLevel;
         private int transactions;
 
+        /// <summary>
+        /// Elements deleted on the device that the server does not know of yet; the job itself no
+        /// longer shows them.
+        /// </summary>
+        private readonly List<ISynchroObject> deletions = new List<ISynchroObject>();
+
         public JobManagerInstance(Guid jobId, IUser user, IJob newJob)
         {
             this.jobId = jobId;
@@ -57,6 +63,8 @@ namespace Ralsanex.TestFlow.JobManager.Client
             else if (File.Exists(Path.Combine(JobFolder, "Job.db")))
             {
                 Job = persistency.Read(jobId);
+                foreach (var element in JobDocument.SynchroObjects(Job).Where(e => e.IsDeleted))
+                    RemoveFromJob(element);
             }
         }
 
@@ -425,6 +433,30 @@ namespace Ralsanex.TestFlow.JobManager.Client
             MarkDirty(element);
             ((ISynchroObjectInternal)element).IsDeleted = true;
             persistency.DeleteJobEntity(element, true);
+            RemoveFromJob(element);
+        }
+
+        private void RemoveFromJob(ISynchroObject element)
+        {
+            var job = (IJobInternal)Job;
+            switch (element)
+            {
+                case ITestAttachmentFile testAttachment:
+                    job.Tests.Items.OfType<ITestInternal>().ToList().ForEach(t => t.AttachmentFiles.Remove(testAttachment));
+                    break;
+                case IAttachmentFile attachment:
+                    job.Attachments.Remove(attachment);
+                    break;
+                case ITestIdentifier identifier:
+                    job.MasterTestIdentifiers.Delete(new[] { identifier });
+                    break;
+                case ITest test:
+                    job.Tests.Delete(new[] { test });
+                    break;
+                default:
+                    return;
+            }
+            deletions.Add(element);
         }
 
         internal static void MarkDirty(ISynchroObject element)
@@ -638,6 +670,8 @@ namespace Ralsanex.TestFlow.JobManager.Client
                 SendFile(server, file, ConfigurationPath(file));
             foreach (var attachment in tests.SelectMany(t => t.AttachmentFiles).Where(SyncObjectState.IsDirty).ToList())
                 SendFile(server, attachment, AttachmentPath(attachment));
+            foreach (var file in deletions.Where(d => d is IAttachmentFile))
+                SendFile(server, file, null);
             var results = tests.SelectMany(t => t.Results).Where(SyncObjectState.IsDirty).ToList();
             for (int i = 0; i < results.Count; i++)
             {
@@ -664,26 +698,14 @@ namespace Ralsanex.TestFlow.JobManager.Client
             persistency.EntitySyncedToServer(tests.SelectMany(t => t.AttachmentFiles).ToList());
             persistency.EntitySyncedToServer(tests.SelectMany(t => t.ConfigurationFiles).ToList());
             persistency.EntitySyncedToServer(tests.Where(t => t.Comment != null).Select(t => t.Comment).ToList());
-            persistency.JobSyncedToServer();
-
-            // Deletions the server now has are dropped from the job held in memory as well.
-            job.Assignees.RemoveAll(e => e.IsDeleted);
-            job.Attachments.RemoveAll(e => e.IsDeleted);
-            job.ConfigurationFiles.RemoveAll(e => e.IsDeleted);
-            job.PredefinedComments.RemoveAll(e => e.IsDeleted);
-            job.Comments.RemoveAll(e => e.IsDeleted);
-            job.GeneralProperties.Delete(job.GeneralProperties.Where(e => e.IsDeleted).ToList());
-            job.TestCategories.Delete(job.TestCategories.Where(e => e.IsDeleted).ToList());
-            job.MasterTestIdentifiers.Delete(job.MasterTestIdentifiers.Where(e => e.IsDeleted).ToList());
-            job.Tests.Delete(tests.Where(e => e.IsDeleted).ToList());
-            foreach (var test in tests.OfType<ITestInternal>())
+            foreach (var kind in deletions.GroupBy(d => d.GetType()))
             {
-                test.Results.RemoveAll(e => e.IsDeleted);
-                test.AttachmentFiles.RemoveAll(e => e.IsDeleted);
-                test.ConfigurationFiles.RemoveAll(e => e.IsDeleted);
-                if (test.Comment != null && test.Comment.IsDeleted)
-                    test.Comment = null;
+                var deleted = kind.ToList();
+                deleted.ForEach(d => ((ISynchroObjectInternal)d).State = SyncObjectState.Synced);
+                persistency.EntitySyncedToServer(deleted);
             }
+            deletions.Clear();
+            persistency.JobSyncedToServer();
 
             SyncState.SetLocalOffsets((long)offsets["jobOffset"], (long)offsets["testOffset"]);
             SynchroState = SynchroState.NotActive;

@@ -33,5 +33,14 @@ namespace Rg.Plugins.Popup.Pages
         {
             return CloseWhenBackgroundIsClicked;
         }
+
+        /// <summary>
+        /// A popup does not keep the back button unless a subclass does, so back closes it; the
+        /// base page's handling (popping a modal page of the application) is not a popup's.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            return false;
+        }
     }
 }

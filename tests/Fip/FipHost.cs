@@ -79,6 +79,33 @@ namespace TestFlowMobile.Tests.Fip
             return this;
         }
 
+        public Ralsanex.Mvvm.IIoc Container => Ralsanex.Fip.Api.AlnerixApi.Current.Container;
+
+        /// <summary>
+        /// The host leaves the test and comes back to it: the view is disposed and a new one enters.
+        /// </summary>
+        public void ReenterTest()
+        {
+            RunOnUi(() =>
+            {
+                View.Dispose();
+                View = new FIPTestExtension().GetTestView();
+                View.Enter(this, this);
+                View.NotifyViewShowing();
+            });
+        }
+
+        /// <summary>
+        /// Connects the simulated probe and waits for the live video.
+        /// </summary>
+        public FipHost Connect()
+        {
+            WaitFor("FIP simulated probe");
+            Phone.Run("tap \"Connect\"");
+            WaitFor("[Capture]");
+            return this;
+        }
+
         public void RunOnUi(Action action)
         {
             using (var done = new ManualResetEventSlim())

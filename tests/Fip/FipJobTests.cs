@@ -1,10 +1,16 @@
 using System.IO;
 using System.Linq;
+using Alnerix.Plugin.Mobile.TestFlow;
+using FipMobile.Droid.Repositories;
+using Ralsanex.Fip.Models.UserPreferences;
 using Ralsanex.TestFlowMobile.SDK;
 using Xunit;
 
 namespace TestFlowMobile.Tests.Fip
 {
+    /// <summary>
+    /// The jobs of the FIP plug-in, run from the extension the host creates, on the phone stand-in.
+    /// </summary>
     [Collection("Phone")]
     public class FipJobTests
     {
@@ -13,21 +19,94 @@ namespace TestFlowMobile.Tests.Fip
         {
             using (var host = new FipHost().Start())
             {
-                host.WaitFor("FIP simulated probe");
-                host.Phone.Run("tap \"Connect\"");
-                host.WaitFor("[Capture]");
+                host.Connect();
+                Assert.Contains("FipProbe/endface.png", host.WaitFor("[image /"));
 
                 host.Phone.Run("tap \"Capture\"");
-                var screen = host.WaitFor("Pass");
-                System.Console.WriteLine(host.Output.ToString());
+                host.WaitFor("Pass");
 
                 var results = host.TestProperties.Results;
                 Assert.Equal(Verdict.Pass, results.Verdict);
                 Assert.Equal(CompletionStatus.Completed, results.CompletionStatus);
-                var file = results.Files.Last().FilePath;
+                var file = results.Files.Single().FilePath;
+                Assert.StartsWith(host.Workspace, file);
                 Assert.EndsWith(".alnerix2", file);
                 Assert.True(File.Exists(file));
                 Assert.Equal(new[] { "begin", "commit" }, host.Transactions);
+            }
+        }
+
+        [Fact]
+        public void TestAgainFromTheLiveVideoReplacesTheResultInTheSameFile()
+        {
+            using (var host = new FipHost().Start())
+            {
+                host.Connect();
+                host.Phone.Run("tap \"Capture\"");
+                host.WaitFor("Pass");
+                var first = host.TestProperties.Results.Files.Single().FilePath;
+
+                host.Phone.Run("tap \"Live video\"");
+                host.WaitFor("[Capture]");
+                host.Phone.Run("tap \"Capture\"");
+                host.WaitFor("Pass");
+
+                Assert.Equal(first, host.TestProperties.Results.Files.Single().FilePath);
+                Assert.Equal(new[] { "begin", "commit", "begin", "commit" }, host.Transactions);
+            }
+        }
+
+        [Fact]
+        public void ReenteringATestShowsItsSavedResult()
+        {
+            using (var host = new FipHost().Start())
+            {
+                host.Connect();
+                host.Phone.Run("tap \"Capture\"");
+                host.WaitFor("Pass");
+
+                host.ReenterTest();
+                host.Connect();
+                host.Phone.Run("tap \"Measurement\"");
+
+                Assert.Contains(".png]", host.WaitFor("Pass"));
+            }
+        }
+
+        [Fact]
+        public void IdentificationPageShowsTheJobAndTestIdentifiers()
+        {
+            using (var host = new FipHost().Start())
+            {
+                host.WaitFor("Probes available");
+                host.Phone.Run("tap \"Identification\"");
+
+                var screen = host.WaitFor("== Identification ==");
+                Assert.Contains("Site", screen);
+                Assert.Contains("North", screen);
+                Assert.Contains("12", screen);
+
+                host.Phone.Run("tap \"Close\"");
+                host.WaitFor("Probes available");
+            }
+        }
+
+        [Fact]
+        public void PreferencesPageKeepsTheAutoNavigateChoice()
+        {
+            using (var host = new FipHost().Start())
+            {
+                host.WaitFor("Probes available");
+                host.Phone.Run("tap \"User preferences\"");
+                host.WaitFor("[picker Auto navigate]");
+                host.Phone.Run("pick 5 Navigate only on pass");
+                host.Phone.Run("tap \"Close\"");
+                host.WaitFor("Probes available");
+
+                var stored = new UserPreferencesStorage(new PreferencesRepositoryAndroid());
+                stored.Load(new UserPreferencesModel());
+                Assert.Equal(AutoNavigateType.OnlyOnPass, stored.UserPreferencesModel.AutoNavigateType);
+                host.Container.Get<IUserPreferencesStorage>().ChangeAutoNavigateType((int)AutoNavigateType.Never);
             }
         }
     }

@@ -86,6 +86,33 @@ namespace TestFlowMobile.Tests.JobManager
         }
 
         [Fact]
+        public void DeletedAttachmentAndIdentifierLeaveTheJobAndTheServer()
+        {
+            var manager = fixture.CreateJob("Link 14");
+            var jobId = manager.Job.ObjectUniqueIdentifier;
+            var picture = Path.Combine(fixture.DataFolder, "cabinet.jpg");
+            File.WriteAllText(picture, "cabinet picture");
+            manager.JobOperations.AddJobAttachments(Manager.Factory.CreateAttachmentFile(picture), e => { });
+            JobManagerFixture.SyncAndWait(manager, false);
+            manager.SynchroActive = false;
+
+            // As 019's DeleteJobAttachmentCommand and DeleteIdentifierCommand do it.
+            Assert.True(manager.JobOperations.DeleteAttachments(manager.Job.Attachments.Single().ObjectUniqueIdentifier));
+            manager.JobOperations.DeleteTestIdentifier(manager.Job.TestIdentifiers.First(i => i.AggregatedIdentifier == "F01").ObjectUniqueIdentifier);
+            Assert.Empty(manager.Job.Attachments);
+            Assert.Single(manager.Job.Tests);
+            Assert.Throws<NoEntityFoundException>(() => manager.JobOperations.DeleteAttachments(Guid.NewGuid()));
+            JobManagerFixture.SyncAndWait(manager, false);
+            Manager.Release(jobId);
+
+            var again = JobManagerFixture.DownloadAgain(jobId);
+            Assert.Empty(again.Job.Attachments);
+            Assert.Equal("F02", again.Job.TestIdentifiers.Single().AggregatedIdentifier);
+            Assert.Single(again.Job.Tests);
+            Manager.Release(jobId);
+        }
+
+        [Fact]
         public void SelfAssignmentAndCompletionReachTheServer()
         {
             var manager = fixture.CreateJob("Link 13");

@@ -36,11 +36,11 @@ namespace Ralsanex.Fip.ViewModels.Commands
         }
 
         /// <summary>
-        /// A capture asked by the probe itself (ignoreState) is dropped while no live video is shown.
+        /// A capture asked by the probe itself (ignoreState) is dropped while a capture runs.
         /// </summary>
         public bool DismissAutoCapture(bool ignoreState)
         {
-            return ignoreState && _sampleSubject.State != SampleState.LiveVideo;
+            return ignoreState && (_sampleSubject.State == SampleState.Capturing || _sampleSubject.State == SampleState.Analysing || _sampleSubject.State == SampleState.Saving);
         }
 
         public override void Execute(object parameter)

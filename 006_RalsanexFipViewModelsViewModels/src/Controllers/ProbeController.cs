@@ -50,6 +50,7 @@ namespace Ralsanex.Fip.ViewModels.Controllers
             _sampleSubject = sampleSubject;
             _testsSubject = testsSubject;
             AutoAnalysis = true;
+            _sampleSubject.PropertyChanged += (sender, args) => Resume();
         }
 
         public event EventHandler<IAlnerixDrawable> FrameReceived
@@ -67,7 +68,9 @@ namespace Ralsanex.Fip.ViewModels.Controllers
 
         public bool CanCapture()
         {
-            return _connectionInfo.IsConnected && _sampleSubject.State == SampleState.LiveVideo && _testsSubject.CurrentModification != null;
+            // A capture starts from the live video or from the measure on display, never while
+            // another one runs.
+            return _connectionInfo.IsConnected && (_sampleSubject.State == SampleState.LiveVideo || _sampleSubject.State == SampleState.Measure) && _testsSubject.CurrentModification != null;
         }
 
         public bool SetOption(CommandType command, object value)

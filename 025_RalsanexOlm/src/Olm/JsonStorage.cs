@@ -37,7 +37,7 @@ namespace Ralsanex.Olm.Json
             settings.Converters.Add(new StringEnumConverter());
         }
 
-        public JsonSerializer CreateSerializer()
+        private JsonSerializer CreateSerializer()
         {
             return JsonSerializer.Create(settings);
         }
@@ -311,11 +311,6 @@ namespace Ralsanex.Olm.Json
         {
             keyName = lookup.FirstOrDefault(p => p.Value == lookupName).Key;
             return !string.IsNullOrEmpty(keyName);
-        }
-
-        public string ToJson()
-        {
-            return JsonConvert.SerializeObject(lookup);
         }
 
         public static PropertyNameLookup FromJson(string json)

@@ -11,8 +11,7 @@ namespace Ralsanex.Olm
     public enum CompletionStatus
     {
         Completed = 0,
-        InProgress = 1,
-        Aborted = 2
+        InProgress = 1
     }
 
     /// <summary>

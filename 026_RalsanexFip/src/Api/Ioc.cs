@@ -10,7 +10,8 @@ namespace Ralsanex.Fip.Api
     /// new on each request; a later binding of a service replaces the earlier one. A concrete type
     /// that is not bound is built on request, and when it is the implementation of a singleton
     /// binding the singleton itself is returned. Constructors get their parameters from the
-    /// container, the public constructor with the most parameters being used.
+    /// container, the public constructor with the most parameters being used. Disposing the
+    /// container disposes its singletons.
     /// </summary>
     public class Ioc : IIoc
     {
@@ -85,6 +86,9 @@ namespace Ralsanex.Fip.Api
         {
             lock (_lock)
             {
+                foreach (var singleton in _singletons.Values.OfType<IDisposable>())
+                    singleton.Dispose();
+
                 _bindings.Clear();
                 _singletons.Clear();
             }

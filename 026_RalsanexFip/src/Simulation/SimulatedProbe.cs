@@ -13,7 +13,7 @@ using Ralsanex.Fip.ViewModels.Services;
 
 namespace Ralsanex.Fip.Simulation
 {
-    public class SimulatedProbe : IFipDevice
+    public class SimulatedProbe : IFipDevice, IDisposable
     {
         public const string DataFolderVariable = "FIP_PROBE_DATA";
         public const int FrameIntervalInMs = 1000;
@@ -148,6 +148,11 @@ namespace Ralsanex.Fip.Simulation
             var capture = Path.Combine(folder, Guid.NewGuid() + Path.GetExtension(frame));
             File.Copy(frame, capture);
             return capture;
+        }
+
+        public void Dispose()
+        {
+            Disconnect();
         }
 
         private void SendFrame()

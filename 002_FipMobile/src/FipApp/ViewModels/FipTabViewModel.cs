@@ -88,9 +88,11 @@ namespace FipApp.ViewModels
 
         private void Refresh(ApplicationState applicationState)
         {
+            // Live video can always be asked for: it shows once a probe is connected. The last
+            // measurement can be asked for once the test has one.
             SelectedView = ToView(applicationState);
-            CanGoToLiveVideo = applicationState == ApplicationState.Measure;
-            CanGoToLastMeasurement = applicationState == ApplicationState.LiveVideo && _testsBinder.CanShowLastMeasurement;
+            CanGoToLiveVideo = true;
+            CanGoToLastMeasurement = _testsBinder.CanShowLastMeasurement;
         }
 
         private static Views ToView(ApplicationState applicationState)
