@@ -2,3 +2,7 @@
 namespace Ralsanex.Fip.Resources
 {
 }
+
+namespace Ralsanex.Fip.ApplicationTools
+{
+}

@@ -4,7 +4,6 @@ using System.Linq;
 using Ralsanex.Mvvm;
 using Ralsanex.TestFlowNG.ViewModels.Commands;
 using Ralsanex.TestFlowNG.ViewModels.Jobs;
-using Ralsanex.TestFlowNG.ViewModels.Sessions.Login;
 using Ralsanex.TestFlowNG.ViewModels.Settings;
 using Ralsanex.TestFlowNG.ViewModels.Tests;
 

@@ -148,7 +148,6 @@ namespace Ralsanex.TestFlowNG.ViewModels
 			ioc.BindToSelfAsSingleton<ChangeGenericTaskVerdictCommand>();
 			ioc.BindToSelfAsSingleton<OpenInJobTestExtensionCommand>();
 
-			ioc.BindToSelfAsSingleton<OpenTestExtensionCommand>();
 
 			ioc.BindToSelfAsSingleton<ValidateJobAssignmentCommand>();
 			ioc.BindToSelfAsSingleton<ValidateJobAssignmentFromJobListCommand>();

@@ -6,13 +6,8 @@ using Ralsanex.TestFlowNGMobile.BusinessLogic.SDK;
 using Ralsanex.TestFlowNG.ViewModels.Commands;
 using Ralsanex.TestFlowNG.ViewModels.Dialog;
 using Ralsanex.TestFlowNG.ViewModels.Jobs;
-using Ralsanex.TestFlowNG.ViewModels.Camera;
-using Ralsanex.TestFlowNG.ViewModels.DamageInformation;
 using Ralsanex.TestFlowNG.ViewModels.Extensions;
-using Ralsanex.TestFlowNG.ViewModels.Info;
 using Ralsanex.TestFlowNG.ViewModels.Login;
-using Ralsanex.TestFlowNGMobile.BusinessLogic.Facade.Models;
-using Ralsanex.TestFlowNGMobile.BusinessLogic.Transferer;
 
 namespace Ralsanex.TestFlowNG.ViewModels
 {

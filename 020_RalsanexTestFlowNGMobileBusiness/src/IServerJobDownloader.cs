@@ -9,7 +9,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
     /// Handles download of Job from server.
     /// DownloadServerJob downloads all the files for the job.
     /// </summary>
-    public interface IServerJobDownloader
+    public interface IServerJobDownloader : IDisposable
     {
         /// <summary>
         /// Configuration for the job manager that receives the downloaded job.

@@ -10,7 +10,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
     /// Fetches job summaries for one category, paged through the filter options and authorised by
     /// the access token.
     /// </summary>
-    public interface IServerJobSummaryDownloader
+    public interface IServerJobSummaryDownloader : System.IDisposable
     {
         /// <summary>
         /// Gets Job summary list from server

@@ -9,7 +9,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
     /// Uploads a local job and checks it against the server job summaries, which it can refetch
     /// through JobSummaryDownloader.
     /// </summary>
-    public interface IServerJobUploader
+    public interface IServerJobUploader : IDisposable
     {
         IServerJobSummaryDownloader JobSummaryDownloader { get; set; }
 

@@ -92,13 +92,13 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                 }
                 else
                 {
-                    var ex = new TestFlowDownloadException(webException.ToString(), ErrorResponseCodes.GetJobSummaryListFailed);
+                    var ex = new TestFlowDownloadException(webException.ToString(), ErrorResponseCodes.DownloadServerJobSummaryFailed);
                     OnDownloadException(this, new ExceptionEventArgs<TestFlowDownloadException>(ex));
                 }
             }
             catch (Exception exception)
             {
-                var ex = new TestFlowDownloadException(exception.ToString(), ErrorResponseCodes.GetJobSummaryListFailed);
+                var ex = new TestFlowDownloadException(exception.ToString(), ErrorResponseCodes.DownloadServerJobSummaryFailed);
                 OnDownloadException(this, new ExceptionEventArgs<TestFlowDownloadException>(ex));
                 return;
             }
@@ -130,7 +130,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                     Log.LogError(this, e);
                     // This throws a FormatException if jobId is not a valid Guid string, and that
                     // exception escapes the catch block.
-                    var ex = new TestFlowDownloadException(e.ToString(), ErrorResponseCodes.GetJobFailed, new Guid(jobSummary.jobId));
+                    var ex = new TestFlowDownloadException(e.ToString(), ErrorResponseCodes.DownloadFailed, new Guid(jobSummary.jobId));
                     OnDownloadException(this, new ExceptionEventArgs<TestFlowDownloadException>(ex));
                 }
             }

@@ -98,14 +98,14 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                     Ralsanex.Mvvm.Log.LogDebug(this, webException);
                     return;
                 }
-                TestFlowUploadException tfsException = new TestFlowUploadException(webException.ToString(), ErrorResponseCodes.CommunicationFailure);
+                TestFlowUploadException tfsException = new TestFlowUploadException(webException.ToString(), ErrorResponseCodes.UnreachableServer);
                 OnUploadException(this, new ExceptionEventArgs<TestFlowUploadException>(tfsException));
 
                 return;
             }
             catch (Exception exception)
             {
-                TestFlowUploadException tfsException = new TestFlowUploadException(exception.ToString(), ErrorResponseCodes.CommunicationFailure);
+                TestFlowUploadException tfsException = new TestFlowUploadException(exception.ToString(), ErrorResponseCodes.UnreachableServer);
                 OnUploadException(this, new ExceptionEventArgs<TestFlowUploadException>(tfsException));
 
                 return;

@@ -454,7 +454,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                     Log.LogError(this, persistantException);
                     // Only persistency and version-mismatch errors are recorded and reported; all
                     // others only release the wait.
-                    var exceptionResult = new TestFlowDownloadException(persistantException.Message, ErrorResponseCodes.TestFlowServerStoreError);
+                    var exceptionResult = new TestFlowDownloadException(persistantException.Message, ErrorResponseCodes.DownloadFailed);
                     // Recorded errors make the sync wait skip for this job.
                     this.exception.Add(exceptionResult);
                     OnError(sender, new ExceptionEventArgs<TestFlowDownloadException>(exceptionResult));
@@ -468,7 +468,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                 if (incompatibleVersionException != null)
                 {
                     Log.LogError(this, incompatibleVersionException);
-                    var exceptionResult = new TestFlowDownloadException(incompatibleVersionException.Message, ErrorResponseCodes.ClientServerVersionMismatch);
+                    var exceptionResult = new TestFlowDownloadException(incompatibleVersionException.Message, ErrorResponseCodes.DownloadFailedInCompatibleJob);
                     this.exception.Add(exceptionResult);
                     OnError(sender, new ExceptionEventArgs<TestFlowDownloadException>(exceptionResult));
                 }

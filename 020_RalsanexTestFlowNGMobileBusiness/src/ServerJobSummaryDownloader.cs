@@ -41,5 +41,12 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
 			// Blocks on the result, so this call must not run on the UI thread.
 			return serverJobSummaryList.DownloadJobSummaryList(jobCategoryToDownload, jobListFilterOptions, accessToken).Data.Result.List;
         }
+
+        /// <summary>
+        /// Holds no resources: each list request uses its own operation.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 }

@@ -1,7 +1,8 @@
 namespace Ralsanex.TestFlowNGMobile.BusinessLogic
 {
     /// <summary>
-    /// Sync state of a job; the two syncing values give the direction.
+    /// Sync state of a job; the two syncing values give the direction, NoConnection an unsynced
+    /// job while offline.
     /// </summary>
     public enum SyncStatus
     {
@@ -9,6 +10,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
         Synced,
         SyncingUp,
         SyncingDown,
-        Unsynched
+        Unsynched,
+        NoConnection
     }
 }

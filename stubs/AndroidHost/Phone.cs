@@ -59,7 +59,6 @@ namespace AndroidHost
                     }) { IsBackground = true, Name = "main" }.Start();
                     ready.Wait();
                 }
-                Looper.MainLooper.Queue.UncaughtException += (sender, exception) => output.WriteLine("[crash] " + exception);
             }
             OnUi(() =>
             {

@@ -1,5 +1,5 @@
 // Stand-in for the sign-in (IAM) service that the job manager client's IUserAuthentication talks to:
-// accounts of a user, log in, log out and session check. Users and their accounts come from
+// accounts of a user, log in, log out, session check and the forgot-password page. Users and their accounts come from
 // data/signin/users.json; the sessions it opens are kept in data/signin/sessions.json, where the
 // TestFlow routes look up the TFS_AUTH_TOKEN header.
 using System;
@@ -60,6 +60,21 @@ namespace Servers
                 if (session == null)
                     return StubJson.Reply(context, 401, new JObject { ["reason"] = "Session expired" });
                 return StubJson.Reply(context, 200, new JObject { ["accessToken"] = session["accessToken"] });
+            });
+
+            // The forgot-password page the application shows in a web view; a request is recorded
+            // in data/signin/password-requests.json.
+            app.MapGet("/iam/forgot-password", () => Results.Content(
+                "<html><body><h1>Recover password</h1><form method=\"post\">User <input name=\"userId\"/> <button type=\"submit\">Send</button></form></body></html>", "text/html"));
+
+            app.MapPost("/iam/forgot-password", async (HttpContext context) =>
+            {
+                var form = await context.Request.ReadFormAsync();
+                var user = store.FindUser(form["userId"]);
+                if (user == null)
+                    return Results.Content("<html><body><p>No such user.</p></body></html>", "text/html", null, 404);
+                store.RecordPasswordRequest((string)user["userId"]);
+                return Results.Content($"<html><body><p>A reset link was sent to {(string)user["userId"]}.</p></body></html>", "text/html");
             });
 
             app.MapPost("/iam/v1/logout", (HttpContext context) =>
@@ -158,6 +173,17 @@ namespace Servers
                     return false;
                 File.WriteAllText(sessionsFile, sessions.ToString());
                 return true;
+            }
+        }
+
+        public void RecordPasswordRequest(string userId)
+        {
+            lock (Sync)
+            {
+                var file = Path.Combine(Path.GetDirectoryName(sessionsFile), "password-requests.json");
+                var requests = File.Exists(file) ? JArray.Parse(File.ReadAllText(file)) : new JArray();
+                requests.Add(new JObject { ["userId"] = userId, ["requested"] = DateTime.UtcNow });
+                File.WriteAllText(file, requests.ToString());
             }
         }
 

@@ -10,6 +10,7 @@ using Xunit;
 namespace TestFlowMobile.Tests.AndroidHost
 {
     /// <summary>The phone host runs a small app built here: its screen, commands, dialogs and the 007 platform init.</summary>
+    [Collection("Phone")]
     public class PhoneTests
     {
         static Page startPage;

@@ -15,12 +15,16 @@ namespace TestFlowMobile.Tests.Fip
     public class FipJobTests
     {
         [Fact]
-        public void ProbeIsListedConnectedAndACaptureIsAnalysedSavedAndCommitted()
+        public void ProbeIsListedConnectedControlledAndACaptureIsAnalysedSavedAndCommitted()
         {
             using (var host = new FipHost().Start())
             {
                 host.Connect();
                 Assert.Contains("FipProbe/endface.png", host.WaitFor("[image /"));
+                host.Phone.Run("tap \"\u25BC\"");
+                host.WaitFor("Auto center");
+                host.Phone.Run("toggle 11");
+                host.WaitFor("autoCenterOn.png");
 
                 host.Phone.Run("tap \"Capture\"");
                 host.WaitFor("Pass");

@@ -16,7 +16,7 @@ namespace TestFlowMobile.Tests.JobManager
 {
     /// <summary>
     /// The stand-in servers on a free port over a fresh data folder, the job manager configured the
-    /// way 003's JobManagerConfigurator does it, and user tech1 signed in.
+    /// way 003's JobManagerConfigurator does it, and user tech1@northfield.example signed in.
     /// </summary>
     public sealed class JobManagerFixture : IDisposable
     {
@@ -49,8 +49,8 @@ namespace TestFlowMobile.Tests.JobManager
 
         public void SignIn()
         {
-            var account = Authentication.GetAccounts("tech1", "tech1pass").Single();
-            Assert.True(Authentication.LogIn(account, "tech1", "tech1pass", "tfm", true));
+            var account = Authentication.GetAccounts("tech1@northfield.example", "tech1pass").Single();
+            Assert.True(Authentication.LogIn(account, "tech1@northfield.example", "tech1pass", "tfm", true));
         }
 
         /// <summary>The jobs the server lists for the signed-in user, as 020's SynchronizationResolver asks for them.</summary>

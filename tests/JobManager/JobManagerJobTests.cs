@@ -26,7 +26,7 @@ namespace TestFlowMobile.Tests.JobManager
         {
             var authentication = JobManagerFixture.Authentication;
             Assert.True(authentication.IsLoggedIn());
-            Assert.Equal("tech1", authentication.CurrentLoginUser.UserId);
+            Assert.Equal("tech1@northfield.example", authentication.CurrentLoginUser.UserId);
             Assert.Equal("northfield", authentication.CurrentLoginUser.Tenant.AccountName);
             Assert.False(string.IsNullOrEmpty(authentication.ServerSessionToken));
         }
@@ -49,7 +49,7 @@ namespace TestFlowMobile.Tests.JobManager
             Assert.Equal(new[] { "F01", "F02" }, again.Job.TestIdentifiers.OrderBy(i => i.RowNr).Select(i => i.AggregatedIdentifier));
             Assert.Equal(2, again.Job.Tests.Count());
             Assert.Equal("OLX", again.Job.TestCategories.Single().Type);
-            Assert.Equal("tech1", again.Job.Author.UserId);
+            Assert.Equal("tech1@northfield.example", again.Job.Author.UserId);
             Manager.Release(jobId);
         }
 
@@ -123,7 +123,7 @@ namespace TestFlowMobile.Tests.JobManager
             // As 019's ConfirmSelfAssignCommand (through 020's Utility.AssignOperators) and CompleteJobCommand do it.
             manager.JobOperations.AssignOperator(JobManagerFixture.Authentication.CurrentLoginUser, Operator.A);
             JobManagerFixture.SyncAndWait(manager, false);
-            Assert.Equal("tech1", fixture.ServerJobs().Single(j => j.jobId == jobId.ToString()).operatorA);
+            Assert.Equal("tech1@northfield.example", fixture.ServerJobs().Single(j => j.jobId == jobId.ToString()).operatorA);
             manager.SynchroActive = false;
 
             manager.JobOperations.UpdateJobCategory(JobCategory.JobPeriodicallyCompleted);

@@ -79,13 +79,13 @@ namespace TestFlowMobile.Tests.JobManager
         public void SignInFailuresGiveTheReasonsTheLoginPageShows()
         {
             var authentication = JobManagerFixture.Authentication;
-            Assert.Empty(authentication.GetAccounts("tech1", "wrong"));
+            Assert.Empty(authentication.GetAccounts("tech1@northfield.example", "wrong"));
             Assert.Equal("Invalid username or password", authentication.LoginFailedReason);
 
             var otherAccount = new Tenant { AccountName = "lakeside", AccountDisplayName = "Lakeside Fibre" };
-            Assert.False(authentication.LogIn(otherAccount, "tech1", "tech1pass", "tfm", true));
+            Assert.False(authentication.LogIn(otherAccount, "tech1@northfield.example", "tech1pass", "tfm", true));
             Assert.Equal("Account not exists", authentication.LoginFailedReason);
-            Assert.Equal(2, authentication.GetAccounts("tech2", "tech2pass").Count());
+            Assert.Equal(2, authentication.GetAccounts("tech2@northfield.example", "tech2pass").Count());
             Assert.True(authentication.IsLoggedIn());
         }
 
@@ -105,7 +105,7 @@ namespace TestFlowMobile.Tests.JobManager
                     Assert.True(client.SendAsync(request).Result.IsSuccessStatusCode);
                 }
                 Assert.False(authentication.IsLoggedIn());
-                Assert.Equal("tech1", asked?.UserId);
+                Assert.Equal("tech1@northfield.example", asked?.UserId);
                 Assert.Null(authentication.CurrentLoginUser);
             }
             finally

@@ -1,4 +1,4 @@
-namespace Ralsanex.Fip.ApplicationTools
+namespace Ralsanex.Fip.Models.WiFi
 {
     /// <summary>
     /// Parameter sent with a probe command.
@@ -18,11 +18,11 @@ namespace Ralsanex.Fip.ApplicationTools
     /// </summary>
     public class AckCommandValue : CommandValue
     {
-        public AckCommandValue(Models.WiFi.CommandType commandType, object value) : base(value)
+        public AckCommandValue(CommandType commandType, object value) : base(value)
         {
             CommandType = commandType;
         }
 
-        public Models.WiFi.CommandType CommandType { get; private set; }
+        public CommandType CommandType { get; private set; }
     }
 }

@@ -54,7 +54,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             }
             else
             {
-                baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.CreateTestDetailsForm;
+                baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.EditIdentifier;
             }
         }
     }

@@ -59,8 +59,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
                 if (SynchronizationService.Instance.Online && testCreationModel.SelectedJob != null)
                 {
                     var syncStatus = testCreationModel.SelectedJob.SyncStatus;
-                    if (syncStatus == SyncStatus.Synchronizing ||
-                        syncStatus == SyncStatus.SynchronizingTestData)
+                    if (syncStatus == SyncStatus.SyncingUp ||
+                        syncStatus == SyncStatus.SyncingDown)
                     {
                         testFlowDialogService.ShowDialog(DialogMessage.TestSynchronizationInProgress);
                     }

@@ -72,8 +72,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
       {
         switch (this.jobsViewModel.SelectedJob.SyncStatus)
         {
-          case SyncStatus.UploadOngoing:
-          case SyncStatus.DownloadOngoing:
+          case SyncStatus.SyncingUp:
+          case SyncStatus.SyncingDown:
               this.dialogService.ShowDialog(DialogMessage.SynchronizationInProgress);
             return false;
         }

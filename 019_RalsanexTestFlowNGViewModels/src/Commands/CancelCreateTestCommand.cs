@@ -22,7 +22,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
 
         protected override void ExecuteInternal(object parameter)
         {
-            baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.IdentifierListForm;
+            baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.AddIdentifier;
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             var response = dialogService.ShowDialogAndWait(DialogMessage.CompleteJob);
 
             // Only an explicit No cancels; any other response goes on to complete the job.
-            if (response.Response == DialogResponse.No)
+            if (response.Response == DialogResponse.Cancel)
             {
                 return;
             }

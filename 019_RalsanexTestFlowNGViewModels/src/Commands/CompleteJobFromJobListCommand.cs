@@ -17,7 +17,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
         private readonly CommandFactory commandFactory;
 
         public CompleteJobFromJobListCommand(TestFlowDialogService testDialogService, JobsViewModel jobsViewModel, ApplicationStates state, IUserAuthentication userAuthentication, CommandFactory cmdFactory) :
-            base(state, jobsViewModel, testDialogService, isModal:true)
+            base(state, jobsViewModel, testDialogService, loadJob:true)
         {
             commandFactory = cmdFactory;
         }
@@ -41,8 +41,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             if (SynchronizationService.Instance.Online) 
             {
                 var syncStatus = jobId.SyncStatus;
-                if (syncStatus == SyncStatus.Synchronizing ||
-                    syncStatus == SyncStatus.SynchronizingTestData)
+                if (syncStatus == SyncStatus.SyncingUp ||
+                    syncStatus == SyncStatus.SyncingDown)
                 {
                     DialogService.ShowDialog(DialogMessage.SynchronizationInProgress);
                     return;

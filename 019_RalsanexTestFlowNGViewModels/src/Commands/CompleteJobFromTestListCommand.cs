@@ -51,8 +51,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             if (SynchronizationService.Instance.Online)
             {
                 var syncStatus = jobsViewModel.SelectedJob.SyncStatus;
-                if (syncStatus == SyncStatus.Synchronizing ||
-                    syncStatus == SyncStatus.SynchronizingTestData)
+                if (syncStatus == SyncStatus.SyncingUp ||
+                    syncStatus == SyncStatus.SyncingDown)
                 {
                     dialogService.ShowDialog(DialogMessage.TestSynchronizationInProgress);
                     return;

@@ -60,7 +60,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             {
                 // A local template is turned into a new job rather than receiving the tests
                 // itself.
-                if (testCreationModel.SelectedJob.Job.JobCategory == JobCategory.JobPeriodicallyLocalTemplate)
+                if (testCreationModel.SelectedJob.Job.JobCategory == JobCategory.Template)
                 {
                     using (var progress = dialogService.DisplayProgress(ResourceTestFlowMobile.JOB_CREATION_INPROGRESS))
                     {
@@ -96,7 +96,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
                 progress.DisposeAndWait();
             }
             // Resets the wizard to its first step so that the next opening starts fresh.
-            baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.JobSelectionForm;
+            baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.None;
             appStates.PopModalPage();
         }
     }

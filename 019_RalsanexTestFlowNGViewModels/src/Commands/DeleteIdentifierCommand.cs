@@ -90,7 +90,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             if (SynchronizationService.Instance.Online)
             {
                 var syncStatus = _jobsViewModel.SelectedJob.SyncStatus;
-                if (syncStatus == SyncStatus.Pending || syncStatus == SyncStatus.InProgress)
+                if (syncStatus == SyncStatus.SyncingUp || syncStatus == SyncStatus.SyncingDown)
                 {
                     _dialogService.ShowDialog(DialogMessage.TestSynchronizationInProgress);
                     return false;

@@ -26,7 +26,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             confirmDeleteAttachmentDialog.Message = String.Format(ResourceTestFlowMobile.GENERAL_DELETE_TEST_ATTACHMENT_MSG, attachmentFileViewModel.AttachmentFile.FileName);
 
             // Only Custom1 confirms the deletion; any other answer cancels it.
-            if (this.dialogService.ShowDialogAndWait(confirmDeleteAttachmentDialog).Response == Mvvm.Dialog.DialogResponse.Custom1)
+            if (this.dialogService.ShowDialogAndWait(confirmDeleteAttachmentDialog).Response == Mvvm.Dialog.DialogResponse.Ok)
             {
                 using (dialogService.DisplayProgress(ResourceTestFlowMobile.TEST_ATTACHMENT_DELETING_INPROGRESS))
                 {

@@ -36,8 +36,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
       {
         switch (job.SyncStatus)
         {
-          case TestFlowNGMobile.BusinessLogic.SyncStatus.UploadOngoing:
-          case TestFlowNGMobile.BusinessLogic.SyncStatus.DownloadOngoing:
+          case TestFlowNGMobile.BusinessLogic.SyncStatus.SyncingUp:
+          case TestFlowNGMobile.BusinessLogic.SyncStatus.SyncingDown:
               this.DialogService.ShowDialog(DialogMessage.SynchronizationInProgress);
             return;
         }

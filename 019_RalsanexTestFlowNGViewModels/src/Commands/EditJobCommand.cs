@@ -28,14 +28,14 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
         }
 
         protected EditJobCommand(
-            ApplicationStates applicationStates, JobsViewModel jobsViewModel, TestFlowDialogService dialogService, ApplicationStates.ModalPage pageToEdit, bool loadJob)
+            ApplicationStates applicationStates, JobsViewModel jobsViewModel, TestFlowDialogService dialogService, ApplicationStates.ModalPage pageToEdit, bool loadJob = true)
             : this(applicationStates, jobsViewModel, dialogService, null, pageToEdit, loadJob)
         {
         }
 
         protected EditJobCommand(
             ApplicationStates applicationStates, JobsViewModel jobsViewModel, TestFlowDialogService dialogService, 
-            ApplicationStates.PopupPage? popupToEdit, ApplicationStates.ModalPage? pageToEdit, bool loadJob)
+            ApplicationStates.PopupPage? popupToEdit = null, ApplicationStates.ModalPage? pageToEdit = null, bool loadJob = true)
             : base(loadJob)
         {
             _applicationStates = applicationStates;

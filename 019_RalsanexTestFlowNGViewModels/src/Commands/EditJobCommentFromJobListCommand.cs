@@ -31,7 +31,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             // not block editing.
             if (SynchronizationService.Instance.Online)
             {
-                if (jobViewModel.SyncStatus == SyncStatus.SYNCALL || jobViewModel.SyncStatus == SyncStatus.SYNCSTAT)
+                if (jobViewModel.SyncStatus == SyncStatus.SyncingUp || jobViewModel.SyncStatus == SyncStatus.SyncingDown)
                 {
                     DialogService.ShowDialog(DialogMessage.SynchronizationInProgress);
                     return;

@@ -44,7 +44,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             // Offline, a pending sync status does not block the edit.
             if (SynchronizationService.Instance.Online)
             {
-                if (jobsViewModel.SelectedJob.SyncStatus == SyncStatus.SYNCALL || jobsViewModel.SelectedJob.SyncStatus == SyncStatus.SYNCSTAT)
+                if (jobsViewModel.SelectedJob.SyncStatus == SyncStatus.SyncingUp || jobsViewModel.SelectedJob.SyncStatus == SyncStatus.SyncingDown)
                 {
                     dialogService.ShowDialog(DialogMessage.TestSynchronizationInProgress);
                     return;

@@ -26,7 +26,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
                 return;
             if (SynchronizationService.Instance.Online)
             {
-                if (jobViewModel.SyncStatus == SyncStatus.SYNCALL || jobViewModel.SyncStatus == SyncStatus.SYNCSTAT)
+                if (jobViewModel.SyncStatus == SyncStatus.SyncingUp || jobViewModel.SyncStatus == SyncStatus.SyncingDown)
                 {
                     DialogService.ShowDialog(DialogMessage.SynchronizationInProgress);
                     return;

@@ -35,7 +35,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
                 JobsViewModel.SetSelectedJob(jobViewModel.JobGuid);
                 if (SynchronizationService.Instance.Online)
                 {
-                    if (jobViewModel.SyncStatus == SyncStatus.SYNCALL || jobViewModel.SyncStatus == SyncStatus.SYNCSTAT)
+                    if (jobViewModel.SyncStatus == SyncStatus.SyncingUp || jobViewModel.SyncStatus == SyncStatus.SyncingDown)
                     {
                         DialogService.ShowDialog(DialogMessage.SynchronizationInProgress);
                         return;

@@ -48,7 +48,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             // Offline, sync status is ignored and the report proceeds.
             if (SynchronizationService.Instance.Online)
             {
-                if (jobsViewModel.SelectedJob.SyncStatus == SyncStatus.SYNCALL || jobsViewModel.SelectedJob.SyncStatus == SyncStatus.SYNCSTAT)
+                if (jobsViewModel.SelectedJob.SyncStatus == SyncStatus.SyncingUp || jobsViewModel.SelectedJob.SyncStatus == SyncStatus.SyncingDown)
                 {
                     dialogService.ShowDialog(DialogMessage.TestSynchronizationInProgress);
                     return;

@@ -36,7 +36,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             var response = testFlowDialogService.ShowDialogAndWait(DialogMessage.ConfirmTestIdentifierDelete);
 
             // Custom1 is the confirming answer; any other response leaves the list unchanged.
-            if (response.Response == Mvvm.Dialog.DialogResponse.Custom1)
+            if (response.Response == Mvvm.Dialog.DialogResponse.Ok)
             {
                 // Matches by UniqueObjectId rather than reference, because the parameter may be a
                 // different instance.

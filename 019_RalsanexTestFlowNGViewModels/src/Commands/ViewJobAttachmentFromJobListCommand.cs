@@ -39,7 +39,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             if (SynchronizationService.Instance.Online)
             {
                 var syncStatus = job.SyncStatus;
-                if (syncStatus == SyncStatus.Pending || syncStatus == SyncStatus.InProgress)
+                if (syncStatus == SyncStatus.SyncingUp || syncStatus == SyncStatus.SyncingDown)
                 {
                     DialogService.ShowDialog(DialogMessage.SynchronizationInProgress);
                     return;

@@ -45,7 +45,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             if (SynchronizationService.Instance.Online)
             {
                 var syncStatus = jobsViewModel.SelectedJob.SyncStatus;
-                if (syncStatus == SyncStatus.Pending || syncStatus == SyncStatus.InProgress)
+                if (syncStatus == SyncStatus.SyncingUp || syncStatus == SyncStatus.SyncingDown)
                 {
                     dialogService.ShowDialog(DialogMessage.TestSynchronizationInProgress);
                     return;

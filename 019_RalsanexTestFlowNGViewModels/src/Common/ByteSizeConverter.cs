@@ -10,7 +10,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Common
     /// decimal place gives "1,023.4 KB" → wait, it gives "1,023.4 KB" only below 1000; here
     /// 1,048,000 / 1024 = 1023.4, which is still at least 1000, so the result is "0.9 MB".
     /// </summary>
-    public static string SizeSuffix(long value, int decimalPlaces)
+    public static string SizeSuffix(long value, int decimalPlaces = 1)
     {
       // Negative sizes are formatted with no decimals, whatever decimalPlaces was passed.
       if (value < 0)

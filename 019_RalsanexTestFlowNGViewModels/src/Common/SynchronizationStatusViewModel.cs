@@ -197,13 +197,13 @@ namespace Ralsanex.TestFlowNG.ViewModels.Common
             }
           }
             break;
-          case ErrorResponseCodes.UNSUPPORTED_PROTOCOL_VERSION:
-          case ErrorResponseCodes.UNSUPPORTED_DATA_FORMAT:
+          case ErrorResponseCodes.DownloadProtocolError:
+          case ErrorResponseCodes.DownloadDataCorrupted:
           {
             lastSyncMessage = string.Format(ResourceTestFlowMobile.MSG_FAILED_TODOWNLOAD_JOB_UNSUPPORTEDPROTOCOL_DATAFORMAT_CONTACTEXFO, (int)tfException.ErrorCode);
           }
             break;
-          case ErrorResponseCodes.NOT_ENOUGH_HARDWARE_FREE_MEMORY:
+          case ErrorResponseCodes.DiskFull:
           {
             if (tfException.JobName == string.Empty)
             {

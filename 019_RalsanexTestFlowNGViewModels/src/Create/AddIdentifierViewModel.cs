@@ -5,7 +5,6 @@ using Ralsanex.TestFlowNG.ViewModels.Dialog;
 using Ralsanex.TestFlowNG.ViewModels.Jobs;
 using Ralsanex.TestFlowNGMobile.BusinessLogic.Models;
 using Ralsanex.TestFlowNGMobile.MobileResources;
-using Ralsanex.TestFlowNGMobile.SDK.Driver.Proxy;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

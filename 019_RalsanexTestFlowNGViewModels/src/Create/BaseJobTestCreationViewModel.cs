@@ -41,19 +41,19 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
             TemplateList = JobManager.GetLocalTemplateList().ToList();
             IsTemplateAvailable = TemplateList.Any();
 
-            var newJobModelView = IsTemplateAvailable ? JobTestCreationSteps.ChooseTemplate : JobTestCreationSteps.DefinePredefinedDetail;
+            var newJobModelView = IsTemplateAvailable ? JobTestCreationSteps.TemplateSelection : JobTestCreationSteps.CreateJob;
 
-            CurrentJobTestCreationView = jobsViewModel.SelectedJob != null ? JobTestCreationSteps.TestIdentifierList : newJobModelView;
+            CurrentJobTestCreationView = jobsViewModel.SelectedJob != null ? JobTestCreationSteps.AddIdentifier : newJobModelView;
         }
 
         protected override void Next()
         {
-            CurrentJobTestCreationView = JobTestCreationSteps.DefinePredefinedDetail;
+            CurrentJobTestCreationView = JobTestCreationSteps.CreateJob;
         }
 
         protected override void Cancel()
         {
-            CurrentJobTestCreationView = JobTestCreationSteps.Overview;
+            CurrentJobTestCreationView = JobTestCreationSteps.None;
         }
     }
 }

@@ -129,14 +129,14 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
                     }
                     
                     this.baseJobTestCreationViewModel.CurrentJobTestCreationView =
-                        JobTestCreationSteps.TestCreationView;
+                        JobTestCreationSteps.AddIdentifier;
                 }
             }
         }
 
         protected override void Cancel()
         {
-			this.baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.TestCreationView;
+			this.baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.AddIdentifier;
         }
 
         private void InitializeIdentifierModel()
@@ -209,7 +209,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
 			// From and To are copied into the model so the preview page shows the unsaved values.
 			this.testCreationModel.CurrentCustomIdentifierTypeModel.From = testIdentifierFrom;
 			this.testCreationModel.CurrentCustomIdentifierTypeModel.To = testIdentifierTo;
-			this.baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.IdentifierPreview;
+			this.baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.TestIdentifier;
         }
 
         private bool IsFromAndToSameLength()

@@ -2,7 +2,6 @@ using System.Windows.Input;
 using Ralsanex.TestFlow.JobManager.Definitions;
 using Ralsanex.TestFlowNGMobile.BusinessLogic.Models;
 using Ralsanex.TestFlowNGMobile.MobileResources;
-using Ralsanex.TestFlowNGMobile.SDK.Driver.Proxy;
 
 namespace Ralsanex.TestFlowNG.ViewModels.Create
 {

@@ -74,7 +74,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
                 }
             }
 
-            var newJobFromTemplate = Utility.CloneJob(templateJob.JobManager, jobPropertiesModel.Job, JobCategory.ZalronexConsumer.ToString(), properties);
+            var newJobFromTemplate = Utility.CloneJob(templateJob.JobManager, jobPropertiesModel.Job, JobCategory.Active.ToString(), properties);
             
             // The template choice and entered properties are cleared only after a successful
             // clone.

@@ -129,14 +129,14 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
         this.baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.None;
       else
       {
-        this.baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.Job;
+        this.baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.CreateJob;
         this.appStates.PopModalPage();
       }
     }
 
     protected void GoToPredefinedSelection()
     {
-      this.baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.PredefinedList;
+      this.baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.PredefinedSelection;
     }
 
     public List<Ralsanex.TestFlowNGMobile.BusinessLogic.Models.CustomPropertyModel> CustomProperties
@@ -156,7 +156,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
       }
       else
       {
-        this.baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.Test;
+        this.baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.TestLink;
       }
     }
   }

@@ -7,8 +7,6 @@ using Ralsanex.TestFlowNG.ViewModels.Jobs;
 using Ralsanex.TestFlowNG.ViewModels.Settings;
 using Ralsanex.TestFlowNGMobile.BusinessLogic.Models;
 using Ralsanex.TestFlowNGMobile.MobileResources;
-using Ralsanex.TestFlowNGMobile.SDK.Components;
-using Ralsanex.TestFlowNGMobile.SDK.Driver.Proxy;
 
 namespace Ralsanex.TestFlowNG.ViewModels.Create
 {
@@ -162,7 +160,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
         {
             UpdateCreateJobProperties();
 
-            baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.DefinePredefinedDetail;
+            baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.CreateJob;
         }
 
         /// <summary>

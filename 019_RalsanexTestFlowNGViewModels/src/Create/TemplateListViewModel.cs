@@ -233,7 +233,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
             if (job != null || (job == null && SelectedTemplate.TemplateName == ResourceTestFlowMobile.NO_TEMPLATE))
             {
                 UpdateJobPropertiesModel();
-                baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.TestInformation;
+                baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.CreateJob;
             }
             else
             {

@@ -138,7 +138,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
         {
             this.testCreationModel.CurrentCustomIdentifierTypeModel.Name = this.testIdentifierType;
             this.baseJobTestCreationViewModel.CurrentJobTestCreationView =
-                JobTestCreationSteps.CustomTestIdentifierView;
+                JobTestCreationSteps.EditIdentifier;
         }
     }
 }

@@ -134,7 +134,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
                         testType.DisplayName);
                 }
 
-                baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.ReportNumberName;
+                baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.AddIdentifier;
                 progressHandler.DisposeAndWait();
             }
         }
@@ -150,11 +150,11 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
                 {
                     // An existing job that is not a template closes the modal page. A template
                     // job, or no job at all, goes back to the test information step.
-                    case { } job when job.Job.JobCategory != JobCategory.JobTemplate:
+                    case { } job when job.Job.JobCategory != JobCategory.Template:
                         appStates.PopModalPage();
                         break;
                     default:
-                        baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.TestInformation;
+                        baseJobTestCreationViewModel.CurrentJobTestCreationView = JobTestCreationSteps.CreateJob;
                         break;
                 }
                 progressHandler.DisposeAndWait();
@@ -209,7 +209,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
                             break;
                     }
 
-                    if (testCreationModel.SelectedJob.Job.JobCategory == JobCategory.JobTemplate)
+                    if (testCreationModel.SelectedJob.Job.JobCategory == JobCategory.Template)
                     {
                         DisplayTitle = ResourceTestFlowMobile.CREATE_NEW_JOB_THIRD_STEP;
                         NoteText = ResourceTestFlowMobile.SELECT_EXISTING_TESTS_NOTE_FOR_TEMPLATE;

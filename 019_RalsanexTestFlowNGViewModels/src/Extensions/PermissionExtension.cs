@@ -26,6 +26,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Extensions
                         return ApplicationPermission.ExtraLocation;
                 case ExtensionPermission.ChangeNetwork:
                     return ApplicationPermission.Network;
+                case ExtensionPermission.Bluetooth:
+                    return ApplicationPermission.Bluetooth;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(permission), permission, null);
             }

@@ -394,11 +394,11 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
         {
             if (jobModel.SyncingDown)
             {
-                return SyncStatus.Syncing;
+                return SyncStatus.SyncingDown;
             }
             if (jobModel.SyncingUp)
             {
-                return SyncStatus.NotSynced;
+                return SyncStatus.Unsynched;
             }
 
             if (jobModel.IsSynced)
@@ -408,7 +408,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
 
             if (SynchronizationService.Instance.Online)
             {
-                return SyncStatus.NotSynced;
+                return SyncStatus.Unsynched;
             }
 
             return SyncStatus.NoConnection;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Ralsanex.Mvvm;
 using Ralsanex.TestFlow.JobManager.Definitions;
 using Ralsanex.TestFlowNG.ViewModels.Dialog;
-using Ralsanex.TestFlowNG.ViewModels.Jobs.Implementations;
 using Ralsanex.TestFlowNG.ViewModels.Login;
 using Ralsanex.TestFlowNG.ViewModels.Tests;
 
@@ -122,8 +121,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
 								break;
 						}
 						break;
-					case ApplicationStates.Page.List:
-					case ApplicationStates.Page.Test:
+					case ApplicationStates.Page.IdentifierSummary:
+					case ApplicationStates.Page.InJobExtension:
 						_appStates.PopModalPage();
 						break;
 					default:
@@ -162,8 +161,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
 
 			var page = _appStates.SelectedPage;
 
-			if (page == ApplicationStates.Page.JobList || page == ApplicationStates.Page.List ||
-				page == ApplicationStates.Page.Test)
+			if (page == ApplicationStates.Page.JobList || page == ApplicationStates.Page.IdentifierSummary ||
+				page == ApplicationStates.Page.InJobExtension)
 			{
 				Synchronization = true;
 				return;

@@ -464,10 +464,10 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
                             JobModel jm = change.JobModel;
                             switch (change.ChangeType)
                             {
-                                case JobModelListChangeType.Create:
+                                case JobModelListChangeType.Added:
                                     AddJob(jm);
                                     break;
-                                case JobModelListChangeType.Update:
+                                case JobModelListChangeType.Modified:
                                     // Only regular jobs are looked up for updates, so template
                                     // jobs are not refreshed here.
                                     JobViewModel viewModel = Jobs.FirstOrDefault(x => x.JobGuid == jm.JobId);
@@ -476,7 +476,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
                                         viewModel.Refresh(jm);
                                     }
                                     break;
-                                case JobModelListChangeType.Delete:
+                                case JobModelListChangeType.Deleted:
                                     RemoveJob(jm);
                                     break;
                             }

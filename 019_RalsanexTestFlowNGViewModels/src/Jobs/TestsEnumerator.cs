@@ -53,7 +53,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
             // manager.
             var testItemViewModel = _testOnDemandList.AddItem(_currentIndex);
             var properties = JobViewModel.CreateOrUpdateTestProperties(
-                _job, testItemViewModel.Test, _testCategory, _workspacePath);
+                _job, testItemViewModel.Test, _testCategory, _workspacePath, null);
             // Job properties are pushed before ChangeTest so the manager sees the current job
             // state when switching test.
             _testManager.UpdateJobProperties(_job.ToJobProperties());

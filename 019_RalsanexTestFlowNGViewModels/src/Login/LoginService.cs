@@ -71,7 +71,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Login
         {
             // Returns early when not logged in, which keeps repeated logouts (for example from the
             // re-login event) from touching state a second time.
-            if (!LoginModel.GetLoggedIn(updateStates: false)) return;
+            if (!LoginModel.GetLoggedIn(false)) return;
 
             // The sync service is disposed and cleared first so that a later ValidateLogin creates
             // a fresh one for the next user.
@@ -82,7 +82,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Login
             }
 
             JobHandler.Release();
-            LoginModel.Logout(stopSession: true);
+            LoginModel.Logout(resetEmailAndPassword: true);
             // The registry must log out before its values are cleared, because it copies the
             // current user into the "last user" keys here; the cleanup check relies on that.
             LoginRegistry.LogOut();
@@ -141,7 +141,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Login
             var status = _authentication.LogIn(LoginModel.SelectedOrganization, LoginModel.UserEmail, LoginModel.Password, ServerConfigurationService.ClientName, accountCheck);
             if (!status)
             {
-                LoginModel.Logout(stopSession: false);
+                LoginModel.Logout(resetEmailAndPassword: false);
                 error = GetLoginFailedErrorMsg(_authentication.LoginFailedReason);
                 return false;
             }

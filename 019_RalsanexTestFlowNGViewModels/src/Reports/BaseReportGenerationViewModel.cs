@@ -24,7 +24,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Reports
         /// </summary>
         public void ResetModalView()
         {
-            CurrentReportGenerationView = ReportGenerationSteps.Select;
+            CurrentReportGenerationView = ReportGenerationSteps.Template;
         }
 
         protected override void Next()

@@ -81,7 +81,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Reports
         private void PopPage()
         {
             ReportTemplateList.Clear();
-            baseReportGenerationViewModel.CurrentReportGenerationView = ReportGenerationSteps.ReportTemplateSelection;
+            baseReportGenerationViewModel.CurrentReportGenerationView = ReportGenerationSteps.None;
             TaskRunner.Current.RunNotOnUiThread(() => appStates.PopModalPage());
         }
 
@@ -264,7 +264,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Reports
             // Only moves on to the next step once templates have loaded.
             if (IsTemplateReceived)
             {
-                baseReportGenerationViewModel.CurrentReportGenerationView = ReportGenerationSteps.MultilingualSelection;
+                baseReportGenerationViewModel.CurrentReportGenerationView = ReportGenerationSteps.Report;
             }
         }
 

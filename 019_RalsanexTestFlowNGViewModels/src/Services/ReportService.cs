@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ralsanex.TestFlow.JobManager.Definitions;
 using Ralsanex.TestFlow.Utility.Network;
-using Ralsanex.TestFlowNGMobile.App.Core.Definitions;
 using Ralsanex.TestFlowNG.ViewModels.Dialog;
 using Ralsanex.TestFlowNG.ViewModels.Extensions;
 using Ralsanex.TestFlowNG.ViewModels.Jobs;
@@ -366,7 +365,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Services
             }
             catch
             {
-                ErrorDialogMessage = SynchronizationService.Instance.Online ? DialogMessage.TemplateFetchError : DialogMessage.OfflineTemplateError;
+                ErrorDialogMessage = SynchronizationService.Instance.Online ? DialogMessage.ReportFailed : DialogMessage.OfflineTemplateError;
                 return templateList;
             }
 
@@ -600,7 +599,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Services
                 Count = job.Job.Tests.Count(),
                 Completed = new TestsStatsCompleted()
                 {
-                    Count = job.Job.Tests.Count(t => t.Verdict != TestVerdict.TEST_VERDICT_UNKNOWN),
+                    Count = job.Job.Tests.Count(t => t.Verdict != TestVerdict.Unknown),
                     Done = new TestsStatsRemaining()
                     {
                         Count = jobStatus.UnkownCount,
@@ -620,7 +619,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Services
                 },
                 Remaining = new TestsStatsRemaining
                 {
-                    Count = job.Job.Tests.Count(t => t.Verdict == TestVerdict.TEST_VERDICT_UNKNOWN),
+                    Count = job.Job.Tests.Count(t => t.Verdict == TestVerdict.Unknown),
                     Percentage = totes == 0 ? MAX_PERCENTAGE : jobStatus.UnDoneVerdictPercentage,
                 },
             };
@@ -648,7 +647,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Services
                 var firstComment = job.Job.Comments.FirstOrDefault();
                 if (firstComment != null)
                 {
-                    measurement.Comments = new Comments()
+                    measurement.Comments = new Reports.Comments()
                     {
                         Commentor = $"{firstComment.AddedBy.FirstName}{" "}{firstComment.AddedBy.LastName}",
                         Date = firstComment.TimeStamp.ToUniversalTime(),
@@ -659,7 +658,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Services
             }
             else
             {
-                measurement.Comments = new Comments();
+                measurement.Comments = new Reports.Comments();
             }
         }
 
@@ -678,23 +677,23 @@ namespace Ralsanex.TestFlowNG.ViewModels.Services
                         Count = listJobTests.Count,
                         Completed = new StatsCompleted
                         {
-                            Count = listJobTests.Count(t => t.Verdict != TestVerdict.TEST_VERDICT_UNKNOWN),
+                            Count = listJobTests.Count(t => t.Verdict != TestVerdict.Unknown),
                             Done = new StatsRemaining
                             {
-                                Count = listJobTests.Count(t => t.Verdict == TestVerdict.TEST_VERDICT_DONE),
+                                Count = listJobTests.Count(t => t.Verdict == TestVerdict.ToBeVerified),
                             },
                             Failed = new StatsRemaining
                             {
-                                Count = listJobTests.Count(t => t.Verdict == TestVerdict.TEST_VERDICT_FAIL),
+                                Count = listJobTests.Count(t => t.Verdict == TestVerdict.Failed),
                             },
                             Passed = new StatsRemaining
                             {
-                                Count = listJobTests.Count(t => t.Verdict == TestVerdict.TEST_VERDICT_PASS),
+                                Count = listJobTests.Count(t => t.Verdict == TestVerdict.Passed),
                             }
                         },
                         Remaining = new StatsRemaining
                         {
-                            Count = listJobTests.Count(t => t.Verdict == TestVerdict.TEST_VERDICT_UNKNOWN),
+                            Count = listJobTests.Count(t => t.Verdict == TestVerdict.Unknown),
                         }
                     }
                 });

@@ -131,13 +131,13 @@ namespace Ralsanex.TestFlowNG.ViewModels.Tests
 		}
 
         /// <summary>
-        /// The job is unloaded only when the user answers Yes. It is unloaded here and then again
+        /// The job is unloaded only when nothing blocks leaving (None). It is unloaded here and then again
         /// as the selected job on the jobs list, in that order.
         /// </summary>
         public DialogMessage CanQuit()
         {
             var result = _selectedJob.CanQuitOrExecuteNewTest();
-            if (result == DialogMessage.Yes)
+            if (result == DialogMessage.None)
             {
                 _selectedJob.Unload();
                 _jobsViewModel.UnloadSelectedJob();

@@ -11,12 +11,9 @@ namespace Fip.App
     /// </summary>
     public class FipApplication
     {
-        private readonly BindingOverrides _overrides;
-
         public FipApplication(IIoc container, BindingOverrides overrides)
         {
             Container = container;
-            _overrides = overrides;
         }
 
         public IIoc Container { get; private set; }

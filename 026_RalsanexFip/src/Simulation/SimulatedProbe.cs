@@ -53,11 +53,6 @@ namespace Ralsanex.Fip.Simulation
             get { return 85; }
         }
 
-        public IReadOnlyDictionary<CommandType, object> Options
-        {
-            get { return _options; }
-        }
-
         /// <summary>
         /// The probe is found when its data folder holds at least one image.
         /// </summary>

@@ -94,13 +94,18 @@ namespace FipApp.ViewModels
         private void OnCompleted(UserMessageDetail message, MessageType answer)
         {
             Action<MessageType> onAnswer;
+            bool wasCurrent;
             lock (_lock)
             {
                 _onAnswers.TryGetValue(message, out onAnswer);
                 _onAnswers.Remove(message);
-                if (_currentMessage == message)
-                    ChangeProperty(PropertyCurrentMessage, null, ref _currentMessage);
+                wasCurrent = _currentMessage == message;
+                if (wasCurrent)
+                    _currentMessage = null;
             }
+
+            if (wasCurrent)
+                OnPropertyChanged(PropertyCurrentMessage);
 
             onAnswer?.Invoke(answer);
             ShowNext();
@@ -108,13 +113,16 @@ namespace FipApp.ViewModels
 
         private void ShowNext()
         {
+            // The change is raised outside the lock: the view may wait there for the host's focus.
             lock (_lock)
             {
                 if (_paused || _currentMessage != null || _messages.Count == 0)
                     return;
 
-                ChangeProperty(PropertyCurrentMessage, _messages.Dequeue(), ref _currentMessage);
+                _currentMessage = _messages.Dequeue();
             }
+
+            OnPropertyChanged(PropertyCurrentMessage);
         }
     }
 }

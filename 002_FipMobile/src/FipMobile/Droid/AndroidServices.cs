@@ -7,14 +7,10 @@ using Xamarin.Essentials;
 namespace FipMobile.Droid
 {
     /// <summary>
-    /// Settings of the application on the device: the folder its files are kept in.
+    /// The settings service of the Android application; the test flow reads no setting from it.
     /// </summary>
     public class ApplicationSettingsService
     {
-        public string ApplicationDataFolder
-        {
-            get { return FileSystem.AppDataDirectory; }
-        }
     }
 }
 

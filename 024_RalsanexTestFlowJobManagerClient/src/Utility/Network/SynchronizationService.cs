@@ -45,6 +45,8 @@ namespace Ralsanex.TestFlow.Utility.Network
             get { return lastSyncedDateTime; }
             private set
             {
+                if (lastSyncedDateTime == value)
+                    return;
                 lastSyncedDateTime = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(PropertyLastSyncedDateTime));
             }

@@ -8,8 +8,8 @@ using Ralsanex.Fip.ViewModels.ViewModels.LiveVideo;
 namespace Alnerix.Plugin.Mobile.TestFlow
 {
     /// <summary>
-    /// Entry point the host uses to register the ALNERIX2 test type, its auto-transfer feature and the
-    /// input-file and geolocation permissions.
+    /// Entry point the host uses to register the ALNERIX2 test type, its test view and the storage
+    /// and geolocation permissions.
     /// </summary>
     public class FIPTestExtension : ITestExtension
     {

@@ -1,0 +1,51 @@
+using System;
+using System.Linq;
+using Ralsanex.TestFlowNG.ViewModels;
+using Ralsanex.TestFlowNG.ViewModels.Dialog;
+using Ralsanex.TestFlowNG.ViewModels.Login;
+using Ralsanex.TestFlowNGMobile.BusinessLogic.Models;
+using TestFlowMobile.Tests.JobManager;
+using Xunit;
+
+namespace TestFlowMobile.Tests.ViewModels
+{
+    /// <summary>Sign in and out through the login page and side menu view models.</summary>
+    [Collection("JobManager")]
+    public class SessionTests : IDisposable
+    {
+        private readonly ViewModelsHost host;
+
+        public SessionTests(JobManagerFixture fixture)
+        {
+            host = ViewModelsHost.For(fixture);
+        }
+
+        public void Dispose() => host.Release();
+
+        [Fact]
+        public void UserSignsInThenOut()
+        {
+            host.SignIn();
+            Assert.Equal(ViewModelsHost.User, host.Get<LoginRegistry>().UserId);
+            Assert.Equal("Northfield Networks", host.Get<SideMenuViewModel>().UserAccount);
+
+            host.Get<SideMenuViewModel>().SignOutClicked.Execute(null);
+            ViewModelsHost.WaitUntil(() => host.Get<LoginModel>().IsLoggedIn == false, "signed out");
+            Assert.Equal(ApplicationStates.Page.JobList, host.States.SelectedPage);
+        }
+
+        [Theory]
+        [InlineData("tech3", "tech3pass")]
+        [InlineData(ViewModelsHost.User, "wrong")]
+        public void BadNameOrPasswordIsRefused(string user, string password)
+        {
+            host.SignOut();
+            var login = host.Get<LoginPageViewModel>();
+            login.UserEmail = user;
+            login.Password = password;
+            login.OnLoginClicked.Execute(null);
+            ViewModelsHost.WaitUntil(() => host.Dialogs.Shown.Contains(DialogMessage.LoginFailed), "login refused");
+            Assert.False(host.Get<LoginModel>().GetLoggedIn(false));
+        }
+    }
+}
