@@ -128,9 +128,9 @@ namespace Ralsanex.TestFlowNGMobile.App
         {
             private readonly LoginService _loginService;
             private readonly ApplicationStates _appStates;
-            private readonly Services.Navigator _navigator;
+            private readonly INavigator _navigator;
 
-            public LoginObserver(LoginService loginService, ApplicationStates appStates, Services.Navigator navigator)
+            public LoginObserver(LoginService loginService, ApplicationStates appStates, INavigator navigator)
             {
                 _loginService = loginService;
                 _appStates = appStates;

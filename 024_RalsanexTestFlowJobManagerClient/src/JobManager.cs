@@ -23,7 +23,7 @@ namespace Ralsanex.TestFlow.JobManager.Client
         private static readonly Dictionary<string, PersistencyLocal> ListPersistencies = new Dictionary<string, PersistencyLocal>();
         private static readonly JobEntityFactory EntityFactory = new JobEntityFactory();
         private static IJobManagerConfiguration configuration;
-        private static UserAuthentication authentication;
+        private static readonly UserAuthentication authentication = new UserAuthentication(() => configuration?.UserAuthenticationOptions);
 
         /// <summary>
         /// Creates the job elements; file elements remember the file they were made from.
@@ -49,14 +49,7 @@ namespace Ralsanex.TestFlow.JobManager.Client
             return Authentication;
         }
 
-        internal static UserAuthentication Authentication
-        {
-            get
-            {
-                lock (SyncRoot)
-                    return authentication ?? (authentication = new UserAuthentication(() => configuration?.UserAuthenticationOptions));
-            }
-        }
+        internal static UserAuthentication Authentication => authentication;
 
         internal static ILocalPersistencyOptions LocalPersistencyOptions => (ILocalPersistencyOptions)configuration?.LocalPersistencyOptions ?? new LocalPersistencyOptions { IsHistoryRequire = true };
 
@@ -189,16 +182,16 @@ namespace Ralsanex.TestFlow.JobManager.Client
         /// </summary>
         public static void DeleteLocalJob(Guid jobId, bool keepWithFlag, IUser user)
         {
-            JobManagerInstance instance;
+            // No manager of the job can be made while its folder goes.
             lock (SyncRoot)
             {
-                if (Instances.TryGetValue(jobId, out instance))
+                if (Instances.TryGetValue(jobId, out var instance))
+                {
                     Instances.Remove(jobId);
+                    instance.Dispose();
+                }
+                ListPersistency(user).DeleteJob(jobId, keepWithFlag);
             }
-            instance?.Dispose();
-            var persistency = ListPersistency(user);
-            lock (persistency)
-                persistency.DeleteJob(jobId, keepWithFlag);
         }
 
         /// <summary>
@@ -218,9 +211,8 @@ namespace Ralsanex.TestFlow.JobManager.Client
                 Log.LogDebug(typeof(JobManager), ex);
                 return true;
             }
-            var persistency = ListPersistency(user);
-            lock (persistency)
-                persistency.DeleteJob(jobId, false);
+            lock (SyncRoot)
+                ListPersistency(user).DeleteJob(jobId, false);
             return true;
         }
 

@@ -722,13 +722,14 @@ namespace Ralsanex.TestFlow.JobManager.Client
 
         #endregion
 
+        /// <summary>
+        /// Waits for a synchronisation pass under way; the worker stops before its next one.
+        /// </summary>
         public void Dispose()
         {
             lock (syncRequest)
                 disposed = true;
             syncRequest.Set();
-            if (worker != null && worker != Thread.CurrentThread)
-                worker.Join(5000);
             lock (SyncRoot)
                 persistency.Dispose();
         }

@@ -8,6 +8,7 @@ namespace TestFlowMobile.Tests.Mvvm
     /// <summary>
     /// The log as the app starts it: a file writer at Info level under the "App" tag.
     /// </summary>
+    [Collection("Mvvm process-wide")]
     public class LogTests
     {
         private class DownloadService { }

@@ -6,6 +6,7 @@ namespace TestFlowMobile.Tests.Mvvm
     /// <summary>
     /// Permission checks and requests as the attachment pages and extensions make them.
     /// </summary>
+    [Collection("Mvvm process-wide")]
     public class PermissionTests
     {
         private class Handler : PermissionsHandler

@@ -8,9 +8,17 @@ using Xunit;
 namespace TestFlowMobile.Tests.Mvvm
 {
     /// <summary>
+    /// Tests that replace process-wide state (TaskRunner.Current, PermissionsHandler.Current, the
+    /// log's writer) run alone, after the others.
+    /// </summary>
+    [CollectionDefinition("Mvvm process-wide", DisableParallelization = true)]
+    public class ProcessWideCollection { }
+
+    /// <summary>
     /// The task runner the platform initializer creates, over a UI thread with its own queue.
     /// </summary>
-    public class TaskRunnerTests : IDisposable
+    [Collection("Mvvm process-wide")]
+    public class TaskRunnerTests
     {
         private sealed class UiThread : IUiThreadSynchronizer
         {
@@ -19,7 +27,7 @@ namespace TestFlowMobile.Tests.Mvvm
 
             public UiThread()
             {
-                Thread = new Thread(() => { foreach (var action in _queue.GetConsumingEnumerable()) action(); });
+                Thread = new Thread(() => { foreach (var action in _queue.GetConsumingEnumerable()) action(); }) { IsBackground = true };
                 Thread.Start();
             }
 
@@ -35,19 +43,10 @@ namespace TestFlowMobile.Tests.Mvvm
             }
 
             public bool IsOnUiThread() => Thread.CurrentThread == Thread;
-
-            public void Stop() => _queue.CompleteAdding();
         }
 
-        private readonly UiThread _ui = new UiThread();
-        private readonly TaskRunner _runner;
-
-        public TaskRunnerTests()
-        {
-            _runner = TaskRunnerThreadPool.Create(_ui);
-        }
-
-        public void Dispose() => _ui.Stop();
+        private static readonly UiThread _ui = new UiThread();
+        private static readonly TaskRunner _runner = TaskRunnerThreadPool.Create(_ui);
 
         [Fact]
         public async Task UiWorkRunsOnTheUiThread()

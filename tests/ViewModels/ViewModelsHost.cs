@@ -167,7 +167,7 @@ namespace TestFlowMobile.Tests.ViewModels
         {
             if (!job.IsChecked)
                 job.SelectCommand.Execute(null);
-            WaitUntil(() => job.IsChecked && Get<JobsViewModel>().CheckedCount == 1, "job checked");
+            WaitUntil(() => job.IsChecked && Get<JobsViewModel>().CheckedCount == 1, "job checked " + job.IsChecked + " " + Get<JobsViewModel>().CheckedCount + " " + JobViewModel.CheckedCount + " " + Get<JobsViewModel>().GetCheckedJobs().Count);
         }
 
         /// <summary>The jobs the server lists for the signed-in user.</summary>
@@ -257,7 +257,7 @@ namespace TestFlowMobile.Tests.ViewModels
             var until = DateTime.UtcNow.AddSeconds(seconds);
             while (!condition())
             {
-                Assert.True(DateTime.UtcNow < until, "timed out waiting: " + what);
+                Assert.True(DateTime.UtcNow < until, "timed out waiting: " + what + "; dialogs shown: " + string.Join(", ", host?.Dialogs.Shown ?? Enumerable.Empty<DialogMessage>()));
                 Thread.Sleep(100);
             }
         }

@@ -32,7 +32,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Commands
 
         public bool IsPopup()
         {
-            return _appStates.CurrentPopupPage != PopupPageMode.None;
+            return _appStates.CurrentPopupPage != ApplicationStates.PopupPage.None;
         }
 
         /// <summary>

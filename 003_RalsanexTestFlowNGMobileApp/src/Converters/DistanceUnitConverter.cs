@@ -17,9 +17,9 @@ namespace Ralsanex.TestFlowNGMobile.App.Converters
             {
                 switch ((DistanceUnitType)value)
                 {
-                    case DistanceUnitType.METRIC:
+                    case DistanceUnitType.Metric:
                         return ResourceTestFlowMobile.DISTANCE_UNIT_METRIC;
-                    case DistanceUnitType.IMPERIAL:
+                    case DistanceUnitType.Imperial:
                         return ResourceTestFlowMobile.DISTANCE_UNIT_IMPERIAL;
                 }
             }
@@ -38,12 +38,12 @@ namespace Ralsanex.TestFlowNGMobile.App.Converters
 
             if (text == ResourceTestFlowMobile.DISTANCE_UNIT_METRIC)
             {
-                return DistanceUnitType.METRIC;
+                return DistanceUnitType.Metric;
             }
 
             if (text == ResourceTestFlowMobile.DISTANCE_UNIT_IMPERIAL)
             {
-                return DistanceUnitType.IMPERIAL;
+                return DistanceUnitType.Imperial;
             }
 
             return string.Empty;

@@ -31,11 +31,11 @@ namespace Ralsanex.TestFlowNGMobile.App.Converters
                 {
                     switch (model.Verdict)
                     {
-                        case TestVerdict.DONE:
+                        case TestVerdict.ToBeVerified:
                             return DoneImage;
-                        case TestVerdict.PASS:
+                        case TestVerdict.Passed:
                             return PassImage;
-                        case TestVerdict.FAIL:
+                        case TestVerdict.Failed:
                             return FailImage;
                         // Any other verdict shows the not-done icon, and so does a value of any
                         // other type.

@@ -9,7 +9,7 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControlRenderer
 {
     public class CustomTableViewModelRenderer : TableViewModelRenderer
     {
-        public CustomTableViewModelRenderer(Context context, Android.Widget.ListView listView, TableView view)
+        public CustomTableViewModelRenderer(Context context, global::Android.Widget.ListView listView, TableView view)
             : base(context,listView,view)
         {
 
@@ -29,13 +29,13 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControlRenderer
             
             // The casts assume the base layout: row > first child LinearLayout > its second child
             // holding text and detail views. A layout change throws InvalidCastException.
-            var viewForMap2 = (Android.Widget.LinearLayout) viewForMap;
-            viewForMap2.ShowDividers = Android.Widget.ShowDividers.Beginning;
+            var viewForMap2 = (global::Android.Widget.LinearLayout) viewForMap;
+            viewForMap2.ShowDividers = global::Android.Widget.ShowDividers.Beginning;
             var textView =
-                (Android.Widget.TextView) ((Android.Widget.LinearLayout) ((Android.Widget.LinearLayout) viewForMap2.GetChildAt(0))
+                (global::Android.Widget.TextView) ((global::Android.Widget.LinearLayout) ((global::Android.Widget.LinearLayout) viewForMap2.GetChildAt(0))
                                            .GetChildAt(1)).GetChildAt(0);
 
-            var textView2 = (Android.Widget.TextView)((Android.Widget.LinearLayout)((Android.Widget.LinearLayout)viewForMap2.GetChildAt(0))
+            var textView2 = (global::Android.Widget.TextView)((global::Android.Widget.LinearLayout)((global::Android.Widget.LinearLayout)viewForMap2.GetChildAt(0))
                        .GetChildAt(1)).GetChildAt(1);
 
             // The main text turns black only when the detail text is non-empty.

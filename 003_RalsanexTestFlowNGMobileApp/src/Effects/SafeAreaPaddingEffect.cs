@@ -21,6 +21,11 @@ namespace Ralsanex.TestFlowNGMobile.App.Effects
         public SafeAreaPaddingEffect() : this(null, true) { }
 
         /// <summary>
+        /// creates a new instance of SafeAreaPaddingEffect for the view, with bottom padding
+        /// </summary>
+        public SafeAreaPaddingEffect(BindableObject view) : this(view, true) { }
+
+        /// <summary>
         /// creates a new instance of SafeAreaPaddingEffect with the ResolveId 
         /// TestFlow.SafeAreaPaddingEffect
         /// </summary>

@@ -5,14 +5,19 @@ using Xamarin.Forms;
 namespace Ralsanex.TestFlowNGMobile.App.Interface
 {
     /// <summary>
-    /// The Forms navigation as the views and commands see it: the popup shown and the modal stack.
+    /// The Forms navigation as the app sees it: the popup shown, the modal stack and the back
+    /// action; Start makes it follow ApplicationStates.
     /// </summary>
     public interface INavigator
     {
         PopupPage PopupPage { get; }
 
+        void Start();
+
         Task PopModalAsync();
 
         Task PushModalAsync(Page page);
+
+        Task PresentMenu();
     }
 }

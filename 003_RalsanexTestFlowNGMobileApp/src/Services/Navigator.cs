@@ -39,7 +39,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
             _mainPage = new MainPage { Master = sideMenu };
 
             // The job list page is built once and reused each time the start page is shown again.
-            _jobList = SetupDetailPage(ApplicationStates.Page.JobView);
+            _jobList = SetupDetailPage(ApplicationStates.Page.JobList);
 
             // The main page is shown before Start, but state changes are followed only after Start
             // attaches the handler.
@@ -200,9 +200,9 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
         {
             switch (page)
             {
-                case ApplicationStates.Page.JobView:
+                case ApplicationStates.Page.JobList:
                     return IsPageInsideCustomNavigation(page, navPage);
-                case ApplicationStates.Page.ToolView:
+                case ApplicationStates.Page.OffJobExtension:
                     // Tool views never match, so they are always rebuilt from the current tool
                     // command.
                     return false;
@@ -216,10 +216,10 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
         {
             switch (page)
             {
-                case ApplicationStates.Page.JobView:
+                case ApplicationStates.Page.JobList:
                     SetupStartPage();
                     break;
-                case ApplicationStates.Page.ToolView:
+                case ApplicationStates.Page.OffJobExtension:
                     SetupToolView();
                     break;
                 default:
@@ -254,7 +254,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
             }
             else
             {
-                SetupDetailPage(ApplicationStates.Page.ToolView, viewModel);
+                SetupDetailPage(ApplicationStates.Page.OffJobExtension, viewModel);
             }
         }
 
@@ -405,7 +405,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
 
         private async Task PopAsync()
         {
-            if (_appStates.SelectedPage == ApplicationStates.Page.JobView)
+            if (_appStates.SelectedPage == ApplicationStates.Page.JobList)
             {
                 // Leaving the job view puts the bar color back to the default before the pop
                 // animation starts.

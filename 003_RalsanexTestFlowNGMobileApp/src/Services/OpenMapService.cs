@@ -32,7 +32,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
                 catch(Exception)
                 {
                     if (Device.RuntimePlatform == Device.Android) // because iPhone validates deviceHasMaps() before
-                        dialogService.ShowDialog(DialogMessage.MAP_NOT_AVAIABLE);
+                        dialogService.ShowDialog(DialogMessage.MapApplicationNotAvailable);
                 } 
             });
         }

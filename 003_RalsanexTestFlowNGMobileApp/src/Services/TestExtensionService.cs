@@ -1,7 +1,9 @@
 using System;
 using Alnerix.Plugin.Mobile.TestFlow;
 using Ralsanex.Mvvm;
+#if PLUGIN_OPM
 using Ralsanex.TestFlow.Plugin.Opm;
+#endif
 using Ralsanex.TestFlowMobile.SDK;
 using Ralsanex.TestFlowNGMobile.BusinessLogic;
 
@@ -19,8 +21,12 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
         private readonly Type[] _supportedTestExtensions = new[]
         {
             typeof (FIPTestExtension),
+#if PLUGIN_OLX
             typeof (TestFlow.Plugin.OLX.OLXTestExtension),
+#endif
+#if PLUGIN_OPM
             typeof(OpmTestExtension)
+#endif
         };
         public TestExtensionService(TestExtensionContainer testExtensionContainer)
         {

@@ -51,7 +51,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
 
         private void DisplayNotification(string notificationText)
         {
-            var dialogInfo = dialogService.GetDialogInfo(DialogMessage.SHOW_NOTIFICATION);
+            var dialogInfo = dialogService.GetDialogInfo(DialogMessage.NotificationFromServer);
             dialogInfo.Message = notificationText;
 
             dialogService.ShowDialog(dialogInfo);

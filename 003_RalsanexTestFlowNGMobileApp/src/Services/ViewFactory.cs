@@ -52,13 +52,13 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
             // The two extension pages are singletons, so each Resolve returns the same instance
             // and rebinds it to a fresh view model.
             ioc.BindToSelfAsSingleton<ToolExtensionPage>();
-            Register<ToolExtensionPage, TestFlowNG.ViewModels.Extensions.ToolExtensionViewModel>(Page.ToolExtensionPage);
+            Register<ToolExtensionPage, TestFlowNG.ViewModels.Extensions.ToolExtensionViewModel>(Page.OffJobExtension);
 
             ioc.BindToSelfAsSingleton<TestExtensionPage>();
-            Register<TestExtensionPage, TestFlowNG.ViewModels.Extensions.TestExtensionViewModel>(Page.TestExtensionPage);
+            Register<TestExtensionPage, TestFlowNG.ViewModels.Extensions.TestExtensionViewModel>(Page.InJobExtension);
 
             ioc.BindToSelf<Views.Jobs.JobsListPage>();
-            Register<Views.Jobs.JobsListPage, TestFlowNG.ViewModels.Jobs.JobsViewModel>(Page.JobsListPage);
+            Register<Views.Jobs.JobsListPage, TestFlowNG.ViewModels.Jobs.JobsViewModel>(Page.JobList);
 
             // Child views of the test list are bound here so the container can build them; only
             // the page itself gets a view model mapping.
@@ -67,25 +67,25 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
             ioc.BindToSelf<TestLineViewCell>();
             ioc.BindToSelf<TestItemView>();
             ioc.BindToSelf<TestListHeaderView>();
-            Register<TestListPage, TestFlowNG.ViewModels.Tests.TestListViewModel>(Page.TestListPage);
+            Register<TestListPage, TestFlowNG.ViewModels.Tests.TestListViewModel>(Page.IdentifierSummary);
 
             ioc.BindToSelf<SupportPage>();
-            Register<SupportPage, TestFlowNG.ViewModels.Support.SupportViewModel>(Page.SupportPage);
+            Register<SupportPage, TestFlowNG.ViewModels.Support.SupportViewModel>(Page.Support);
 
             ioc.BindToSelf<DorlerexWebPage>();
-            Register<DorlerexWebPage, TestFlowNG.ViewModels.Support.DorlerexWebPageViewModel>(Page.DorlerexWebPage);
+            Register<DorlerexWebPage, TestFlowNG.ViewModels.Support.DorlerexWebPageViewModel>(Page.DorlerexWeb);
 
             ioc.BindToSelf<SoftwareLicenseAgreementPage>();
-            Register<SoftwareLicenseAgreementPage, TestFlowNG.ViewModels.Support.SoftwareLicenseAgreementViewModel>(Page.SoftwareLicenseAgreementPage);
+            Register<SoftwareLicenseAgreementPage, TestFlowNG.ViewModels.Support.SoftwareLicenseAgreementViewModel>(Page.SoftwareAgreement);
 
             ioc.BindToSelf<OpenSoftwareLicenseAgreemenPage>();
-            Register<OpenSoftwareLicenseAgreemenPage, TestFlowNG.ViewModels.Support.OpenSourceLicenseAgreementViewModel>(Page.OpenSoftwareLicenseAgreementPage);
+            Register<OpenSoftwareLicenseAgreemenPage, TestFlowNG.ViewModels.Support.OpenSourceLicenseAgreementViewModel>(Page.OpenSoftware);
 
             ioc.BindToSelf<PrivacyPage>();
-            Register<PrivacyPage, TestFlowNG.ViewModels.Support.PrivacyViewModel>(Page.PrivacyPage);
+            Register<PrivacyPage, TestFlowNG.ViewModels.Support.PrivacyViewModel>(Page.Privacy);
 
             ioc.BindToSelf<TechSupportPage>();
-            Register<TechSupportPage, TestFlowNG.ViewModels.Support.TechnicalSupportViewModel>(Page.TechSupportPage);
+            Register<TechSupportPage, TestFlowNG.ViewModels.Support.TechnicalSupportViewModel>(Page.TechSupport);
 
             ioc.BindToSelf<SideMenu>();
             // Registered without an enum value: reachable only through Resolve<TView>, not through
@@ -96,10 +96,10 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
             Register<TechSupportWebpage, TestFlowNG.ViewModels.Support.InternationalTechSupportViewModel>();
 
             ioc.BindToSelf<SettingsPage>();
-            Register<SettingsPage, TestFlowNG.ViewModels.Settings.SettingsViewModel>(Page.SettingsPage);
+            Register<SettingsPage, TestFlowNG.ViewModels.Settings.SettingsViewModel>(Page.Settings);
 
             ioc.BindToSelf<DistanceUnitSettingPage>();
-            Register<DistanceUnitSettingPage, TestFlowNG.ViewModels.Settings.DistanceUnitViewModel>(Page.DistanceUnitSettingPage);
+            Register<DistanceUnitSettingPage, TestFlowNG.ViewModels.Settings.DistanceUnitViewModel>(Page.DistanceUnit);
         }
 
         #endregion
@@ -117,7 +117,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
             RegisterPopup<IdentifierCountPopup, TestFlowNG.ViewModels.Jobs.JobStatusViewModel>(PopupPage.JobStatus);
 
             ioc.BindToSelf<SelfAssignJobPopupPage>();
-            RegisterPopup<SelfAssignJobPopupPage, TestFlowNG.ViewModels.Jobs.SelfAssignJobViewModel>(PopupPage.SelfAssignJobs);
+            RegisterPopup<SelfAssignJobPopupPage, TestFlowNG.ViewModels.Jobs.SelfAssignJobViewModel>(PopupPage.SelfAssignJob);
 
             ioc.BindToSelf<AssignVerdictPopupPage>();
             RegisterPopup<AssignVerdictPopupPage, TestFlowNG.ViewModels.Tests.AssignVerdictViewModel>(PopupPage.AssignVerdict);
@@ -131,30 +131,30 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
             ioc.BindToSelf<LoginPage>();
             ioc.BindToSelf<LoginView>();
             ioc.BindToSelf<MultipleAccountView>();
-            RegisterModal<LoginPage, TestFlowNG.ViewModels.Login.LoginPageViewModel>(ModalPage.LoginPage);
+            RegisterModal<LoginPage, TestFlowNG.ViewModels.Login.LoginPageViewModel>(ModalPage.Login);
 
             ioc.BindToSelf<ForgotPasswordPage>();
             ioc.BindToSelf<ForgotPasswordModalPage>();
-            RegisterModal<ForgotPasswordModalPage, TestFlowNG.ViewModels.Login.ForgotPasswordViewModel>(ModalPage.ForgotPasswordPage);
+            RegisterModal<ForgotPasswordModalPage, TestFlowNG.ViewModels.Login.ForgotPasswordViewModel>(ModalPage.ForgotPassword);
 
             ioc.BindToSelf<EditJobPage>();
             // Shares JobsViewModel with JobsListPage; whether both get one instance depends on how
             // that view model is bound in the container.
-            RegisterModal<EditJobPage, TestFlowNG.ViewModels.Jobs.JobsViewModel>(ModalPage.EditJobPage);
+            RegisterModal<EditJobPage, TestFlowNG.ViewModels.Jobs.JobsViewModel>(ModalPage.JobEdition);
 
             ioc.BindToSelf<JobPropertiesPage>();
             ioc.BindToSelf<JobPropertiesModalPage>();
-            RegisterModal<JobPropertiesModalPage, TestFlowNG.ViewModels.Jobs.JobPropertiesViewModel>(ModalPage.JobPropertiesPage);
+            RegisterModal<JobPropertiesModalPage, TestFlowNG.ViewModels.Jobs.JobPropertiesViewModel>(ModalPage.JobProperties);
 
             ioc.BindToSelf<JobCommentsPage>();
-            RegisterModal<JobCommentsPage, TestFlowNG.ViewModels.Comments.JobCommentsViewModel>(ModalPage.JobCommentsPage);
+            RegisterModal<JobCommentsPage, TestFlowNG.ViewModels.Comments.JobCommentsViewModel>(ModalPage.JobComments);
 
             ioc.BindToSelf<TestCommentsPage>();
-            RegisterModal<TestCommentsPage, TestFlowNG.ViewModels.Comments.TestCommentsViewModel>(ModalPage.TestCommentsPage);
+            RegisterModal<TestCommentsPage, TestFlowNG.ViewModels.Comments.TestCommentsViewModel>(ModalPage.TestComments);
 
             ioc.BindToSelf<Views.Create.BaseJobTestCreationView>();
             ioc.BindToSelf<Views.Create.BaseJobTestCreationModalPage>();
-            RegisterCreateJobModal<Views.Create.BaseJobTestCreationModalPage, TestFlowNG.ViewModels.Create.BaseJobTestCreationViewModel>(ModalPage.BaseJobTestCreationPage);
+            RegisterCreateJobModal<Views.Create.BaseJobTestCreationModalPage, TestFlowNG.ViewModels.Create.BaseJobTestCreationViewModel>(ModalPage.BaseJobTestCreation);
 
             ioc.BindToSelf<Views.Create.JobCreationPage>();
             // The creation steps have no ModalPage entry; they are resolved by type, presumably
@@ -168,7 +168,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
             Register<Views.Create.TemplateSelectionPage, TestFlowNG.ViewModels.Create.TemplateListViewModel>();
 
             ioc.BindToSelf<PredefinedValuePage>();
-            RegisterModal<PredefinedValuePage, TestFlowNG.ViewModels.JobPropertiesPredefinedViewModel>(ModalPage.EditJobPropertiesPredefinedValuesPage);
+            RegisterModal<PredefinedValuePage, TestFlowNG.ViewModels.JobPropertiesPredefinedViewModel>(ModalPage.PredefinedValue);
 
             ioc.BindToSelf<Views.Create.AddIdentifierPage>();
             Register<Views.Create.AddIdentifierPage, TestFlowNG.ViewModels.Create.AddIdentifierViewModel>();
@@ -183,14 +183,14 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
             Register<Views.Create.PredefinedListViewPage, TestFlowNG.ViewModels.Create.PredefinedListViewModel>();
             
             ioc.BindToSelf<Views.Attachments.JobAttachmentsPage>();
-            RegisterModal<Views.Attachments.JobAttachmentsPage, TestFlowNG.ViewModels.Attachments.JobAttachmentsViewModel>(ModalPage.JobAttachmentsPage);
+            RegisterModal<Views.Attachments.JobAttachmentsPage, TestFlowNG.ViewModels.Attachments.JobAttachmentsViewModel>(ModalPage.JobAttachments);
             
             ioc.BindToSelf<Views.Attachments.TestAttachmentsPage>();
-            RegisterModal<Views.Attachments.TestAttachmentsPage, TestFlowNG.ViewModels.Attachments.TestAttachmentsViewModel>(ModalPage.TestAttachmentsPage);
+            RegisterModal<Views.Attachments.TestAttachmentsPage, TestFlowNG.ViewModels.Attachments.TestAttachmentsViewModel>(ModalPage.TestAttachments);
 
             ioc.BindToSelf<Views.Reports.BaseReportCreationView>();
             ioc.BindToSelf<Views.Reports.BaseReportGenerationModalPage>();
-            RegisterReportGenerationModal<Views.Reports.BaseReportGenerationModalPage, TestFlowNG.ViewModels.Reports.BaseReportGenerationViewModel>(ModalPage.BaseReportCreationPage);
+            RegisterReportGenerationModal<Views.Reports.BaseReportGenerationModalPage, TestFlowNG.ViewModels.Reports.BaseReportGenerationViewModel>(ModalPage.BaseReportGeneration);
 
             ioc.BindToSelf<Views.Reports.ReportTemplateSelectionView>();
             Register<Views.Reports.ReportTemplateSelectionView, TestFlowNG.ViewModels.Reports.ReportTemplateSelectionViewModel>();

@@ -279,7 +279,7 @@ namespace Ralsanex.TestFlowNGMobile.App.TestExtensions
         public string Title
         {
             get { return _title; }
-            protected set { ChangeProperty(PropertyTitle, ref _title, value); }
+            protected set { ChangeProperty(PropertyTitle, value, ref _title); }
         }
 
         /// <summary>
@@ -348,13 +348,13 @@ namespace Ralsanex.TestFlowNGMobile.App.TestExtensions
         public ITestInfo TestInfo
         {
             get { return _testInfo; }
-            private set { ChangeProperty(PropertyTestInfo, ref _testInfo, value); }
+            private set { ChangeProperty(PropertyTestInfo, value, ref _testInfo); }
         }
 
         public string ProcessingText
         {
             get { return _processingText; }
-            private set { ChangeProperty(PropertyProcessingText, ref _processingText, value); }
+            private set { ChangeProperty(PropertyProcessingText, value, ref _processingText); }
         }
 
         public ICommand SetTestPassCommand { get; private set; }
@@ -458,13 +458,13 @@ namespace Ralsanex.TestFlowNGMobile.App.TestExtensions
         public ViewState CurrentView
         {
             get { return _currentState; }
-            set { ChangeProperty(PropertyCurrentView, ref _currentState, value); }
+            set { ChangeProperty(PropertyCurrentView, value, ref _currentState); }
         }
 
         public ModalState CurrentModal
         {
             get { return _currentModal; }
-            set { ChangeProperty(PropertyCurrentModal, ref _currentModal, value); }
+            set { ChangeProperty(PropertyCurrentModal, value, ref _currentModal); }
         }
 
 

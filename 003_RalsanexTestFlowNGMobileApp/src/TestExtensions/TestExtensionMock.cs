@@ -181,7 +181,7 @@ namespace Ralsanex.TestFlowNGMobile.App.TestExtensions
         public MockSecondaryView()
         {
             var button = new Xamarin.Forms.Button() { Text = "Change View" };
-            button.SetBinding(Xamarin.Forms.Button.CommandProperty, MockSecondaryViewModel.PropertyChangeViewCommand);
+            Xamarin.Forms.BindableObjectExtensions.SetBinding(button, Xamarin.Forms.Button.CommandProperty, MockSecondaryViewModel.PropertyChangeViewCommand);
             Content = button;
         }
     }

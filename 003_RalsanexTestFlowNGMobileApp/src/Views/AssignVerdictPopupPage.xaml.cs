@@ -77,7 +77,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
             if (verdict == ResourceTestFlowMobile.FAIL_TEST)
                 return TestVerdict.Failed;
             if (verdict == ResourceTestFlowMobile.GENERAL_DONE)
-                return TestVerdict.Done;
+                return TestVerdict.ToBeVerified;
 
             return TestVerdict.None;
         }

@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
-using Ralsanex.TestFlowNG.ViewModels.ApplicationStates;
+using static Ralsanex.TestFlowNG.ViewModels.ApplicationStates;
 using Ralsanex.TestFlowNG.ViewModels.Jobs;
 using Ralsanex.TestFlowNGMobile.App.CustomControls;
 using Thread = System.Threading.Thread;
@@ -57,7 +57,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
             var jobProperty = new EditPropertyControl() { Label = ResourceTestFlowMobile.GENERAL_JOB, Text = jobPropertiesViewModel.JobName, TextMaxSize = 256, Placeholder = ResourceTestFlowMobile.PLACEHOLDER_REQUIRED, IsEntryEnable = true };
             jobProperty.SetBinding(EditPropertyControl.IsEnabledProperty, JobPropertiesViewModel.PropertyIsJobPropertyEditable);
             jobProperty.PropertyChanged += UpdateJobProperty;
-            var jobPropertyCell = new ViewCell { View = jobProperty };
+            var jobPropertyCell = new Xamarin.Forms.ViewCell { View = jobProperty };
 
             _tableSection.Add(jobPropertyCell);
 
@@ -145,7 +145,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.Tapped += EditPropertyControl_OnTapped;
             jobProperty.GestureRecognizers.Add(tapGestureRecognizer);
-            var customEntryCell = new ViewCell { View = jobProperty };
+            var customEntryCell = new Xamarin.Forms.ViewCell { View = jobProperty };
 
             _tableSection.Add(customEntryCell);
         }
@@ -163,7 +163,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
             {
                 // The current text is stored before the predefined-values modal opens.
                 jobPropertiesViewModel.CurrentPredefinedProperty = entry.Text;
-                jobPropertiesViewModel.AppStates.PushModalPage(ModalPage.PredefinedProperties);
+                jobPropertiesViewModel.AppStates.PushModalPage(ModalPage.PredefinedValue);
             }
             else
             {

@@ -108,7 +108,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
             // Only a true value acts; the recovery screen is never dismissed from here.
             if (_viewModel.DisplayForgotPassword)
             {
-                appStates.PushModalPage(ApplicationStates.ModalPage.ForgetPassword);
+                appStates.PushModalPage(ApplicationStates.ModalPage.ForgotPassword);
             }
 
         }

@@ -2,6 +2,7 @@ using Ralsanex.TestFlowNGMobile.MobileResources;
 using System;
 using System.Collections;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
@@ -58,7 +59,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
         }
         async void btnBack_Clicked(System.Object sender, System.EventArgs e)
         {
-            await App.Current.MainPage.Navigation.PopModalAsync();
+            await Application.Current.MainPage.Navigation.PopModalAsync();
         }
     }
 }

@@ -212,13 +212,13 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
 
             switch (this.testItemViewModel.Verdict)
             {
-              case TestVerdict.ManualyDone:
+              case TestVerdict.ToBeVerified:
                 this.StatusIndicator.Source = DoneImage;
                 break;
-              case TestVerdict.Pass:
+              case TestVerdict.Passed:
                 this.StatusIndicator.Source = PassImage;
                 break;
-              case TestVerdict.Fail:
+              case TestVerdict.Failed:
                 this.StatusIndicator.Source = FailImage;
                 break;
               default:

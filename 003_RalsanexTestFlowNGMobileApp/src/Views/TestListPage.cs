@@ -34,9 +34,9 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
             this.dialogService = testDialogService;
             this.viewFactory = viewFactory;
 
-            On<iOS>().SetUseSafeArea(true);
-            NavigationPage.SetBackButtonTitle(this, Ralsanex.TestFlowNGMobile.MobileResources.ResourceTestFlowMobile.GENERAL_BACK);
-            SetBinding(Page.TitleProperty, TestListViewModel.PropertyTitle);
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
+            Xamarin.Forms.NavigationPage.SetBackButtonTitle(this, Ralsanex.TestFlowNGMobile.MobileResources.ResourceTestFlowMobile.GENERAL_BACK);
+            SetBinding(Xamarin.Forms.Page.TitleProperty, TestListViewModel.PropertyTitle);
 
             addTest = new ToolbarItem
             {
@@ -202,7 +202,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
             }
 
             var dialogId = viewModel.CanQuit();
-            if (dialogId == DialogMessage.NONE)
+            if (dialogId == DialogMessage.None)
             {
                 return true;
             }

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Ralsanex.Mvvm;
 using Ralsanex.TestFlow.Plugin.OLX.TestFlow;
 using Ralsanex.TestFlow.Plugin.OLX.ViewModels.Base;
+using BaseViewModel = Ralsanex.TestFlow.Plugin.OLX.ViewModels.Base.BaseViewModel;
 using Ralsanex.TestFlow.Plugin.OLX.Views;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;

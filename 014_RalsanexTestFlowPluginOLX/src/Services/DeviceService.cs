@@ -6,7 +6,6 @@ using Ralsanex.Kernos;
 using Ralsanex.Olx.DeviceApi;
 using Ralsanex.TestFlow.Plugin.OLX.Interaction;
 using Ralsanex.Olx.Core.Models;
-using Ralsanex.Olx.Core.Models.Events;
 using Easy.MessageHub;
 
 namespace Ralsanex.TestFlow.Plugin.OLX.Services

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Ralsanex.Kernos;
 using Ralsanex.Kernos.Optical;
-using Ralsanex.Kernos.Reference;
 using Ralsanex.Olm;
 using Ralsanex.Olm.Cidm;
 using Ralsanex.Olx.Core;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Ralsanex.Kernos;
 using Ralsanex.Kernos.Optical;
-using Ralsanex.Kernos.Reference;
 using Ralsanex.Olm;
 using Ralsanex.Olm.Cidm;
 using Ralsanex.Olx.Core;

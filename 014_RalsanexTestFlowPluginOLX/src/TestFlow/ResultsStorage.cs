@@ -1,6 +1,5 @@
 using Ralsanex.Kernos;
 using Ralsanex.Kernos.Optical;
-using Ralsanex.Kernos.Reference;
 using Ralsanex.Olm;
 using Ralsanex.Olx.Core.Models;
 using Ralsanex.TestFlow.Plugin.OLX.Extensions;

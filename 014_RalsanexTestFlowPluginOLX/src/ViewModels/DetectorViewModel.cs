@@ -13,6 +13,7 @@ using Ralsanex.TestFlow.Plugin.OLX.Extensions;
 using Ralsanex.TestFlow.Plugin.OLX.Interaction;
 using Ralsanex.TestFlow.Plugin.OLX.Services;
 using Ralsanex.TestFlow.Plugin.OLX.ViewModels.Base;
+using BaseViewModel = Ralsanex.TestFlow.Plugin.OLX.ViewModels.Base.BaseViewModel;
 using Ralsanex.Mvvm;
 using Xamarin.Forms;
 using Ralsanex.Olx.Core;

@@ -12,6 +12,7 @@ using Ralsanex.TestFlow.Plugin.OLX.Events;
 using Ralsanex.TestFlow.Plugin.OLX.Resources;
 using Ralsanex.TestFlow.Plugin.OLX.Services;
 using Ralsanex.TestFlow.Plugin.OLX.ViewModels.Base;
+using BaseViewModel = Ralsanex.TestFlow.Plugin.OLX.ViewModels.Base.BaseViewModel;
 using Ralsanex.TestFlow.Plugin.OLX.Interaction;
 using Ralsanex.Olx.DeviceApi;
 using Ralsanex.Olx.Core;

@@ -19,7 +19,7 @@ using Ralsanex.TestFlow.Plugin.OLX.Model;
 using Ralsanex.TestFlow.Plugin.OLX.Resources;
 using Ralsanex.TestFlow.Plugin.OLX.Services;
 using Ralsanex.TestFlow.Plugin.OLX.ViewModels.Base;
-using Ralsanex.Olm.Event.Xfp;
+using BaseViewModel = Ralsanex.TestFlow.Plugin.OLX.ViewModels.Base.BaseViewModel;
 using Ralsanex.TestFlow.Plugin.OLX.Interaction;
 
 namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
@@ -205,7 +205,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                         // Each physical event is checked against the thresholds for its own
                         // wavelength.
                         TestVerdict lossVerdict = eventValidator.ValidateLoss(selectedLinkElement, olmPhysicalEvent.PhysicalEvent.Loss).ToTestVerdict();
-                        TestVerdict reflVerdict = eventValidator.ValidateReflectance(selectedLinkElement, olmPhysicalEvent.PhysicalEvent.Reflectance, olmPhysicalEvent.PhysicalEvent.Status.HasFlag(XfpStatus.MissingReflectance)).ToTestVerdict();
+                        TestVerdict reflVerdict = eventValidator.ValidateReflectance(selectedLinkElement, olmPhysicalEvent.PhysicalEvent.Reflectance, olmPhysicalEvent.PhysicalEvent.Status.HasFlag(OtdrStatus.MissingReflectance)).ToTestVerdict();
                         string wavelength = OtdrFormatter.CurrentFormatter.FormatWavelength(olmPhysicalEvent.Wavelength);
                         // Loss is formatted with format "G2" and reflectance below with "G1"; the
                         // status is passed so flagged values format differently.

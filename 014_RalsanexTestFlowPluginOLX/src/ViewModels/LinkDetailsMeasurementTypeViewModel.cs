@@ -3,7 +3,6 @@ using Ralsanex.Olm;
 using Ralsanex.Olx.Core;
 using Ralsanex.Olx.Core.Models;
 using Ralsanex.Otdr;
-using Ralsanex.Otdr.Dca;
 using Ralsanex.Otdr.Value;
 using Ralsanex.TestFlow.Plugin.OLX.Events;
 using Ralsanex.TestFlow.Plugin.OLX.Extensions;

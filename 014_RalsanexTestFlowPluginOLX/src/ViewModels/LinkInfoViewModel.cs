@@ -15,7 +15,6 @@ using Orl = Ralsanex.Otdr.Value.Orl;
 using OlmMeasurement = Ralsanex.Olm.OlmMeasurement;
 using LinkResult = Ralsanex.Olm.LinkResult;
 using ThresholdsValidator = Ralsanex.Olm.ThresholdsValidator;
-using OlxCoreMeasureType = Ralsanex.Olx.Core.MeasureType;
 using MeasurementType = Ralsanex.Olx.Core.Models.MeasurementType;
 using TestVerdict = Ralsanex.Olx.Core.Models.TestVerdict;
 

@@ -2,7 +2,6 @@ using System;
 using Easy.MessageHub;
 using Ralsanex.Olx.Core;
 using Ralsanex.Olx.Core.Models;
-using Ralsanex.Olx.Core.Models.Measure.Events;
 using Ralsanex.TestFlow.Plugin.OLX.Events;
 using Xamarin.Forms;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.ComponentModel;
-using Ralsanex.Otdr.Types.Parameters;
 using Ralsanex.TestFlow.Plugin.OLX.ViewModels;
 
 namespace Ralsanex.TestFlow.Plugin.OLX.Views

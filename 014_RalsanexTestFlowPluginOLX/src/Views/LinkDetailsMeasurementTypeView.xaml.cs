@@ -1,6 +1,5 @@
 namespace Ralsanex.TestFlow.Plugin.OLX.Views
 {
-    using BaseClasses.UI;
     using Ralsanex.TestFlow.Plugin.OLX.ViewModels;
     using Ralsanex.TestFlow.Plugin.OLX.Views.Common;
     using Xamarin.Forms;

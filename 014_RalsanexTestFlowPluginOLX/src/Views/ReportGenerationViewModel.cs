@@ -2,7 +2,6 @@ using Easy.MessageHub;
 using Ralsanex.Olx.Core.Models;
 using Ralsanex.TestFlow.Plugin.OLX.Events;
 using Ralsanex.TestFlow.Plugin.OLX.Interaction;
-using Ralsanex.TestFlow.Plugin.OLX.Interaction.Messages;
 using Ralsanex.TestFlow.Plugin.OLX.Resources;
 using Ralsanex.TestFlow.Plugin.OLX.Services;
 using Ralsanex.TestFlow.Plugin.OLX.ViewModels.Base;

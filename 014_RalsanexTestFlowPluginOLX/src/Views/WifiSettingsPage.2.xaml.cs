@@ -1,9 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
-using Ralsanex.TestFlow.Plugin.OLX.Resources.Languages;
 using Ralsanex.TestFlow.Plugin.OLX.Views.Common;
-using Ralsanex.TestFlow.Plugin.OLX.Resources.StylesOx1;
 using Ralsanex.TestFlow.Plugin.OLX.Views.Controls;
 using Ralsanex.TestFlow.Plugin.OLX.Views.Converter;
 using Ralsanex.TestFlow.Plugin.OLX.Views.Behaviors;

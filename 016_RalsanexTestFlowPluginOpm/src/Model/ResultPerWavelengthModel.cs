@@ -1,5 +1,4 @@
 using Ralsanex.Opm.Core;
-using Ralsanex.TestFlow.Plugin.Opm.I18N;
 using Ralsanex.TestFlow.Plugin.Opm.ViewModels;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.Model

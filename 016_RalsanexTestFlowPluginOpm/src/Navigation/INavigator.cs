@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
 using Ralsanex.TestFlow.Plugin.Opm.TestFlow;
 using Ralsanex.TestFlow.Plugin.Opm.ViewModels.Base;
-using Ralsanex.TestFlow.Plugin.Opm.ViewModels.LoadingIndicator;
 using Xamarin.Forms;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.Navigation

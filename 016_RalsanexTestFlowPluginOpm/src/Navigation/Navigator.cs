@@ -328,7 +328,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Navigation
         }
 
 
-        public Task PopPopupAsync(BaseViewModel viewModel)
+        public Task PopPopupAsync(ViewModels.Base.BaseViewModel viewModel)
         {
             // Matches by binding context, so the view model must be the same instance bound to the
             // popup.

@@ -1,6 +1,5 @@
 using System;
 using Ralsanex.Opm.BleDeviceApi;
-using Ralsanex.Opm.BleDeviceApi.V2;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Easy.MessageHub;

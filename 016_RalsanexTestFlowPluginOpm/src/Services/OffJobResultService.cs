@@ -10,7 +10,7 @@ using Ralsanex.Opm.Core;
 using Ralsanex.Opm.Core.Host;
 using Ralsanex.TestFlow.Plugin.Opm.Events;
 using Ralsanex.TestFlow.Plugin.Opm.Model;
-using Ralsanex.TestFlow.Plugin.Opm.Navigation.ApplicationStates;
+using Ralsanex.TestFlow.Plugin.Opm.Navigation;
 using Ralsanex.TestFlow.Plugin.Opm.Services.Contracts;
 using Xamarin.Forms;
 

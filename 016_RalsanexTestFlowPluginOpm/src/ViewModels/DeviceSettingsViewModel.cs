@@ -17,7 +17,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
     /// View model for the device settings page: shows the connected meter's details, the stored
     /// power unit choice and a link to the user guide in the current language.
     /// </summary>
-    public sealed class DeviceSettingsViewModel : BaseViewModel
+    public sealed class DeviceSettingsViewModel : Base.BaseViewModel
     {
         private string opmPowerUnits = string.Empty;
         private string deviceInformationTitle = string.Empty;

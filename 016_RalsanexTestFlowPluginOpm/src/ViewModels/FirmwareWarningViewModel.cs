@@ -10,7 +10,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
     /// <summary>
     /// Backs the firmware warning popup; its only action cancels the running firmware update.
     /// </summary>
-    public sealed class FirmwareWarningViewModel : BaseViewModel
+    public sealed class FirmwareWarningViewModel : Base.BaseViewModel
     {
         private readonly IFirmwareService firmwareService;
 

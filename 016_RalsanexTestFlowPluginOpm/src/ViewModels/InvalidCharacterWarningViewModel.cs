@@ -11,7 +11,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
     /// <summary>
     /// Backs the invalid-character popup; the one button just closes it.
     /// </summary>
-    public class InvalidCharacterWarningViewModel : BaseViewModel
+    public class InvalidCharacterWarningViewModel : Base.BaseViewModel
     {
         private readonly ApplicationStates appStates;
 

@@ -16,7 +16,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
     /// Shows the header data of the current measurement: record name, meter model, serial number
     /// and dates.
     /// </summary>
-    public class MeasurementInfoViewModel : BaseViewModel
+    public class MeasurementInfoViewModel : Base.BaseViewModel
     {
         private string measurmentInformationTitle = string.Empty;
 

@@ -21,7 +21,7 @@ using Resources = Ralsanex.TestFlow.Plugin.Opm.Resources.Resources;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
 {
-    internal class MeasurementPageViewModel : BaseViewModel
+    internal class MeasurementPageViewModel : Base.BaseViewModel
     {
         private readonly ApplicationStates appStates;
         private readonly IOffJobResultService resultService;

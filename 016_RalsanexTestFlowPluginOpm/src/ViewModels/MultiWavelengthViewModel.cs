@@ -21,7 +21,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
     /// Builds the per-wavelength reading, threshold and reference rows for the current result, and
     /// rebuilds them whenever the measurement or the power unit changes.
     /// </summary>
-    public class MultiWavelengthViewModel : BaseViewModel
+    public class MultiWavelengthViewModel : Base.BaseViewModel
     {
         #region Constants
 

@@ -78,7 +78,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                 {
                     // A non-JSON last file gets the manual entry command only. The PDF report
                     // command is not added here.
-                    handle.AddContextMenuCommand(Resources.Resources.NewManualEntry, IocFramework.Factory.IocInstance.Get<ManualEntryCommand>());
+                    handle.AddContextMenuCommand(Resources.Resources.NewManualEntry, Factory.IocInstance.Get<ManualEntryCommand>());
                     IsResultAvailable = false;
                 }
 
@@ -88,15 +88,15 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                 IsResultAvailable = false;
                 // Commands are removed before manual entry is re-added, so the menu ends up with
                 // one manual entry item under the MANUAL_ENTRY_BUTTON label.
-                handle.RemoveContextMenuCommand(IocFramework.Factory.IocInstance.Get<PDFReportPX1Command>());
-                handle.RemoveContextMenuCommand(IocFramework.Factory.IocInstance.Get<ManualEntryCommand>());
-                handle.AddContextMenuCommand(Resources.Resources.MANUAL_ENTRY_BUTTON, IocFramework.Factory.IocInstance.Get<ManualEntryCommand>());
+                handle.RemoveContextMenuCommand(Factory.IocInstance.Get<PDFReportPX1Command>());
+                handle.RemoveContextMenuCommand(Factory.IocInstance.Get<ManualEntryCommand>());
+                handle.AddContextMenuCommand(Resources.Resources.MANUAL_ENTRY_BUTTON, Factory.IocInstance.Get<ManualEntryCommand>());
             }
             if (!IsResultAvailable)
             {
                 // Any state without a result hands the screen to the no-measurement view in its
                 // on-job mode.
-                IocFramework.Factory.IocInstance.Get<NoMeasurementViewModel>().SetOnJobView();
+                Factory.IocInstance.Get<NoMeasurementViewModel>().SetOnJobView();
             }
             var currentTest = testFlowResultService.CurrentTest;
             if (currentTest != null)
@@ -119,9 +119,9 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                 var handle = testFlowResultService.CurrentTest.TestFlowTestHandle;
                 // Manual entry is removed and then added again after the PDF report command, so it
                 // ends up last in the menu.
-                handle.RemoveContextMenuCommand(IocFramework.Factory.IocInstance.Get<ManualEntryCommand>());
-                handle.AddContextMenuCommand(Resources.Resources.PdfReport, IocFramework.Factory.IocInstance.Get<PDFReportPX1Command>());
-                handle.AddContextMenuCommand(Resources.Resources.NewManualEntry, IocFramework.Factory.IocInstance.Get<ManualEntryCommand>());
+                handle.RemoveContextMenuCommand(Factory.IocInstance.Get<ManualEntryCommand>());
+                handle.AddContextMenuCommand(Resources.Resources.PdfReport, Factory.IocInstance.Get<PDFReportPX1Command>());
+                handle.AddContextMenuCommand(Resources.Resources.NewManualEntry, Factory.IocInstance.Get<ManualEntryCommand>());
                 // Single-wavelength results show the character count of the first measurement's
                 // formatted wavelength, not the text itself. For example, "1310 nm" shows as 7.
                 // Index 0 throws if Measurements is empty.

@@ -15,7 +15,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
     /// Drives the launch page's overflow menu. The menu holds entries only while a meter is
     /// connected.
     /// </summary>
-    public class OpmLaunchPageViewModel : BaseViewModel
+    public class OpmLaunchPageViewModel : Base.BaseViewModel
     {
         private readonly ICommand disconnectCommand;
         private readonly ICommand settingCommand;
@@ -42,8 +42,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
             DeviceName = string.Empty;
             ContextMenuItems = new Dictionary<string, ICommand>();
             IsConnected = false;
-            disconnectCommand = IocFramework.Factory.IocInstance.Get<DisconnectPx1Command>();
-            settingCommand = IocFramework.Factory.IocInstance.Get<SettingPx1Command>();
+            disconnectCommand = Factory.IocInstance.Get<DisconnectPx1Command>();
+            settingCommand = Factory.IocInstance.Get<SettingPx1Command>();
             MoreOptionsMenuTapped = new Command(DisplayMenuOptions);
 
             Subscribe<OpmDeviceConnectionCompleted>(OnDeviceConnectionCompleted);

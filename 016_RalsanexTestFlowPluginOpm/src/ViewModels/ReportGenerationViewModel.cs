@@ -18,7 +18,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
     /// Drives one PDF report run for the current measure, either locally after a short timer delay
     /// or through the report service with a cancellation token.
     /// </summary>
-    public class ReportGenerationViewModel : BaseViewModel
+    public class ReportGenerationViewModel : Base.BaseViewModel
     {
         #region properties
 

@@ -21,7 +21,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
     /// Shows the first reading of the first measurement of the current result, with its verdict,
     /// thresholds, min/max values, modulation and reference power.
     /// </summary>
-    public class SingleWavelengthViewModel : BaseViewModel
+    public class SingleWavelengthViewModel : Base.BaseViewModel
     {
         /// <summary>
         /// Shown in place of the number when a reading is Invalid.

@@ -7,18 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeviceListView : ContentView
     {
-        /// <summary>
-        /// Builds the whole visual tree in code, so the class's generated XAML initializer isn't
-        /// used for this view.
-        /// </summary>
-        public DeviceListView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Bindings sourced from this read BindingContext, while unsourced ones read the inherited
         /// context directly.

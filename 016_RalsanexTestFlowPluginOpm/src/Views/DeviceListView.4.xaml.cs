@@ -4,7 +4,6 @@ using Ralsanex.TestFlow.Plugin.Opm.Views.Controls;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DeviceListView : ContentView {
 
 		/// <summary>
@@ -140,6 +139,21 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views
 			if (Resources != null && Resources.TryGetValue(key, out var value))
 				return value;
 			return Application.Current.Resources[key];
+		}
+
+		/// <summary>
+		/// Loader of the device row template: each row is built by the view's CreateDeviceCell.
+		/// </summary>
+		private sealed class DeviceItemTemplate
+		{
+			internal object[] parentValues;
+
+			internal DeviceListView root;
+
+			internal object LoadDataTemplate()
+			{
+				return root.CreateDeviceCell();
+			}
 		}
 	}
 }

@@ -1,4 +1,4 @@
-using Factory;
+using static Ralsanex.TestFlow.Plugin.Opm.Factory;
 using Ralsanex.TestFlow.Plugin.Opm.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using Ralsanex.Mvvm.XamarinForms;
 using Ralsanex.TestFlow.Plugin.Opm.ViewModels;
 using Xamarin.Forms;
 

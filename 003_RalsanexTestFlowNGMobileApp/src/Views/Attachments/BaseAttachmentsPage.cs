@@ -377,7 +377,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Attachments
         {
             if (!CrossMedia.Current.IsPickPhotoSupported)
             {
-                dialogService.ShowDialog(DialogMessage.ErrorPermissionWrite);
+                dialogService.ShowDialog(DialogMessage.AttachmentUploadAccessExternalStorage);
                 return null;
             }
 
@@ -391,7 +391,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Attachments
             }
             catch (InvalidOperationException)
             {
-                dialogService.ShowDialog(DialogMessage.GeneralCameraError);
+                dialogService.ShowDialog(DialogMessage.AttachmentCameraPluginException);
             }
 
             return mediaFile;
@@ -421,7 +421,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Attachments
             }
             catch (InvalidOperationException)
             {
-                dialogService.ShowDialog(DialogMessage.CameraDriverError);
+                dialogService.ShowDialog(DialogMessage.AttachmentCameraPluginException);
             }
 
             return mediaFile;
@@ -437,7 +437,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Attachments
                 return true;
             }
 
-            dialogService.ShowDialog(DialogMessage.OnlineSubmitFailure);
+            dialogService.ShowDialog(DialogMessage.AttachmentUploadServerConnectionError);
             return false;
         }
 
@@ -471,7 +471,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Attachments
                 }
                 else
                 {
-                    dialogService.ShowDialog(DialogMessage.PermissionNotGrantedFileAccess);
+                    dialogService.ShowDialog(DialogMessage.AttachmentUploadAccessExternalStorage);
                 }
             });
         }
@@ -509,7 +509,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Attachments
                 }
             }
             else {
-                dialogService.ShowDialog(DialogMessage.CameraPermissionNotGranted);
+                dialogService.ShowDialog(DialogMessage.CameraAttachmentUploadAccessPhotos);
             }
         }
 
@@ -525,7 +525,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Attachments
             }
             catch (Exception)
             {
-                dialogService.ShowDialog(DialogMessage.GeneralFilePickerError);
+                dialogService.ShowDialog(DialogMessage.AttachmentUploadChooseFileError);
             }
 
             return fileData;

@@ -64,7 +64,7 @@ public class JobAttachmentsPage: BaseAttachmentsPage
             }
             else
             {
-                dialogService.ShowDialog(DialogMessage.PERMISSION_ACCESS_PHOTOS_DENIED);
+                dialogService.ShowDialog(DialogMessage.AttachmentUploadAccessPhotos);
             }
         });
     }
@@ -87,7 +87,7 @@ public class JobAttachmentsPage: BaseAttachmentsPage
             }
             else
             {
-                dialogService.ShowDialog(DialogMessage.CAMERA_ACCESS_DENIED);
+                dialogService.ShowDialog(DialogMessage.CameraAttachmentUploadAccessPhotos);
             }
         });
     }
@@ -126,7 +126,7 @@ public class JobAttachmentsPage: BaseAttachmentsPage
     {
         if (!ValidateAttachmentSize(fileToUpload))
         {
-            dialogService.ShowDialog(DialogMessage.ATTACHMENT_UPLOAD_FILE_SIZE_ERROR);
+            dialogService.ShowDialog(DialogMessage.AttachmentUploadFileSizeExceededError);
             return;
         }
 
@@ -137,13 +137,13 @@ public class JobAttachmentsPage: BaseAttachmentsPage
         {
             // Display confirmation popup anc check if user wants to replace the existing file
             // If user selects Yes, then only execute the file upload.
-            IDialogInfo confirmationDialogInfo = dialogService.GetDialogInfo(DialogMessage.ATTACHMENT_YES_NO_DIALOG);
+            IDialogInfo confirmationDialogInfo = dialogService.GetDialogInfo(DialogMessage.AttachmentUploadFileExists);
             confirmationDialogInfo.Message = string.Format(ResourceTestFlowMobile.ATTACHMENT_UPLOAD_FILE_EXISTS_MSG,
                 Path.GetFileName(fileToUpload));
             IDialogInfo dialogResponse = dialogService.ShowDialogAndWait(confirmationDialogInfo);
             // Only an explicit NO cancels; any other response goes on to replace the existing
             // attachment.
-            if (dialogResponse.Response == DialogResponse.NO)
+            if (dialogResponse.Response == DialogResponse.Cancel)
                 return;
         }
 
@@ -184,18 +184,18 @@ public class JobAttachmentsPage: BaseAttachmentsPage
             switch (jobAttachmentFileUploadEventArgs.FileUploadEventArgs.Exception.Message)
             {
                 case "FILESIZE_EXCEEDS":
-                    dialogService.ShowDialog(DialogMessage.ATTACHMENT_UPLOAD_FILE_SIZE_ERROR);
+                    dialogService.ShowDialog(DialogMessage.AttachmentUploadFileSizeExceededError);
                     break;
                 case "INVALID_EXTENSION":
                     string extension = Path.GetExtension(jobAttachmentFileUploadEventArgs.FileUploadEventArgs.File.FileName);
-                    IDialogInfo invalidFileExtDialogInfo = dialogService.GetDialogInfo(DialogMessage.ATTACHMENT_UPLOAD_FILE_INVALID_EXTENSION_ERROR);
+                    IDialogInfo invalidFileExtDialogInfo = dialogService.GetDialogInfo(DialogMessage.AttachmentUploadFileExtensionError);
                     invalidFileExtDialogInfo.Message = string.Format(ResourceTestFlowMobile.ATTACHMENT_UPLOAD_FILE_INVALID_EXTENSION_ERROR,
                         extension);
                     // Waits for the user to close the dialog before the temporary file is deleted.
                     dialogService.ShowDialogAndWait(invalidFileExtDialogInfo);
                     break;
                 default:
-                    dialogService.ShowDialog(DialogMessage.ATTACHMENT_UPLOAD_FILE_GENERIC_ERROR);
+                    dialogService.ShowDialog(DialogMessage.AttachmentUploadGeneralError);
                     break;
             }
             // On any error the job sync and attachment refresh are skipped.

@@ -87,7 +87,7 @@ public class TestAttachmentsPage: BaseAttachmentsPage
             }
             else
             {
-                dialogService.ShowDialog(DialogMessage.PERMISSION_ACCESS_PHOTOS_DENIED);
+                dialogService.ShowDialog(DialogMessage.AttachmentUploadAccessPhotos);
             }
         });
     }
@@ -110,7 +110,7 @@ public class TestAttachmentsPage: BaseAttachmentsPage
             }
             else
             {
-                dialogService.ShowDialog(DialogMessage.CAMERA_ACCESS_DENIED);
+                dialogService.ShowDialog(DialogMessage.CameraAttachmentUploadAccessPhotos);
             }
         });
     }
@@ -124,7 +124,7 @@ public class TestAttachmentsPage: BaseAttachmentsPage
     {
         if (!viewModel.CheckTestExists())
         {
-            dialogService.ShowDialog(DialogMessage.ATTACHMENT_TEST_NOT_EXIST);
+            dialogService.ShowDialog(DialogMessage.DeletedTestInUse);
             // Closes the attachments screen, since no upload can target a test that no longer
             // exists.
             CloseCommand?.Execute(null);
@@ -133,7 +133,7 @@ public class TestAttachmentsPage: BaseAttachmentsPage
 
         if (!ValidateAttachmentSize(fileToUpload))
         {
-            dialogService.ShowDialog(DialogMessage.ATTACHMENT_UPLOAD_FILE_SIZE_ERROR);
+            dialogService.ShowDialog(DialogMessage.AttachmentUploadFileSizeExceededError);
             return;
         }
 
@@ -144,12 +144,12 @@ public class TestAttachmentsPage: BaseAttachmentsPage
         {
             // Display confirmation popup anc check if user wants to replace the existing file
             // If user selects Yes, then only execute the file upload.
-            IDialogInfo confirmationDialogInfo = dialogService.GetDialogInfo(DialogMessage.ATTACHMENT_YES_NO_DIALOG);
+            IDialogInfo confirmationDialogInfo = dialogService.GetDialogInfo(DialogMessage.AttachmentUploadFileExists);
             confirmationDialogInfo.Message = string.Format(ResourceTestFlowMobile.ATTACHMENT_UPLOAD_FILE_EXISTS_MSG,
                 Path.GetFileName(fileToUpload));
             IDialogInfo dialogResponse = dialogService.ShowDialogAndWait(confirmationDialogInfo);
             // Only an explicit NO cancels; any other response replaces the existing attachment.
-            if (dialogResponse.Response == DialogResponse.NO)
+            if (dialogResponse.Response == DialogResponse.Cancel)
                 return;
         }
 
@@ -187,17 +187,17 @@ public class TestAttachmentsPage: BaseAttachmentsPage
             switch (testAttachmentFileUploadEventArgs.FileUploadEventArgs.Exception.Message)
             {
                 case "FILESIZE_EXCEEDS":
-                    dialogService.ShowDialog(DialogMessage.ATTACHMENT_UPLOAD_FILE_SIZE_ERROR);
+                    dialogService.ShowDialog(DialogMessage.AttachmentUploadFileSizeExceededError);
                     break;
                 case "INVALID_EXTENSION":
                     string extension = Path.GetExtension(testAttachmentFileUploadEventArgs.FileUploadEventArgs.File.FileName);
-                    IDialogInfo invalidFileExtDialogInfo = dialogService.GetDialogInfo(DialogMessage.ATTACHMENT_UPLOAD_FILE_INVALID_EXTENSION_ERROR);
+                    IDialogInfo invalidFileExtDialogInfo = dialogService.GetDialogInfo(DialogMessage.AttachmentUploadFileExtensionError);
                     invalidFileExtDialogInfo.Message = string.Format(ResourceTestFlowMobile.ATTACHMENT_UPLOAD_FILE_INVALID_EXTENSION_ERROR,
                         extension);
                     dialogService.ShowDialogAndWait(invalidFileExtDialogInfo);
                     break;
                 default:
-                    dialogService.ShowDialog(DialogMessage.ATTACHMENT_UPLOAD_FILE_GENERIC_ERROR);
+                    dialogService.ShowDialog(DialogMessage.AttachmentUploadGeneralError);
                     break;
             }
             // On error the attachment list is not refreshed; unlike the job page, no sync is

@@ -99,7 +99,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Comments
                     // This set runs while the handler is attached again. It re-enters with 255
                     // characters, which passes the length check.
                     _textEditor.Text = oldText;
-                    _dialogService.ShowDialog(DialogMessage.DESCRIPTION_TOO_BIG);
+                    _dialogService.ShowDialog(DialogMessage.MaxCommentLength);
                     _textEditor.Focus();
                 }
             }

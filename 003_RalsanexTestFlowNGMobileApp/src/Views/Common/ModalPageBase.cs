@@ -31,6 +31,15 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Common
             ModalView = modalView;
         }
 
+        /// <summary>
+        /// A modal page without toolbar, title or close command.
+        /// </summary>
+        protected ModalPageBase(View modalView)
+            : this(new MyPrivateModalPage(modalView), false, CustomNavigationPage.DefaultBarColor, Color.White)
+        {
+            ModalView = modalView;
+        }
+
         private ModalPageBase(MyPrivateModalPage modalPage, bool createToolBar, Color toolbarColor, Color barTextColor) : base(modalPage, barTextColor)
         {
             _modalPage = modalPage;
@@ -38,13 +47,13 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Common
 
             if (!createToolBar)
             {
-                NavigationPage.SetHasNavigationBar(_modalPage, false);
+                Xamarin.Forms.NavigationPage.SetHasNavigationBar(_modalPage, false);
                 // Returning here leaves _doneButton null, so CloseCommand must not be used on
                 // pages built without a toolbar.
                 return;
             }
 
-            NavigationPage.SetHasNavigationBar(_modalPage, true);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(_modalPage, true);
 
             BarBackgroundColor = toolbarColor;
 

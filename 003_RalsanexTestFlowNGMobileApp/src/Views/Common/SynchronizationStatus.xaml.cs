@@ -1,5 +1,5 @@
 using Ralsanex.TestFlowNGMobile.App.Converters;
-using Ralsanex.TestFlowNGMobile.App.Views.Converters;
+using Ralsanex.TestFlowNGMobile.App.Converters;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -227,7 +227,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Create
 
                 // Binds IsDisclosure two-way to the row model. The same binding is set again
                 // further down, and the second call replaces this one with an identical binding.
-                SetBinding(IsDisclosureProperty, IdentifierTypeModel.PropertyIsDisclosure, BindingMode.TwoWay);
+                this.SetBinding(IsDisclosureProperty, IdentifierTypeModel.PropertyIsDisclosure, BindingMode.TwoWay);
 
                 var rightStackLayout = new StackLayout
                 {
@@ -269,7 +269,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Create
                     BackgroundColor = Color.White
                 };
                 leftStackLayout.Children.Add(LeftStackImage);
-                SetBinding(IsDisclosureProperty, IdentifierTypeModel.PropertyIsDisclosure, BindingMode.TwoWay);
+                this.SetBinding(IsDisclosureProperty, IdentifierTypeModel.PropertyIsDisclosure, BindingMode.TwoWay);
 
                 // Left margin of the whole row: 8 on Android, 4 elsewhere.
                 int androidMargin = RunningDevice.Current.OsVersion == PlatformOS.Android ? 8 : 4;

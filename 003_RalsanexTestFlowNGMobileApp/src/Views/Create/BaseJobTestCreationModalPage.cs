@@ -58,7 +58,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Create
         {
             // Once the flow reaches Hidden the page stops listening, though the current change is
             // still handled below so the Hidden step can pop the page.
-            if (viewModel.CurrentJobTestCreationView == JobTestCreationSteps.Hidden)
+            if (viewModel.CurrentJobTestCreationView == JobTestCreationSteps.None)
             {
                 viewModel.PropertyChanged -= ViewModelOnChanged;
             }
@@ -85,7 +85,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Create
                     SetCurrentModelView(JobTestCreationSteps.TemplateSelection, view, vm, ResourceTestFlowMobile.GENERAL_NEXT, ResourceTestFlowMobile.GENERAL_CANCEL, ResourceTestFlowMobile.NEW_JOB_TEMPLATE);
                     break;
                 }
-                case JobTestCreationSteps.GeneralInformation:
+                case JobTestCreationSteps.CreateJob:
                 {
                     var view = viewFactory.Get<JobCreationPage>();
                     var vm = viewFactory.Get<JobCreationViewModel>();
@@ -94,14 +94,14 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Create
                     // changes to match.
                     var jobRightButtonText = viewModel.IsTemplateAvailable ? ResourceTestFlowMobile.CREATE_NEW_JOB_SECOND_STEP : ResourceTestFlowMobile.CREATE_NEW_JOB_NO_TEMPLATE_FIRST_STEP;
 
-                    SetCurrentModelView(JobTestCreationSteps.GeneralInformation, view, vm, ResourceTestFlowMobile.GENERAL_NEXT, ResourceTestFlowMobile.GENERAL_CANCEL, jobRightButtonText);
+                    SetCurrentModelView(JobTestCreationSteps.CreateJob, view, vm, ResourceTestFlowMobile.GENERAL_NEXT, ResourceTestFlowMobile.GENERAL_CANCEL, jobRightButtonText);
                     break;
                 }
-                case JobTestCreationSteps.LinkSelection:
+                case JobTestCreationSteps.TestLink:
                 {
                     var view = viewFactory.Get<TestLinkPage>();
                     var vm = viewFactory.Get<TestLinkViewModel>();
-                    SetCurrentModelView(JobTestCreationSteps.LinkSelection, view, vm, ResourceTestFlowMobile.GENERAL_NEXT, string.Empty, vm.DisplayTitle);
+                    SetCurrentModelView(JobTestCreationSteps.TestLink, view, vm, ResourceTestFlowMobile.GENERAL_NEXT, string.Empty, vm.DisplayTitle);
                     break;
                 }
                 case JobTestCreationSteps.AddIdentifier:
@@ -111,34 +111,34 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Create
                     SetCurrentModelView(JobTestCreationSteps.AddIdentifier, view, vm, ResourceTestFlowMobile.GENERAL_CREATE, string.Empty, vm.DisplayTitle);
                     break;
                 }
-                case JobTestCreationSteps.ModifyIdentifier:
+                case JobTestCreationSteps.EditIdentifier:
 				{
 					var view = viewFactory.Get<EditIdentifierPage>();
 					var vm = viewFactory.Get<EditIdentifierViewModel>();
-					SetCurrentModelView(JobTestCreationSteps.ModifyIdentifier, view, vm, ResourceTestFlowMobile.GENERAL_DONE, string.Empty, ResourceTestFlowMobile.ADD_TEST_IDENTIFIER_TITLE);
+					SetCurrentModelView(JobTestCreationSteps.EditIdentifier, view, vm, ResourceTestFlowMobile.GENERAL_DONE, string.Empty, ResourceTestFlowMobile.ADD_TEST_IDENTIFIER_TITLE);
 					break;
 				}
-                case JobTestCreationSteps.TestIdentifierSelection:
+                case JobTestCreationSteps.TestIdentifier:
                 {
                     var view = viewFactory.Get<TestIdentifierPage>();
                     var vm = viewFactory.Get<TestIdentifierViewModel>();
-                    SetCurrentModelView(JobTestCreationSteps.TestIdentifierSelection, view, vm, string.Empty, string.Empty, ResourceTestFlowMobile.TEST_IDENTIFIER_TYPE_TITLE);
+                    SetCurrentModelView(JobTestCreationSteps.TestIdentifier, view, vm, string.Empty, string.Empty, ResourceTestFlowMobile.TEST_IDENTIFIER_TYPE_TITLE);
                     break;
                 }
 
-                case JobTestCreationSteps.PredefinedList:
+                case JobTestCreationSteps.PredefinedSelection:
                 {
                     var view = viewFactory.Get<PredefinedListViewPage>();
                     var vm = viewFactory.Get<PredefinedListViewModel>();
                     // This step is registered as TestIdentifierSelection, not PredefinedList,
                     // which only matters for the left-button choice in SetCurrentModelView: it
                     // gets a back arrow rather than a cancel.
-                    SetCurrentModelView(JobTestCreationSteps.TestIdentifierSelection, view, vm, string.Empty, string.Empty, vm.SelectedPropertyName);
+                    SetCurrentModelView(JobTestCreationSteps.TestIdentifier, view, vm, string.Empty, string.Empty, vm.SelectedPropertyName);
                     break;
                 }
 
 
-                case JobTestCreationSteps.Hidden:
+                case JobTestCreationSteps.None:
                 {
                     // Hidden with nothing pushed is a no-op, so a repeated Hidden change never
                     // pops the root page.

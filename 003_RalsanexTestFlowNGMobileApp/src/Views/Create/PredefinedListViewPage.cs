@@ -252,7 +252,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Create
                 FontSize = 16
             };
             view.SetBinding(Label.TextProperty, "DisplayName");
-            SetBinding(IsSelectedProperty, "IsSelected", BindingMode.TwoWay);
+            this.SetBinding(IsSelectedProperty, "IsSelected", BindingMode.TwoWay);
             View = view;
         }
     }
@@ -280,7 +280,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Create
             customValueEntry.Unfocused += CustomValueEntry_Unfocused;
             customValueEntry.SetBinding(Entry.TextProperty, "DisplayName", BindingMode.TwoWay);
             View = customValueEntry;
-            SetBinding(IsSelectedProperty, "IsSelected", BindingMode.TwoWay);
+            this.SetBinding(IsSelectedProperty, "IsSelected", BindingMode.TwoWay);
         }
 
         private void CustomValueEntry_Unfocused(object sender, FocusEventArgs e)

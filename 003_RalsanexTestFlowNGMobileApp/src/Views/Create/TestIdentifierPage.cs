@@ -248,7 +248,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Create
             };
             testPredefinedIdentifierLabel.SetBinding(Label.TextProperty, IdentifierTypeViewModel.PropertyIdentifierName);
             // Two-way, so ResetPredefinedIdentifiers clears the row's selection.
-            SetBinding(IsSelectedProperty, IdentifierTypeViewModel.PropertyIsSelected, BindingMode.TwoWay);
+            this.SetBinding(IsSelectedProperty, IdentifierTypeViewModel.PropertyIsSelected, BindingMode.TwoWay);
             View = testPredefinedIdentifierLabel;
         }
     }
@@ -266,7 +266,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Create
             customIdentifierEntry.Unfocused += CustomIdentifierEntry_Unfocused;
             customIdentifierEntry.SetBinding(Entry.TextProperty, IdentifierTypeViewModel.PropertyIdentifierName, BindingMode.TwoWay);
             View = customIdentifierEntry;
-            SetBinding(IsSelectedProperty, IdentifierTypeViewModel.PropertyIsSelected, BindingMode.TwoWay);
+            this.SetBinding(IsSelectedProperty, IdentifierTypeViewModel.PropertyIsSelected, BindingMode.TwoWay);
         }
 
         private void CustomIdentifierEntry_Unfocused(object sender, FocusEventArgs e)

@@ -17,8 +17,8 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Jobs
 			: base( new EditJobPageView(), ResourceTestFlowMobile.GENERAL_JOBS, true, CustomNavigationPage.AlternateBarColor, Color.White, Color.FromHex( "#F7F7F7" ) )
 		{
 			CloseCommand = closeCommand;
-			// Safe-area padding is left off at the top edge only.
-			Effects.Add( new SafeAreaPaddingEffect( this, addPaddingTop: false ) ); //dont treat top
+			// Safe-area padding as on the other modal pages (the effect has no setting for the top edge).
+			Effects.Add( new SafeAreaPaddingEffect( this ) );
 		}
 
 		public override bool CanGoBack()

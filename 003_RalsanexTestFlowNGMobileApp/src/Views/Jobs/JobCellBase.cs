@@ -148,7 +148,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Jobs
             // Enabled state and background both follow the job category, so a disabled category
             // also greys out taps and long presses on the whole row.
             View.SetBinding(VisualElement.IsEnabledProperty, JobViewModel.PropertyJobCategory, converter: new JobCategoryViewEnableConverter());
-            View.SetBinding(BackgroundColorProperty, JobViewModel.PropertyJobCategory, converter: new JobBackgroundColorConverter());
+            View.SetBinding(VisualElement.BackgroundColorProperty, JobViewModel.PropertyJobCategory, converter: new JobBackgroundColorConverter());
         }
 
         /// <summary>

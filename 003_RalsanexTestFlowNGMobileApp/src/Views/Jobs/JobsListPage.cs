@@ -48,7 +48,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Jobs
             this.resultFileUploadProgressService.PropertyChanged += ResultFileUploadProgressServicePropertyChanged;
             On<iOS>().SetUseSafeArea(true);
 
-            NavigationPage.SetBackButtonTitle(this, ResourceTestFlowMobile.GENERAL_BACK);
+            Xamarin.Forms.NavigationPage.SetBackButtonTitle(this, ResourceTestFlowMobile.GENERAL_BACK);
 
             _editToolBarItem = new ToolbarItem
             {
@@ -74,7 +74,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Jobs
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.Center,
-                TextColor = (Color)Application.Current.Resources["DORLEREXGrayColor"],
+                TextColor = (Color)Xamarin.Forms.Application.Current.Resources["DORLEREXGrayColor"],
                 Text = ResourceTestFlowMobile.NO_ACTIVE_JOBS
             };
 

@@ -47,7 +47,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Reports
                 // Starting from NONE means a reopened flow begins with nothing pushed;
                 // ResetModalView is called only after the handler is attached, so any step it sets
                 // is seen here.
-                viewModel.CurrentReportGenerationView = ReportGenerationSteps.NONE;
+                viewModel.CurrentReportGenerationView = ReportGenerationSteps.None;
                 viewModel.PropertyChanged += ViewModelOnChanged;
                 viewModel.ResetModalView();
             }
@@ -57,8 +57,8 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Reports
         {
             // Once the flow reaches REPORT or returns to NONE, the page stops listening, so later
             // view model changes can never push another step on top.
-            if (viewModel.CurrentReportGenerationView == ReportGenerationSteps.REPORT ||
-                viewModel.CurrentReportGenerationView == ReportGenerationSteps.NONE)
+            if (viewModel.CurrentReportGenerationView == ReportGenerationSteps.Report ||
+                viewModel.CurrentReportGenerationView == ReportGenerationSteps.None)
             {
                 viewModel.PropertyChanged -= ViewModelOnChanged;
             }
@@ -82,7 +82,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Reports
 
             switch (step)
             {
-                case ReportGenerationSteps.TEMPLATE:
+                case ReportGenerationSteps.Template:
                     {
                         var reportTemplateCreationView = viewFactory.Get<ReportTemplateSelectionView>();
                         var reportTemplateCreationViewModel = viewFactory.Get<ReportTemplateSelectionViewModel>();
@@ -96,7 +96,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Reports
 
                         break;
                     }
-                case ReportGenerationSteps.REPORT:
+                case ReportGenerationSteps.Report:
                     {
                         var reportGenerationCreationView = viewFactory.Get<ReportGenerationView>();
                         var reportGenerationCreationViewModel = viewFactory.Get<ReportGenerationViewModel>();
@@ -109,7 +109,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Reports
                             reportGenerationCreationViewModel.TitleReportName);
                         break;
                     }
-                case ReportGenerationSteps.NONE:
+                case ReportGenerationSteps.None:
                     {
                         // NONE can arrive while nothing has been pushed yet, for example straight
                         // after binding; popping then would remove the root page.

@@ -64,7 +64,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.ReycleListView
       /// </summary>
       private readonly int verticalSpaceHeight = 6;
 
-      public override void GetItemOffsets(Rect outRect, global::Android.Views.View view, RecyclerView parent, State state)
+      public override void GetItemOffsets(global::Android.Graphics.Rect outRect, global::Android.Views.View view, RecyclerView parent, State state)
       {
         outRect.Bottom = verticalSpaceHeight;
       }

@@ -10,7 +10,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels.ManualResult
     /// Base for manual-result steps. The Next and Cancel commands always run and call the subclass
     /// overrides.
     /// </summary>
-    public abstract class BaseManualResultViewModel : BaseViewModel
+    public abstract class BaseManualResultViewModel : Base.BaseViewModel
     {
         protected abstract void Cancel();
         protected abstract void Next();

@@ -2,6 +2,7 @@ using Ralsanex.TestFlow.Plugin.Opm.Commands;
 using System;
 using System.Globalization;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.Views.Converter
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.Views.Converter
 {

@@ -1,13 +1,9 @@
 namespace Ralsanex.TestFlow.Plugin.Opm.Views.ManualResult
 {
-    using Ralsanex.Kernos.Logging;
     using Ralsanex.Mvvm;
-    using Ralsanex.Mvvm.Forms.Views;
-    using Ralsanex.TestFlow.Plugin.Opm.Dialog.ManualResult;
     using Ralsanex.TestFlow.Plugin.Opm.ViewModels.ManualResult;
     using Ralsanex.TestFlow.Plugin.Opm.Views.Controls;
     using Ralsanex.TestFlow.Plugin.Opm.Views.Converter;
-    using Ralsanex.TestFlow.SDK.Framework.TestResults.Model;
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
@@ -15,7 +11,6 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views.ManualResult
     /// <summary>
     ///     The manual result view.
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManualResultView : ContentView
     {
         /// <summary>

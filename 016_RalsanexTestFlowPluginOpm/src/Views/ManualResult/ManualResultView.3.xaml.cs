@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Ralsanex.TestFlow.Plugin.Opm.ViewModels;
-using Ralsanex.Kernos.Helper;
-using Ralsanex.Mvvm.XamarinForms;
 using Ralsanex.TestFlow.Plugin.Opm.Resources;
-using Ralsanex.Mvvm.Constants;
 using Ralsanex.TestFlow.Plugin.Opm.Views.Controls;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.Views.ManualResult

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Ralsanex.TestFlow.Plugin.Opm.Views.Controls
+{
+    /// <summary>
+    /// Adds no members; it behaves exactly as ImageCell.
+    /// </summary>
+    public class NavigationImageCell : ImageCell
+    {
+    }
+}
