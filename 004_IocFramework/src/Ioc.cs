@@ -9,7 +9,10 @@ namespace IocFramework
 {
     public class Ioc : IIoc
     {
-        private readonly Container container = new Container();
+        // Registrations are created when first resolved, not all verified on the first resolve
+        // (SimpleInjector 5 verifies by default; the callers bind views and view models that need
+        // state set before they are made).
+        private readonly Container container = new Container { Options = { EnableAutoVerification = false } };
         private bool disposedValue;
 
         public bool AllowOverridingRegistrations

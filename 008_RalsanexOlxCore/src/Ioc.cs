@@ -12,7 +12,7 @@ namespace Ralsanex.Olx.Core
     /// </summary>
     public class Ioc : IIoc, IDisposable
     {
-        private readonly Container container = new Container();
+        private readonly Container container = new Container { Options = { EnableAutoVerification = false } };
 
         private bool disposedValue = false;
 

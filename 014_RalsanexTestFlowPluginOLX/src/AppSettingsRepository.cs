@@ -1,3 +1,4 @@
+using System;
 using Ralsanex.Olx.DeviceApi;
 
 namespace Ralsanex.TestFlow.Plugin.OLX
@@ -15,6 +16,6 @@ namespace Ralsanex.TestFlow.Plugin.OLX
         /// <summary>
         /// This address is only relevant when IsDeviceSimulatorEnabled is true.
         /// </summary>
-        public string DeviceSimulatorBaseAddress => "http://ox1.simulator.example:8081";
+        public string DeviceSimulatorBaseAddress => Environment.GetEnvironmentVariable("OX1_SIMULATOR_URL") ?? "http://ox1.simulator.example:8081";
     }
 }

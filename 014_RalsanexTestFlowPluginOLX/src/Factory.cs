@@ -249,6 +249,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX
         /// <typeparam name="T2">Derived type</typeparam>
         public void BindAsSingleton<T1, T2>() where T2 : T1
         {
+            // The platform half binds services the shared code already bound; the later binding wins.
+            Kernel.AllowOverridingRegistrations = true;
             Kernel.BindAsSingleton<T1, T2>();
         }
 

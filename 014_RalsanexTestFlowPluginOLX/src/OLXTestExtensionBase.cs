@@ -26,7 +26,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX
             // Factory.IocInstance.
             Factory = new Factory();
             SupportedTestTypes = new List<TestType> { new TestType(Resources.Resources.OLX) };
-            Name = Resources.Resources.OpticalXplorer;
+            Name = Resources.Resources.OpticalExplorer;
             SupportedFeatures = new List<SupportedFeature>
             {
                 SupportedFeature.ToolView,

@@ -159,7 +159,7 @@ namespace Ralsanex.TestFlowNG.ViewModels
                 PredefinedValue = customPredefinedValue.DisplayName;
             }
 
-            if (jobPropertiesViewModel.SelectedGeneralProperty.Category == GeneralPropertyCategory.General)
+            if (jobPropertiesViewModel.SelectedGeneralProperty.Category == GeneralPropertyCategory.BasicInfo)
             {
                 // General properties are matched by their display text; any other name here writes
                 // nothing.

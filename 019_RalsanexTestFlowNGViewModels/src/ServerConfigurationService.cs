@@ -26,7 +26,7 @@ namespace Ralsanex.TestFlowNG.ViewModels
 
     /// <summary>
     /// Holds the server configurations read from the settings file shipped with the app
-    /// (ServerConfigurations.json beside the program) and the one in use.
+    /// (ServerConfigurations.json beside the app) and the one in use.
     /// </summary>
     public class ServerConfigurationService : INotifyPropertyChanged
     {
@@ -65,7 +65,7 @@ namespace Ralsanex.TestFlowNG.ViewModels
         /// </summary>
         public void Load()
         {
-            var path = Path.Combine(AppContext.BaseDirectory, SettingsFileName);
+            var path = Path.Combine(Path.GetDirectoryName(typeof(ServerConfigurationService).Assembly.Location), SettingsFileName);
             Configurations = JsonConvert.DeserializeObject<List<ServerConfiguration>>(File.ReadAllText(path));
             Current = Configurations.First();
         }

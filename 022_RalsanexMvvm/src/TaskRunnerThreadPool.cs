@@ -36,16 +36,38 @@ namespace Ralsanex.Mvvm {
             }
         }
 
+        /// <summary>
+        /// Runs at once when already off the UI thread (so a worker that asks for more background
+        /// work sees it done on return; a failure stays in the returned task), else on the pool.
+        /// </summary>
         public override Task RunNotOnUiThread(Action action) {
-            return Task.Run(action);
+            return _synchronizer.IsOnUiThread() ? Task.Run(action) : RunHere(() => { action(); return Task.CompletedTask; });
         }
 
         public override Task RunNotOnUiThread(Func<Task> action) {
-            return Task.Run(action);
+            return _synchronizer.IsOnUiThread() ? Task.Run(action) : RunHere(action);
         }
 
         public override Task<T> RunNotOnUiThread<T>(Func<T> function) {
-            return Task.Run(function);
+            return _synchronizer.IsOnUiThread() ? Task.Run(function) : RunHere(() => Task.FromResult(function()));
+        }
+
+        static Task RunHere(Func<Task> action) {
+            try {
+                return action();
+            }
+            catch(Exception exception) {
+                return Task.FromException(exception);
+            }
+        }
+
+        static Task<T> RunHere<T>(Func<Task<T>> function) {
+            try {
+                return function();
+            }
+            catch(Exception exception) {
+                return Task.FromException<T>(exception);
+            }
         }
 
         public override void Run(Action action) {

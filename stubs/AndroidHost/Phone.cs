@@ -379,6 +379,9 @@ namespace AndroidHost
                     tap = () => taps.ForEach(t => t.SendTapped(view));
                     depth++;
                 }
+                // Drawn on the platform: a platform effect listening for clicks on the element's native view takes the touch.
+                if (element is View drawn && Xamarin.Forms.Platform.Android.NativeViews.For(drawn) is var native && native.Clickable)
+                    tap = () => native.PerformClick();
                 switch (element)
                 {
                     case Label label:
@@ -455,6 +458,14 @@ namespace AndroidHost
                     case ItemsView items2:
                         CollectionItems(items2, depth);
                         return;
+                }
+                // The apps' own radio buttons (a View with Text and Checked that their renderers draw as a radio button):
+                // "(o) text" when checked; toggle checks it, as a touch on it does.
+                if (element is View && element.GetType().GetProperty("Checked") is var checkedProperty && checkedProperty?.PropertyType == typeof(bool)
+                    && element.GetType().GetProperty("Text") is var textProperty && textProperty?.PropertyType == typeof(string))
+                {
+                    Add(depth, ((bool)checkedProperty.GetValue(element) ? "(o) " : "( ) ") + textProperty.GetValue(element), null, toggle: () => checkedProperty.SetValue(element, true));
+                    return;
                 }
                 if (tap != null && !(element is Layout) && !(element is ContentView) && !(element is Page) && element is View && !((IElementController)element).LogicalChildren.Any())
                     Add(depth, "[" + element.GetType().Name + "]", tap);

@@ -36,6 +36,8 @@ namespace AndroidHost
             while (phone.Running && (line = Console.In.ReadLine()) != null)
                 phone.Run(line);
             phone.Stop();
+            // As the OS does once the app is closed: threads it leaves running do not keep the phone on.
+            Environment.Exit(0);
             return 0;
         }
 

@@ -1,7 +1,9 @@
 // Stand-in for the PX1 optical power meter that the OPM plug-in (010) reaches through Plugin.BLE: a simulated peripheral
 // that answers the GATT protocol 010 speaks (device information, current time, firmware update and result services)
 // from the result files (OpmMeasurement JSON, one per file) in its data folder. It is registered when Plugin.BLE loads
-// if the folder exists: PX1_DATA_FOLDER, else "data/px1" beside this assembly.
+// if the folder exists: PX1_DATA_FOLDER, else "data/px1" beside this assembly. Like the meter, it asks the app to check
+// for a software update once connected, and takes an update the app offers: reserve, chunks, MD5 check, update; then it
+// runs the new version and restarts (drops the link).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,14 +35,32 @@ namespace Plugin.BLE.Simulation
         readonly List<JsonObject> results;
         readonly SimulatedCharacteristic controlPoint;
         readonly SimulatedCharacteristic resultData;
+        readonly SimulatedCharacteristic updateCommand;
+        readonly SimulatedCharacteristic updateState;
+        readonly SimulatedCharacteristic checkForUpdate;
         Task sending = Task.CompletedTask;
+
+        // Firmware update states (011 FirmwareUpdateStateCode): idle, space reserved, data transfer completed,
+        // validation completed, updating, update done, error.
+        const byte StateIdle = 0, StateReserved = 2, StateTransferred = 4, StateValidated = 6, StateUpdating = 7, StateUpdated = 8, StateError = 9;
+        readonly object firmwareLock = new object();
+        byte firmwareState = StateIdle;
+        ulong reservedSize;
+        List<byte> received = new List<byte>();
+        string offeredVersion;
+
+        /// <summary>The software version the meter runs (Software Revision); an update replaces it.</summary>
+        public string SoftwareVersion { get; private set; } = "1.0.0";
+
+        /// <summary>Seconds after a connection when the meter asks the app to check for an update (0: never).</summary>
+        public int CheckForUpdateDelaySeconds { get; set; } = 2;
 
         [ModuleInitializer]
         internal static void RegisterFromDataFolder()
         {
             var folder = Environment.GetEnvironmentVariable("PX1_DATA_FOLDER");
             if (string.IsNullOrEmpty(folder))
-                folder = Path.Combine(AppContext.BaseDirectory, "data", "px1");
+                folder = Path.Combine(Path.GetDirectoryName(typeof(SimulatedPx1).Assembly.Location), "data", "px1");
             if (Directory.Exists(folder))
                 SimulatedPeripherals.Add(new SimulatedPx1(new Guid("5a210000-d327-41e3-a9b9-000000000123"), "PX1-000123", folder));
         }
@@ -62,17 +82,16 @@ namespace Plugin.BLE.Simulation
             AddText(information, "00002a25", serial);
             AddText(information, "00002a27", "1.0");
             AddText(information, "00002a26", "1.0.0");
-            AddText(information, "00002a28", "1.0.0");
+            information.AddCharacteristic(new Guid("00002a28-0000-1000-8000-00805f9b34fb"), onRead: () => Encoding.UTF8.GetBytes(SoftwareVersion));
 
             AddService(CurrentTimeService, "Current Time")
                 .AddCharacteristic(new Guid("00002A2B-0000-1000-8000-00805f9b34fb"), "Current Time", onWrite: value => value.Length == 10);
 
             var firmware = AddService(FirmwareUpdateService, "Firmware Update");
-            firmware.AddCharacteristic(new Guid("5a211002-d327-41e3-a9b9-030e192324ad"), "Firmware Update Command", onWrite: value => value.Length > 0, canNotify: true);
+            updateCommand = firmware.AddCharacteristic(new Guid("5a211002-d327-41e3-a9b9-030e192324ad"), "Firmware Update Command", onWrite: OnUpdateCommand, canNotify: true);
             firmware.AddCharacteristic(new Guid("5a211003-d327-41e3-a9b9-030e192324ad"), "Update Error Handling", onWrite: value => value.Length > 0, canNotify: true);
-            // The meter has no update pending: its update state stays Idle (0).
-            firmware.AddCharacteristic(new Guid("5a211004-d327-41e3-a9b9-030e192324ad"), "Firmware Update State", onRead: () => new byte[] { 0x00 }, canNotify: true);
-            firmware.AddCharacteristic(new Guid("5a211005-d327-41e3-a9b9-030e192324ad"), "Check For Update Request", onWrite: value => value.Length > 0, canNotify: true);
+            updateState = firmware.AddCharacteristic(new Guid("5a211004-d327-41e3-a9b9-030e192324ad"), "Firmware Update State", onRead: () => new[] { firmwareState }, canNotify: true);
+            checkForUpdate = firmware.AddCharacteristic(new Guid("5a211005-d327-41e3-a9b9-030e192324ad"), "Check For Update Request", onWrite: OnCheckForUpdateReply, canNotify: true);
             firmware.AddCharacteristic(new Guid("5a211006-d327-41e3-a9b9-030e192324ad"), "Software Tags", onRead: () => Encoding.UTF8.GetBytes("PX1"));
 
             var result = AddService(ResultService, "Result");
@@ -148,6 +167,118 @@ namespace Plugin.BLE.Simulation
                 ["Mode"] = (string)measurements?.FirstOrDefault()?["Type"] ?? "Power",
             };
         }
+
+        #region Firmware update
+
+        public override void OnConnected()
+        {
+            lock (firmwareLock)
+            {
+                firmwareState = StateIdle;
+                received = new List<byte>();
+            }
+            if (CheckForUpdateDelaySeconds > 0)
+                Task.Delay(TimeSpan.FromSeconds(CheckForUpdateDelaySeconds)).ContinueWith(_ => checkForUpdate.Notify(new byte[] { 0x01 }));
+        }
+
+        /// <summary>
+        /// The app's answer to "check for update": [0x20, new version available 0/1, "NewVersion\0DisplayVersion\0"].
+        /// When a version other than the running one is offered, the meter asks for it ("update me").
+        /// </summary>
+        bool OnCheckForUpdateReply(byte[] value)
+        {
+            if (value.Length < 2 || value[0] != ResponseCode)
+                return false;
+            offeredVersion = Encoding.UTF8.GetString(value, 2, value.Length - 2).Split('\0')[0];
+            if (value[1] == 1 && offeredVersion.Length > 0 && offeredVersion != SoftwareVersion)
+                Later(() => checkForUpdate.Notify(new byte[] { 0x02 }));
+            return true;
+        }
+
+        /// <summary>
+        /// Firmware update commands: 0x04 reserve (UInt64 size), 0x01 data chunk, 0x02 validate (MD5 of the whole file),
+        /// 0x03 update, 0x05 reset. Each is answered [0x20, opcode, status]; state changes are notified on the state
+        /// characteristic.
+        /// </summary>
+        bool OnUpdateCommand(byte[] command)
+        {
+            if (command.Length == 0)
+                return false;
+            var opcode = command[0];
+            var status = Success;
+            var states = new List<byte>();
+            lock (firmwareLock)
+            {
+                switch (opcode)
+                {
+                    case 0x04:
+                        if (command.Length < 9 || firmwareState != StateIdle)
+                        {
+                            status = command.Length < 9 ? InvalidParameter : OpcodeNotSupported;
+                            break;
+                        }
+                        reservedSize = BitConverter.ToUInt64(command, 1);
+                        received = new List<byte>();
+                        states.Add(firmwareState = StateReserved);
+                        break;
+                    case 0x01:
+                        if (firmwareState != StateReserved || (ulong)(received.Count + command.Length - 1) > reservedSize)
+                        {
+                            status = OpcodeNotSupported;
+                            break;
+                        }
+                        received.AddRange(command.Skip(1));
+                        if ((ulong)received.Count == reservedSize)
+                            states.Add(firmwareState = StateTransferred);
+                        break;
+                    case 0x02:
+                        if (firmwareState != StateTransferred || command.Length != 17)
+                        {
+                            status = firmwareState != StateTransferred ? OpcodeNotSupported : InvalidParameter;
+                            break;
+                        }
+                        var valid = System.Security.Cryptography.MD5.HashData(received.ToArray()).SequenceEqual(command.Skip(1));
+                        states.Add(firmwareState = valid ? StateValidated : StateError);
+                        break;
+                    case 0x03:
+                        if (firmwareState != StateValidated)
+                        {
+                            status = OpcodeNotSupported;
+                            break;
+                        }
+                        states.Add(StateUpdating);
+                        states.Add(firmwareState = StateUpdated);
+                        SoftwareVersion = offeredVersion;
+                        break;
+                    case 0x05:
+                        received = new List<byte>();
+                        firmwareState = StateIdle;
+                        break;
+                    default:
+                        status = OpcodeNotSupported;
+                        break;
+                }
+            }
+            Later(() =>
+            {
+                updateCommand.Notify(new byte[] { ResponseCode, opcode, status });
+                foreach (var state in states)
+                    updateState.Notify(new[] { state });
+                // With the new version running, the meter restarts: the link drops.
+                if (states.Contains(StateUpdated))
+                    Task.Delay(200).ContinueWith(_ => DropConnections());
+            });
+            return true;
+        }
+
+        /// <summary>Runs after the write that caused it has completed, in order with the other answers.</summary>
+        void Later(Action action)
+        {
+            lock (controlPoint)
+                sending = sending.ContinueWith(async _ => { await Task.Delay(5); action(); }).Unwrap();
+        }
+
+        #endregion
 
         void Send(byte opcode, byte status, byte[] payload)
         {

@@ -29,7 +29,8 @@ namespace Servers
             var sessionsFile = Path.Combine(dataFolder, "signin", "sessions.json");
 
             // Templates whose measurement types meet the ones the filter names
-            // ("measurementType eq 'JOB' or measurementType eq 'OLTS'").
+            // ("measurementType eq 'JOB' or measurementType eq 'OLTS'"), or whose name it names
+            // ("name eq 'SingleOlxTemplate.xlsx'", the OLX plug-in's report).
             app.MapGet("/reporting/templates", (HttpContext context) =>
             {
                 if (!Authorized(context, sessionsFile))
@@ -38,8 +39,11 @@ namespace Servers
                     .Select(m => m.Groups[1].Value).ToList();
                 var file = Path.Combine(root, "templates.json");
                 var all = File.Exists(file) ? JArray.Parse(File.ReadAllText(file)) : new JArray();
+                var names = Regex.Matches((string)context.Request.Query["$filter"] ?? string.Empty, @"name eq '([^']*)'")
+                    .Select(m => m.Groups[1].Value).ToList();
                 var templates = new JArray(all.OfType<JObject>()
-                    .Where(t => wanted.Count == 0 || ((JArray)t["measurementType"]).Any(type => wanted.Contains((string)type))));
+                    .Where(t => wanted.Count == 0 || ((JArray)t["measurementType"]).Any(type => wanted.Contains((string)type)))
+                    .Where(t => names.Count == 0 || names.Contains((string)t["name"])));
                 return StubJson.Reply(context, 200, new JObject { ["top"] = templates.Count, ["skip"] = 0, ["count"] = templates.Count, ["templates"] = templates });
             });
 

@@ -281,7 +281,7 @@ namespace Servers
                         case 10: GetJobHash(args); break;
                         case 11: StoreJob(args); break;
                         case 13: Content(args); break;
-                        case 16: SetState("WlanState", WlanUp | (WlanState & WlanConnected)); SetReply(null, 0, Success); break;
+                        case 16: SetState("WlanState", WlanUp | WlanScanResultsAvail | (WlanState & WlanConnected)); SetReply(null, 0, Success); break;
                         case 17: SetState("WlanState", WlanDown); SetReply(null, 0, Success); break;
                         case 18: SetState("WlanState", WlanState | WlanUp | WlanScanResultsAvail); SetReply(null, 0, Success); break;
                         case 19: SetReply(Gzip(Networks()["Scanned"].ToString(Formatting.None)), 0, Success); break;

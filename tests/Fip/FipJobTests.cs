@@ -50,6 +50,7 @@ namespace TestFlowMobile.Tests.Fip
                 host.WaitFor("Pass");
                 var first = host.TestProperties.Results.Files.Single().FilePath;
 
+                host.Phone.Run("wait 1");
                 host.Phone.Run("tap \"Live video\"");
                 host.WaitFor("[Capture]");
                 host.Phone.Run("tap \"Capture\"");
@@ -71,6 +72,7 @@ namespace TestFlowMobile.Tests.Fip
 
                 host.ReenterTest();
                 host.Connect();
+                host.Phone.Run("wait 1");
                 host.Phone.Run("tap \"Measurement\"");
 
                 Assert.Contains(".png]", host.WaitFor("Pass"));

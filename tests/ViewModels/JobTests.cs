@@ -59,6 +59,9 @@ namespace TestFlowMobile.Tests.ViewModels
         [Fact]
         public void TwoStateTaskVerdictTogglesOnTapAndCommentIsKept()
         {
+            var here = host.Get<Geolocation>();
+            here.Lat = "45.5";
+            here.Long = "-73.6";
             var job = host.CreateJobFromTemplate("Feeder 14");
             var list = host.OpenJob(job);
             host.AddTests(list, "Fiber", "F01", "F01");
@@ -70,6 +73,9 @@ namespace TestFlowMobile.Tests.ViewModels
             task.OpenTestExtensionCommand.Execute(task);
             ViewModelsHost.WaitUntil(() => task.Verdict == TestVerdict.None, "task undone");
             Assert.Equal(ApplicationStates.Page.IdentifierSummary, host.States.SelectedPage);
+            ViewModelsHost.WaitUntil(() => job.SyncStatus == SyncStatus.Synced, "verdict uploaded");
+            host.Get<OpenMapCommand>().Execute(task);
+            ViewModelsHost.WaitUntil(() => host.Device.Requests.Contains("map 45.5 -73.6"), "map opened at the test's place");
 
             task.EditTestCommentCommand.Execute(task);
             ViewModelsHost.WaitUntil(() => host.States.SelectedModalPage == ApplicationStates.ModalPage.TestComments, "comment page");
@@ -113,6 +119,29 @@ namespace TestFlowMobile.Tests.ViewModels
         }
 
         [Fact]
+        public void PredefinedCustomerIsChosenForTheJob()
+        {
+            var job = host.CreateJobFromTemplate("Feeder 21");
+            host.Check(job);
+            host.Get<JobsViewModel>().EditJobProperties.Execute(null);
+            ViewModelsHost.WaitUntil(() => host.States.SelectedModalPage == ApplicationStates.ModalPage.JobProperties, "properties page");
+            var properties = host.Get<JobPropertiesViewModel>();
+            // As the properties page does when the Customer row, which has predefined values, is tapped.
+            properties.SelectedGeneralProperty = job.Job.GeneralProperties.Single(p => p.DisplayName == "Customer");
+            properties.CurrentPredefinedProperty = properties.CustomerName;
+            host.States.PushModalPage(ApplicationStates.ModalPage.PredefinedValue);
+            var predefined = host.Get<JobPropertiesPredefinedViewModel>();
+            Assert.Equal(new[] { "Metro Fibre", "Rural Net" }, predefined.PredefinedList.Skip(1).Select(p => p.DisplayName));
+            Assert.True(predefined.PredefinedList[0].IsSelected);
+            predefined.PredefinedValue = "Rural Net";
+            predefined.CloseCommand.Execute(null);
+            ViewModelsHost.WaitUntil(() => host.States.SelectedModalPage == ApplicationStates.ModalPage.JobProperties, "back on the properties page");
+            Assert.Equal("Rural Net", properties.CustomerName);
+            properties.CloseCommand.Execute(null);
+            ViewModelsHost.WaitUntil(() => job.Job.GeneralProperties.Single(p => p.DisplayName == "Customer").Value == "Rural Net", "customer stored");
+        }
+
+        [Fact]
         public void JobAttachmentIsUploadedOpenedAndDeleted()
         {
             var job = host.CreateJobFromTemplate("Feeder 17");
@@ -133,7 +162,8 @@ namespace TestFlowMobile.Tests.ViewModels
             row.DownloadAttachment.Execute(null);
             ViewModelsHost.WaitUntil(() => host.Device.Requests.Any(r => r.StartsWith("file ") && r.EndsWith(Path.GetFileName(file))), "attachment opened");
 
-            row.DeleteAttachmentCommand.Execute(null);
+            ViewModelsHost.WaitUntil(() => job.SyncStatus == SyncStatus.Synced, "attachment uploaded");
+            row.DeleteAttachmentCommand.Execute(row);
             ViewModelsHost.WaitUntil(() => !job.Job.Attachments.Any(), "attachment deleted");
         }
 

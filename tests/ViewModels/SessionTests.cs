@@ -34,6 +34,22 @@ namespace TestFlowMobile.Tests.ViewModels
             Assert.Equal(ApplicationStates.Page.JobList, host.States.SelectedPage);
         }
 
+        [Fact]
+        public void HiddenServerConfigurationOpensAfterTenTaps()
+        {
+            var login = host.Get<LoginPageViewModel>();
+            for (var tap = 0; tap < 9; tap++)
+                login.ServerConfiguration.Execute(null);
+            Assert.Equal(ApplicationStates.PopupPage.None, host.States.CurrentPopupPage);
+            login.ServerConfiguration.Execute(null);
+            Assert.Equal(ApplicationStates.PopupPage.ServerConfig, host.States.CurrentPopupPage);
+            var servers = host.Get<ServerConfigViewModel>();
+            Assert.Equal("Tests", servers.Configuration);
+            servers.Close();
+            Assert.Equal(ApplicationStates.PopupPage.None, host.States.CurrentPopupPage);
+            Assert.EndsWith("/iam/forgot-password", host.Get<ForgotPasswordViewModel>().SourceUrl);
+        }
+
         [Theory]
         [InlineData("tech3", "tech3pass")]
         [InlineData(ViewModelsHost.User, "wrong")]

@@ -54,6 +54,7 @@ namespace TestFlowMobile.Tests.ViewModels
         public readonly string Url;
 
         public const string User = "tech3@northfield.example";
+        public static readonly Guid Template = Guid.Parse("6f1c2a4e-0b7d-4c39-9e55-2d8f3a71c001");
         public const string Password = "tech3pass";
 
         private readonly JobManagerFixture fixture;
@@ -63,8 +64,8 @@ namespace TestFlowMobile.Tests.ViewModels
             this.fixture = fixture;
             Url = fixture.Url;
             AddUser(Path.Combine(fixture.DataFolder, "servers", "signin", "users.json"));
+            AddPredefinedCustomers(Path.Combine(fixture.DataFolder, "servers", "testflow", "northfield", "jobs", Template.ToString(), "job.json"));
             UiThread.Start();
-            ConsoleLog.Init();
             Ioc = new NinjectIoc();
             Ioc.BindToSelfAsSingleton<Geolocation>();
             Ioc.BindAsSingleton<IUserPreferences, UserPreferences>();
@@ -141,7 +142,9 @@ namespace TestFlowMobile.Tests.ViewModels
         public JobViewModel CreateJobFromTemplate(string name)
         {
             var jobs = Jobs();
-            WaitUntil(() => Manager.GetLocalTemplateList().Any(), "template downloaded");
+            // The template must be downloaded and listed (the list keeps templates apart) first.
+            WaitUntil(() => { jobs.SetSelectedJob(Template); return jobs.SelectedJob != null; }, "template listed");
+            Assert.Equal(new[] { ApplicationStates.Page.JobList }, States.GetPages());
             Get<CreateJobCommand>().Execute(null);
             Assert.Equal(ApplicationStates.ModalPage.BaseJobTestCreation, States.SelectedModalPage);
             var wizard = Get<BaseJobTestCreationViewModel>();
@@ -167,7 +170,7 @@ namespace TestFlowMobile.Tests.ViewModels
         {
             if (!job.IsChecked)
                 job.SelectCommand.Execute(null);
-            WaitUntil(() => job.IsChecked && Get<JobsViewModel>().CheckedCount == 1, "job checked " + job.IsChecked + " " + Get<JobsViewModel>().CheckedCount + " " + JobViewModel.CheckedCount + " " + Get<JobsViewModel>().GetCheckedJobs().Count);
+            WaitUntil(() => job.IsChecked && Get<JobsViewModel>().CheckedCount == 1, "job checked");
         }
 
         /// <summary>The jobs the server lists for the signed-in user.</summary>
@@ -229,15 +232,28 @@ namespace TestFlowMobile.Tests.ViewModels
         /// <summary>Hands the job manager back to the JobManager tests of the same collection: their user signed in.</summary>
         public void Release()
         {
-            if (Environment.GetEnvironmentVariable("H9DEV") != null) return; // TEMP
+            while (States.GetModalPageCount() > 0)
+                States.PopModalPage();
+            States.PopupPopPage();
+            States.SetRootPage(ApplicationStates.Page.JobList);
+            Get<JobsViewModel>().UncheckedJobs();
             SignOut();
             fixture.SignIn();
         }
 
-        /// <summary>
-        /// The login page takes e-mail addresses only (020 LoginModel.ValidateEmailAndPassword), so
-        /// the sign-in stand-in gets a user whose id is one.
-        /// </summary>
+        /// <summary>The template offers predefined customers (the job properties page lists them).</summary>
+        private static void AddPredefinedCustomers(string templateFile)
+        {
+            var template = JObject.Parse(File.ReadAllText(templateFile));
+            var customer = template["job"]["generalProperties"].Single(p => (string)p["displayName"] == "Customer");
+            if (((JArray)customer["predefinedValues"]).Count > 0)
+                return;
+            foreach (var value in new[] { "Metro Fibre", "Rural Net" })
+                ((JArray)customer["predefinedValues"]).Add(new JObject { ["objectUniqueIdentifier"] = Guid.NewGuid(), ["value"] = value, ["constraint"] = "None", ["versionInCompatibleFields"] = "" });
+            File.WriteAllText(templateFile, template.ToString());
+        }
+
+        /// <summary>A user of its own, so the JobManager tests' jobs stay out of its job list.</summary>
         private static void AddUser(string usersFile)
         {
             var users = JArray.Parse(File.ReadAllText(usersFile));

@@ -7,7 +7,7 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControls
     // This control contains a label and an entry, aligned just like any regular property in an iOS ot UWP core
     // control that has a bucket display.
 
-    [ContentProperty("ContainerContent")]
+    [ContentProperty("Content")]
     public partial class EditPropertyControl : ContentView
     {
         /// <summary>

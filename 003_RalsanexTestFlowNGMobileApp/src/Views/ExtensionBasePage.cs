@@ -32,6 +32,11 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
         protected override async void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
+            if (ViewModel != null)
+                ViewModel.PropertyChanged -= ViewModelOnPropertyChanged;
+            ViewModel = BindingContext as TViewModel;
+            if (ViewModel != null)
+                ViewModel.PropertyChanged += ViewModelOnPropertyChanged;
             await RefreshMainView();
             await RefreshModalPage();
         }

@@ -59,7 +59,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
         }
         async void btnBack_Clicked(System.Object sender, System.EventArgs e)
         {
-            await Application.Current.MainPage.Navigation.PopModalAsync();
+            await Xamarin.Forms.Application.Current.MainPage.Navigation.PopModalAsync();
         }
     }
 }

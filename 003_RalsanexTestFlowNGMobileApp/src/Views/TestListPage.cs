@@ -36,7 +36,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
 
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
             Xamarin.Forms.NavigationPage.SetBackButtonTitle(this, Ralsanex.TestFlowNGMobile.MobileResources.ResourceTestFlowMobile.GENERAL_BACK);
-            SetBinding(Xamarin.Forms.Page.TitleProperty, TestListViewModel.PropertyTitle);
+            this.SetBinding(Xamarin.Forms.Page.TitleProperty, TestListViewModel.PropertyTitle);
 
             addTest = new ToolbarItem
             {
@@ -131,6 +131,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
                 SelectionMode = ListViewSelectionMode.None,
             };
             list.SetBinding(BindingContextProperty, TestListViewModel.PropertyLines);
+            list.SetBinding(Xamarin.Forms.ListView.ItemsSourceProperty, TestLinesViewModel.PropertyItems);
             FlexLayout.SetGrow(list, 1);
             linesLayout.Children.Add(list);
             layout.Children.Add(linesLayout);

@@ -49,5 +49,6 @@ namespace Ralsanex.Olx.Core.Models
         EndFiber_Off = 0x400000000,
         PreExistingFailure_On = 0x800000000,
         PreExistingFailure_Off = 0x1000000000,
+        ReferenceAB = 0x2000000000,
     }
 }

@@ -8,7 +8,9 @@ namespace Ralsanex.Olx.Core.Models
         Unknown = 0,
         FiberRanger = 1,
         FaultMapper = 2,
-        LinkMapper = 3
+        LinkMapper = 3,
+        Advisor = 4,
+        Otdr = 5
 
     }
 }

@@ -7,7 +7,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Extensions
     {
         public bool IsSupportAdvisoryMode(ITestRecord testRecord)
         {
-            if(testRecord.Mode == MeasurementType.AdvisorMode || testRecord.UseAdvisor == true)
+            if(testRecord.Mode == MeasurementType.Advisor || testRecord.UseAdvisor == true)
             {
                 return true;
             }

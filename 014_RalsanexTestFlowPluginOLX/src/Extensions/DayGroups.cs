@@ -3,6 +3,8 @@ using Ralsanex.TestFlow.Plugin.OLX.Resources;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 
 namespace Ralsanex.TestFlow.Plugin.OLX.Extensions
 {
@@ -16,6 +18,44 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Extensions
         public DayGroups()
             :this (new DateTimeHelper())
         {
+        }
+
+        public DayGroups(IDateTimeHelper dateTimeHelper)
+        {
+            groupNames = new Dictionary<MeasurementGroupName, string>();
+            DayGroup = new List<string>();
+            var cultureInfo = CultureInfo.CurrentUICulture;
+            currentdate = dateTimeHelper.GetDateTimeNow();
+            var dayIndex = (int)currentdate.DayOfWeek;
+            var path = (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
+            // Days since the culture's first day of the week; the +7 keeps % non-negative.
+            // Monday first, today Sunday: (7 + (0 - 1)) % 7 = 6.
+            int num = (7 + (dayIndex - path)) % 7;
+            startDateOfWeek = currentdate.Date.AddDays(-num).Date;
+            groupNames.Add(MeasurementGroupName.Today, Resources.Resources.Today);
+            groupNames.Add(MeasurementGroupName.Yesterday, Resources.Resources.Yesterday);
+            groupNames.Add(MeasurementGroupName.LastWeek, Resources.Resources.LastWeek);
+            groupNames.Add(MeasurementGroupName.TwoWeekAgo, Resources.Resources.TwoWeeksAgo);
+            groupNames.Add(MeasurementGroupName.ThreeWeekAgo, Resources.Resources.ThreeWeeksAgo);
+            groupNames.Add(MeasurementGroupName.EarlierThisMonth, Resources.Resources.EarlierThisMonth);
+            groupNames.Add(MeasurementGroupName.LastMonth, Resources.Resources.LastMonth);
+            groupNames.Add(MeasurementGroupName.Older, Resources.Resources.Older);
+            DayGroup.Add(groupNames[MeasurementGroupName.Today]);
+            DayGroup.Add(groupNames[MeasurementGroupName.Yesterday]);
+            if (num > 0)
+            {
+                // Days from week start up to the day before yesterday, newest first. Today
+                // Thursday, Monday first: num = 3, so "Tuesday", "Monday".
+                Enumerable.Range(0, num - 1).Select(x => cultureInfo.DateTimeFormat.DayNames[(int)startDateOfWeek.AddDays(x).DayOfWeek])
+                .Reverse().ToList().ForEach(DayGroup.Add);
+            }
+
+            DayGroup.Add(groupNames[MeasurementGroupName.LastWeek]);
+            DayGroup.Add(groupNames[MeasurementGroupName.TwoWeekAgo]);
+            DayGroup.Add(groupNames[MeasurementGroupName.ThreeWeekAgo]);
+            DayGroup.Add(groupNames[MeasurementGroupName.EarlierThisMonth]);
+            DayGroup.Add(groupNames[MeasurementGroupName.LastMonth]);
+            DayGroup.Add(groupNames[MeasurementGroupName.Older]);
         }
 
         /// <summary>

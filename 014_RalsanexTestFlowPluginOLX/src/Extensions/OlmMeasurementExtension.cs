@@ -15,15 +15,15 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Extensions
             {
                 if (olmMeasurement.IsMeasurementType("Fiber Ranger"))
                 {
-                    return MeasurementType.OFM;
+                    return MeasurementType.FiberRanger;
                 }
                 else if (olmMeasurement.IsMeasurementType("Fault Finder"))
                 {
-                    return MeasurementType.FCT;
+                    return MeasurementType.FaultMapper;
                 }
                 else if (olmMeasurement.IsMeasurementType("Link Mapper"))
                 {
-                    return MeasurementType.LM;
+                    return MeasurementType.LinkMapper;
                 }
             }
 

@@ -4,6 +4,7 @@ using Ralsanex.Otdr;
 using Ralsanex.TestFlowMobile.SDK;
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 
 namespace Ralsanex.TestFlow.Plugin.OLX.Model
@@ -86,7 +87,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Model
             }
             else if(verdict == TestFlowMobile.SDK.Verdict.Inconclusive)
             {
-                Verdict = TestVerdict.NeedInvestigation;
+                Verdict = TestVerdict.Unknown;
             }
         }
 
@@ -98,6 +99,11 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Model
         public bool IsDefault()
         {
             return false;
+        }
+
+        public string RemotePath(string serialNumber)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0}/{1:yyyy-MM-dd}/{2}_{1:yyyyMMdd}_{1:HHmmss}.{3}", serialNumber, Timestamp, Name, FileExtention);
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             this.deviceConnectionService = deviceConnectionService;
             this.resultService = resultService;
             this.appStates = appStates;
-            Subscribe<DeviceSessionClosed>(OnDeviceSessionClosed);
+            Subscribe<OlxDeviceSessionClosed>(OnDeviceSessionClosed);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
         /// This is an async void event handler, so an exception thrown while disconnecting is not
         /// seen by the publisher.
         /// </summary>
-        private async void OnDeviceSessionClosed(DeviceSessionClosed obj)
+        private async void OnDeviceSessionClosed(OlxDeviceSessionClosed obj)
         {
             await DisconnectAsync();
         }

@@ -67,7 +67,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
 
             if (string.Compare(handle.GetTestFlowInformation(TestFlowInformation.SelectedDistanceUnit), imperial, StringComparison.InvariantCultureIgnoreCase) == 0)
             {
-                CurrentUnit = Unit.Feet;
+                CurrentUnit = Unit.Foot;
             }
             else
             {
@@ -84,11 +84,11 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             switch (CurrentUnit)
             {
                 case Unit.Meter:
-                case Unit.Kilo:
+                case Unit.Kilometer:
                     return kilometer;
 
-                case Unit.Feet:
-                case Unit.Kft:
+                case Unit.Foot:
+                case Unit.Kilofoot:
                     return kilofeet;
 
                 default:

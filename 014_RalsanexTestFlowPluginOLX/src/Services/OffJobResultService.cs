@@ -88,8 +88,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             this.olxStorage = olxStorage;
             this.hostEnvironment = hostEnvironment;
 
-            Subscribe<DeviceSessionOpened>(OnDeviceSessionOpened);
-            Subscribe<DeviceSessionClosed>(OnDeviceSessionClosed);
+            Subscribe<OlxDeviceSessionOpened>(OnDeviceSessionOpened);
+            Subscribe<OlxDeviceSessionClosed>(OnDeviceSessionClosed);
             Subscribe<OnSelectNextMeasurement>(SelectNextTestRecord);
             Subscribe<OnSelectPreviousMeasurement>(SelectPreviousTestRecord);
 
@@ -457,12 +457,12 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             }
         }
 
-        private void OnDeviceSessionOpened(DeviceSessionOpened obj)
+        private void OnDeviceSessionOpened(OlxDeviceSessionOpened obj)
         {
             CreateDirectoryForDevice();
         }
 
-        private void OnDeviceSessionClosed(DeviceSessionClosed obj)
+        private void OnDeviceSessionClosed(OlxDeviceSessionClosed obj)
         {
             StopDownloadSequence();
 

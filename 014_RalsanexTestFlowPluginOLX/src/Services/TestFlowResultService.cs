@@ -160,7 +160,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
 					var measureCore = olxDevice.GetUnsyncMeasureAsync(unsyncedTest, null, token).Result;
 					// Records whose test is not in the host's test list, or that failed to
 					// download, are not stored, but are still flagged on the device below.
-					if (measureCore.ErrorCode == DataErrorCode.None && IsUnsyncTestRecordExistsInTestInfoList(unsyncedTest, testflowTestInfoList))
+					if (measureCore.ErrorCode == DataErrorCode.Success && IsUnsyncTestRecordExistsInTestInfoList(unsyncedTest, testflowTestInfoList))
 					{
 						ModityTestInJob(unsyncedTest);
 						var currentTestInfoToSave = GetTestInfoToSave(CurrentTest.TestFlowTestHandle, unsyncedTest);
@@ -171,7 +171,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
 
 					// The synced flag is true only when the download succeeded, so failed records
 					// appear again next sync.
-					olxDevice.SetUnsyncMeasureSyncedFlagAsync(unsyncedTest, measureCore != null && measureCore.ErrorCode == DataErrorCode.None, token).Wait();
+					olxDevice.SetUnsyncMeasureSyncedFlagAsync(unsyncedTest, measureCore != null && measureCore.ErrorCode == DataErrorCode.Success, token).Wait();
 				}
 			}
 		}

@@ -60,23 +60,23 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             this.resultService = resultService;
             this.messageHub = messageHub;
 
-            WifiState = WlanState.WlanDisabled;
+            WifiState = WlanState.Down;
             ConnectedWifiName = disabled;
 
             cancellationTokenSource = new CancellationTokenSource();
 
-            guidSessionOpened = messageHub.Subscribe<DeviceSessionOpened>(OnDeviceSessionOpened);
-            guidSessionClosed = messageHub.Subscribe<DeviceSessionClosed>(OnDeviceSessionClosed);
+            guidSessionOpened = messageHub.Subscribe<OlxDeviceSessionOpened>(OnDeviceSessionOpened);
+            guidSessionClosed = messageHub.Subscribe<OlxDeviceSessionClosed>(OnDeviceSessionClosed);
 
             Init();
         }
 
-        private void OnDeviceSessionOpened(DeviceSessionOpened obj)
+        private void OnDeviceSessionOpened(OlxDeviceSessionOpened obj)
         {
             Init();
         }
 
-        private void OnDeviceSessionClosed(DeviceSessionClosed e)
+        private void OnDeviceSessionClosed(OlxDeviceSessionClosed e)
         {
             EndHandleWlanEvents();
         }
@@ -112,7 +112,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             WifiState = await session.DeviceStateService.GetWlanStateAsync();
             // WlanState is a flag set; the connected network is only asked for when the connected
             // bit is set.
-            if ((WifiState & WlanState.WlanConnected) != 0)
+            if ((WifiState & WlanState.Connected) != 0)
             { 
                 ConnectedNetwork = await GetConnectedNetworkAsync();
             }
@@ -174,7 +174,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
         public void UpdateConnectedWifiName()
         {
             ConnectedWifiName = 
-                WifiState == WlanState.WlanDisabled ? 
+                WifiState == WlanState.Down ? 
                 disabled : 
                 GetConnectedWifiName();
         }
@@ -217,7 +217,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
         public bool IsWifiUp()
         {
             // Up means not fully disabled and without the down flag set.
-            if (WifiState != WlanState.WlanDisabled && (WifiState & WlanState.WlanDown) == 0)
+            if (WifiState != WlanState.Down && (WifiState & WlanState.Down) == 0)
             {
                 return true;
             }

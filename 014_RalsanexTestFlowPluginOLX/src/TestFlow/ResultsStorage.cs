@@ -62,7 +62,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.TestFlow
             olxJsonConverter.SaveJsonToFile(path, measureCore, deviceName, uniqueId);
 
             testInfo.TestProperties.Results.Verdict = ConvertTestRecordVerdict(measureCore.TestRecord);
-            testInfo.TestProperties.Results.CompletionStatus = CompletionStatus.Completed;
+            testInfo.TestProperties.Results.CompletionStatus = TestFlowMobile.SDK.CompletionStatus.Completed;
             testInfo.TestProperties.Results.AcquisitionUtcTime = measureCore.TestRecord.Timestamp.ToUniversalTime();
             
             var file = new TestFile { FilePath = path };
@@ -81,10 +81,10 @@ namespace Ralsanex.TestFlow.Plugin.OLX.TestFlow
 
             if (testRecord.Verdict == TestVerdict.Pass) return Verdict.Pass;
 
-            if (testRecord.Verdict == TestVerdict.Failed) return Verdict.Fail;
+            if (testRecord.Verdict == TestVerdict.Fail) return Verdict.Fail;
 
-            if (testRecord.Verdict == TestVerdict.Undetermined
-                || testRecord.Verdict == TestVerdict.UnableToMeasure) return Verdict.Inconclusive;
+            if (testRecord.Verdict == TestVerdict.Unknown
+                || testRecord.Verdict == TestVerdict.Unknown) return Verdict.Inconclusive;
 
             return Verdict.Inconclusive;
         }

@@ -13,7 +13,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.TestFlow
         /// </summary>
         public TestVerdict ConvertTestVerdict(Verdict verdict, CompletionStatus completionStatus)
         {
-            var convertedVerdict = TestVerdict.Undetermined;
+            var convertedVerdict = TestVerdict.Unknown;
 
             if (completionStatus == CompletionStatus.Completed)
             {
@@ -23,11 +23,11 @@ namespace Ralsanex.TestFlow.Plugin.OLX.TestFlow
                 }
                 else if (verdict == Verdict.Fail)
                 {
-                    convertedVerdict = TestVerdict.Failed;
+                    convertedVerdict = TestVerdict.Fail;
                 }
                 else if (verdict == Verdict.Inconclusive)
                 {
-                    convertedVerdict = TestVerdict.UnableToMeasure;
+                    convertedVerdict = TestVerdict.Unknown;
                 }
             }
 

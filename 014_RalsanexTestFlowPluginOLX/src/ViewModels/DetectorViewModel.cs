@@ -108,7 +108,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         {
             get
             {
-                return Resources.Resources.OpticalXplorer;
+                return Resources.Resources.OpticalExplorer;
             }
         }
 
@@ -193,13 +193,13 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             this.SelectDeviceCommand = new AsyncCommand<DeviceViewModel>(SetUpConnection);
 
             // Subscribe to events
-            this.Subscribe<ScanStarted>(this.OnScanStarted);
-            this.Subscribe<ScanStopped>(this.OnScanStopped);
-            this.Subscribe<BleStatusChanged>(this.OnBleStatusChanged);
-            this.Subscribe<DeviceConnectionStarted>(this.OnDeviceConnectionStarted);
-            this.Subscribe<DeviceConnectionCompleted>(this.OnDeviceConnectionCompleted);
-            this.Subscribe<DeviceSessionOpened>(this.OnDeviceSessionOpened);
-            this.Subscribe<DeviceSessionClosed>(this.OnDeviceSessionClosed);
+            this.Subscribe<OlxScanStarted>(this.OnScanStarted);
+            this.Subscribe<OlxScanStopped>(this.OnScanStopped);
+            this.Subscribe<OlxBleStatusChanged>(this.OnBleStatusChanged);
+            this.Subscribe<OlxDeviceConnectionStarted>(this.OnDeviceConnectionStarted);
+            this.Subscribe<OlxDeviceConnectionCompleted>(this.OnDeviceConnectionCompleted);
+            this.Subscribe<OlxDeviceSessionOpened>(this.OnDeviceSessionOpened);
+            this.Subscribe<OlxDeviceSessionClosed>(this.OnDeviceSessionClosed);
             this.Subscribe<LocationEnableChanged>(this.OnLocationEnableChanged);
             // The service's own collection is kept so the same instance can be unsubscribed in
             // Dispose.
@@ -263,7 +263,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         /// Bluetooth turned off stops any running scan, marks the device disconnected, resets
         /// navigation and empties the list; turned on starts a new scan.
         /// </summary>
-        private void OnBleStatusChanged(BleStatusChanged bleStatusChanged)
+        private void OnBleStatusChanged(OlxBleStatusChanged bleStatusChanged)
         {
             IsBluetoothStateOn = deviceDiscoveryService.IsBleOn;
             StateText = GetStatusText(bleStatusChanged.BleStatus);
@@ -420,22 +420,22 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             await this.appStates.DisplayAlert("Simulator", $"Simulator enabled: {SimulatorEnabled}", "OK");
         }
 
-        private void OnScanStarted(ScanStarted e)
+        private void OnScanStarted(OlxScanStarted e)
         {
             IsRefreshing = true;
         }
 
-        private void OnScanStopped(ScanStopped e)
+        private void OnScanStopped(OlxScanStopped e)
         {
             IsRefreshing = false;
         }
 
-        private void OnDeviceConnectionStarted(DeviceConnectionStarted e)
+        private void OnDeviceConnectionStarted(OlxDeviceConnectionStarted e)
         {
             IsConnecting = false;
         }
 
-        private async void OnDeviceConnectionCompleted(DeviceConnectionCompleted e)
+        private async void OnDeviceConnectionCompleted(OlxDeviceConnectionCompleted e)
         {
             // A cancelled attempt shows no failure alert and starts no rescan; the flag is
             // consumed here so the next completion is handled normally.
@@ -467,7 +467,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             }
         }
 
-        private void OnDeviceSessionOpened(DeviceSessionOpened e)
+        private void OnDeviceSessionOpened(OlxDeviceSessionOpened e)
         {
             this.ClearNearbyDevices();
             // The ForgetMe handler is attached only when a session exists.
@@ -477,7 +477,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             }
         }
 
-        private void OnDeviceSessionClosed(DeviceSessionClosed e)
+        private void OnDeviceSessionClosed(OlxDeviceSessionClosed e)
         {
             IsConnected = false;
         }

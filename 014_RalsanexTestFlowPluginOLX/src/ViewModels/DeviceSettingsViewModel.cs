@@ -179,7 +179,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             // empty until DeviceSessionOpened arrives.
             UpdateProperties();
 
-            Subscribe<DeviceSessionOpened>(OnDeviceSessionOpened);
+            Subscribe<OlxDeviceSessionOpened>(OnDeviceSessionOpened);
         }
 
   		public void SubscribeToWifiUpdates()
@@ -206,7 +206,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         /// async void because it is a message handler; an exception thrown after the await is not
         /// returned to the publisher.
         /// </summary>
-        private async void OnDeviceSessionOpened(DeviceSessionOpened obj)
+        private async void OnDeviceSessionOpened(OlxDeviceSessionOpened obj)
         {
             await UpdateConnectedWifiName();
             UpdateProperties();
@@ -229,7 +229,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         {
             // A disabled radio shows the "disabled" text without querying the network; any other
             // state goes through GetConnectedWifiName.
-            ConnectedWifiName = wifiService.WifiState == WlanState.Disabled ? disabled : await GetConnectedWifiName();
+            ConnectedWifiName = wifiService.WifiState == WlanState.Down ? disabled : await GetConnectedWifiName();
         }
 
         private async Task<string> GetConnectedWifiName()
@@ -259,8 +259,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         {
             switch (unit)
             {
-                case Unit.Kilometre:
-                case Unit.Metre:
+                case Unit.Kilometer:
+                case Unit.Meter:
                     return Resources.Resources.MetricShort;
 
                 case Unit.Mile:

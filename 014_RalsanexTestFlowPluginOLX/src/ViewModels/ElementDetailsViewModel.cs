@@ -51,7 +51,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             OnBackButtonClick = new Command(BackButton_Click);
             UpdateCurrentMeasure();
             // The loss unit is fixed to the WDM decibel unit whatever distance unit is chosen.
-            LossUnit = Unit.DecibelWDM.ToString();
+            LossUnit = Unit.dB.ToString();
 
             Subscribe<OnCurrentMeasureUpdated>(UpdatedCurrentMeasure);
         }
@@ -160,7 +160,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             {
                 if (offJobResultService.CurrentResult != null)
                 {
-                    if (e.PropertyName == nameof(JobResult.SelectedLinkElementCore))
+                    if (e.PropertyName == nameof(MeasureCore.SelectedLinkElementCore))
                     {
                         UpdateResults();
                     }
@@ -192,8 +192,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 					LinkElementType = selectedLinkElement.Type;
 					// End-of-link and backscatter-start elements carry no reflectance, so the
 					// reflectance column is hidden for them.
-					IsREFLAvailable = LinkElementType != LinkElementType.EndOfLink
-                                                      && LinkElementType != LinkElementType.BackscatterStart;
+					IsREFLAvailable = LinkElementType != LinkElementType.EndFiber
+                                                      && LinkElementType != LinkElementType.Launch;
                     CurrentElement = selectedLinkElement;
                 }
 

@@ -67,7 +67,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         private void WifiService_WifiStateChanged(object sender, WlanStateEventArgs e)
         {
             // If Wi-Fi is switched off while a popup is open, the popup is closed.
-            if (wifiService.WifiState == WlanState.Disabled && appStates.CurrentPopupPage != ApplicationStates.PopupPage.None)
+            if (wifiService.WifiState == WlanState.Down && appStates.CurrentPopupPage != ApplicationStates.PopupPage.None)
             {
                 NavigateToWifiSettings();
             }

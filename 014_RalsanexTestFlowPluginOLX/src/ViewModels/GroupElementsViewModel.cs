@@ -151,8 +151,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 
 							TestVerdict statusVerdict = SubLinkElementCore.TestVerdict;
 
-							TestVerdict lossVerdict = TestVerdict.Undefined;
-							TestVerdict reflectanceVerdict = TestVerdict.Undefined;
+							TestVerdict lossVerdict = TestVerdict.None;
+							TestVerdict reflectanceVerdict = TestVerdict.None;
 
 							string testMessage = SubLinkElementCore.TextInfo;
 
@@ -165,7 +165,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 							{
 								// The saturated flag is passed so the reflectance check can take a
 								// saturated event into account.
-								reflectanceVerdict = tvalidator.GetValidator(item.WorstReflectance.Wavelength).ValidateReflectance(linkElement, item, item.WorstReflectance.PhysicalEvent.Reflectance, (item.WorstReflectance.PhysicalEvent.Status & EventStatus.Saturated) == EventStatus.Saturated).ToTestVerdict();
+								reflectanceVerdict = tvalidator.GetValidator(item.WorstReflectance.Wavelength).ValidateReflectance(linkElement, item, item.WorstReflectance.PhysicalEvent.Reflectance, (item.WorstReflectance.PhysicalEvent.Status & OtdrStatus.Saturated) == OtdrStatus.Saturated).ToTestVerdict();
 							}
 
 							if (item.Type == LinkElementType.Connector)
@@ -178,7 +178,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 								Reflectance = reflectanceValue.ToString("G1", OtdrFormatter.CurrentFormatter);
 							}
 
-							else if (item.Type == LinkElementType.Span)
+							else if (item.Type == LinkElementType.Fiber)
 							{ isConnector = false; }
 
 							// Reflectance carries over between rows, so a span row after a

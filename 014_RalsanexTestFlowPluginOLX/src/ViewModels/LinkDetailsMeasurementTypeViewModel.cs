@@ -77,7 +77,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 				}
 				else
 				{
-					LengthTestVerdict = TestVerdict.Undefined;
+					LengthTestVerdict = TestVerdict.None;
 				}
 
 				LengthValue = linkLength.ToString("W5", null, out var LengthUnit);

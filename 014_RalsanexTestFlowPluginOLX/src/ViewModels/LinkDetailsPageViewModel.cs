@@ -4,8 +4,10 @@ using System.Linq;
 using System.Windows.Input;
 using Ralsanex.Kernos;
 using Ralsanex.Olm;
+using Ralsanex.Olx.Core;
 using Ralsanex.Olx.Core.Models;
 using Ralsanex.Olx.DeviceApi;
+using Ralsanex.Otdr;
 using Ralsanex.Otdr.Value;
 using Ralsanex.TestFlow.Plugin.OLX.Events;
 using Ralsanex.TestFlow.Plugin.OLX.Extensions;
@@ -262,8 +264,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 
                 // With no link results both keys stay null and the conversion receives 0 rather
                 // than null.
-                int lossAdvisorRatingInt = lossAdvisorKey.HasValue ? Convert.ToInt32(lossAdvisorKey) : 0;
-                int orlAdvisorRatingInt = orlAdvisorKey.HasValue ? Convert.ToInt32(orlAdvisorKey) : 0;
+                int lossAdvisorRatingInt = lossAdvisorKey.HasValue ? System.Convert.ToInt32(lossAdvisorKey) : 0;
+                int orlAdvisorRatingInt = orlAdvisorKey.HasValue ? System.Convert.ToInt32(orlAdvisorKey) : 0;
 
                 // Sorting is on the formatted wavelength string, so the order is textual, not
                 // numeric.

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Ralsanex.Kernos;
 using Ralsanex.Olm;
 using Ralsanex.Olx.Core.Models;
+using Ralsanex.Otdr;
 using Ralsanex.Otdr.Value;
 using Ralsanex.TestFlow.Plugin.OLX.Events;
 using Ralsanex.TestFlow.Plugin.OLX.Interaction;
@@ -127,8 +128,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             UpdateResults();
             // Loss and reflectance are both shown in decibels; unlike distance, these units never
             // follow the unit service.
-            LossUnit = Unit.DecibelUnit.ToString();
-            ReflectanceUnit = Unit.DecibelUnit.ToString();
+            LossUnit = Unit.dB.ToString();
+            ReflectanceUnit = Unit.dB.ToString();
 
             this.Subscribe<OnCurrentMeasureUpdated>(UpdateCurrentMeasure);
             this.Subscribe<OnCurrentUnitUpdates>(UpdateCurrentDistanceUnit);

@@ -174,8 +174,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                 }
                 else
                 {
-                    this.LossTestVerdict = TestVerdict.NoData;
-                    this.OrlTestVerdict = TestVerdict.NoData;
+                    this.LossTestVerdict = TestVerdict.None;
+                    this.OrlTestVerdict = TestVerdict.None;
                 }
 
                 this.MeasurementType = olxCoreMeasure.TestRecord.Mode;
@@ -194,16 +194,16 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                 IsStarImageVisible = IsSupportAdvisoryMode && AdvisorRating != null;
                 // In advisory mode, a missing rating turns the record verdict into NoData instead
                 // of the stored verdict.
-                TestRecordVerdict = IsSupportAdvisoryMode && AdvisorRating == null ? TestVerdict.NoData : olxCoreMeasure.TestRecord.Verdict;
+                TestRecordVerdict = IsSupportAdvisoryMode && AdvisorRating == null ? TestVerdict.None : olxCoreMeasure.TestRecord.Verdict;
             }
             else
             {
                 // Without a result, MeasurementType, ShowLinkView, AdvisorRating and the advisory
                 // flags keep their previous values; only the verdicts are reset.
-                TestRecordVerdict = TestVerdict.NoData;
-                LengthTestVerdict = TestVerdict.NoData;
-                LossTestVerdict = TestVerdict.NoData;
-                OrlTestVerdict = TestVerdict.NoData;
+                TestRecordVerdict = TestVerdict.None;
+                LengthTestVerdict = TestVerdict.None;
+                LossTestVerdict = TestVerdict.None;
+                OrlTestVerdict = TestVerdict.None;
             }
 
             // Formatting also gives back the unit it chose, so the value and its unit label always

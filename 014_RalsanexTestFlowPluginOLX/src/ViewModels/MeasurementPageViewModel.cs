@@ -103,8 +103,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             GoBack = new Command(PopPage);
             RefreshCommand = new Command(RefreshMeasurementGroupList);
 
-            Subscribe<DeviceSessionClosed>(OnDeviceSessionClosed);
-            Subscribe<DeviceSessionOpened>(OnDeviceSessionOpen);
+            Subscribe<OlxDeviceSessionClosed>(OnDeviceSessionClosed);
+            Subscribe<OlxDeviceSessionOpened>(OnDeviceSessionOpen);
             Subscribe<OnCurrentMeasureUpdated>(OnCurrentMeasureUpdated);
             Subscribe<SwitchToOffJobMode>(OnSwitchToOffJobMode);
 
@@ -119,7 +119,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             }
         }
 
-        private void OnDeviceSessionOpen(DeviceSessionOpened obj)
+        private void OnDeviceSessionOpen(OlxDeviceSessionOpened obj)
         {
             RefreshMeasurementGroupList();
         }
@@ -154,6 +154,24 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             }
 
             return null;
+        }
+
+        private ObservableCollection<MeasurementGroup> DivideListIntoGroup(System.Collections.Generic.List<TestRecordModel> measureList)
+        {
+            var measurementGroupsList = new ObservableCollection<MeasurementGroup>();
+            var dayGroup = new DayGroups();
+
+            foreach (var grp in dayGroup.DayGroup)
+            {
+                var MeasureGroup = new MeasurementGroup(grp, grp);
+                // Timestamps are converted to local time so records are grouped by the phone's own
+                // day boundaries.
+                measureList.Where(measure => dayGroup.FindGroupName(measure.Timestamp.ToLocalTime()).ToLower() == grp.ToLower()).ToList()
+                                                                                                                  .ForEach(MeasureGroup.Add);
+                if (MeasureGroup.Count > 0)
+                    measurementGroupsList.Add(MeasureGroup);
+            }
+            return measurementGroupsList;
         }
 
         /// <summary>
@@ -201,7 +219,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         }
 
         #region Messages
-        private void OnDeviceSessionClosed(DeviceSessionClosed obj)
+        private void OnDeviceSessionClosed(OlxDeviceSessionClosed obj)
         {
             // Result is null when the load returned nothing or has not finished yet.
             MeasurementGroupList.Result?.Clear();

@@ -69,8 +69,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 
             var testProperites = testFlowResultService.CurrentTest.TestInfo.TestProperties;
             HeaderTitle = testProperites.DisplayName;
-            // The flag is true when the test has not been started.
-            IsTestExecuted = testProperites.Results.CompletionStatus == TestFlowMobile.SDK.CompletionStatus.NotDone;
+            // The flag is true when the test has a completed result.
+            IsTestExecuted = testProperites.Results.CompletionStatus == TestFlowMobile.SDK.CompletionStatus.Completed;
             // Setting the shared current result is what updates the other view models that read
             // from this service.
             offJobResultService.CurrentResult = resultsStorage.GetResultFromFile(testProperites);

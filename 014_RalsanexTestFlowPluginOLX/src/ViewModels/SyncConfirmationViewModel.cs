@@ -48,8 +48,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             SyncJobCommand = new AsyncCommand(ShowSyncStartedPopupAsync);
             NoButtonCommand = new Command(NoButtonClickedCommand);
 
-            Subscribe<BleDeviceEvent>(OnBleDeviceEvent);
-            Subscribe<BleStatusChanged>(OnBleStatusChanged);
+            Subscribe<OlxBleDeviceEvent>(OnBleDeviceEvent);
+            Subscribe<OlxBleStatusChanged>(OnBleStatusChanged);
 
         }
 
@@ -93,15 +93,15 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             await testFlowResultService.StartSyncAsync();
         }
 
-        private void OnBleDeviceEvent(BleDeviceEvent bleDeviceEvent)
+        private void OnBleDeviceEvent(OlxBleDeviceEvent bleDeviceEvent)
         {
-            if (bleDeviceEvent is BleDeviceConnectionLost || bleDeviceEvent is BleDeviceDisconnected)
+            if (bleDeviceEvent is OlxBleDeviceConnectionLost || bleDeviceEvent is OlxBleDeviceDisconnected)
             {
                 CloseConfirmationPopup();
             }
         }
 
-        private void OnBleStatusChanged(BleStatusChanged bleStatusChanged)
+        private void OnBleStatusChanged(OlxBleStatusChanged bleStatusChanged)
         {
             if (bleStatusChanged.BleStatus == BleStatus.Linked)
             {

@@ -48,8 +48,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 
             this.SyncJobCommandAsync = new AsyncCommand(ShowSyncPopup);
 
-            Subscribe<DeviceSessionClosed>(OnDeviceSessionClosed);
-            Subscribe<DeviceConnectionCompleted>(OnDeviceConnectionCompleted);
+            Subscribe<OlxDeviceSessionClosed>(OnDeviceSessionClosed);
+            Subscribe<OlxDeviceConnectionCompleted>(OnDeviceConnectionCompleted);
             Subscribe<OnJobSelected>(OnJobSelected);
 
             IsSyncButtonEnabled = true;
@@ -76,7 +76,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         /// <summary>
         /// Called when device session is closed in order to reset the SyncOnJobViewModel dashboard.
         /// </summary>
-        private void OnDeviceSessionClosed(DeviceSessionClosed obj)
+        private void OnDeviceSessionClosed(OlxDeviceSessionClosed obj)
         {
             SyncViewImage = ImageWhenDeviceDisConnected;
             IsNoMeasurementTextVisible = false;
@@ -100,7 +100,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             IsSyncButtonEnabled = true;
         }
 
-        private void OnDeviceConnectionCompleted(DeviceConnectionCompleted obj)
+        private void OnDeviceConnectionCompleted(OlxDeviceConnectionCompleted obj)
         {
             if (!obj.Connected)
             {

@@ -46,8 +46,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             Subscribe<SyncJobProgression>(OnSyncJobProgression);
             Subscribe<SyncCompleted>(OnSyncCompleted);
             Subscribe<SyncErrorOccured>(ShowSyncErrorOccuredPopup);
-            Subscribe<BleDeviceEvent>(OnBleDeviceEvent);
-            Subscribe<BleStatusChanged>(OnBleStatusChanged);
+            Subscribe<OlxBleDeviceEvent>(OnBleDeviceEvent);
+            Subscribe<OlxBleStatusChanged>(OnBleStatusChanged);
             Subscribe<SyncErrorPopupClosed>(OnSyncErrorPopupClosed);
 
             CancelCommand = new Command(OnCancelCommand);
@@ -107,11 +107,11 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             ShowSyncErrorPopup();
         }
 
-        private void OnBleDeviceEvent(BleDeviceEvent bleDeviceEvent)
+        private void OnBleDeviceEvent(OlxBleDeviceEvent bleDeviceEvent)
         {
             // Connection loss only raises an error while the progress popup is set, so a drop
             // while idle stays silent.
-            if (bleDeviceEvent is BleDeviceConnectionLost || bleDeviceEvent is BleDeviceDisconnected)
+            if (bleDeviceEvent is OlxBleDeviceConnectionLost || bleDeviceEvent is OlxBleDeviceDisconnected)
             {
                 if (syncStartedPopup != null)
                 {
@@ -121,7 +121,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             }
         }
 
-        private void OnBleStatusChanged(BleStatusChanged bleStatusChanged)
+        private void OnBleStatusChanged(OlxBleStatusChanged bleStatusChanged)
         {
             if (bleStatusChanged.BleStatus == BleStatus.Off && syncStartedPopup != null)
             {

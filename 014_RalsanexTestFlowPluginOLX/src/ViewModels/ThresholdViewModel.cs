@@ -1,3 +1,4 @@
+using Easy.MessageHub;
 using Ralsanex.Olm;
 using Ralsanex.Otdr;
 using Ralsanex.Otdr.Threshold;
@@ -33,6 +34,23 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         private OtdrFormatter linkOtdrFormatter;
         private int thresholdCount;
         private BasicThreshold basicThreshold;
+
+        public ThresholdViewModel(IMessageHub messageHub, IOffJobResultService offJobResultService, IDistanceUnitService distanceUnitService)
+            : base(messageHub)
+        {
+            elementDetails = "ElementDetails";
+            linkDetails = "LinkDetails";
+            this.offJobResultService = offJobResultService;
+            this.distanceUnitService = distanceUnitService;
+            thresholdItemList = new ObservableCollection<string>();
+            elementOtdrFormatter = OtdrFormatter.CurrentFormatter.Clone() as OtdrFormatter;
+            linkOtdrFormatter = OtdrFormatter.CurrentFormatter.Clone() as OtdrFormatter;
+
+            PropertyChanged += ThresholdViewModel_PropertyChanged;
+            Subscribe<OnCurrentMeasureUpdated>(UpdateCurrentMeasure);
+            Subscribe<OnCurrentUnitUpdates>(UpdateCurrentDistanceUnit);
+            UpdateCurrentResult();
+        }
 
         public string ThresholdHeading => Resources.Resources.ThresholdHeading;
 
@@ -245,8 +263,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             {
                 // Fusion splices and fiber segments only have splice loss; every other element
                 // type is treated as a connector.
-                if (localElement.Type == LinkElementType.Fusion ||
-                    localElement.Type == LinkElementType.FiberSegment)
+                if (localElement.Type == LinkElementType.Splice ||
+                    localElement.Type == LinkElementType.Fiber)
                 {
                     CreateSpliceLossThreshold();
                 }
@@ -285,7 +303,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                 // list empty.
                 if (SourcePage == elementDetails && offJobResultService.CurrentResult.SelectedLinkElement != null)
                 {
-                    if ((offJobResultService.CurrentResult.SelectedLinkElement.Status & ElementStatus.Orphan) == ElementStatus.Orphan)
+                    if ((offJobResultService.CurrentResult.SelectedLinkElement.Status & LinkElementStatus.Orphan) == LinkElementStatus.Orphan)
                     {
                         orphanElementDetected = true; //Orphans are not supported under advisory mode
                     }

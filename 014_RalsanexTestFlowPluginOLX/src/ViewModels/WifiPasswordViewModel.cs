@@ -139,7 +139,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         {
             // Only iOS has (WlanConnStateOn) event to check if wifi is connected
             if (Device.RuntimePlatform == Device.iOS && 
-                ((this.wifiService.WifiState & WlanState.WlanStateOn) != 0)) 
+                ((this.wifiService.WifiState & WlanState.Connected) != 0)) 
             {
                 WifiNetwork networkConnected = await this.wifiService.GetConnectedNetworkAsync();
                 if (this.isConnectPressed)
@@ -172,7 +172,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             // back to disconnect-down state. Otherwise, users can connect
             // to any network while scanning is still occurring. The
             // password view will be interrupted.
-            else if (this.wifiService.WifiState == WlanState.WlanDisconnected &&
+            else if (this.wifiService.WifiState == WlanState.Up &&
                     Device.RuntimePlatform == Device.Android)
             {
                 // Android returns to the network list as soon as the state is back to

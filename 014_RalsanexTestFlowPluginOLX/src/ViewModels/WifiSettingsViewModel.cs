@@ -439,8 +439,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         {
             // WifiState is a flag set; while either transition flag is present the toggle is only
             // shown as busy and scanning stops.
-            if ((wifiService.WifiState & WlanState.TurningOn) != 0 ||
-                (wifiService.WifiState & WlanState.TurningOff) != 0)
+            if ((wifiService.WifiState & WlanState.TurningUp) != 0 ||
+                (wifiService.WifiState & WlanState.TurningDown) != 0)
             {
                 IsTurningUpOrDown = true;
                 IsScanning = false;
@@ -449,7 +449,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             {
                 IsTurningUpOrDown = false;
 
-                if (wifiService.WifiState == WlanState.Off)
+                if (wifiService.WifiState == WlanState.Down)
                 {
                     // The radio really is off, so the toggle mirrors that, the turn-down request
                     // is treated as done, and every list is emptied.
@@ -471,7 +471,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 
                     // Lists are rebuilt and the pending join is checked only once a state carries
                     // DataAvailable; other states just show scanning.
-                    if ((wifiService.WifiState & WlanState.DataAvailable) != 0)
+                    if ((wifiService.WifiState & WlanState.ScanResultsAvail) != 0)
                     {
                         await UpdateAllNetworkListsAsync();
                         IsScanning = false;

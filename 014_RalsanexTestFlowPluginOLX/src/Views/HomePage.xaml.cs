@@ -21,7 +21,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
         {
             InitializeComponent();
 
-            ListPage.Title = global::Ralsanex.TestFlow.Plugin.OLX.Resources.Resources.OpticalXplorer;
+            ListPage.Title = global::Ralsanex.TestFlow.Plugin.OLX.Resources.Resources.OpticalExplorer;
 
             this.viewModel = viewModel;
             this.detectorViewModel = Factory.IocInstance.Get<DetectorViewModel>();

@@ -192,7 +192,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
                 // With a single event, a synthetic gray end point is added at the end of the line.
                 // It is told apart from real events by LocationPercentage == 100 in the loop
                 // below.
-                elementsAndPositions.Add(new OverviewElement { LocationPercentage = 100, IsSelected = false, TestVerdict = TestVerdict.NotFound }, new SKPoint(lineStartXPosition + lineDiff, lineYPosition * scaleY / scaleX));
+                elementsAndPositions.Add(new OverviewElement { LocationPercentage = 100, IsSelected = false, TestVerdict = TestVerdict.None }, new SKPoint(lineStartXPosition + lineDiff, lineYPosition * scaleY / scaleX));
 
                 foreach (KeyValuePair<OverviewElement, SKPoint> elementeSet in elementsAndPositions)
                 {
@@ -201,7 +201,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
                         canvas.DrawCircle(elementeSet.Value, whiteCircleRadius * scaleY / scaleX, whiteCirclePaint);
                         canvas.DrawCircle(elementeSet.Value, circleRadius * scaleY / scaleX, grayCirclePaint);
                     }
-                    else if (elementeSet.Key.TestVerdict == TestVerdict.TestFail)
+                    else if (elementeSet.Key.TestVerdict == TestVerdict.Fail)
                         canvas.DrawCircle(elementeSet.Value, redSmallCircleRadius * scaleY / scaleX, redSmallCirclePaint);
                     else
                     {
@@ -219,7 +219,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
 
                     // Normal circles are drawn first and failed ones afterwards, so the red fill
                     // stays on top where circles overlap.
-                    IEnumerable<OverviewElement> normalElements = elementsAndPositions.Keys.Where(e => e.TestVerdict != TestVerdict.TestFail);
+                    IEnumerable<OverviewElement> normalElements = elementsAndPositions.Keys.Where(e => e.TestVerdict != TestVerdict.Fail);
                     foreach (OverviewElement normalElement in normalElements)
                     {
                         canvas.DrawCircle(elementsAndPositions[normalElement], whiteCircleRadius * scaleY / scaleX, whiteCirclePaint);
@@ -229,7 +229,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
                     // ShowAsFail also draws a red circle, and since this filter is different from
                     // the one above, such an element gets its normal circle drawn first and a red
                     // circle on top of it.
-                    IEnumerable<OverviewElement> failElements = elementsAndPositions.Keys.Where(e => e.TestVerdict == TestVerdict.TestFail || e.ShowAsFail);
+                    IEnumerable<OverviewElement> failElements = elementsAndPositions.Keys.Where(e => e.TestVerdict == TestVerdict.Fail || e.ShowAsFail);
                     foreach (OverviewElement failElement in failElements)
                         canvas.DrawCircle(elementsAndPositions[failElement], redSmallCircleRadius * scaleY / scaleX, redSmallCirclePaint);
                  }

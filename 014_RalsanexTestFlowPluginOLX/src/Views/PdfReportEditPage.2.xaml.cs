@@ -10,9 +10,10 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
     public partial class PdfReportEditPage : ContentPage
     {
 
-        public PdfReportEditPage()
+        public PdfReportEditPage(PdfReportEditViewModel viewModel)
         {
             InitializeComponent();
+            BindingContext = viewModel;
 
             // Both toolbar layouts are declared in the page; exactly one is shown, the Android one
             // only on Android and the iOS one on every other platform.

@@ -5,6 +5,12 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
 {
     public partial class PdfReportEditPage : ContentPage
     {
+        private StackLayout toolbarLayoutForAndroid;
+        private Grid toolbarLayoutForiOS;
+        private CustomTableView customTableView;
+        private BorderlessEntry entryName, entryJobId, entryOperator, entryClient, entryLocation, entryFiberId;
+        private Editor entryComments;
+
         /// <summary>
         /// Builds both toolbars; platform visibility is decided outside this method.
         /// </summary>
@@ -23,7 +29,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
                 Setters =
                 {
                     new Setter { Property = VisualElement.BackgroundColorProperty, Value = new OnPlatform<Color> { iOS = new Color(0.9215686321258545, 0.9215686321258545, 0.9215686321258545, 1), Android = Color.Transparent } },
-                    new Setter { Property = Layout.PaddingProperty, Value = new OnPlatform<Thickness> { iOS = new Thickness(0, 0, 0, 0), Android = new Thickness(0, 0, 0, 20) } }
+                    new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new OnPlatform<Thickness> { iOS = new Thickness(0, 0, 0, 0), Android = new Thickness(0, 0, 0, 20) } }
                 }
             };
             resources.Add("ContentBackground", contentBackgroundStyle);

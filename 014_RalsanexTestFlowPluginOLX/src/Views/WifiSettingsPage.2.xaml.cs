@@ -89,7 +89,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
 			resources.Add("ImageButtonStyle", imageButtonStyle);
 			Resources = resources;
 
-			SetBinding(Page.TitleProperty, "TitleOx1Wifi");
+			this.SetBinding(Page.TitleProperty, "TitleOx1Wifi");
 
 			var rootLayout = new StackLayout
 			{

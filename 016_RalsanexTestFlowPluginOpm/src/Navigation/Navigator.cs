@@ -64,7 +64,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Navigation
         {
             // Each handler marshals onto the UI thread because Xamarin.Forms navigation must run
             // there.
-            if (e.PropertyName == nameof(appStates.JumpToRootPage)) TaskRunner.Current.RunOnUiThread(async () => await JumpToRootPage());
+            if (e.PropertyName == ApplicationStates.PROPERTY_JUMP_TO_ROOT_PAGE) TaskRunner.Current.RunOnUiThread(async () => await JumpToRootPage());
             if (e.PropertyName == nameof(appStates.SelectedPage)) TaskRunner.Current.RunOnUiThread(async () => await SynchronizePages());
             if (e.PropertyName == nameof(appStates.SelectedModalPage)) TaskRunner.Current.RunOnUiThread(async () => await RefreshModalPages());
             if (e.PropertyName == nameof(appStates.CurrentPopupPage)) TaskRunner.Current.RunOnUiThread(async () => await RefreshPopupPage());
@@ -319,12 +319,12 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Navigation
 
         public Task PushLoadingPopupAsync()
         {
-            return PushPopupAsync(new LoadingPopupPage());
+            return PushPopupAsync(new Views.ManualResult.LoadingPopup());
         }
 
         public Task PopLoadingPopupAsync()
         {
-            return PopPopupAsync(page => page is LoadingPopupPage);
+            return PopPopupAsync(page => page is Views.ManualResult.LoadingPopup);
         }
 
 

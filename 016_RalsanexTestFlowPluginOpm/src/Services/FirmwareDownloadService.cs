@@ -239,7 +239,9 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
                 baseAddress = FANTASIO_SERVER_DEV;
             }
 
-            baseAddressFirmwareServer = baseAddress;
+            // The setting OPM_SOFTWARE_UPDATE_URL points the query at another server; by default it
+            // goes to the address of the environment above.
+            baseAddressFirmwareServer = string.IsNullOrEmpty(baseAddress) ? baseAddress : Environment.GetEnvironmentVariable("OPM_SOFTWARE_UPDATE_URL") ?? baseAddress;
         }
 
         private bool IsValidFirmwareServer()

@@ -210,8 +210,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
 
         private static string GetStatusText(BleStatus bleStatus)
         {
-            // Any status other than PoweredOff shows the unavailable warning.
-            return bleStatus == BleStatus.PoweredOff ? Resources.Resources.BleStatusOffWarning : Resources.Resources.BleStatusUnavailableWarning;
+            // Any status other than Off shows the unavailable warning.
+            return bleStatus == BleStatus.Off ? Resources.Resources.BleStatusOffWarning : Resources.Resources.BleStatusUnavailableWarning;
         }
 
         #region Nearby Devices Events

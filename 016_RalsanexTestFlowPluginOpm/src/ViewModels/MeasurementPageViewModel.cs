@@ -17,10 +17,10 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Command = Xamarin.Forms.Command;
-using Resources = Ralsanex.TestFlow.Plugin.Opm.Resources.Resources;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
 {
+    using Resources = Ralsanex.TestFlow.Plugin.Opm.Resources.Resources;
     internal class MeasurementPageViewModel : Base.BaseViewModel
     {
         private readonly ApplicationStates appStates;

@@ -12,11 +12,11 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Ralsanex.TestFlow.Plugin.Opm.Navigation;
 using Xamarin.Forms;
-using Resources = Ralsanex.TestFlow.Plugin.Opm.Resources.Resources;
 using Unit = Ralsanex.Kernos.Unit;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
 {
+    using Resources = Ralsanex.TestFlow.Plugin.Opm.Resources.Resources;
     /// <summary>
     /// Builds the per-wavelength reading, threshold and reference rows for the current result, and
     /// rebuilds them whenever the measurement or the power unit changes.

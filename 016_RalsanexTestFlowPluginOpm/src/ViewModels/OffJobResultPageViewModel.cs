@@ -5,11 +5,11 @@ using Ralsanex.TestFlow.Plugin.Opm.Events;
 using Ralsanex.TestFlow.Plugin.Opm.Services.Contracts;
 using Ralsanex.TestFlow.Plugin.Opm.ViewModels.Base;
 using Xamarin.Forms;
-using Resources = Ralsanex.TestFlow.Plugin.Opm.Resources.Resources;
 using Ralsanex.TestFlow.Plugin.Opm.Navigation;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
 {
+    using Resources = Ralsanex.TestFlow.Plugin.Opm.Resources.Resources;
     public class OffJobResultPageViewModel : BaseViewModel
     {
         #region Constants

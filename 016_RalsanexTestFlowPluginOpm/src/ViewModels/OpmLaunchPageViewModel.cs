@@ -42,8 +42,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
             DeviceName = string.Empty;
             ContextMenuItems = new Dictionary<string, ICommand>();
             IsConnected = false;
-            disconnectCommand = Factory.IocInstance.Get<DisconnectPx1Command>();
-            settingCommand = Factory.IocInstance.Get<SettingPx1Command>();
+            disconnectCommand = Opm.Factory.IocInstance.Get<DisconnectPx1Command>();
+            settingCommand = Opm.Factory.IocInstance.Get<SettingPx1Command>();
             MoreOptionsMenuTapped = new Command(DisplayMenuOptions);
 
             Subscribe<OpmDeviceConnectionCompleted>(OnDeviceConnectionCompleted);

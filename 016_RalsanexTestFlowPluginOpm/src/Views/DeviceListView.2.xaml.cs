@@ -19,14 +19,14 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views
 
             var headerHeight = new OnPlatform<double> { Android = 48d, iOS = 60d };
             resources.Add("HeaderHeight", headerHeight);
-            resources.Add("ListRowHeight", new OnPlatform<double> { Android = 34d, iOS = 24d });
+            resources.Add("ListRowHeight", (double)new OnPlatform<double> { Android = 34d, iOS = 24d });
             var headerPadding = new OnPlatform<Thickness>
             {
                 Android = new Thickness(0, 0, 0, -10),
                 iOS = new Thickness(0, 0, 0, -10)
             };
             resources.Add("HeaderPadding", headerPadding);
-            resources.Add("SignalImageMargin", new OnPlatform<Thickness>
+            resources.Add("SignalImageMargin", (Thickness)new OnPlatform<Thickness>
             {
                 Android = new Thickness(0, 7, 0, 0),
                 iOS = new Thickness(0, 5, 0, 0)

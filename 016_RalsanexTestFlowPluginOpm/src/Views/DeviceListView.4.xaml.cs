@@ -20,7 +20,6 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views
 				Spacing = 0d,
 				Padding = new Thickness(0d, 0d, 0d, 20d)
 			};
-			// The cast fails at runtime unless ListRowHeight is stored as a double.
 			rowLayout.HeightRequest = (double)FindResource("ListRowHeight");
 
 			var infoLayout = new StackLayout

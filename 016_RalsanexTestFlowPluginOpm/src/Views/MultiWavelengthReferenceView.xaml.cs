@@ -16,7 +16,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views
             // HeaderTitle exists only after InitializeComponent, so the title must be set after
             // this call.
             InitializeComponent();
-            HeaderTitle.Text = Resources.Resources.References;
+            HeaderTitle.Text = Opm.Resources.Resources.References;
             BindingContext = viewModel;
         }
     }

@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 namespace Ralsanex.TestFlow.Plugin.Opm.Views
 {
     [XamlCompilation (XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\PdfReportEditPage.xaml")]
     public sealed partial class PdfReportEditPage : ContentPage
     {
         private const string LOCAL_REPORT_VALUE = "Local";

@@ -15,9 +15,9 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views
             // InitializeComponent must run first: HeaderTitle, MinimumLabel and MaximumLabel are
             // null until the XAML is loaded.
             InitializeComponent();
-            HeaderTitle.Text = Resources.Resources.Thresholds;
-            MinimumLabel.Text = Resources.Resources.Minimum + COLON;
-            MaximumLabel.Text = Resources.Resources.Maximum + COLON;
+            HeaderTitle.Text = Opm.Resources.Resources.Thresholds;
+            MinimumLabel.Text = Opm.Resources.Resources.Minimum + COLON;
+            MaximumLabel.Text = Opm.Resources.Resources.Maximum + COLON;
             // Set last so the bindings for row visibility and limit values resolve against this
             // view model.
             BindingContext = viewModel;

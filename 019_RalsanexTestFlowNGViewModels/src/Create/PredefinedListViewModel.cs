@@ -179,7 +179,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
                 PredefinedProperty = customPredefinedProperty.DisplayName;
             }
 
-            if (jobCreationModel.SelectedGeneralProperty.Category == GeneralPropertyCategory.Standard)
+            if (jobCreationModel.SelectedGeneralProperty.Category == GeneralPropertyCategory.BasicInfo)
             {
                 // Standard properties are matched by display name; a name not listed here is not
                 // written.

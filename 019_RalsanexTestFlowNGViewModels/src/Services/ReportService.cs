@@ -713,7 +713,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Services
                 OperatorB = jobGeneralProperties.First(jobGeneralProperty => jobGeneralProperty.DisplayName == "Operator B").Value ?? string.Empty,
             };
             measurement.CustomProperties = new Dictionary<string, CustomProperties>();
-            foreach (IGeneralProperty customProperty in job.Job.GeneralProperties.Where(jobGeneralProperty => jobGeneralProperty.Category == GeneralPropertyCategory.GENERAL_PROPERTY_CATEGORY_USER_DEFINED))
+            foreach (IGeneralProperty customProperty in job.Job.GeneralProperties.Where(jobGeneralProperty => jobGeneralProperty.Category == GeneralPropertyCategory.Custom))
             {
                 // Dictionary.Add throws on two user-defined properties with the same display name.
                 measurement.CustomProperties.Add(customProperty.DisplayName, new CustomProperties() { Value = customProperty.Value ?? string.Empty, IsRequired = true, Order = customProperty.Order });

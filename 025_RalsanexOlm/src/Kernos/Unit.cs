@@ -20,7 +20,10 @@ namespace Ralsanex.Kernos
         Watt,
         Nanometer,
         WAVELENGTH,
-        FREQUENCY
+        FREQUENCY,
+        ProprietaryLogarithmic,
+        /// <summary>The power unit setting stores this short name ("dBm").</summary>
+        dBm = DecibelMeter
     }
 
     /// <summary>

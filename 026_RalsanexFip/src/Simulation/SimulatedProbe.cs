@@ -1,6 +1,6 @@
 // Stand-in for the FIP probe (a USB/Wi-Fi fibre inspection microscope): a simulated probe that the
 // detection lists, that connects, streams live frames and captures from the image files of its data
-// folder (FIP_PROBE_DATA, by default the FipProbe folder beside the program).
+// folder (FIP_PROBE_DATA, by default the FipProbe folder beside this assembly).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,7 +32,7 @@ namespace Ralsanex.Fip.Simulation
         {
             DataFolder = Environment.GetEnvironmentVariable(DataFolderVariable);
             if (string.IsNullOrEmpty(DataFolder))
-                DataFolder = Path.Combine(AppContext.BaseDirectory, "FipProbe");
+                DataFolder = Path.Combine(Path.GetDirectoryName(typeof(SimulatedProbe).Assembly.Location), "FipProbe");
         }
 
         public string DataFolder { get; private set; }

@@ -19,15 +19,15 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
 
             // The test is for all bits of the flag, so a combined value must include every bit of
             // ElementAB to match.
-            if ((convertValue & LinkElementCenterImages.ElementAB) == LinkElementCenterImages.ElementAB)
+            if ((convertValue & LinkElementCenterImages.AB) == LinkElementCenterImages.AB)
             {
                 locationName = "ElementAB.png";
             }
-            else if ((convertValue & LinkElementCenterImages.ElementA) == LinkElementCenterImages.ElementA)
+            else if ((convertValue & LinkElementCenterImages.A) == LinkElementCenterImages.A)
             {
                 locationName = "ElementA.png";
             }
-            else if ((convertValue & LinkElementCenterImages.ElementB) == LinkElementCenterImages.ElementB)
+            else if ((convertValue & LinkElementCenterImages.B) == LinkElementCenterImages.B)
             {
                 locationName = "ElementB.png";
             }
@@ -67,84 +67,84 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
 
             // An "On" flag is always tested before its "Off" flag, so a value with both set shows
             // the On icon.
-            if ((convertValue & LinkElementCenterImages.ElementBulkheadOn) == LinkElementCenterImages.ElementBulkheadOn)
+            if ((convertValue & LinkElementCenterImages.Bulkhead_On) == LinkElementCenterImages.Bulkhead_On)
             {
                 actonStateImageName = "ElementTypeBulkheadOnLink.png";
             }
             else
-            if ((convertValue & LinkElementCenterImages.ElementBulkheadOff) == LinkElementCenterImages.ElementBulkheadOff)
+            if ((convertValue & LinkElementCenterImages.Bulkhead_Off) == LinkElementCenterImages.Bulkhead_Off)
             {
                 actonStateImageName = "ElementTypeBulkheadOffLink.png";
             }
             else
-            if ((convertValue & LinkElementCenterImages.ElementCouplerOn) == LinkElementCenterImages.ElementCouplerOn)
+            if ((convertValue & LinkElementCenterImages.Coupler_On) == LinkElementCenterImages.Coupler_On)
             {
                 actonStateImageName = "ElementTypeCouplerOnLink.png";
             }
             else
-            if ((convertValue & LinkElementCenterImages.ElementCouplerOff) == LinkElementCenterImages.ElementCouplerOff)
+            if ((convertValue & LinkElementCenterImages.Coupler_Off) == LinkElementCenterImages.Coupler_Off)
             {
                 actonStateImageName = "ElementTypeCouplerOffLink.png";
             }
             else
-            if ((convertValue & LinkElementCenterImages.ElementOutOfRangeOn) == LinkElementCenterImages.ElementOutOfRangeOn)
+            if ((convertValue & LinkElementCenterImages.Outoffrange_On) == LinkElementCenterImages.Outoffrange_On)
             {
                 actonStateImageName = "ElementTypeOutofrangeOnLink.png";
             }
             else
-            if ((convertValue & LinkElementCenterImages.ElementOutOfRangeOff) == LinkElementCenterImages.ElementOutOfRangeOff)
+            if ((convertValue & LinkElementCenterImages.Outoffrange_Off) == LinkElementCenterImages.Outoffrange_Off)
             {
                 actonStateImageName = "ElementTypeOutofrangeOffLink.png";
             }
-            else if ((convertValue & LinkElementCenterImages.ElementMacroBendOn) == LinkElementCenterImages.ElementMacroBendOn)
+            else if ((convertValue & LinkElementCenterImages.Macrobend_On) == LinkElementCenterImages.Macrobend_On)
             {
                 actonStateImageName = "ElementTypeMacrobendOnLink.png";
             }
-            else if ((convertValue & LinkElementCenterImages.ElementMacroBendOff) == LinkElementCenterImages.ElementMacroBendOff)
+            else if ((convertValue & LinkElementCenterImages.Macrobend_Off) == LinkElementCenterImages.Macrobend_Off)
             {
                 actonStateImageName = "ElementTypeMacrobendOffLink.png";
             }
-            else if ((convertValue & LinkElementCenterImages.ElementGroupOn) == LinkElementCenterImages.ElementGroupOn)
+            else if ((convertValue & LinkElementCenterImages.Group_On) == LinkElementCenterImages.Group_On)
             {
                 actonStateImageName = "ElementTypeGroupOnLink.png";
             }
-            else if ((convertValue & LinkElementCenterImages.ElementGroupOff) == LinkElementCenterImages.ElementGroupOff)
+            else if ((convertValue & LinkElementCenterImages.Group_Off) == LinkElementCenterImages.Group_Off)
             {
                 actonStateImageName = "ElementTypeGroupOffLink.png";
             }
-            else if ((convertValue & LinkElementCenterImages.ElementSpliceOn) == LinkElementCenterImages.ElementSpliceOn)
+            else if ((convertValue & LinkElementCenterImages.Splice_On) == LinkElementCenterImages.Splice_On)
             {
                 actonStateImageName = "ElementTypeSpliceOnLink.png";
             }
-            else if ((convertValue & LinkElementCenterImages.ElementSpliceOff) == LinkElementCenterImages.ElementSpliceOff)
+            else if ((convertValue & LinkElementCenterImages.Splice_Off) == LinkElementCenterImages.Splice_Off)
             {
                 actonStateImageName = "ElementTypeSpliceOffLink.png";
             }
             else
-            if ((convertValue & LinkElementCenterImages.ElementSwitchOn) == LinkElementCenterImages.ElementSwitchOn)
+            if ((convertValue & LinkElementCenterImages.Switch_On) == LinkElementCenterImages.Switch_On)
             {
                 // The switch icons do not follow the ElementType...Link naming used by the other
                 // icons.
                 actonStateImageName = "Switch_On.png";
             }
             else
-            if ((convertValue & LinkElementCenterImages.ElementSwitchOff) == LinkElementCenterImages.ElementSwitchOff)
+            if ((convertValue & LinkElementCenterImages.Switch_Off) == LinkElementCenterImages.Switch_Off)
             {
                 actonStateImageName = "Switch_Off.png";
             }
-            else if ((convertValue & LinkElementCenterImages.Element_1_x_N_SplitterOn) == LinkElementCenterImages.Element_1_x_N_SplitterOn)
+            else if ((convertValue & LinkElementCenterImages.Splitter1N_On) == LinkElementCenterImages.Splitter1N_On)
             {
                 actonStateImageName = "ElementTypeSplitter1NOnLink.png";
             }
-            else if ((convertValue & LinkElementCenterImages.Element_1_x_N_SplitterOff) == LinkElementCenterImages.Element_1_x_N_SplitterOff)
+            else if ((convertValue & LinkElementCenterImages.Splitter1N_Off) == LinkElementCenterImages.Splitter1N_Off)
             {
                 actonStateImageName = "ElementTypeSplitter1NOffLink.png";
             }
-            else if ((convertValue & LinkElementCenterImages.Element_2_x_N_SplitterOn) == LinkElementCenterImages.Element_2_x_N_SplitterOn)
+            else if ((convertValue & LinkElementCenterImages.Splitter2N_On) == LinkElementCenterImages.Splitter2N_On)
             {
                 actonStateImageName = "ElementTypeSplitter2NOnLink.png";
             }
-            else if ((convertValue & LinkElementCenterImages.Element_2_x_N_SplitterOff) == LinkElementCenterImages.Element_2_x_N_SplitterOff)
+            else if ((convertValue & LinkElementCenterImages.Splitter2N_Off) == LinkElementCenterImages.Splitter2N_Off)
             {
                 actonStateImageName = "ElementTypeSplitter2NOffLink.png";
             }

@@ -21,15 +21,15 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             {
                 icon = string.Empty;
             }
-            else if ((imageStatus & LinkElementCenterImages.IndexAB) == LinkElementCenterImages.IndexAB)
+            else if ((imageStatus & LinkElementCenterImages.AB) == LinkElementCenterImages.AB)
             {
                 icon = "ElementAB.png";
             }
-            else if ((imageStatus & LinkElementCenterImages.IndexA) == LinkElementCenterImages.IndexA)
+            else if ((imageStatus & LinkElementCenterImages.A) == LinkElementCenterImages.A)
             {
                 icon = "ElementA.png";
             }
-            else if ((imageStatus & LinkElementCenterImages.IndexB) == LinkElementCenterImages.IndexB)
+            else if ((imageStatus & LinkElementCenterImages.B) == LinkElementCenterImages.B)
             {
                 icon = "ElementB.png";
             }

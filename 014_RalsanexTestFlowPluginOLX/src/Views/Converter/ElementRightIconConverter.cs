@@ -16,21 +16,21 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             var imageStatus = (LinkElementLeftRightImages)value;
             string icon = "";
 
-            if ((imageStatus & LinkElementLeftRightImages.LeftConnectorOnLink) == LinkElementLeftRightImages.LeftConnectorOnLink)
+            if ((imageStatus & LinkElementLeftRightImages.Connector_On) == LinkElementLeftRightImages.Connector_On)
             {
                 icon = "ElementTypeConnectorOnLink.png";
             }
-            else if ((imageStatus & LinkElementLeftRightImages.LeftConnectorOffLink) == LinkElementLeftRightImages.LeftConnectorOffLink)
+            else if ((imageStatus & LinkElementLeftRightImages.Connector_Off) == LinkElementLeftRightImages.Connector_Off)
             {
                 icon = "ElementTypeConnectorOffLink.png";
             }
             else if (icon == "")
             {
-                if ((imageStatus & LinkElementLeftRightImages.LeftFiberOnLink) == LinkElementLeftRightImages.LeftFiberOnLink)
+                if ((imageStatus & LinkElementLeftRightImages.Fiber_On) == LinkElementLeftRightImages.Fiber_On)
                 {
                     icon = "ElementTypeFiberOnLink.png";
                 }
-                else if ((imageStatus & LinkElementLeftRightImages.LeftFiberOffLink) == LinkElementLeftRightImages.LeftFiberOffLink)
+                else if ((imageStatus & LinkElementLeftRightImages.Fiber_Off) == LinkElementLeftRightImages.Fiber_Off)
                 {
                     icon = "ElementTypeFiberOffLink.png";
                 }

@@ -16,11 +16,11 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             var imageStatus = (LinkElementLeftRightImages)value;
             string icon = "";
 
-            if ((imageStatus & LinkElementLeftRightImages.LeftFiberOnLink) == LinkElementLeftRightImages.LeftFiberOnLink)
+            if ((imageStatus & LinkElementLeftRightImages.Fiber_On) == LinkElementLeftRightImages.Fiber_On)
             {
                 icon = "ElementTypeFiberOnLink.png";
             }
-            else if ((imageStatus & LinkElementLeftRightImages.LeftFiberOffLink) == LinkElementLeftRightImages.LeftFiberOffLink)
+            else if ((imageStatus & LinkElementLeftRightImages.Fiber_Off) == LinkElementLeftRightImages.Fiber_Off)
             {
                 icon = "ElementTypeFiberOffLink.png";
             }

@@ -28,52 +28,52 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             {
                 switch (element.Type)
                 {
-                    case LinkElementType.CONNECTOR:
+                    case LinkElementType.Connector:
                         {
                             return ResourcesKeys.Connector;
                         }
-                    case LinkElementType.SPLICE:
+                    case LinkElementType.Splice:
                         {
                             return ResourcesKeys.Splice;
                         }
-                    case LinkElementType.SPLITTER:
+                    case LinkElementType.Splitter:
                         {
                             return ResourcesKeys.Splitter;
                         }
-                    case LinkElementType.OUTRANGE:
+                    case LinkElementType.OutOfRange:
                         {
                             return ResourcesKeys.OutOfRange;
                         }
-                    case LinkElementType.MACROBEND:
+                    case LinkElementType.Macrobend:
                         {
                             return ResourcesKeys.Macrobend;
                         }
 
-                    case LinkElementType.COUPLER_PORT:
+                    case LinkElementType.CouplerPort:
                         {
                             return ResourcesKeys.CouplerPort;
                         }
 
-                    case LinkElementType.SWITCH:
+                    case LinkElementType.Switch:
                         {
                             return ResourcesKeys.Switch;
                         }
-                    case LinkElementType.TAM:
+                    case LinkElementType.Tam:
                         {
                             return ResourcesKeys.Tam;
                         }
-                    case LinkElementType.UNEXPECTED:
+                    case LinkElementType.Unexpected:
                         {
                             return ResourcesKeys.Unexpected;
                         }
-                    case LinkElementType.COUPLER:
+                    case LinkElementType.Coupler:
                         {
                             return ResourcesKeys.Coupler;
                         }
 
                     // Uninitialized types, and any type added later without its own case, fall
                     // back to the Unknown label.
-                    case LinkElementType.NOT_INITIALIZED:
+                    case LinkElementType.Undefined:
                     default:
                         {
                             return ResourcesKeys.Unknown;

@@ -20,12 +20,12 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             {
                 switch (linkElement.TestVerdict)
                 {
-                    case TestVerdict.Passed:
+                    case TestVerdict.Pass:
                         {
                             icon = linkElement.ShowAsFail ? "ic_Fail.png" : "ic_Pass.png";
                             break;
                         }
-                    case TestVerdict.Failed:
+                    case TestVerdict.Fail:
                         {
                             icon = "ic_Fail.png";
                             break;

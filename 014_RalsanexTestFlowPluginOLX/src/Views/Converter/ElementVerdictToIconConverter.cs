@@ -17,14 +17,14 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             string ElementVerdictIcon = string.Empty;
             switch (verdict)
             {
-                case TestVerdict.Passed:
+                case TestVerdict.Pass:
                     ElementVerdictIcon = "ElementLinkBackgroundPass.png";
                     break;
-                case TestVerdict.Failed:
+                case TestVerdict.Fail:
                     ElementVerdictIcon = "ElementLinkBackgroundFail.png";
                     break;
                 // Undefined and any other value get the no-status background.
-                case TestVerdict.Undefined:
+                case TestVerdict.None:
                 default:
                     ElementVerdictIcon = "ElementLinkBackgroundNoStatus.png";
                     break;

@@ -19,11 +19,11 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             {
                 switch (linkElement.TestVerdict)
                 {
-                    case TestVerdict.Passed:
+                    case TestVerdict.Pass:
                         // ShowAsFail forces the fail image even though the verdict is Passed.
                         icon = linkElement.ShowAsFail ? "ElementLinkFail.png" : "ElementLinkPass.png";
                         break;
-                    case TestVerdict.Failed:
+                    case TestVerdict.Fail:
                         icon = "ElementLinkFail.png";
                         break;
                 }

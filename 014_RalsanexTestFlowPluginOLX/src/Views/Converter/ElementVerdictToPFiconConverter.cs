@@ -18,10 +18,10 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             {
                 switch (linkElement.TestVerdict)
                 {
-                    case TestVerdict.Passed:
+                    case TestVerdict.Pass:
                         icon = linkElement.ShowAsFail ? "ElementLinkBackgroundFail.png" : "ElementLinkBackgroundPass.png";
                         break;
-                    case TestVerdict.Failed:
+                    case TestVerdict.Fail:
                         icon = "ElementLinkBackgroundFail.png";
                         break;
                     default:

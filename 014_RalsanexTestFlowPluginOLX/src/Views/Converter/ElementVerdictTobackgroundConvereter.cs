@@ -20,12 +20,12 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             {
                 switch (linkElement.TestVerdict)
                 {
-                    case TestVerdict.Passed:
+                    case TestVerdict.Pass:
                         // ShowAsFail overrides a passed verdict so that it shows the fail
                         // background.
                         icon = linkElement.ShowAsFail ? "SmallElementLinkBackgroundFail.png" : "SmallElementLinkBackgroundPass.png";
                         break;
-                    case TestVerdict.Failed:
+                    case TestVerdict.Fail:
                         icon = "SmallElementLinkBackgroundFail.png";
                         break;
                     default:

@@ -19,12 +19,12 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             // Verdicts other than pass and fail leave only the prefix, which is "Small" or empty.
             switch (linkStatus)
             {
-                case TestVerdict.Passed:
+                case TestVerdict.Pass:
                     {
                         image = image + "ElementLinkPass.png";
                         break;
                     }
-                case TestVerdict.Failed:
+                case TestVerdict.Fail:
                     {
                         image = image + "ElementLinkFail.png";
                         break;

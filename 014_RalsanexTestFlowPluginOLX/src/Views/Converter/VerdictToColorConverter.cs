@@ -28,7 +28,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             string isLinkDetailsStatusParameter = parameter.ToString();
             switch (measurementVerdict)
             {
-                case TestVerdict.Passed:
+                case TestVerdict.Pass:
                     if (isLinkDetailsStatusParameter == verdictColorBlackForPass)
                     {
                         return blackColor;
@@ -38,7 +38,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
                         return passColor;
                     }
 
-                case TestVerdict.Failed: return failColor;
+                case TestVerdict.Fail: return failColor;
 
                 // Undefined and any other verdict are grey, or black when the parameter asks for
                 // black.

@@ -21,8 +21,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             // The value must be a TestVerdict, so a null value throws when unboxed.
             switch ((TestVerdict)value)
             {
-                case TestVerdict.Passed: return passImageName;
-                case TestVerdict.Failed: return failImageName;
+                case TestVerdict.Pass: return passImageName;
+                case TestVerdict.Fail: return failImageName;
                 default: return noStatusImageName;
             }
         }

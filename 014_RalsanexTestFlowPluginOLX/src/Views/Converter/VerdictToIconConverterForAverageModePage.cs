@@ -22,9 +22,9 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             // The cast throws if the value is null or of another type.
             switch ((TestVerdict)value)
             {
-                case TestVerdict.Passed:
+                case TestVerdict.Pass:
                     return passImageName;
-                case TestVerdict.Failed:
+                case TestVerdict.Fail:
                     return failImageName;
                 default:
                     return NoStatusImageName;

@@ -16,8 +16,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
         {
             switch ((TestVerdict)value)
             {
-                case TestVerdict.Passed: return Resources.Resources.Pass;
-                case TestVerdict.Failed: return Resources.Resources.Fail;
+                case TestVerdict.Pass: return Resources.Resources.Pass;
+                case TestVerdict.Fail: return Resources.Resources.Fail;
                 // Every verdict other than pass and fail reads as unknown.
                 default: return Resources.Resources.Unknown.ToUpper();
             }

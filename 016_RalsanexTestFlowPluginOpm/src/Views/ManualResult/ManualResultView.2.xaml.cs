@@ -162,6 +162,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views.ManualResult
             grid.Children.Add(ReadingListView);
 
             Content = grid;
+            InitializeNamesAndTemplate();
         }
     }
 }

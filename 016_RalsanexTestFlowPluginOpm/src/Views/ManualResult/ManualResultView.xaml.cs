@@ -18,12 +18,12 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views.ManualResult
         {
             InitializeComponent();
 
-            SectionInformation.Title = Resources.Resources.ManualResultInformation;
-            SectionResult.Text = Resources.Resources.ManualResultSectionResultTitle;
+            SectionInformation.Title = Opm.Resources.Resources.ManualResultInformation;
+            SectionResult.Text = Opm.Resources.Resources.ManualResultSectionResultTitle;
 
-            cellResultType.Text = Resources.Resources.ManualResultType;
+            cellResultType.Text = Opm.Resources.Resources.ManualResultType;
 
-            addValue.Text = Resources.Resources.ManualResultAddValue;
+            addValue.Text = Opm.Resources.Resources.ManualResultAddValue;
         }
 
         protected override void OnBindingContextChanged()

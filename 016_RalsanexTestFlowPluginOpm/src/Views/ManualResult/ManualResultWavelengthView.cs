@@ -1,3 +1,4 @@
+using System;
 using Ralsanex.TestFlow.Plugin.Opm.Model;
 using Ralsanex.TestFlow.Plugin.Opm.ViewModels.ManualResult;
 using Ralsanex.TestFlow.Plugin.Opm.Views.Controls;
@@ -106,11 +107,11 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views.ManualResult
                 // TwoWay, so clearing CustomWavelength.IsSelected in the view model also unchecks
                 // this button.
                 this.customWavelengthRadioButton.SetBinding(CustomRadioButton.CheckedProperty,
-                    nameof(CustomWavelength.IsSelected), BindingMode.TwoWay, null, null);
+                    nameof(ManualResultWavelengthListModel.IsSelected), BindingMode.TwoWay, null, null);
 
                 this.customWavelengthEntry = new Entry
                 {
-                    Placeholder = Resources.Resources.ManualResultWavelengthPlaceholder,
+                    Placeholder = Opm.Resources.Resources.ManualResultWavelengthPlaceholder,
                     Keyboard = Keyboard.Numeric,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     FontSize = 14,

@@ -30,7 +30,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views.ManualResult
 
             // Binds the cell's own IsSelected to the item's IsSelected so selection state lives in
             // the model.
-            SetBinding(IsSelectedProperty, nameof(IsSelected), BindingMode.TwoWay, null, null);
+            this.SetBinding(IsSelectedProperty, nameof(IsSelected), BindingMode.TwoWay, null, null);
             View = wavelengthLabel;
 
         }
@@ -67,7 +67,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views.ManualResult
 
 
             View = customWavelengthEntry;
-            SetBinding(IsSelectedProperty, nameof(IsSelected), BindingMode.TwoWay, null, null);
+            this.SetBinding(IsSelectedProperty, nameof(IsSelected), BindingMode.TwoWay, null, null);
         }
 
 

@@ -1,0 +1,16 @@
+using Ralsanex.TestFlow.Plugin.Opm.Services.Contracts;
+using System;
+
+namespace Ralsanex.TestFlow.Plugin.Opm.Android
+{
+	public class AndroidTimeZoneService : ITimeZoneService
+	{
+		/// <summary>
+		/// Returns a display name such as "(UTC+01:00) ...", not an IANA identifier.
+		/// </summary>
+		public string GetTimezoneInfo()
+		{
+			return TimeZoneInfo.Local.DisplayName;
+		}
+	}
+}

@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Ralsanex.TestFlow.Plugin.OLX.Extensions;
+using Ralsanex.TestFlowMobile.SDK;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+namespace TestFlowMobile.Tests.OlxPlugin
+{
+    /// <summary>
+    /// The jobs of the OLX plug-in on the simulated OX1, in the order a technician does them on one phone: the tool
+    /// from the side menu (connect, measurements, settings and Wi-Fi, PDF report), then a job test, then disconnect.
+    /// </summary>
+    [Collection("Phone")]
+    [TestCaseOrderer("TestFlowMobile.Tests.OlxPlugin.ByName", "TestFlowMobile.Tests")]
+    public class OlxJobsTests : IClassFixture<OlxPluginHost>
+    {
+        private readonly OlxPluginHost host;
+
+        public OlxJobsTests(OlxPluginHost host)
+        {
+            this.host = host;
+        }
+
+        private string Device(string file) => Path.Combine(host.DataFolder, "servers", "ox1", "SIMOX1-0001", file);
+
+        [Fact]
+        public void Step1_connect_lists_the_measurements_by_day_and_opens_one_with_its_link_and_element_details_and_neighbour()
+        {
+            var screen = host.OpenToolConnected();
+            var group = new DayGroups().FindGroupName(new DateTime(2026, 12, 3, 10, 0, 0, DateTimeKind.Utc).ToLocalTime());
+            Assert.True(screen.Contains(group), screen);
+            Assert.True(screen.IndexOf("Feeder A-13") < screen.IndexOf("Feeder A-12"), screen);
+
+            host.Run("tap \"Feeder A-13\"");
+            screen = host.WaitFor("4020");
+            Assert.Contains("== OLX measurement ==", screen);
+            Assert.Contains("1250 m", screen);
+
+            screen = host.Run("tap \"Fail\"");
+            Assert.Contains("== Link details ==", screen);
+            Assert.Contains("Link loss maximum: 15.00 dB", screen);
+            host.Run("back");
+
+            screen = host.TapArea("LinkElementView", "GoToElementDetailsCommand");
+            Assert.Contains("== Element details ==", screen);
+            Assert.Contains("Connector loss: 0.75 dB", screen);
+            host.Run("back");
+
+            // The arrow beside the name steps to the other measurement of the list.
+            host.Run("tap \"[image ArrowLeftBlue.png]\"");
+            screen = host.WaitFor("Feeder A-12");
+            Assert.DoesNotContain("Feeder A-13", screen);
+        }
+
+        [Fact]
+        public void Step2_pdf_report_of_a_measurement_is_made_by_the_reporting_server_and_opened()
+        {
+            host.BackToList();
+            host.Run("tap \"Feeder A-12\"");
+            host.WaitFor("4020");
+            var screen = host.Run("tap \"PDF report\"");
+            Assert.Contains("MeasurementName: Feeder A-12", screen);
+            host.Run("type 9 JOB-77");
+            host.Run("tap \"CREATE\"");
+            var output = host.WaitForOutput("android.intent.action.VIEW " + host.Url + "/reporting/reports/");
+
+            var report = Directory.GetFiles(Path.Combine(host.DataFolder, "servers", "tm", "reports"), "report.json", SearchOption.AllDirectories)
+                .Select(f => JObject.Parse(File.ReadAllText(f))).Single(r => (string)r["status"] == "Completed");
+            Assert.Equal("km", (string)report["parameters"]["distanceUnit"]);
+            Assert.Contains((string)report["files"][0]["fileId"], output);
+        }
+
+        [Fact]
+        public void Step3_settings_show_the_instrument_and_its_wifi_is_joined_then_forgotten()
+        {
+            host.BackToList();
+            var screen = host.Run("tap \"OX1 settings\"");
+            Assert.Contains("Serial number - OX1SIM0001", screen);
+            Assert.Contains("Firmware version - 2.4.1", screen);
+
+            host.Run("tap \"Wi-Fi\"");
+            host.Run("toggle \"[switch on]\"");
+            host.Run("toggle \"[switch off]\"");
+            screen = host.WaitFor("Van-Hotspot");
+
+            screen = host.Run("tap \"FieldOffice\"");
+            Assert.Contains("Password for: FieldOffice", screen);
+            host.Run("type \"[entry]\" field-secret");
+            host.Run("tap \"Connect\"");
+            host.WaitFor("Current connected network");
+            Assert.Equal("FieldOffice", (string)JObject.Parse(File.ReadAllText(Device("networks.json")))["Saved"].Single()["Ssid"]);
+
+            host.Run("tap \"[image button ic_Delete.png]\"");
+            host.Run("tap \"Forget\"");
+            host.WaitUntil(text => !text.Contains("Current connected network"));
+            Assert.Empty(JObject.Parse(File.ReadAllText(Device("networks.json")))["Saved"]);
+        }
+
+        [Fact]
+        public void Step4_sync_saves_the_instrument_result_into_the_job_test_and_shows_it()
+        {
+            host.BackToList();
+            var workspace = Path.Combine(host.DataFolder, "workspace");
+            Directory.CreateDirectory(workspace);
+            var handle = new OlxPluginHost.TestHandle();
+            var test = new OlxPluginHost.TestInfo
+            {
+                JobProperties = new JobProperties(new Guid(OlxPluginHost.JobId), new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Job", "Drop survey") }, DateTime.Today.AddDays(3)),
+                TestProperties = new TestProperties
+                {
+                    UniqueId = OlxPluginHost.OlxTestId,
+                    TestType = new TestType("OLX"),
+                    DisplayName = "Drop B-3 link",
+                    InputFiles = new List<TestInputFile>(),
+                    Results = new TestResults { Files = new List<TestFile>(), Verdict = Verdict.Unknown, CompletionStatus = CompletionStatus.NotDone }
+                },
+                WorkspacePath = workspace
+            };
+            handle.Tests.Add(test);
+            var view = host.Extension.GetTestView();
+            host.ShowView(view.MainView, () => view.Enter(handle, test));
+            var screen = host.WaitFor("Drop B-3 link");
+            Assert.Contains("[Sync]", screen);
+            Assert.Contains("Sync", handle.Menu.Keys);
+
+            host.Run("tap \"Sync\"");
+            screen = host.WaitFor("812");
+
+            Assert.Equal(1, handle.Commits);
+            Assert.Equal(Verdict.Pass, test.TestProperties.Results.Verdict);
+            Assert.Equal(CompletionStatus.Completed, test.TestProperties.Results.CompletionStatus);
+            var file = test.TestProperties.Results.Files.Single().FilePath;
+            Assert.Equal("3e8a9b2c-1d4f-4a6b-9c0d-7e5f6a4b3c21.json", Path.GetFileName(file));
+            Assert.NotNull(JObject.Parse(File.ReadAllText(file))["measurement"]);
+            Assert.Contains("Pass", screen);
+            // The instrument marked its result synchronised and received the job with its test.
+            Assert.True((bool)JArray.Parse(File.ReadAllText(Device("records.json")))[1]["Synced"]);
+            var job = JObject.Parse(File.ReadAllText(Device(Path.Combine("jobs", OlxPluginHost.JobId + ".json"))));
+            Assert.Equal(OlxPluginHost.OlxTestId.ToString(), (string)job["Tests"][0]["TestId"]);
+        }
+
+        [Fact]
+        public void Step5_disconnect_goes_back_to_the_instrument_list()
+        {
+            host.OpenToolConnected();
+            host.Run("tap \"Disconnect from OX1\"");
+            var screen = host.WaitFor("Last connection");
+            Assert.Contains("== DetectorViewPage ==", screen);
+            Assert.Contains("SIMOX1-0001", screen);
+        }
+    }
+
+    /// <summary>Runs the tests of a class in the order of their names.</summary>
+    public class ByName : ITestCaseOrderer
+    {
+        public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
+            => testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
+    }
+}

@@ -1,0 +1,148 @@
+using System.IO;
+using System.IO.Compression;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Ralsanex.TestFlowMobile.SDK;
+using Xunit;
+
+namespace TestFlowMobile.Tests.OpmPlugin
+{
+    /// <summary>One phone runs the OPM extension for these tests; it runs alone, as the other phone tests do.</summary>
+    [CollectionDefinition("OpmPhone", DisableParallelization = true)]
+    public class OpmPhoneCollection : ICollectionFixture<OpmPluginHost>
+    {
+    }
+
+    /// <summary>The off-job tool: scan, connect, the result list, results, settings, report, disconnect.</summary>
+    [Collection("OpmPhone")]
+    public class OffJobTests
+    {
+        private readonly OpmPluginHost host;
+
+        public OffJobTests(OpmPluginHost host)
+        {
+            this.host = host;
+            host.StartTool();
+        }
+
+        private static string CachedResult(string id)
+        {
+            var file = Path.Combine(global::Android.App.Application.Context.CacheDir.AbsolutePath, "000123", id);
+            using (var zip = ZipFile.OpenRead(file))
+            using (var reader = new StreamReader(zip.GetEntry("OpmMeasurement.json").Open()))
+                return reader.ReadToEnd();
+        }
+
+        [Fact]
+        public void ScanConnectListDownloadShowStepAndDisconnect()
+        {
+            Assert.Contains("PX1-000123", host.WaitFor("PX1-000123"));
+            var screen = host.Connect("PX1-000123");
+            Assert.Contains("Disconnect from PX1-000123", screen);
+            Assert.Contains("Drop 7 loss - 12/02/2026 14:40", screen);
+
+            // The results were downloaded in the background into the meter's cache folder, as the meter holds them.
+            host.WaitFor("Feeder 12 power");
+            Assert.Contains("\"Id\":\"1001\"", CachedResult("1001"));
+            Assert.Contains("-12.34", CachedResult("1001"));
+            Assert.Contains("3.92", CachedResult("1002"));
+
+            screen = host.Run("tap \"Feeder 12 power\"");
+            Assert.Contains("Min/Max Power 1310 nm", screen);
+            Assert.Contains("60.3", screen);
+            Assert.Contains("-25.00 dBm", screen);
+
+            screen = host.Run("tap \"opm_ArrowRightBlue.png\"");
+            Assert.Contains("Drop 7 loss", screen);
+            Assert.Contains("3.92", screen);
+            Assert.Contains("-3.40 dBm", screen);
+
+            screen = host.Run("tap \"Measurement information\"");
+            Assert.Contains("Unit serial number - 000123", screen);
+            Assert.Contains("Measurement date - 12/02/2026 14:40", screen);
+            host.Run("tap Close");
+
+            screen = host.Run("tap \"Disconnect from\"");
+            Assert.Contains("== Connect ==", screen);
+            Assert.Contains("Last connection", screen);
+        }
+
+        [Fact]
+        public void ThePowerUnitChosenInTheSettingsIsKept()
+        {
+            host.Connect("PX1-000123");
+            var screen = host.Run("tap \"PX1 settings\"");
+            Assert.Contains("Software version - 1.0.0", screen);
+            screen = host.Run("tap W");
+            Assert.Equal("W", Xamarin.Forms.Application.Current.Properties["CurrentPowerUnit"]);
+            host.Run("tap dBm");
+            Assert.Equal("dBm", Xamarin.Forms.Application.Current.Properties["CurrentPowerUnit"]);
+            screen = host.Run("tap \"ic_opm_close.png\"");
+            Assert.Contains("Feeder 12 power", screen);
+        }
+
+        [Fact]
+        public void AnEditedReportIsMadeAsPdfAndOpened()
+        {
+            host.Handle.Information[TestFlowInformation.SelectedReportGeneration] = "Local";
+            host.Connect("PX1-000123");
+            host.Run("tap \"Drop 7 loss\"");
+            var screen = host.Run("tap \"PDF report\"");
+            Assert.Contains("[entry] : Drop 7 loss", screen);
+            host.Run("type 6 Drop 7 report");
+            host.Run("type 9 JOB-1");
+            host.Run("tap CREATE");
+            host.Run("wait 3");
+
+            Assert.Contains("Drop 7 report.pdf] (application/pdf)", host.Output.ToString());
+            // The report fields were written into the cached result.
+            Assert.Contains("JOB-1", CachedResult("1002"));
+        }
+
+        [Fact]
+        public void ASignedInUserGetsTheReportFromTheReportingServer()
+        {
+            using (var client = new HttpClient())
+            {
+                var login = client.PostAsync(host.ServersUrl + "/iam/v1/login", new StringContent(
+                    "{\"userId\":\"tech1@northfield.example\",\"password\":\"tech1pass\",\"accountName\":\"northfield\",\"clientName\":\"tfm\"}", Encoding.UTF8, "application/json")).Result;
+                host.Handle.TestFlowAuthenticationToken = (string)JObject.Parse(login.Content.ReadAsStringAsync().Result)["accessToken"];
+            }
+            host.Handle.Information[TestFlowInformation.SelectedReportGeneration] = "Cloud";
+            host.Handle.Information[TestFlowInformation.TAndMMeasurementServerAddress] = host.ServersUrl;
+            host.Handle.Information[TestFlowInformation.TAndMReportingServerAddress] = host.ServersUrl;
+            try
+            {
+                host.Connect("PX1-000123");
+                host.Run("tap \"Feeder 12 power\"");
+                host.Run("tap \"PDF report\"");
+                host.Run("tap CREATE");
+                host.Run("wait 3");
+
+                // The result was posted to the measurement server and the report made from it was downloaded and opened.
+                Assert.Single(Directory.GetFiles(Path.Combine(host.ServersData, "tm", "results")));
+                Assert.Contains("Feeder 12 power.pdf] (application/pdf)", host.Output.ToString());
+            }
+            finally
+            {
+                host.Handle.TestFlowAuthenticationToken = null;
+            }
+        }
+
+        [Fact]
+        public void AReportNameWithAnInvalidCharacterIsWarnedAndCut()
+        {
+            host.Handle.Information[TestFlowInformation.SelectedReportGeneration] = "Cloud";
+            host.Connect("PX1-000123");
+            host.Run("tap \"Feeder 12 power\"");
+            host.Run("tap \"PDF report\"");
+            var screen = host.Run("type 6 Feeder/");
+            Assert.Contains("Invalid character", screen);
+            screen = host.Run("tap Ok");
+            Assert.Contains("[entry] : Feeder", screen);
+            Assert.DoesNotContain("Feeder/", screen);
+            host.Run("tap 2");
+        }
+    }
+}

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Input;
+using Ralsanex.TestFlowMobile.SDK;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TestFlowMobile.Tests.OpmPlugin
+{
+    /// <summary>The OPM test of a job: a manual result entered through the steps is saved into the test and shown.</summary>
+    [Collection("OpmPhone")]
+    public class OnJobTests
+    {
+        private readonly OpmPluginHost host;
+
+        public OnJobTests(OpmPluginHost host)
+        {
+            this.host = host;
+        }
+
+        private sealed class TestInfo : ITestInfo
+        {
+            public JobProperties JobProperties { get; set; }
+            public TestProperties TestProperties { get; set; }
+            public string WorkspacePath { get; set; }
+        }
+
+        /// <summary>The host side of the test view: it shows the extension's modal pages and counts the committed transactions.</summary>
+        private sealed class TestHandle : ITestFlowTestHandle, ITestTransaction
+        {
+            public int Commits { get; private set; }
+            public string TestFlowAuthenticationToken => null;
+            public string FmsAuthenticationToken => null;
+            public Guid TestUniqueId { get; set; }
+            public string GetTestFlowInformation(TestFlowInformation information) => string.Empty;
+            public bool RefreshMainView() => true;
+            public void DisplayToast(string toast) { }
+            public bool DisplayModalPage(object modalPage)
+            {
+                Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.Navigation.PushModalAsync((Page)modalPage));
+                return true;
+            }
+            public bool CloseModalPage()
+            {
+                Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.Navigation.PopModalAsync());
+                return true;
+            }
+            public bool AddContextMenuCommand(string commandText, ICommand command) => true;
+            public bool RemoveContextMenuCommand(ICommand command) => true;
+            public bool GoToPreviousTest() => false;
+            public bool GoToNextTest() => false;
+            public ITestTransaction BeginTestTransaction(ITestInfo testInfo) => this;
+            public void SetAttentionRequest(ITestInfo testInfo) { }
+            public ITestInfo Test { get; set; }
+            public IEnumerator<ITestInfo> GetTestsEnumerator() => new TestsEnumerator { Test = Test };
+            public void Commit() => Commits++;
+            public void Rollback() { }
+        }
+
+        /// <summary>As the host's: Reset positions it on the first test (the job has one).</summary>
+        private sealed class TestsEnumerator : IEnumerator<ITestInfo>
+        {
+            public ITestInfo Test;
+            public ITestInfo Current { get; private set; }
+            object System.Collections.IEnumerator.Current => Current;
+            public bool MoveNext() { Current = null; return false; }
+            public void Reset() => Current = Test;
+            public void Dispose() { }
+        }
+
+        private static TestInfo NewTest(string workspace)
+        {
+            return new TestInfo
+            {
+                WorkspacePath = workspace,
+                JobProperties = new JobProperties(Guid.NewGuid(), new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("Job", "JOB-7"),
+                    new KeyValuePair<string, string>("Operator A", "Tech A"),
+                    new KeyValuePair<string, string>("Operator B", "Tech B"),
+                    new KeyValuePair<string, string>("Company", "Acme"),
+                    new KeyValuePair<string, string>("Customer", "City"),
+                    new KeyValuePair<string, string>("Location A", "CO"),
+                    new KeyValuePair<string, string>("Location B", "Cabinet 4"),
+                }, DateTime.Today),
+                TestProperties = new TestProperties
+                {
+                    UniqueId = Guid.NewGuid(),
+                    TestType = new TestType("OPM"),
+                    SubTestType = new SubTestType("Power"),
+                    DisplayName = "Feeder 3",
+                    Results = new TestResults { Files = new List<TestFile>(), Verdict = Verdict.Unknown, CompletionStatus = CompletionStatus.NotDone },
+                },
+            };
+        }
+
+        /// <summary>Shows the test view of <paramref name="info"/> as the host does and opens the manual entry.</summary>
+        private string OpenManualEntry(TestHandle handle, ITestInfo info)
+        {
+            var testView = host.Extension.GetTestView();
+            Device.InvokeOnMainThreadAsync(() =>
+            {
+                Application.Current.MainPage = new NavigationPage(new ContentPage { Title = "Feeder 3", Content = (View)testView.MainView });
+                testView.Enter(handle, info);
+            }).Wait();
+            Assert.Contains("No measurement", host.Run("screen"));
+            return host.Run("tap \"Manual entry\"");
+        }
+
+        [Fact]
+        public void AManualResultIsSavedIntoTheTestAndShown()
+        {
+            var workspace = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "opm-onjob-" + Guid.NewGuid().ToString("N"))).FullName;
+            var info = NewTest(workspace);
+            var handle = new TestHandle { Test = info };
+            Assert.Contains("Manual result type - Manual result power", OpenManualEntry(handle, info));
+
+            host.Run("tap \"Manual result wavelength\"");
+            host.Run("toggle \"1310 nm\"");
+            host.Run("tap ic_tfm_actionbar_back.png");
+            host.Run("type 11 -12.5");
+            host.Run("tap \"Manual result verdict\"");
+            host.Run("toggle 5");
+            host.Run("tap ic_tfm_actionbar_back.png");
+            var screen = host.Run("tap \"Manual result save\"");
+
+            Assert.Equal(1, handle.Commits);
+            var saved = info.TestProperties.Results.Files.Single().FilePath;
+            Assert.Equal(workspace, Path.GetDirectoryName(saved));
+            Assert.Contains("-12.5", File.ReadAllText(saved));
+            Assert.Equal(Verdict.Pass, info.TestProperties.Results.Verdict);
+            Assert.Equal(CompletionStatus.Completed, info.TestProperties.Results.CompletionStatus);
+            // The test view shows the stored result.
+            Assert.Contains("Power 1310 nm", screen);
+            Assert.Contains("-12.5", screen);
+            Directory.Delete(workspace, true);
+        }
+
+        [Fact]
+        public void AResultWithoutValueIsNotSaved()
+        {
+            var workspace = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "opm-onjob-" + Guid.NewGuid().ToString("N"))).FullName;
+            var info = NewTest(workspace);
+            var handle = new TestHandle { Test = info };
+            OpenManualEntry(handle, info);
+
+            var screen = host.Run("tap \"Manual result save\"");
+            Assert.Contains("== dialog: Error - Manual result blank error", screen);
+            host.Run("answer OK");
+            Assert.Equal(0, handle.Commits);
+            Assert.Empty(info.TestProperties.Results.Files);
+            Assert.Empty(Directory.GetFiles(workspace));
+            host.Run("tap ic_tfm_actionbar_back.png");
+            Directory.Delete(workspace, true);
+        }
+    }
+}
