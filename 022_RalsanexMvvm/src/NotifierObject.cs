@@ -26,13 +26,16 @@ namespace Ralsanex.Mvvm {
         }
 
         /// <summary>
-        /// As above, and calls onChanged with the new value after the notification.
+        /// As above, and calls onChanged with the new value once it is stored, before the notification,
+        /// so observers of the notification see what onChanged updates.
         /// </summary>
         protected bool ChangeProperty<T>(string propertyName, T value, ref T field, Action<T> onChanged) {
-            if(!ChangeProperty(propertyName, value, ref field)) {
+            if(EqualityComparer<T>.Default.Equals(field, value)) {
                 return false;
             }
+            field = value;
             onChanged?.Invoke(value);
+            OnPropertyChanged(propertyName);
             return true;
         }
 

@@ -17,14 +17,14 @@ namespace Ralsanex.TestFlow.Plugin.OLX.TestFlow
         /// Lets a page run its back logic whenever it leaves the stack, whether through the back
         /// button or a programmatic pop.
         /// </summary>
-        protected override void OnChildRemoved(Element child)
+        protected override void OnChildRemoved(Element child, int oldLogicalIndex)
         {
             if (child is IGoBackPage goBackPage)
             {
                 goBackPage.GoBack();
             }
 
-            base.OnChildRemoved(child);
+            base.OnChildRemoved(child, oldLogicalIndex);
         }
     }
 }
