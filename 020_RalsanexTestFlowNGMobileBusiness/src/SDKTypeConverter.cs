@@ -71,9 +71,9 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
             switch (verdict)
             {
                 case Verdict.Pass:
-                    return TestVerdict.Good;
+                    return TestVerdict.Passed;
                 case Verdict.Fail:
-                    return TestVerdict.Bad;
+                    return TestVerdict.Failed;
                 case Verdict.Unknown:
                     return TestVerdict.None;
                 // Every SDK verdict other than Pass, Fail and NotSet maps to Issue, so the round
@@ -93,9 +93,9 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
         {
             switch (testVerdict)
             {
-                case TestVerdict.Good:
+                case TestVerdict.Passed:
                     return Verdict.Pass;
-                case TestVerdict.Bad:
+                case TestVerdict.Failed:
                     return Verdict.Fail;
                 case TestVerdict.None:
                     return Verdict.Unknown;

@@ -1,6 +1,7 @@
 // Stand-in for the TestFlow server (TFS) that the job manager client and 019's TFSApiService call:
 // job summary list, job upload/download/delete with job and test offsets, job files (attachments,
 // configuration and result files), test geolocation and test details, subscription plans.
+// Uploaded test result files are handed to the measurement stand-in (data/tm/results/) as processed results.
 // Every job is stored per account under data/testflow/<account>/jobs/<jobId>/ (job.json + files/),
 // and every answer is read back from there. Requests carry the session token of the sign-in
 // service in the TFS_AUTH_TOKEN header.
@@ -113,6 +114,7 @@ namespace Servers
                     var folder = JobFolder(root, session, jobId);
                     Directory.CreateDirectory(folder);
                     File.WriteAllText(Path.Combine(folder, "job.json"), new JObject { ["summary"] = summary, ["job"] = job }.ToString());
+                    ImportResults(dataFolder, folder, job);
                     return Ok(context, new JObject { ["jobId"] = jobId, ["jobOffset"] = jobOffset, ["testOffset"] = testOffset });
                 }
             });
@@ -223,6 +225,38 @@ namespace Servers
                 var plans = File.Exists(file) ? JObject.Parse(File.ReadAllText(file))[(string)session["accountName"]] : null;
                 return Ok(context, new JObject { ["list"] = plans ?? new JArray() });
             });
+        }
+
+        // The TestFlow server hands every uploaded test result file to the measurement server (TM) as a processed
+        // result whose metadata/resultid is the file id, which is how the job report and the plug-ins' in-job
+        // reports find a test's measurement.
+        private static void ImportResults(string dataFolder, string jobFolder, JObject job)
+        {
+            var resultsFolder = Directory.CreateDirectory(Path.Combine(dataFolder, "tm", "results")).FullName;
+            foreach (var test in Array(job["tests"]))
+            {
+                foreach (var result in Array(test["results"]))
+                {
+                    var fileId = (string)result["objectUniqueIdentifier"];
+                    var file = Path.Combine(jobFolder, "files", SafeName(fileId));
+                    var imported = Path.Combine(resultsFolder, "tfs-" + SafeName(fileId) + ".json");
+                    if (!File.Exists(file) || File.Exists(imported))
+                        continue;
+                    JToken measurement;
+                    try { measurement = JToken.Parse(File.ReadAllText(file)); }
+                    catch (Newtonsoft.Json.JsonException) { measurement = null; }
+                    var id = Guid.NewGuid().ToString();
+                    File.WriteAllText(imported, new JObject
+                    {
+                        ["resultid"] = id,
+                        ["name"] = result["fileName"],
+                        ["status"] = "Processed",
+                        ["importeddate"] = DateTime.UtcNow,
+                        ["metadata"] = new JObject { ["resultid"] = fileId, ["jobId"] = job["objectUniqueIdentifier"], ["testId"] = test["objectUniqueIdentifier"] },
+                        ["measurement"] = measurement
+                    }.ToString());
+                }
+            }
         }
 
         private static string JobFolder(string root, JObject session, string jobId)

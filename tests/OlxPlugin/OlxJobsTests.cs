@@ -122,7 +122,8 @@ namespace TestFlowMobile.Tests.OlxPlugin
                 WorkspacePath = workspace
             };
             handle.Tests.Add(test);
-            var view = host.Extension.GetTestView();
+            ITestFlowTestView view = null;
+            host.OnUi(() => view = host.Extension.GetTestView());
             host.ShowView(view.MainView, () => view.Enter(handle, test));
             var screen = host.WaitFor("Drop B-3 link");
             Assert.Contains("[Sync]", screen);

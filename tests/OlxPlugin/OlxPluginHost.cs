@@ -79,7 +79,7 @@ namespace TestFlowMobile.Tests.OlxPlugin
         {
             var records = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(recordsFile));
             var second = (Newtonsoft.Json.Linq.JObject)records[0].DeepClone();
-            second["Id"] = 3;
+            second["Id"] = records.Count + 1;
             second["Name"] = "Feeder A-13";
             second["ResultId"] = "7c1d2e3f-4a5b-4c6d-8e9f-0a1b2c3d4e5f";
             second["Timestamp"] = "2026-12-03T10:00:00Z";

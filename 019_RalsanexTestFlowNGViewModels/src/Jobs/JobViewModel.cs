@@ -732,7 +732,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
         }
 
         /// <summary>
-        /// Builds the earlier result for a test. An Unknown verdict yields NotApplicable with
+        /// Builds the earlier result for a test. A None verdict (not done) yields NotApplicable with
         /// completion status Error and no files. Any other verdict counts as Done. Only the last
         /// result file is attached, and only if it exists under the workspace folder.
         /// </summary>
@@ -742,7 +742,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
 
             var results = new TestResults() { Verdict = Verdict.NA, CompletionStatus = CompletionStatus.Error, Files = new List<TestFile>() };
 
-            if (testObject.Verdict == TestVerdict.Unknown)
+            if (testObject.Verdict == TestVerdict.None)
             {
                 return results;
             }
