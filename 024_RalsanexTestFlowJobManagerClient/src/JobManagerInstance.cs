@@ -168,9 +168,10 @@ namespace Ralsanex.TestFlow.JobManager.Client
             {
                 lock (SyncRoot)
                 {
-                    TakeFile(attachmentFile, AttachmentPath(attachmentFile));
                     ((IJobInternal)Job).Attachments.Add(attachmentFile);
                     Store(attachmentFile);
+                    // After Store: storing an attachment deletes its file in the job (012).
+                    TakeFile(attachmentFile, AttachmentPath(attachmentFile));
                     JobChanged(attachmentFile);
                 }
             }
