@@ -374,10 +374,8 @@ namespace AndroidHost
 
             void Shown(Element element, int depth, Action tap)
             {
-                bool ownTap = false;
                 if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() is var taps && taps.Count > 0)
                 {
-                    ownTap = true;
                     tap = () => taps.ForEach(t => t.SendTapped(view));
                     depth++;
                 }
@@ -469,8 +467,7 @@ namespace AndroidHost
                     Add(depth, ((bool)checkedProperty.GetValue(element) ? "(o) " : "( ) ") + textProperty.GetValue(element), null, toggle: () => checkedProperty.SetValue(element, true));
                     return;
                 }
-                // An empty tap area of its own (a Layout or ContentView with a tap and nothing in it) is listed too.
-                if (tap != null && (ownTap || !(element is Layout) && !(element is ContentView)) && !(element is Page) && element is View && !((IElementController)element).LogicalChildren.Any())
+                if (tap != null && !(element is Layout) && !(element is ContentView) && !(element is Page) && element is View && !((IElementController)element).LogicalChildren.Any())
                     Add(depth, "[" + element.GetType().Name + "]", tap);
                 foreach (var child in ((IElementController)element).LogicalChildren.ToList())
                     Element(child, depth, tap);

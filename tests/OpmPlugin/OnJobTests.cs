@@ -124,7 +124,11 @@ namespace TestFlowMobile.Tests.OpmPlugin
             host.Run("tap \"Manual result verdict\"");
             host.Run("toggle 5");
             host.Run("tap ic_tfm_actionbar_back.png");
-            var screen = host.Run("tap \"Manual result save\"");
+            host.Run("tap \"Manual result save\"");
+            // The result is saved and committed off the UI thread.
+            for (int i = 0; i < 100 && handle.Commits == 0; i++)
+                System.Threading.Thread.Sleep(100);
+            var screen = host.Run("screen");
 
             Assert.Equal(1, handle.Commits);
             var saved = info.TestProperties.Results.Files.Single().FilePath;
