@@ -344,6 +344,8 @@ namespace AndroidHost
                 this.phone = phone;
             }
 
+            readonly HashSet<TapGestureRecognizer> seenTaps = new HashSet<TapGestureRecognizer>();
+
             /// <summary>A disabled element is shown as such and does nothing when touched.</summary>
             bool disabled;
 
@@ -374,8 +376,12 @@ namespace AndroidHost
 
             void Shown(Element element, int depth, Action tap)
             {
+                bool ownTap = false;
                 if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() is var taps && taps.Count > 0)
                 {
+                    // (not an area that only repeats a tap already listed, as a wider touch area of a back button)
+                    ownTap = !taps.All(seenTaps.Contains);
+                    seenTaps.UnionWith(taps);
                     tap = () => taps.ForEach(t => t.SendTapped(view));
                     depth++;
                 }
@@ -467,7 +473,8 @@ namespace AndroidHost
                     Add(depth, ((bool)checkedProperty.GetValue(element) ? "(o) " : "( ) ") + textProperty.GetValue(element), null, toggle: () => checkedProperty.SetValue(element, true));
                     return;
                 }
-                if (tap != null && !(element is Layout) && !(element is ContentView) && !(element is Page) && element is View && !((IElementController)element).LogicalChildren.Any())
+                // An empty tap area of its own (a Layout or ContentView with a tap and nothing in it) is listed too.
+                if (tap != null && (ownTap || !(element is Layout) && !(element is ContentView)) && !(element is Page) && element is View && !((IElementController)element).LogicalChildren.Any())
                     Add(depth, "[" + element.GetType().Name + "]", tap);
                 foreach (var child in ((IElementController)element).LogicalChildren.ToList())
                     Element(child, depth, tap);

@@ -271,11 +271,18 @@ namespace TestFlowMobile.Tests.ViewModels
         public static void WaitUntil(Func<bool> condition, string what, int seconds = 30)
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition())
+            while (!Holds(condition))
             {
                 Assert.True(DateTime.UtcNow < until, "timed out waiting: " + what + "; dialogs shown: " + string.Join(", ", host?.Dialogs.Shown ?? Enumerable.Empty<DialogMessage>()));
                 Thread.Sleep(100);
             }
+        }
+
+        /// <summary>The UI thread may be changing the lists the condition reads: a changed list counts as not yet.</summary>
+        private static bool Holds(Func<bool> condition)
+        {
+            try { return condition(); }
+            catch (InvalidOperationException) { return false; }
         }
 
         /// <summary>The UI thread of the TaskRunner: one queue worked by one thread.</summary>
