@@ -52,7 +52,7 @@ namespace Plugin.BLE.Simulation
         /// <summary>The software version the meter runs (Software Revision); an update replaces it.</summary>
         public string SoftwareVersion { get; private set; } = "1.0.0";
 
-        /// <summary>Seconds after a connection when the meter asks the app to check for an update (0: never).</summary>
+        /// <summary>Seconds after the app listens to its check-for-update requests when the meter asks for a check (0: never).</summary>
         public int CheckForUpdateDelaySeconds { get; set; } = 2;
 
         [ModuleInitializer]
@@ -92,6 +92,11 @@ namespace Plugin.BLE.Simulation
             firmware.AddCharacteristic(new Guid("5a211003-d327-41e3-a9b9-030e192324ad"), "Update Error Handling", onWrite: value => value.Length > 0, canNotify: true);
             updateState = firmware.AddCharacteristic(new Guid("5a211004-d327-41e3-a9b9-030e192324ad"), "Firmware Update State", onRead: () => new[] { firmwareState }, canNotify: true);
             checkForUpdate = firmware.AddCharacteristic(new Guid("5a211005-d327-41e3-a9b9-030e192324ad"), "Check For Update Request", onWrite: OnCheckForUpdateReply, canNotify: true);
+            checkForUpdate.OnStartUpdates = () =>
+            {
+                if (CheckForUpdateDelaySeconds > 0)
+                    Task.Delay(TimeSpan.FromSeconds(CheckForUpdateDelaySeconds)).ContinueWith(_ => checkForUpdate.Notify(new byte[] { 0x01 }));
+            };
             firmware.AddCharacteristic(new Guid("5a211006-d327-41e3-a9b9-030e192324ad"), "Software Tags", onRead: () => Encoding.UTF8.GetBytes("PX1"));
 
             var result = AddService(ResultService, "Result");
@@ -177,8 +182,6 @@ namespace Plugin.BLE.Simulation
                 firmwareState = StateIdle;
                 received = new List<byte>();
             }
-            if (CheckForUpdateDelaySeconds > 0)
-                Task.Delay(TimeSpan.FromSeconds(CheckForUpdateDelaySeconds)).ContinueWith(_ => checkForUpdate.Notify(new byte[] { 0x01 }));
         }
 
         /// <summary>

@@ -134,6 +134,8 @@ namespace Plugin.BLE.Simulation
         public Func<byte[]> OnRead { get; set; }
         public Func<byte[], bool> OnWrite { get; set; }
         public bool CanNotify { get; set; }
+        /// <summary>Called when a central starts updates on the characteristic.</summary>
+        public Action OnStartUpdates { get; set; }
 
         internal event Action<byte[]> Notified;
 
@@ -348,6 +350,7 @@ namespace Plugin.BLE.Simulation
             {
                 updating = true;
                 source.Notified += OnNotified;
+                source.OnStartUpdates?.Invoke();
             }
             return Task.CompletedTask;
         }

@@ -48,9 +48,12 @@ namespace TestFlowMobile.Tests.Olx
             if (sessions.CurrentSession != null)
                 return sessions.CurrentSession;
             var discovery = Ioc.Get<IDeviceDiscoveryService>();
-            await discovery.TryScanNearbyDevicesAsync();
-            for (var i = 0; i < 100 && !discovery.NearbyDevices.Any(); i++)
+            // The phone has one adapter: a scan that another test runs keeps this one from starting until it ends.
+            for (var i = 0; i < 600 && !discovery.NearbyDevices.Any(); i++)
+            {
+                await discovery.TryScanNearbyDevicesAsync();
                 await Task.Delay(50);
+            }
             var nearby = discovery.NearbyDevices.Single();
             Assert.Equal("SIMOX1-0001", nearby.Name);
             await discovery.StopScanAsync();

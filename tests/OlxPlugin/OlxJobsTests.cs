@@ -46,7 +46,8 @@ namespace TestFlowMobile.Tests.OlxPlugin
             Assert.Contains("Link loss maximum: 15.00 dB", screen);
             host.Run("back");
 
-            screen = host.TapArea("LinkElementView", "GoToElementDetailsCommand");
+            // The first element's touch area under the link map.
+            screen = host.Run("tap \"[ContentView]\"");
             Assert.Contains("== Element details ==", screen);
             Assert.Contains("Connector loss: 0.75 dB", screen);
             host.Run("back");

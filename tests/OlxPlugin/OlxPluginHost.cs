@@ -127,29 +127,6 @@ namespace TestFlowMobile.Tests.OlxPlugin
             return screen;
         }
 
-        /// <summary>
-        /// Runs the command bound to the view of type <paramref name="viewType"/> on the page shown, as a touch on its
-        /// tap area does (the phone lists only tap areas that show something).
-        /// </summary>
-        public string TapArea(string viewType, string command)
-        {
-            OnUi(() =>
-            {
-                Element found = null;
-                void Walk(Element element)
-                {
-                    if (element.GetType().Name == viewType)
-                        found = element;
-                    foreach (var child in ((IElementController)element).LogicalChildren)
-                        Walk(child);
-                }
-                Walk(((NavigationPage)Xamarin.Forms.Application.Current.MainPage).CurrentPage);
-                var context = ((BindableObject)found).BindingContext;
-                ((ICommand)context.GetType().GetProperty(command).GetValue(context)).Execute(null);
-            });
-            return Phone.Screen();
-        }
-
         /// <summary>Goes back until the tool's measurement list shows.</summary>
         public string BackToList()
         {

@@ -64,14 +64,30 @@ namespace TestFlowMobile.Tests.Opm
             }
         }
 
+        /// <summary>
+        /// Scans until the meter is listed: the phone has one adapter, and a scan that another test runs keeps this
+        /// one from starting until it ends.
+        /// </summary>
+        private static async Task<INearbyDevice> ScanFor(IDeviceDiscoveryService discovery, string name)
+        {
+            for (int i = 0; i < 300; i++)
+            {
+                await discovery.TryScanNearbyDevicesAsync();
+                if (discovery.NearbyDevices.Any(d => d.Name == name))
+                    break;
+                await Task.Delay(100);
+            }
+            var nearby = discovery.NearbyDevices.Single(d => d.Name == name);
+            await discovery.StopScanAsync(false);
+            return nearby;
+        }
+
         [Fact]
         public async Task ScanConnectListAndDownloadAResultFromThePx1()
         {
             var hub = ioc.Get<IMessageHub>();
             var discovery = ioc.Get<IDeviceDiscoveryService>();
-            await discovery.TryScanNearbyDevicesAsync();
-            var nearby = discovery.NearbyDevices.Single(d => d.Name == "PX1-000777");
-            await discovery.StopScanAsync(false);
+            var nearby = await ScanFor(discovery, "PX1-000777");
 
             await Next<OpmDeviceSessionOpened>(hub, () => ioc.Get<IDeviceConnectionService>().ConnectDeviceAsync(nearby.Device));
             var session = ioc.Get<IOpmSessionManager>().CurrentSession;
@@ -102,9 +118,7 @@ namespace TestFlowMobile.Tests.Opm
             {
                 var hub = ioc.Get<IMessageHub>();
                 var discovery = ioc.Get<IDeviceDiscoveryService>();
-                await discovery.TryScanNearbyDevicesAsync();
-                var nearby = discovery.NearbyDevices.Single(d => d.Name == "PX1-000888");
-                await discovery.StopScanAsync(false);
+                var nearby = await ScanFor(discovery, "PX1-000888");
 
                 var completed = await Next<OpmDeviceConnectionCompleted>(hub, () => ioc.Get<IDeviceConnectionService>().ConnectDeviceAsync(nearby.Device));
 

@@ -615,6 +615,14 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
         {
             // Consumed by AddJob when the duplicate's view model is created.
             DuplicateJobGuidToCheck = jobGuid;
+            // The sync may have listed the duplicate before its id came back: it is checked on the UI thread,
+            // after its addition.
+            TaskRunner.Current.RunOnUiThread(() =>
+            {
+                var listed = Jobs.FirstOrDefault(x => x.JobGuid == jobGuid);
+                if (listed != null)
+                    listed.IsChecked = true;
+            });
         }
 
 
