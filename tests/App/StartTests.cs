@@ -27,7 +27,7 @@ namespace TestFlowMobile.Tests.App
             start.Environment["TESTFLOW_APP_DATA"] = Path.Combine(Path.GetTempPath(), "app-start-" + Guid.NewGuid());
             using (var phone = Process.Start(start))
             {
-                phone.StandardInput.Write("screen\nquit\n");
+                phone.StandardInput.Write("wait 2\nscreen\nquit\n");
                 phone.StandardInput.Close();
                 phone.ErrorDataReceived += (s, e) => { };
                 phone.BeginErrorReadLine();

@@ -89,8 +89,8 @@ namespace TestFlowMobile.Tests.OlxPlugin
             host.Run("toggle \"[switch off]\"");
             screen = host.WaitFor("Van-Hotspot");
 
-            screen = host.Run("tap \"FieldOffice\"");
-            Assert.Contains("Password for: FieldOffice", screen);
+            host.Run("tap \"FieldOffice\"");
+            Assert.Contains("Password for: FieldOffice", host.WaitFor("Password for: FieldOffice"));
             host.Run("type \"[entry]\" field-secret");
             host.Run("tap \"Connect\"");
             host.WaitFor("Current connected network");
