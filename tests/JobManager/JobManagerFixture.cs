@@ -123,7 +123,8 @@ namespace TestFlowMobile.Tests.JobManager
             Servers.StopAsync().GetAwaiter().GetResult();
         }
 
-        private static int FreePort()
+        /// <summary>A free port of this machine's loopback for stand-in servers.</summary>
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

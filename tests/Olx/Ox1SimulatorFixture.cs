@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Plugin.BLE;
@@ -26,10 +24,7 @@ namespace TestFlowMobile.Tests.Olx
 
         public async Task InitializeAsync()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-            listener.Stop();
+            var url = $"http://127.0.0.1:{TestFlowMobile.Tests.JobManager.JobManagerFixture.FreePort()}";
             servers = Servers.StubServers.Create(url, DataFolder);
             await servers.StartAsync();
 

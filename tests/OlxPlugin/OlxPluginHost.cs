@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Input;
 using Android.App;
@@ -51,10 +49,7 @@ namespace TestFlowMobile.Tests.OlxPlugin
         public OlxPluginHost()
         {
             DataFolder = Path.Combine(Path.GetTempPath(), "olx-plugin-tests-" + Guid.NewGuid().ToString("N"));
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-            listener.Stop();
+            Url = $"http://127.0.0.1:{TestFlowMobile.Tests.JobManager.JobManagerFixture.FreePort()}";
             servers = Servers.StubServers.Create(Url, Path.Combine(DataFolder, "servers"));
             PrepareInstrument(Path.Combine(DataFolder, "servers", "ox1", "SIMOX1-0001", "records.json"));
             servers.StartAsync().GetAwaiter().GetResult();

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Input;
 using Android.App;
@@ -57,10 +55,7 @@ namespace TestFlowMobile.Tests.OpmPlugin
             appData = Path.Combine(Path.GetTempPath(), "opm-plugin-tests-" + Guid.NewGuid().ToString("N"));
             if (System.Environment.GetEnvironmentVariable("TESTFLOW_APP_DATA") == null)
                 System.Environment.SetEnvironmentVariable("TESTFLOW_APP_DATA", appData);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            ServersUrl = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-            listener.Stop();
+            ServersUrl = $"http://127.0.0.1:{TestFlowMobile.Tests.JobManager.JobManagerFixture.FreePort()}";
             ServersData = Path.Combine(appData, "servers");
             servers = Servers.StubServers.Create(ServersUrl, ServersData);
             servers.StartAsync().Wait();
