@@ -15,13 +15,16 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Ralsanex.Olx.Core.Encoding;
 
 namespace Servers
 {
     public static class OxSimulatorRoutes
     {
         // WlanState flags, as the device reports them.
-        const int WlanDown = 0, WlanUp = 2, WlanScanResultsAvail = 0x10, WlanConnected = 0x40;
+        const int WlanDown = 0, WlanUp = 2, WlanScanning = 0x08, WlanScanResultsAvail = 0x10, WlanConnected = 0x40;
+        // While its radio is up the device scans again every ScanPeriod ms: Scanning for the first half, then results.
+        const int ScanPeriod = 4000;
         // DataErrorCode values the device answers with.
         const int Success = 0, UnsupportedCommand = 2, InvalidCommandArgs = 3, InvalidFormat = 4, InvalidId = 5;
         // WifiEntry flags.
@@ -162,6 +165,7 @@ namespace Servers
             byte[] reply = new byte[0];
             byte replyVersion;
             int replyPosition;
+            DateTime scanStarted = DateTime.UtcNow;
 
             public Session(string folder)
             {
@@ -172,7 +176,20 @@ namespace Servers
             public bool Active { get; set; }
             public int ErrorCode { get; private set; }
 
-            public int WlanState => (int?)Load("state.json", new JObject())["WlanState"] ?? WlanDown;
+            /// <summary>The radio state kept in state.json (Up, Connected) with the phase of the device's periodic scan.</summary>
+            public int WlanState
+            {
+                get
+                {
+                    var state = StoredWlanState;
+                    if ((state & WlanUp) == 0)
+                        return state;
+                    var scanning = (DateTime.UtcNow - scanStarted).TotalMilliseconds % ScanPeriod < ScanPeriod / 2;
+                    return state & ~(WlanScanning | WlanScanResultsAvail) | (scanning ? WlanScanning : WlanScanResultsAvail);
+                }
+            }
+
+            int StoredWlanState => (int?)Load("state.json", new JObject())["WlanState"] ?? WlanDown;
 
             public void ResetExchange()
             {
@@ -281,9 +298,9 @@ namespace Servers
                         case 10: GetJobHash(args); break;
                         case 11: StoreJob(args); break;
                         case 13: Content(args); break;
-                        case 16: SetState("WlanState", WlanUp | WlanScanResultsAvail | (WlanState & WlanConnected)); SetReply(null, 0, Success); break;
+                        case 16:
+                        case 18: SetState("WlanState", WlanUp | (StoredWlanState & WlanConnected)); scanStarted = DateTime.UtcNow; SetReply(null, 0, Success); break;
                         case 17: SetState("WlanState", WlanDown); SetReply(null, 0, Success); break;
-                        case 18: SetState("WlanState", WlanState | WlanUp | WlanScanResultsAvail); SetReply(null, 0, Success); break;
                         case 19: SetReply(Gzip(Networks()["Scanned"].ToString(Formatting.None)), 0, Success); break;
                         case 20: SetReply(Gzip(Networks()["Saved"].ToString(Formatting.None)), 0, Success); break;
                         case 21: GetConnectedNetwork(); break;
@@ -537,7 +554,11 @@ namespace Servers
                 SetReply(connected == null ? null : Gzip(connected.ToString(Formatting.None)), 0, Success);
             }
 
-            /// <summary>Joins a scanned network: it becomes saved, current and connected (the key is kept as sent).</summary>
+            /// <summary>
+            /// Joins a scanned network: it becomes saved, current and connected. A network with a key under "Keys" in
+            /// networks.json joins only with that key, sent encrypted or else the one saved with it; with another key
+            /// the join fails on the air and the device stays as it was.
+            /// </summary>
             void ConnectNetwork(string json)
             {
                 var request = JObject.Parse(json);
@@ -552,19 +573,26 @@ namespace Servers
                 }
                 var saved = (JArray)networks["Saved"];
                 var entry = saved.OfType<JObject>().FirstOrDefault(n => (string)n["Ssid"] == ssid);
+                var psk = (string)request["NewPsk"] ?? (string)entry?["Psk"];
+                var key = (string)networks["Keys"]?[ssid];
+                if (key != null && key != psk?.Decrypt())
+                {
+                    SetReply(null, 0, Success);
+                    return;
+                }
                 if (entry == null)
                 {
                     var id = saved.Select(n => (int?)n["Id"] ?? 0).DefaultIfEmpty(-1).Max() + 1;
                     entry = new JObject { ["Ssid"] = ssid, ["Auth"] = request["Auth"], ["Id"] = id, ["Priority"] = 0, ["Flags"] = WifiSaved };
                     saved.Add(entry);
                 }
-                entry["Psk"] = request["NewPsk"];
+                entry["Psk"] = psk;
                 foreach (var network in scanned)
                     network["Flags"] = ((int?)network["Flags"] ?? 0) & ~(WifiCurrent | WifiConnectedFlag);
                 target["Id"] = entry["Id"];
                 target["Flags"] = ((int?)target["Flags"] ?? 0) | WifiSaved | WifiCurrent | WifiConnectedFlag;
                 Save("networks.json", networks);
-                SetState("WlanState", WlanState | WlanUp | WlanConnected);
+                SetState("WlanState", WlanUp | WlanConnected);
                 SetReply(null, 0, Success);
             }
 
@@ -588,7 +616,7 @@ namespace Servers
                 foreach (var network in ((JArray)networks["Scanned"]).OfType<JObject>().Where(n => (int?)n["Id"] == id))
                 {
                     if ((((int?)network["Flags"] ?? 0) & WifiConnectedFlag) != 0)
-                        SetState("WlanState", WlanState & ~WlanConnected);
+                        SetState("WlanState", StoredWlanState & ~WlanConnected);
                     network["Id"] = -1;
                     network["Flags"] = 0;
                 }

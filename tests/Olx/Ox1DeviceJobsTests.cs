@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Ralsanex.Olm;
 using Ralsanex.Olx.Core;
+using Ralsanex.Olx.Core.Encoding;
 using Ralsanex.Olx.Core.Models;
 using Ralsanex.Olx.Core.Models.TestFlow;
 using Xunit;
@@ -140,24 +141,36 @@ namespace TestFlowMobile.Tests.Olx
         }
 
         [Fact]
-        public async Task Wifi_network_is_scanned_joined_and_forgotten()
+        public async Task Wifi_network_is_scanned_joined_with_its_key_alone_rejoined_when_saved_and_forgotten()
         {
             var session = await fixture.ConnectAsync();
             var settings = session.DeviceSettingsService;
+            Task Join(string ssid, string password) => settings.ConnectWlanNetworkAsync(
+                new WifiConnRequest { Ssid = ssid, Auth = WifiAuth.Wpa2Psk, NewPsk = password?.Encrypt() }, CancellationToken.None);
 
             await settings.TurnWlanUpAsync();
             await settings.BeginWlanScanAsync();
             var scanned = await settings.GetWlanScannedNetworksAsync(CancellationToken.None);
             Assert.Equal(new[] { "FieldOffice", "Van-Hotspot" }, scanned.Select(n => n.Ssid));
 
-            await settings.ConnectWlanNetworkAsync(new WifiConnRequest { Ssid = "FieldOffice", Auth = WifiAuth.Wpa2Psk, NewPsk = "secret" }, CancellationToken.None);
+            // A wrong key or none joins nothing; the network's key joins it.
+            await Join("FieldOffice", "wrong-secret");
+            await Join("FieldOffice", null);
+            Assert.Null(await settings.GetWlanConnectedNetworkAsync(CancellationToken.None));
+            await Join("FieldOffice", "field-secret");
+            Assert.Equal("FieldOffice", (await settings.GetWlanConnectedNetworkAsync(CancellationToken.None)).Ssid);
+            Assert.True((await session.DeviceStateService.GetWlanStateAsync() & WlanState.Connected) == WlanState.Connected);
+
+            // A second network replaces the first, which the device rejoins with the key it saved.
+            await Join("Van-Hotspot", "van-secret");
+            Assert.Equal("Van-Hotspot", (await settings.GetWlanConnectedNetworkAsync(CancellationToken.None)).Ssid);
+            await Join("FieldOffice", null);
             var connected = await settings.GetWlanConnectedNetworkAsync(CancellationToken.None);
             Assert.Equal("FieldOffice", connected.Ssid);
-            Assert.True((await session.DeviceStateService.GetWlanStateAsync() & WlanState.Connected) == WlanState.Connected);
 
             await settings.ForgetWlanNetworkAsync(connected.Id);
             Assert.Null(await settings.GetWlanConnectedNetworkAsync(CancellationToken.None));
-            Assert.Empty(await settings.GetWlanSavedNetworksAsync(CancellationToken.None));
+            Assert.Equal("Van-Hotspot", Assert.Single(await settings.GetWlanSavedNetworksAsync(CancellationToken.None)).Ssid);
         }
     }
 }

@@ -77,17 +77,16 @@ namespace TestFlowMobile.Tests.OlxPlugin
         }
 
         [Fact]
-        public void Step3_settings_show_the_instrument_and_its_wifi_is_joined_then_forgotten()
+        public void Step3_settings_show_the_instrument_and_its_wifi_lists_networks_as_it_opens_joins_two_in_turn_and_forgets_one()
         {
             host.BackToList();
             var screen = host.Run("tap \"OX1 settings\"");
             Assert.Contains("Serial number - OX1SIM0001", screen);
             Assert.Contains("Firmware version - 2.4.1", screen);
 
+            // The device's scan results fill the list as the page opens.
             host.Run("tap \"Wi-Fi\"");
-            host.Run("toggle \"[switch on]\"");
-            host.Run("toggle \"[switch off]\"");
-            screen = host.WaitFor("Van-Hotspot");
+            Assert.Contains("Van-Hotspot", host.WaitFor("Van-Hotspot"));
 
             host.Run("tap \"FieldOffice\"");
             Assert.Contains("Password for: FieldOffice", host.WaitFor("Password for: FieldOffice"));
@@ -96,10 +95,18 @@ namespace TestFlowMobile.Tests.OlxPlugin
             host.WaitFor("Current connected network");
             Assert.Equal("FieldOffice", (string)JObject.Parse(File.ReadAllText(Device("networks.json")))["Saved"].Single()["Ssid"]);
 
+            // A second network joined replaces the first as the connected one.
+            host.Run("tap \"Van-Hotspot\"");
+            host.WaitFor("Password for: Van-Hotspot");
+            host.Run("type \"[entry]\" van-secret");
+            host.Run("tap \"Connect\"");
+            screen = host.WaitFor("Available configured networks");
+            Assert.True(screen.IndexOf("Current connected network") < screen.IndexOf("Van-Hotspot") && screen.IndexOf("Van-Hotspot") < screen.IndexOf("Available configured"), screen);
+
             host.Run("tap \"[image button ic_Delete.png]\"");
             host.Run("tap \"Forget\"");
             host.WaitUntil(text => !text.Contains("Current connected network"));
-            Assert.Empty(JObject.Parse(File.ReadAllText(Device("networks.json")))["Saved"]);
+            Assert.Equal("FieldOffice", (string)JObject.Parse(File.ReadAllText(Device("networks.json")))["Saved"].Single()["Ssid"]);
         }
 
         [Fact]
