@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Ralsanex.TestFlow.JobManager.Definitions;
 using Ralsanex.TestFlowNG.ViewModels;
 using Ralsanex.TestFlowNG.ViewModels.Attachments;
@@ -53,6 +54,21 @@ namespace TestFlowMobile.Tests.ViewModels
             ViewModelsHost.WaitUntil(() => list.Headers.Items.Count == 2, "grid refreshed");
             Assert.Equal(new[] { "Clean connectors", "Power level" }, list.Headers.Items.Select(h => h.TestName).OrderBy(n => n));
             Assert.Equal(new[] { "F01", "F02", "F03" }, Enumerable.Range(0, 3).Select(i => Line(list, i).AggregatedIdentifier));
+            host.CloseJob(list);
+        }
+
+        [Fact]
+        public void JobFromTemplateKeepsTheIdentifiersTyped()
+        {
+            var job = host.CreateJobFromTemplate("Feeder 22", "D01", "D02");
+            var list = host.OpenJob(job);
+            Assert.Equal(new[] { "D01", "D02" }, job.Job.TestIdentifiers.OrderBy(i => i.RowNr).Select(i => i.AggregatedIdentifier));
+            // One test per identifier in each of the template's two categories.
+            Assert.Equal(4, job.Job.Tests.Count());
+            ViewModelsHost.WaitUntil(() => job.SyncStatus == SyncStatus.Synced, "job uploaded");
+            var stored = host.ServerJob(job.JobGuid);
+            Assert.Equal(2, ((JArray)stored["testIdentifiers"]).Count);
+            Assert.Equal(4, ((JArray)stored["tests"]).Count);
             host.CloseJob(list);
         }
 

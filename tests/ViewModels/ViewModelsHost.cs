@@ -137,9 +137,10 @@ namespace TestFlowMobile.Tests.ViewModels
 
         /// <summary>
         /// The creation wizard as the user goes through it: template, job name, test types (those
-        /// of the template), identifiers, create; returns the new job's row once it is listed.
+        /// of the template), identifiers (the fibres from..to, when given), create; returns the new
+        /// job's row once it is listed.
         /// </summary>
-        public JobViewModel CreateJobFromTemplate(string name)
+        public JobViewModel CreateJobFromTemplate(string name, string from = null, string to = null)
         {
             var jobs = Jobs();
             // The template must be downloaded and listed (the list keeps templates apart) first.
@@ -158,6 +159,8 @@ namespace TestFlowMobile.Tests.ViewModels
             properties.Job = name;
             Next(properties, wizard, JobTestCreationSteps.TestLink);
             Next(Get<TestLinkViewModel>(), wizard, JobTestCreationSteps.AddIdentifier);
+            if (from != null)
+                AddRange(wizard, "Fiber", from, to);
             Get<AddIdentifierViewModel>().NextCommand.Execute(null);
             WaitUntil(() => States.SelectedModalPage == ApplicationStates.ModalPage.None, "wizard closed");
             JobViewModel job = null;
@@ -206,6 +209,14 @@ namespace TestFlowMobile.Tests.ViewModels
             foreach (var range in Get<AddIdentifierViewModel>().IdentifierTypeList.Where(i => i.IsIdentifier).ToList())
                 range.RemoveIdentifierCommand.Execute(range);
             WaitUntil(() => Get<TestCreationModel>().TestIdentifierList.Count == 0, "ranges removed");
+            AddRange(wizard, name, from, to);
+            Get<AddIdentifierViewModel>().NextCommand.Execute(null);
+            WaitUntil(() => States.SelectedModalPage == ApplicationStates.ModalPage.None, "wizard closed");
+        }
+
+        /// <summary>"Add test identifier", the range name from..to, done: back on the identifier list.</summary>
+        private void AddRange(BaseJobTestCreationViewModel wizard, string name, string from, string to)
+        {
             var add = Get<AddIdentifierViewModel>().IdentifierTypeList.Single(i => i.IsAddIdentifier);
             add.AddIdentifierCommand.Execute(add);
             WaitUntil(() => wizard.CurrentJobTestCreationView == JobTestCreationSteps.EditIdentifier, "identifier form");
@@ -214,8 +225,12 @@ namespace TestFlowMobile.Tests.ViewModels
             edit.TestIdentifierFrom = from;
             edit.TestIdentifierTo = to;
             Next(edit, wizard, JobTestCreationSteps.AddIdentifier);
-            Get<AddIdentifierViewModel>().NextCommand.Execute(null);
-            WaitUntil(() => States.SelectedModalPage == ApplicationStates.ModalPage.None, "wizard closed");
+        }
+
+        /// <summary>The job as the server stores it.</summary>
+        public JObject ServerJob(Guid jobId)
+        {
+            return (JObject)JObject.Parse(File.ReadAllText(Path.Combine(fixture.DataFolder, "servers", "testflow", "northfield", "jobs", jobId.ToString(), "job.json")))["job"];
         }
 
         public static void Next(BaseCreationViewModel step, BaseJobTestCreationViewModel wizard, JobTestCreationSteps expected)

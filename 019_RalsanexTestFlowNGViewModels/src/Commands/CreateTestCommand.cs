@@ -66,19 +66,9 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
                     {
                         var guid = jobCreationService.CreateJobFromTemplate(testCreationModel.SelectedJob);
 
-                        // When the template has test categories, the method leaves here without
-                        // adding identifiers or resetting the creation step; the refreshed list
-                        // carries the categories.
-                        if (testCreationModel.SelectedJob.Job.TestCategories.Any())
-                        {
-                            jobsViewModel.UnloadSelectedJob();
-                            testCreationModel.RefreshTestIdentifierList();      // Reload the test identifier to send Test Category
-                            appStates.PopModalPage();
-                            return;
-                        }
-
                         // The new job is loaded so that AddTestIdentifiers targets it rather than
-                        // the template.
+                        // the template; the identifiers typed become its tests in the categories
+                        // it took from the template.
                         JobHandler.Self().LoadJob(guid);
                         progress.DisposeAndWait();
                     }
