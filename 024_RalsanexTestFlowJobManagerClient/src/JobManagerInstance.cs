@@ -168,6 +168,10 @@ namespace Ralsanex.TestFlow.JobManager.Client
             {
                 lock (SyncRoot)
                 {
+                    // An attachment of the same file name is replaced (the user chose to overwrite it).
+                    var replaced = Job.Attachments.FirstOrDefault(a => a.FileName == attachmentFile.FileName && !a.IsDeleted);
+                    if (replaced != null)
+                        Delete(replaced);
                     ((IJobInternal)Job).Attachments.Add(attachmentFile);
                     Store(attachmentFile);
                     // After Store: storing an attachment deletes its file in the job (012).

@@ -125,6 +125,10 @@ namespace Ralsanex.TestFlow.JobManager.Client
                 lock (manager.SyncRoot)
                 {
                     var test = GetTest();
+                    // An attachment of the same file name is replaced (the user chose to overwrite it).
+                    var replaced = test.AttachmentFiles.FirstOrDefault(a => a.FileName == attachmentFile.FileName && !a.IsDeleted);
+                    if (replaced != null)
+                        manager.Delete(replaced);
                     ((ITestAttachmentFileInternal)attachmentFile).TestId = testId;
                     JobManagerInstance.TakeFile(attachmentFile, manager.AttachmentPath(attachmentFile));
                     JobManagerInstance.MarkDirty(attachmentFile);

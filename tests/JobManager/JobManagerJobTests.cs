@@ -113,6 +113,38 @@ namespace TestFlowMobile.Tests.JobManager
         }
 
         [Fact]
+        public void AttachmentAddedAgainUnderItsNameReplacesTheFirst()
+        {
+            var manager = fixture.CreateJob("Link 15");
+            var jobId = manager.Job.ObjectUniqueIdentifier;
+            var factory = Manager.Factory;
+            var testId = manager.Job.Tests.First().ObjectUniqueIdentifier;
+            var tests = manager.GetTestOperationsFor(testId);
+            var notes = Path.Combine(fixture.DataFolder, "site-notes.txt");
+            File.WriteAllText(notes, "first visit");
+            manager.JobOperations.AddJobAttachments(factory.CreateAttachmentFile(notes), e => { });
+            tests.AddTestAttachment(factory.CreateTestAttachmentFile(notes), e => { });
+            JobManagerFixture.SyncAndWait(manager, false);
+            manager.SynchroActive = false;
+
+            // As the attachment pages do when the user answers "Overwrite".
+            File.WriteAllText(notes, "second visit");
+            manager.JobOperations.AddJobAttachments(factory.CreateAttachmentFile(notes), e => { });
+            tests.AddTestAttachment(factory.CreateTestAttachmentFile(notes), e => { });
+            Assert.Single(manager.Job.Attachments);
+            Assert.Single(manager.Job.Tests.Single(t => t.ObjectUniqueIdentifier == testId).AttachmentFiles);
+            JobManagerFixture.SyncAndWait(manager, false);
+            Manager.Release(jobId);
+
+            var again = JobManagerFixture.DownloadAgain(jobId);
+            var attachment = again.Job.Attachments.Single();
+            Assert.Single(again.Job.Tests.Single(t => t.ObjectUniqueIdentifier == testId).AttachmentFiles);
+            var path = CommonUtils.GetJobAttachmentFilePath(attachment.FileName, again.JobOperations.GetLocalPersistencyPath(), jobId.ToString());
+            Assert.Equal("second visit", File.ReadAllText(path));
+            Manager.Release(jobId);
+        }
+
+        [Fact]
         public void SelfAssignmentAndCompletionReachTheServer()
         {
             var manager = fixture.CreateJob("Link 13");
