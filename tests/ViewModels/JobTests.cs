@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -10,6 +11,7 @@ using Ralsanex.TestFlowNG.ViewModels.Comments;
 using Ralsanex.TestFlowNG.ViewModels.Dialog;
 using Ralsanex.TestFlowNG.ViewModels.Jobs;
 using Ralsanex.TestFlowNG.ViewModels.Tests;
+using Ralsanex.TestFlowNGMobile.App.Converters;
 using Ralsanex.TestFlowNGMobile.BusinessLogic;
 using TestFlowMobile.Tests.JobManager;
 using Xunit;
@@ -86,6 +88,8 @@ namespace TestFlowMobile.Tests.ViewModels
 
             task.OpenTestExtensionCommand.Execute(task);
             ViewModelsHost.WaitUntil(() => task.Verdict == TestVerdict.Success, "task done");
+            // The cell's icon, as 003's test cell binds it.
+            Assert.Equal("ic_tfm_done.png", new VerdictToImageConverter().Convert(task, typeof(Xamarin.Forms.ImageSource), null, CultureInfo.InvariantCulture));
             task.OpenTestExtensionCommand.Execute(task);
             ViewModelsHost.WaitUntil(() => task.Verdict == TestVerdict.None, "task undone");
             Assert.Equal(ApplicationStates.Page.IdentifierSummary, host.States.SelectedPage);

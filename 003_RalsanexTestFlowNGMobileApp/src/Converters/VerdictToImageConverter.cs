@@ -31,6 +31,8 @@ namespace Ralsanex.TestFlowNGMobile.App.Converters
                 {
                     switch (model.Verdict)
                     {
+                        // Done: a two-state task's Success, the picker's Done (ToBeVerified).
+                        case TestVerdict.Success:
                         case TestVerdict.ToBeVerified:
                             return DoneImage;
                         case TestVerdict.Passed:

@@ -212,6 +212,8 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
 
             switch (this.testItemViewModel.Verdict)
             {
+              // Done: a two-state task's Success, the picker's Done (ToBeVerified).
+              case TestVerdict.Success:
               case TestVerdict.ToBeVerified:
                 this.StatusIndicator.Source = DoneImage;
                 break;
