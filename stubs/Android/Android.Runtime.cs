@@ -30,6 +30,9 @@ namespace Android.Runtime
 
         public static string PackageName => AppAssembly?.GetName().Name ?? "app";
 
+        /// <summary>The app package's assets (file:///android_asset/...): the Assets folder installed beside the app.</summary>
+        public static string AssetsDirectory => Path.Combine(Path.GetDirectoryName(AppAssembly?.Location ?? AppContext.BaseDirectory), "Assets");
+
         /// <summary>The app's private data folder: TESTFLOW_APP_DATA, else "testflow" in the user's local data folder (as Xamarin.Essentials' FileSystem).</summary>
         public static string DataDirectory
         {

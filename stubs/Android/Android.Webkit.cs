@@ -1,7 +1,12 @@
 // Stand-in for Android.Webkit of Mono.Android: a web view that loads addresses and reports the page finished to
-// its client. It has no HTML engine: scripts are not run (their callback gets no value) and it draws nothing.
+// its client. It has no HTML engine: scripts are not run (their callback gets no value) and it draws nothing; of a
+// page of the app's assets (file:///android_asset/...) it reads the title.
+using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
 using Android.Content;
 using Android.OS;
+using Android.Runtime;
 
 namespace Android.Webkit
 {
@@ -36,6 +41,9 @@ namespace Android.Webkit
 
         public string Url { get; private set; }
 
+        /// <summary>The loaded page's title; null when no page of the app's assets was loaded.</summary>
+        public string Title { get; private set; }
+
         public int ScrollY { get; private set; }
 
         public void SetWebViewClient(WebViewClient client) => this.client = client;
@@ -43,7 +51,20 @@ namespace Android.Webkit
         public void LoadUrl(string url)
         {
             Url = url;
+            Title = AssetTitle(url);
             RunOnUi(() => client?.OnPageFinished(this, url));
+        }
+
+        static string AssetTitle(string url)
+        {
+            const string assets = "file:///android_asset/";
+            if (url == null || !url.StartsWith(assets))
+                return null;
+            string path = Path.Combine(HostDevice.AssetsDirectory, WebUtility.UrlDecode(url.Substring(assets.Length).Split('?', '#')[0]));
+            if (!File.Exists(path))
+                return null;
+            var title = Regex.Match(File.ReadAllText(path), "<title>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            return title.Success ? WebUtility.HtmlDecode(title.Groups[1].Value.Trim()) : null;
         }
 
         public void EvaluateJavascript(string script, IValueCallback resultCallback)

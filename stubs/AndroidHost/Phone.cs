@@ -14,6 +14,7 @@ using Android.OS;
 using Android.Runtime;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 using Application = Xamarin.Forms.Application;
 
 namespace AndroidHost
@@ -32,6 +33,7 @@ namespace AndroidHost
 
         readonly TextWriter output;
         readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
+        readonly ConditionalWeakTable<WebView, WebViewRenderer> webViews = new ConditionalWeakTable<WebView, WebViewRenderer>();
         List<Line> lines = new List<Line>();
         Activity activity;
 
@@ -446,7 +448,9 @@ namespace AndroidHost
                         Add(depth, "[image " + Source(image.Source) + "]", tap);
                         return;
                     case WebView web:
-                        Add(depth, "[web " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? "html " + html.BaseUrl : "") + "]", tap);
+                        // The page's title as the web view that loaded it (made by its renderer once) reads it.
+                        var page = phone.webViews.GetValue(web, w => { var renderer = new WebViewRenderer(phone.activity); renderer.SetElement(w); return renderer; }).Control.Title;
+                        Add(depth, "[web " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? "html " + html.BaseUrl : "") + "]" + (page != null ? " " + page : ""), tap);
                         return;
                     case ActivityIndicator busy:
                         if (busy.IsRunning)

@@ -112,6 +112,21 @@ namespace Xamarin.Forms.Platform.Android
             if (e.NewElement != null && Control == null)
                 SetNativeControl(new global::Android.Webkit.WebView(Context));
             base.OnElementChanged(e);
+            Load();
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == WebView.SourceProperty.PropertyName)
+                Load();
+        }
+
+        /// <summary>As Forms' renderer: the element's address is loaded into the native view.</summary>
+        void Load()
+        {
+            if (Element?.Source is UrlWebViewSource source)
+                Control.LoadUrl(source.Url);
         }
     }
 
