@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Ralsanex.TestFlow.JobManager.Definitions;
 using Ralsanex.TestFlowNG.ViewModels;
 using Ralsanex.TestFlowNG.ViewModels.Attachments;
@@ -9,6 +11,7 @@ using Ralsanex.TestFlowNG.ViewModels.Comments;
 using Ralsanex.TestFlowNG.ViewModels.Dialog;
 using Ralsanex.TestFlowNG.ViewModels.Jobs;
 using Ralsanex.TestFlowNG.ViewModels.Tests;
+using Ralsanex.TestFlowNGMobile.App.Converters;
 using Ralsanex.TestFlowNGMobile.BusinessLogic;
 using TestFlowMobile.Tests.JobManager;
 using Xunit;
@@ -57,6 +60,21 @@ namespace TestFlowMobile.Tests.ViewModels
         }
 
         [Fact]
+        public void JobFromTemplateKeepsTheIdentifiersTyped()
+        {
+            var job = host.CreateJobFromTemplate("Feeder 22", "D01", "D02");
+            var list = host.OpenJob(job);
+            Assert.Equal(new[] { "D01", "D02" }, job.Job.TestIdentifiers.OrderBy(i => i.RowNr).Select(i => i.AggregatedIdentifier));
+            // One test per identifier in each of the template's two categories.
+            Assert.Equal(4, job.Job.Tests.Count());
+            ViewModelsHost.WaitUntil(() => job.SyncStatus == SyncStatus.Synced, "job uploaded");
+            var stored = host.ServerJob(job.JobGuid);
+            Assert.Equal(2, ((JArray)stored["testIdentifiers"]).Count);
+            Assert.Equal(4, ((JArray)stored["tests"]).Count);
+            host.CloseJob(list);
+        }
+
+        [Fact]
         public void TwoStateTaskVerdictTogglesOnTapAndCommentIsKept()
         {
             var here = host.Get<Geolocation>();
@@ -70,6 +88,8 @@ namespace TestFlowMobile.Tests.ViewModels
 
             task.OpenTestExtensionCommand.Execute(task);
             ViewModelsHost.WaitUntil(() => task.Verdict == TestVerdict.Success, "task done");
+            // The cell's icon, as 003's test cell binds it.
+            Assert.Equal("ic_tfm_done.png", new VerdictToImageConverter().Convert(task, typeof(Xamarin.Forms.ImageSource), null, CultureInfo.InvariantCulture));
             task.OpenTestExtensionCommand.Execute(task);
             ViewModelsHost.WaitUntil(() => task.Verdict == TestVerdict.None, "task undone");
             Assert.Equal(ApplicationStates.Page.IdentifierSummary, host.States.SelectedPage);
