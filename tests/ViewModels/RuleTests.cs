@@ -5,14 +5,16 @@ using Ralsanex.TestFlowNG.ViewModels;
 using Ralsanex.TestFlowNG.ViewModels.Common;
 using Ralsanex.TestFlowNG.ViewModels.Jobs;
 using Ralsanex.TestFlowNG.ViewModels.Tests;
+using Ralsanex.TestFlow.JobManager.Definitions.EventArguments;
 using Ralsanex.TestFlowNGMobile.BusinessLogic;
+using Ralsanex.TestFlowNGMobile.BusinessLogic.Services;
 using Ralsanex.TestFlowNGMobile.MobileResources;
 using TestFlowMobile.Tests.JobManager;
 using Xunit;
 
 namespace TestFlowMobile.Tests.ViewModels
 {
-    /// <summary>Rules the jobs rest on: moving between tests, sync error texts, one checked job.</summary>
+    /// <summary>Rules the jobs rest on: moving between tests, sync error texts, the upload banner, one checked job.</summary>
     [Collection("JobManager")]
     public class RuleTests : IDisposable
     {
@@ -73,6 +75,20 @@ namespace TestFlowMobile.Tests.ViewModels
             var text = ResourceTestFlowMobile.ResourceManager.GetString(resourceKey);
             Assert.Equal(resourceKey == "MSG_LOCAL_FULLDISK_WITH_JOB_NAME" ? string.Format(text, jobName) : string.Format(text, (int)code, jobName), banner.LastSyncMessage);
             Assert.True(banner.IsExceptionOccured);
+        }
+
+        [Fact]
+        public void UploadOfTheLastResultIsNotHeldWhileTheBannerShowsItDone()
+        {
+            var banner = host.Jobs().ResultFileUploadProgress;
+            var progress = ResultFileUploadProgressService.Instance;
+
+            // As 020's JobDownloadUploadService hands on the job manager's report, from the upload.
+            progress.UploadProgressData = new JobResultFileUploadProgressEventArgs("Feeder 43", 1, 1);
+
+            Assert.True(progress.IsUploadInprogress);
+            Assert.Equal(1.0F, banner.PercentCompleted);
+            ViewModelsHost.WaitUntil(() => !progress.IsUploadInprogress, "banner cleared");
         }
 
         [Fact]

@@ -3,7 +3,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Common
   using System;
   using System.ComponentModel;
   using System.Globalization;
-  using System.Threading;
+  using System.Threading.Tasks;
   using Ralsanex.TestFlow.Utility.Network;
   using Ralsanex.TestFlowNGMobile.BusinessLogic.Services;
   using Ralsanex.TestFlowNGMobile.MobileResources;
@@ -116,11 +116,10 @@ namespace Ralsanex.TestFlowNG.ViewModels.Common
           this.resultFileUploadProgressService.UploadProgressData.JobName.Substring(0, MAX_JOBNAME_DISPLAY_LENGTH - 3).Trim() + "...";
         
         // Keeps the completed state visible for three seconds before clearing the in-progress
-        // flag; this blocks the thread raising the event for that time.
+        // flag, without holding the upload that raised the event.
         if (this.PercentCompleted == 1.0F)
         {
-          Thread.Sleep(3000);
-          this.resultFileUploadProgressService.IsUploadInprogress = false;
+          Task.Delay(3000).ContinueWith(task => this.resultFileUploadProgressService.IsUploadInprogress = false);
         }
       }
     }
