@@ -129,8 +129,14 @@ namespace Ralsanex.Fip.ViewModels.ViewModels.TestConfigurations
             ConnectorType = new AnalysisConfigurationItem("Connector", new[] { "Single fiber" }, "Single fiber");
             ConnectorFiberType = new AnalysisConfigurationItem("Fiber", new[] { "SM", "MM" }, "SM");
             ConnectorTip = new AnalysisConfigurationItem("Tip", new[] { "UPC", "APC" }, "UPC");
+            ConnectorSubType = new AnalysisConfigurationItem("Connector sub type", new[] { "LC", "SC", "FC", "ST" }, "LC");
+            KeyOrientation = new AnalysisConfigurationItem("Key orientation", new[] { "Key up", "Key down" }, "Key up");
+            FiberArrangement = new AnalysisConfigurationItem("Fiber arrangement", new[] { "Single row", "Two rows" }, "Single row");
             InspectionAnalysis = new AnalysisConfigurationSwitchViewModel("Inspection analysis", true);
             StopOnFirstFail = new AnalysisConfigurationSwitchViewModel("Stop on first fail", false);
+            ContinuityAnalysis = new AnalysisConfigurationSwitchViewModel("Continuity analysis", false);
+            PolarityAnalysis = new AnalysisConfigurationSwitchViewModel("Polarity analysis", false);
+            PolarityExpected = new AnalysisConfigurationItem("Polarity expected", new[] { "Type A", "Type B", "Type C" }, "Type A");
         }
 
         public event EventHandler Validated;
@@ -145,7 +151,24 @@ namespace Ralsanex.Fip.ViewModels.ViewModels.TestConfigurations
 
         public AnalysisConfigurationSwitchViewModel StopOnFirstFail { get; private set; }
 
+        public AnalysisConfigurationItem ConnectorSubType { get; private set; }
+
+        public AnalysisConfigurationItem KeyOrientation { get; private set; }
+
+        public AnalysisConfigurationItem FiberArrangement { get; private set; }
+
+        public AnalysisConfigurationSwitchViewModel ContinuityAnalysis { get; private set; }
+
+        public AnalysisConfigurationSwitchViewModel PolarityAnalysis { get; private set; }
+
+        public AnalysisConfigurationItem PolarityExpected { get; private set; }
+
         public bool EnableInspectionChange
+        {
+            get { return true; }
+        }
+
+        public bool EnableContinuityAndPolarityChange
         {
             get { return true; }
         }
