@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Alnerix.Plugin.Mobile.TestFlow;
 using FipMobile.Droid.Repositories;
 using Ralsanex.Fip.Models.UserPreferences;
@@ -37,6 +39,30 @@ namespace TestFlowMobile.Tests.Fip
                 Assert.EndsWith(".alnerix2", file);
                 Assert.True(File.Exists(file));
                 Assert.Equal(new[] { "begin", "commit" }, host.Transactions);
+            }
+        }
+
+        [Theory]
+        [InlineData(AutoNavigateType.Always, new[] { "begin", "commit", "next", "begin", "commit" })]
+        [InlineData(AutoNavigateType.Never, new[] { "begin", "commit", "begin", "commit" })]
+        public void AutoCaptureCapturesByItselfAndTheNextCaptureNavigatesAsThePreferenceSays(AutoNavigateType navigate, string[] transactions)
+        {
+            using (var host = new FipHost().Start())
+            {
+                host.Container.Get<IUserPreferencesStorage>().ChangeAutoNavigateType((int)navigate);
+                host.Connect();
+                host.Phone.Run("tap \"\u25BC\"");
+                host.WaitFor("Auto capture");
+                host.Phone.Run("toggle 17");
+                host.WaitFor("autoCaptureOn.png");
+
+                host.WaitFor("Pass");
+                var until = DateTime.UtcNow.AddSeconds(30);
+                while (host.Transactions.ToArray().Count(t => t == "commit") < 2 && DateTime.UtcNow < until)
+                    Thread.Sleep(200);
+
+                Assert.Equal(transactions, host.Transactions.ToArray().Take(transactions.Length));
+                host.Container.Get<IUserPreferencesStorage>().ChangeAutoNavigateType((int)AutoNavigateType.Never);
             }
         }
 
@@ -94,6 +120,32 @@ namespace TestFlowMobile.Tests.Fip
 
                 host.Phone.Run("tap \"Close\"");
                 host.WaitFor("Probes available");
+            }
+        }
+
+        [Fact]
+        public void AnalysisConfigurationPageShowsItsSettingsAndKeepsThem()
+        {
+            using (var host = new FipHost().Start())
+            {
+                host.WaitFor("Probes available");
+                host.Phone.Run("tap \"Test configurations\"");
+                host.WaitFor("== Test configurations ==");
+                host.Phone.Run("tap \"Single fiber\"");
+                Assert.Contains("Polarity expected", host.WaitFor("Continuity analysis"));
+                host.Phone.Run("tap \"Single row\"");
+                host.WaitFor("== Fiber arrangement ==");
+                host.Phone.Run("tap \"Two rows\"");
+                host.Phone.Run("tap \"Close\"");
+                host.WaitFor("== Analysis configuration ==");
+                host.Phone.Run("toggle 29");
+                host.Phone.Run("tap \"Close\"");
+                host.WaitFor("== Test configurations ==");
+
+                host.Phone.Run("tap \"Single fiber\"");
+                var screen = host.WaitFor("Continuity analysis");
+                Assert.Contains("Two rows", screen);
+                Assert.Contains("28 Continuity analysis\n 29 [switch on]", screen);
             }
         }
 

@@ -20,6 +20,11 @@ namespace Ralsanex.Fip.ViewModels.Services
 
         event EventHandler ConnectionLost;
 
+        /// <summary>
+        /// The probe asks for a capture by itself (auto capture).
+        /// </summary>
+        event EventHandler CaptureRequested;
+
         int BatteryLevel { get; }
 
         void StartDetection();

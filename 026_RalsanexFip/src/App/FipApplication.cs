@@ -1,6 +1,8 @@
 using Ralsanex.Fip.Models;
 using Ralsanex.Fip.Models.UserPreferences;
+using Ralsanex.Fip.ViewModels.Commands;
 using Ralsanex.Fip.ViewModels.Controllers;
+using Ralsanex.Fip.ViewModels.Services;
 using Ralsanex.Mvvm;
 
 namespace Fip.App
@@ -22,6 +24,8 @@ namespace Fip.App
         {
             var storage = Container.Get<IUserPreferencesStorage>();
             storage.Load(Container.Get<UserPreferencesModel>());
+            // A capture the probe asks for goes to the capture command as one asked by the probe.
+            Container.Get<IFipDevice>().CaptureRequested += (sender, args) => TaskRunner.Current.RunOnUiThread(() => Container.Get<FipCaptureButtonCommand>().Execute(true));
         }
 
         public void Start()

@@ -1,6 +1,7 @@
 // Stand-in for the FIP probe (a USB/Wi-Fi fibre inspection microscope): a simulated probe that the
 // detection lists, that connects, streams live frames and captures from the image files of its data
-// folder (FIP_PROBE_DATA, by default the FipProbe folder beside this assembly).
+// folder (FIP_PROBE_DATA, by default the FipProbe folder beside this assembly). With auto capture on,
+// it asks for a capture each time its image has stayed the same for SteadyFramesBeforeCapture frames.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +18,7 @@ namespace Ralsanex.Fip.Simulation
     {
         public const string DataFolderVariable = "FIP_PROBE_DATA";
         public const int FrameIntervalInMs = 1000;
+        public const int SteadyFramesBeforeCapture = 2;
 
         private static readonly FipDescriptor Probe = new FipDescriptor("FIP simulated probe", "SIM-0001");
 
@@ -25,7 +27,9 @@ namespace Ralsanex.Fip.Simulation
         private List<FipDescriptor> _detectedFips = new List<FipDescriptor>();
         private Timer _streamTimer;
         private bool _connected;
+        private bool _streaming;
         private int _frameIndex;
+        private int _steadyFrames;
         private string _currentFrame;
 
         public SimulatedProbe()
@@ -47,6 +51,8 @@ namespace Ralsanex.Fip.Simulation
         public event EventHandler<IAlnerixDrawable> FrameReceived;
 
         public event EventHandler ConnectionLost;
+
+        public event EventHandler CaptureRequested;
 
         public int BatteryLevel
         {
@@ -76,6 +82,9 @@ namespace Ralsanex.Fip.Simulation
             lock (_lock)
             {
                 _connected = Probe.Equals(fip) && GetImages().Any();
+                // The probe looks at the fibre from the connection on; the stream only sends what it sees.
+                if (_connected && _streamTimer == null)
+                    _streamTimer = new Timer(_ => SendFrame(), null, FrameIntervalInMs, FrameIntervalInMs);
                 return _connected;
             }
         }
@@ -85,6 +94,8 @@ namespace Ralsanex.Fip.Simulation
             StopStream();
             lock (_lock)
             {
+                _streamTimer?.Dispose();
+                _streamTimer = null;
                 _connected = false;
             }
         }
@@ -93,10 +104,11 @@ namespace Ralsanex.Fip.Simulation
         {
             lock (_lock)
             {
-                if (!_connected || _streamTimer != null)
+                if (!_connected || _streaming)
                     return;
 
-                _streamTimer = new Timer(_ => SendFrame(), null, 0, FrameIntervalInMs);
+                _streaming = true;
+                _streamTimer?.Change(0, FrameIntervalInMs);
             }
         }
 
@@ -104,8 +116,7 @@ namespace Ralsanex.Fip.Simulation
         {
             lock (_lock)
             {
-                _streamTimer?.Dispose();
-                _streamTimer = null;
+                _streaming = false;
             }
         }
 
@@ -153,6 +164,8 @@ namespace Ralsanex.Fip.Simulation
         private void SendFrame()
         {
             string frame;
+            bool streaming;
+            bool captureAsked;
             lock (_lock)
             {
                 var images = GetImages().ToList();
@@ -168,10 +181,18 @@ namespace Ralsanex.Fip.Simulation
                 }
 
                 frame = images[_frameIndex++ % images.Count];
+                _steadyFrames = frame == _currentFrame ? _steadyFrames + 1 : 0;
                 _currentFrame = frame;
+                captureAsked = _options.TryGetValue(CommandType.SetAutoCapture, out var autoCapture) && autoCapture is true && _steadyFrames >= SteadyFramesBeforeCapture;
+                if (captureAsked)
+                    _steadyFrames = 0;
+                streaming = _streaming;
             }
 
-            FrameReceived?.Invoke(this, new Frame(frame));
+            if (streaming)
+                FrameReceived?.Invoke(this, new Frame(frame));
+            if (captureAsked)
+                CaptureRequested?.Invoke(this, EventArgs.Empty);
         }
 
         private IEnumerable<string> GetImages()
