@@ -100,9 +100,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Common
     {
       if (e.PropertyName == "UploadProgressData")
       {
-        // If both counts are integers this is integer division, giving 0 until every file is
-        // uploaded and then 1; for example 3 of 4 gives 0.
-        this.PercentCompleted = this.resultFileUploadProgressService.UploadProgressData.UploadedFiles / this.resultFileUploadProgressService.UploadProgressData.TotalFiles;
+        this.PercentCompleted = (float)this.resultFileUploadProgressService.UploadProgressData.UploadedFiles / this.resultFileUploadProgressService.UploadProgressData.TotalFiles;
         this.resultFileUploadProgressService.IsUploadInprogress = true;
         this.CurrentUploadStatus = string.Format(
          "{0} / {1} {2}",
