@@ -1,5 +1,6 @@
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -50,7 +51,7 @@ namespace TestFlowMobile.Tests.OpmPlugin
 
             screen = host.Run("tap \"Feeder 12 power\"");
             Assert.Contains("Min/Max Power 1310 nm", screen);
-            Assert.Contains("60.3", screen);
+            Assert.Contains("-12.20", screen);
             Assert.Contains("-25.00 dBm", screen);
 
             screen = host.Run("tap \"opm_ArrowRightBlue.png\"");
@@ -72,14 +73,21 @@ namespace TestFlowMobile.Tests.OpmPlugin
         public void ThePowerUnitChosenInTheSettingsIsKept()
         {
             host.Connect("PX1-000123");
+            Assert.Contains("-12.34", host.Run("tap \"Feeder 12 power\""));
             var screen = host.Run("tap \"PX1 settings\"");
             Assert.Contains("Software version - 1.0.0", screen);
             screen = host.Run("tap W");
             Assert.Equal("W", Xamarin.Forms.Application.Current.Properties["CurrentPowerUnit"]);
+            // The single-wavelength view shows the reading in the unit chosen.
+            screen = host.Run("tap \"ic_opm_close.png\"");
+            Assert.Contains("58.4", screen);
+            Assert.DoesNotContain("-12.34", screen);
+            host.Run("tap \"PX1 settings\"");
             host.Run("tap dBm");
             Assert.Equal("dBm", Xamarin.Forms.Application.Current.Properties["CurrentPowerUnit"]);
             screen = host.Run("tap \"ic_opm_close.png\"");
-            Assert.Contains("Feeder 12 power", screen);
+            Assert.Contains("-12.34", screen);
+            Assert.DoesNotContain("58.4", screen);
         }
 
         [Fact]
@@ -121,7 +129,8 @@ namespace TestFlowMobile.Tests.OpmPlugin
                 host.Run("wait 3");
 
                 // The result was posted to the measurement server and the report made from it was downloaded and opened.
-                Assert.Single(Directory.GetFiles(Path.Combine(host.ServersData, "tm", "results")));
+                var posted = Directory.GetFiles(Path.Combine(host.ServersData, "tm", "results")).Single();
+                Assert.Equal("Cabinet 4", (string)JObject.Parse(File.ReadAllText(posted))["brief"]["FiberInformation"]["LocationB"]);
                 Assert.Contains("Feeder 12 power.pdf] (application/pdf)", host.Output.ToString());
             }
             finally

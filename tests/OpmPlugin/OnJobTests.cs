@@ -14,10 +14,13 @@ namespace TestFlowMobile.Tests.OpmPlugin
     public class OnJobTests
     {
         private readonly OpmPluginHost host;
+        /// <summary>The extension keeps the handle of the first test it is shown with, so the tests share one.</summary>
+        private static readonly TestHandle handle = new TestHandle();
 
         public OnJobTests(OpmPluginHost host)
         {
             this.host = host;
+            handle.Commits = 0;
         }
 
         private sealed class TestInfo : ITestInfo
@@ -30,7 +33,7 @@ namespace TestFlowMobile.Tests.OpmPlugin
         /// <summary>The host side of the test view: it shows the extension's modal pages and counts the committed transactions.</summary>
         private sealed class TestHandle : ITestFlowTestHandle, ITestTransaction
         {
-            public int Commits { get; private set; }
+            public int Commits { get; set; }
             public string TestFlowAuthenticationToken => null;
             public string FmsAuthenticationToken => null;
             public Guid TestUniqueId { get; set; }
@@ -114,7 +117,7 @@ namespace TestFlowMobile.Tests.OpmPlugin
         {
             var workspace = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "opm-onjob-" + Guid.NewGuid().ToString("N"))).FullName;
             var info = NewTest(workspace);
-            var handle = new TestHandle { Test = info };
+            handle.Test = info;
             Assert.Contains("Manual result type - Manual result power", OpenManualEntry(handle, info));
 
             host.Run("tap \"Manual result wavelength\"");
@@ -143,11 +146,36 @@ namespace TestFlowMobile.Tests.OpmPlugin
         }
 
         [Fact]
+        public void ALossChosenAtTheTypeStepIsSavedWithItsReference()
+        {
+            var workspace = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "opm-onjob-" + Guid.NewGuid().ToString("N"))).FullName;
+            var info = NewTest(workspace);
+            // A test without a sub-test type lets the user choose the result type.
+            info.TestProperties.SubTestType = new SubTestType(string.Empty);
+            handle.Test = info;
+            OpenManualEntry(handle, info);
+
+            host.Run("tap \"Manual result type\"");
+            host.Run("tap \"Manual result loss\"");
+            Assert.Contains("Manual result type - Manual result loss", host.Run("tap ic_tfm_actionbar_back.png"));
+            foreach (var command in new[] { "tap \"Manual result wavelength\"", "toggle \"1550 nm\"", "tap ic_tfm_actionbar_back.png", "type 11 2.4", "type 14 -3.1", "tap \"Manual result save\"" })
+                host.Run(command);
+            for (int i = 0; i < 100 && handle.Commits == 0; i++)
+                System.Threading.Thread.Sleep(100);
+
+            var saved = File.ReadAllText(info.TestProperties.Results.Files.Single().FilePath);
+            Assert.Contains("\"Type\":\"Loss\"", saved);
+            Assert.Contains("-3.1 dBm", saved);
+            Assert.Contains("Loss 1550 nm", host.Run("screen"));
+            Directory.Delete(workspace, true);
+        }
+
+        [Fact]
         public void AResultWithoutValueIsNotSaved()
         {
             var workspace = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "opm-onjob-" + Guid.NewGuid().ToString("N"))).FullName;
             var info = NewTest(workspace);
-            var handle = new TestHandle { Test = info };
+            handle.Test = info;
             OpenManualEntry(handle, info);
 
             var screen = host.Run("tap \"Manual result save\"");

@@ -64,8 +64,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.OpmDataStructure
         }
 
         /// <summary>
-        /// Throws if TestMetadata.FiberInformation is null. LocationB is filled from the same
-        /// Location value.
+        /// Throws if TestMetadata.FiberInformation is null.
         /// </summary>
         public static FiberInformation CreateFiberInformation(IOpmMeasurement measurement)
         {
@@ -75,7 +74,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.OpmDataStructure
                 Id = measurement.TestMetadata.FiberInformation.Id,
                 ConnectorId = measurement.TestMetadata.FiberInformation.ConnectorId,
                 Location = measurement.TestMetadata.FiberInformation.Location,
-                LocationB = measurement.TestMetadata.FiberInformation.Location,
+                LocationB = measurement.TestMetadata.FiberInformation.LocationB,
                 LocationDirection = measurement.TestMetadata.FiberInformation.LocationsDirection,
                 Type = measurement.TestMetadata.FiberInformation.Type,
             };

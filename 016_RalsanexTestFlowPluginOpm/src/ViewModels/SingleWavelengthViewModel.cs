@@ -310,9 +310,9 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
 
             var validity = (Validity)Enum.Parse(typeof(Validity), reading.Validity);
             string formattedReading;
-            // Stability runs and wavelength or frequency units use the log string; other cases use
+            // Loss measurements and the dBm or logarithmic units use the log string; other cases use
             // the linear one.
-            if (type == MeasurementType.Loss || currentPowerUnit == Ralsanex.Kernos.Unit.WAVELENGTH || currentPowerUnit == Ralsanex.Kernos.Unit.FREQUENCY)
+            if (type == MeasurementType.Loss || currentPowerUnit == Ralsanex.Kernos.Unit.dBm || currentPowerUnit == Ralsanex.Kernos.Unit.ProprietaryLogarithmic)
             {
                 formattedReading = reading.Formatted.Log;
             }
@@ -338,7 +338,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                     minMax.Unit = string.Empty;
                     break;
                 case Validity.Underrange:
-                    // A Single measurement out of range shows a Low/High word with no unit; other
+                    // A Power measurement out of range shows a Low/High word with no unit; other
                     // types keep the number.
                     minMax.Value = type == MeasurementType.Power ? Resources.Low : formattedReading;
                     minMax.Unit = type == MeasurementType.Power ? string.Empty : unit;
@@ -376,7 +376,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
 
         private void UpdateReferences(Measurement measurement)
         {
-            // Reference power is shown only for stability measurements that have a reference.
+            // Reference power is shown only for loss measurements that have a reference.
             IsReferenceViewVisible = measurement.Type == MeasurementType.Loss && measurement.Reference != null;
             if (IsReferenceViewVisible)
             {
@@ -415,7 +415,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                 string formattedReading;
                 // On-job mode always shows the log form, whatever the unit.
                 if (appStates.AppMode == ApplicationStates.ApplicationMode.Onjob ||
-                    type == MeasurementType.Loss || currentPowerUnit == Ralsanex.Kernos.Unit.WAVELENGTH || currentPowerUnit == Ralsanex.Kernos.Unit.FREQUENCY)
+                    type == MeasurementType.Loss || currentPowerUnit == Ralsanex.Kernos.Unit.dBm || currentPowerUnit == Ralsanex.Kernos.Unit.ProprietaryLogarithmic)
                 {
                      formattedReading = reading.Formatted.Log;     
                 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using Ralsanex.TestFlow.Plugin.Opm.Model;
 using Ralsanex.TestFlow.Plugin.Opm.ViewModels;
+using Ralsanex.TestFlow.Plugin.Opm.Views.Converter;
 using Xamarin.Forms;
 
 namespace Ralsanex.TestFlow.Plugin.Opm.Views.Controls
@@ -45,7 +47,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views.Controls
             foreach (var item in items)
             {
                 var radio = new CustomRadioButton { HeightRequest = 44, Id = index, TextMaxCharacterDisplay = control.textMaxCharacterDisplay };
-                radio.SetBinding(CustomRadioButton.TextProperty, item.PropertyName);
+                // Result types are labelled with their resource texts, as ManualResultTypeView compares them.
+                radio.SetBinding(CustomRadioButton.TextProperty, item.PropertyName, converter: item is ManualResultTypeListModel ? new ManualResultTypeConverter() : null);
                 radio.SetBinding(CustomRadioButton.CheckedProperty, item.PropertyIsChecked, BindingMode.TwoWay);
                 radio.BindingContext = item;
                 radio.CheckedChanged += control.OnCheckedChanged;
