@@ -30,6 +30,8 @@ namespace Android.Views
 
         public bool Clickable { get; set; }
 
+        public bool LongClickable { get; set; }
+
         public Drawable Background { get; set; }
 
         public Color BackgroundColor { get; private set; }
@@ -47,7 +49,11 @@ namespace Android.Views
             Clickable = true;
         }
 
-        public void SetOnLongClickListener(IOnLongClickListener listener) => longClickListener = listener;
+        public void SetOnLongClickListener(IOnLongClickListener listener)
+        {
+            longClickListener = listener;
+            LongClickable = true;
+        }
 
         public bool PerformClick()
         {

@@ -53,23 +53,35 @@ namespace AndroidX.RecyclerView.Widget
 
         public void AddItemDecoration(ItemDecoration decor) => decorations.Add(decor);
 
+        /// <summary>The previous adapter's holders are detached from it; the new adapter's items are bound.</summary>
         public void SetAdapter(Adapter adapter)
         {
+            Detach();
             if (this.adapter != null)
                 this.adapter.Attached = null;
             this.adapter = adapter;
             if (adapter != null)
                 adapter.Attached = this;
-            Rebind();
+            Bind();
         }
 
-        /// <summary>Creates one holder per item and binds it; the previous holders are detached.</summary>
         void Rebind()
+        {
+            Detach();
+            Bind();
+        }
+
+        void Detach()
         {
             foreach (var holder in holders)
                 adapter?.OnViewDetachedFromWindow(holder);
             RemoveAllViews();
             holders.Clear();
+        }
+
+        /// <summary>Creates one holder per item and binds it.</summary>
+        void Bind()
+        {
             for (int position = 0; adapter != null && position < adapter.ItemCount; position++)
             {
                 var holder = adapter.OnCreateViewHolder(this, 0);

@@ -25,6 +25,7 @@ namespace AndroidHost
         {
             public string Text;
             public Action Tap;
+            public Action Hold;
             public Action<string> Type;
             public Action Toggle;
             public Action<string> Pick;
@@ -130,6 +131,9 @@ namespace AndroidHost
                         var line = Find(rest);
                         Do(line.Tap ?? line.Toggle, "nothing to tap on line");
                         break;
+                    case "hold":
+                        Do(Find(rest).Hold, "nothing to hold on line");
+                        break;
                     case "type":
                         var target = Find(parts.Length > 1 ? parts[1] : "");
                         string text = parts.Length > 2 ? Unquote(parts[2]) : "";
@@ -144,7 +148,7 @@ namespace AndroidHost
                         Do(picker.Pick == null ? null : () => picker.Pick(item), "no picker on line");
                         break;
                     default:
-                        throw new InvalidOperationException("unknown command; use tap, type, toggle, pick, answer, back, menu, wait, screen, quit");
+                        throw new InvalidOperationException("unknown command; use tap, hold, type, toggle, pick, answer, back, menu, wait, screen, quit");
                 }
             }
             catch (Exception exception)
@@ -281,21 +285,8 @@ namespace AndroidHost
             return chain;
         }
 
-        /// <summary>A popup gets the back button first (and closes unless it keeps it); else the activity's back.</summary>
-        void Back()
-        {
-            var popup = TopPopup();
-            if (popup == null)
-            {
-                activity.OnBackPressed();
-                return;
-            }
-            if (!popup.SendBackButtonPressed())
-            {
-                var navigation = PopupNavigation();
-                navigation.GetType().GetMethod("PopAsync", new[] { typeof(bool) })?.Invoke(navigation, new object[] { true });
-            }
-        }
+        /// <summary>The back key goes to the activity, as on a phone (it hands it on to popups and pages).</summary>
+        void Back() => activity.OnBackPressed();
 
         #endregion
 
@@ -349,12 +340,15 @@ namespace AndroidHost
             /// <summary>A disabled element is shown as such and does nothing when touched.</summary>
             bool disabled;
 
+            /// <summary>What a long press on the element does (the nearest native long-click listener).</summary>
+            Action hold;
+
             void Add(int depth, string text, Action tap, Action<string> type = null, Action toggle = null, Action<string> pick = null)
             {
                 if (disabled)
                     screen.Add(new Line { Text = new string(' ', depth * 2) + text + " (disabled)" });
                 else
-                    screen.Add(new Line { Text = new string(' ', depth * 2) + text, Tap = tap, Type = type, Toggle = toggle, Pick = pick });
+                    screen.Add(new Line { Text = new string(' ', depth * 2) + text, Tap = tap, Hold = hold, Type = type, Toggle = toggle, Pick = pick });
             }
 
             /// <summary>Prints the element and what it holds; tap is what a touch on it does (the nearest tap handler).</summary>
@@ -363,6 +357,7 @@ namespace AndroidHost
                 if (element == null || element is VisualElement visual && !visual.IsVisible)
                     return;
                 bool wasDisabled = disabled;
+                var wasHold = hold;
                 disabled |= element is VisualElement control && !control.IsEnabled;
                 try
                 {
@@ -371,6 +366,7 @@ namespace AndroidHost
                 finally
                 {
                     disabled = wasDisabled;
+                    hold = wasHold;
                 }
             }
 
@@ -385,9 +381,13 @@ namespace AndroidHost
                     tap = () => taps.ForEach(t => t.SendTapped(view));
                     depth++;
                 }
-                // Drawn on the platform: a platform effect listening for clicks on the element's native view takes the touch.
-                if (element is View drawn && Xamarin.Forms.Platform.Android.NativeViews.For(drawn) is var native && native.Clickable)
+                // Drawn on the platform: a platform effect listening for clicks (long clicks) on the element's native view
+                // takes the touch (the long press).
+                var native = element is View drawn ? Xamarin.Forms.Platform.Android.NativeViews.For(drawn) : null;
+                if (native?.Clickable == true)
                     tap = () => native.PerformClick();
+                if (native?.LongClickable == true)
+                    hold = () => native.PerformLongClick();
                 switch (element)
                 {
                     case Label label:
@@ -456,7 +456,8 @@ namespace AndroidHost
                         Add(depth, "[progress " + progress.Progress.ToString("P0", CultureInfo.InvariantCulture) + "]", tap);
                         return;
                     case ListView list:
-                        ListItems(list, depth);
+                        if (!NativeRows(native, depth))
+                            ListItems(list, depth);
                         return;
                     case TableView table:
                         TableItems(table, depth);
@@ -511,6 +512,31 @@ namespace AndroidHost
                     }
                 }
                 HeaderOrFooter(list.Footer, depth);
+            }
+
+            /// <summary>
+            /// A list its renderer draws as a recycler view: its rows are the cells the recycler's item views hold;
+            /// a touch or a long press on a row reaches the row's native view.
+            /// </summary>
+            bool NativeRows(Android.Views.ViewGroup renderer, int depth)
+            {
+                var rows = Enumerable.Range(0, renderer?.ChildCount ?? 0).Select(renderer.GetChildAt).OfType<AndroidX.RecyclerView.Widget.RecyclerView>().FirstOrDefault();
+                if (rows == null)
+                    return false;
+                for (int i = 0; i < rows.ChildCount; i++)
+                {
+                    var item = rows.GetChildAt(i) as Android.Views.ViewGroup;
+                    for (int j = 0; j < (item?.ChildCount ?? 0); j++)
+                    {
+                        if (!(item.GetChildAt(j) is Xamarin.Forms.Platform.Android.CellFactory.CellContainer row))
+                            continue;
+                        var wasHold = hold;
+                        hold = row.LongClickable ? () => row.PerformLongClick() : null;
+                        Cell(row.Cell, depth + 1, row.Clickable ? () => row.PerformClick() : null);
+                        hold = wasHold;
+                    }
+                }
+                return true;
             }
 
             void HeaderOrFooter(object content, int depth)

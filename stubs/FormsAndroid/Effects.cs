@@ -1,8 +1,11 @@
 // Stand-in for the part of Xamarin.Forms.Platform.Android's renderers that carries effects: PlatformEffect, and the
 // native container view an element gets when it is first drawn, to which the element's platform effects attach
-// (an effect that listens for clicks on it is then what a touch on the element reaches).
+// (an effect that listens for clicks on it is then what a touch on the element reaches). An element whose type (or
+// base type) has a renderer exported with [assembly: ExportRenderer] gets that renderer as its container.
+using System;
 using System.Runtime.CompilerServices;
 using Android.Widget;
+using Xamarin.Forms.Internals;
 using AView = Android.Views.View;
 using AViewGroup = Android.Views.ViewGroup;
 
@@ -21,10 +24,21 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (containers.TryGetValue(element, out var container))
                 return container;
-            container = new FrameLayout(Forms.Context);
+            container = Renderer(element) ?? new FrameLayout(Forms.Context);
             containers.Add(element, container);
             element.EffectControlProvider = new EffectControlProvider(container);
             return container;
+        }
+
+        /// <summary>The exported renderer of the element's type, made with the activity and given the element.</summary>
+        static AViewGroup Renderer(Element element)
+        {
+            var type = Registrar.Registered.GetHandlerType(element.GetType());
+            if (!(element is VisualElement visual) || type == null || !typeof(IVisualElementRenderer).IsAssignableFrom(type))
+                return null;
+            var renderer = (IVisualElementRenderer)Activator.CreateInstance(type, Forms.Context);
+            renderer.SetElement(visual);
+            return (AViewGroup)renderer;
         }
 
         sealed class EffectControlProvider : IEffectControlProvider

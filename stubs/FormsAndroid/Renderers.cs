@@ -45,7 +45,13 @@ namespace Xamarin.Forms.Platform.Android
         public AView NativeView { get; }
     }
 
-    public abstract class ViewRenderer<TView, TNativeView> : AViewGroup where TView : View where TNativeView : AView
+    /// <summary>A renderer the platform makes for an element (NativeViews).</summary>
+    public interface IVisualElementRenderer
+    {
+        void SetElement(VisualElement element);
+    }
+
+    public abstract class ViewRenderer<TView, TNativeView> : AViewGroup, IVisualElementRenderer where TView : View where TNativeView : AView
     {
         protected ViewRenderer(Context context) : base(context)
         {
@@ -65,6 +71,8 @@ namespace Xamarin.Forms.Platform.Android
                 element.PropertyChanged += OnElementPropertyChanged;
             OnElementChanged(new ElementChangedEventArgs<TView>(old, element));
         }
+
+        void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TView)element);
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e)
         {
@@ -205,7 +213,8 @@ namespace Xamarin.Forms.Platform.Android
             return new CellContainer(context, item);
         }
 
-        class CellContainer : FrameLayout
+        /// <summary>The native view of a cell that is not a text cell: the host shows the cell it holds.</summary>
+        public class CellContainer : FrameLayout
         {
             public CellContainer(Context context, Cell cell) : base(context)
             {

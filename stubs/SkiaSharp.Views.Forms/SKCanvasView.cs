@@ -1,7 +1,7 @@
-// Stand-in for SkiaSharp.Views.Forms' SKCanvasView: a Xamarin.Forms view that, when it is put on a
-// page, gets a size or InvalidateSurface is called, makes a SkiaSharp raster surface of its size in
-// pixels and raises PaintSurface with it on the UI thread. Touches reach it through
-// ISKCanvasViewController.
+// Stand-in for SkiaSharp.Views.Forms' SKCanvasView: a Xamarin.Forms view that, as on Android, paints
+// once it is laid out (gets a size) or InvalidateSurface is called, not when it is merely put in a
+// parent: it makes a SkiaSharp raster surface of its size in pixels and raises PaintSurface with it
+// on the UI thread. Touches reach it through ISKCanvasViewController.
 using System;
 using SkiaSharp;
 using Xamarin.Forms;
@@ -63,15 +63,6 @@ namespace SkiaSharp.Views.Forms
         {
             base.OnSizeAllocated(width, height);
             InvalidateSurface();
-        }
-
-        protected override void OnParentSet()
-        {
-            base.OnParentSet();
-            if (Parent != null)
-            {
-                InvalidateSurface();
-            }
         }
 
         /// <summary>

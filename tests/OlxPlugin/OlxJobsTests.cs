@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Ralsanex.TestFlow.Plugin.OLX.Extensions;
+using Ralsanex.TestFlow.Plugin.OLX.Views;
 using Ralsanex.TestFlowMobile.SDK;
 using Xunit;
 using Xunit.Abstractions;
@@ -154,6 +155,21 @@ namespace TestFlowMobile.Tests.OlxPlugin
             var screen = host.WaitFor("Last connection");
             Assert.Contains("== DetectorViewPage ==", screen);
             Assert.Contains("SIMOX1-0001", screen);
+        }
+
+        [Fact]
+        public void Link_map_paints_once_laid_out_not_when_built()
+        {
+            int paints = 0;
+            SkiaSharp.Views.Forms.SKCanvasView canvas = null;
+            host.OnUi(() =>
+            {
+                canvas = Xamarin.Forms.NameScopeExtensions.FindByName<SkiaSharp.Views.Forms.SKCanvasView>(new LinkOverviewView(), "SkLinkOverviewCanvasView");
+                canvas.PaintSurface += (s, e) => paints++;
+            });
+            Assert.Equal(0, paints);
+            host.OnUi(() => canvas.Layout(new Xamarin.Forms.Rectangle(0, 0, 360, 40)));
+            Assert.Equal(1, paints);
         }
     }
 

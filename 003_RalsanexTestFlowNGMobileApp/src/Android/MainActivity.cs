@@ -1,6 +1,9 @@
 using System.Reflection;
 using Android.App;
 using Android.OS;
+using Ralsanex.TestFlowNGMobile.App.Commands;
+using Ralsanex.TestFlowNGMobile.App.Interface;
+using Ralsanex.TestFlowNGMobile.App.Views.Common;
 using Xamarin.Forms.Platform.Android;
 
 // The app's version (the manifest's versionName), as the user guide it ships with.
@@ -20,6 +23,35 @@ namespace Ralsanex.TestFlowNGMobile.App.Android
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
             var application = new DroidApplication(this);
             LoadApplication(application.CreateTestFlowApp());
+        }
+
+        /// <summary>
+        /// The back key: the app's open popup goes back through GoBackOnPopupCommand, other popups
+        /// as Rg.Plugins.Popup closes them; the top modal page, else the page shown, may refuse
+        /// (IValidateGoBackPage) and goes back itself (IGoBackPage); any other page is popped by
+        /// Xamarin.Forms.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            var goBackOnPopup = Ioc.Instance.Get<GoBackOnPopupCommand>();
+            if (goBackOnPopup.IsPopup())
+            {
+                goBackOnPopup.Execute(null);
+                return;
+            }
+            if (Rg.Plugins.Popup.Popup.SendBackPressed())
+                return;
+
+            var navigator = (Services.Navigator)Ioc.Instance.Get<INavigator>();
+            var page = navigator.ModalPage ?? navigator.DetailPage;
+            if (page is IValidateGoBackPage validateGoBackPage && !validateGoBackPage.CanGoBack())
+                return;
+            if (page is IGoBackPage goBackPage)
+            {
+                goBackPage.GoBack();
+                return;
+            }
+            base.OnBackPressed();
         }
     }
 }

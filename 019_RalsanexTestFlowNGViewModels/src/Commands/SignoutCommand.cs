@@ -3,7 +3,8 @@ using Ralsanex.TestFlowNG.ViewModels.Login;
 namespace Ralsanex.TestFlowNG.ViewModels.Commands
 {
     /// <summary>
-    /// Signs the user out and goes back to the job list.
+    /// Signs the user out and goes back to the job list; with nobody signed in (the menu then reads
+    /// "Sign in") it opens the login page.
     /// </summary>
     public class SignoutCommand : ExecutingDelegateCommand
     {
@@ -23,6 +24,11 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
 
         protected override void ExecuteInternal(object parameter)
         {
+            if (!_loginService.LoginModel.GetLoggedIn(false))
+            {
+                _appStates.PushModalPage(ApplicationStates.ModalPage.Login);
+                return;
+            }
             _loginService.Logout();
             _appStates.SetRootPage(ApplicationStates.Page.JobList);
         }
