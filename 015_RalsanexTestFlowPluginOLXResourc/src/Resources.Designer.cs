@@ -1012,11 +1012,5 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Resources {
                 return ResourceManager.GetString("Yesterday", resourceCulture);
             }
         }
-        
-        public static string OpticalXplorer {
-            get {
-                return ResourceManager.GetString("OpticalXplorer", resourceCulture);
-            }
-        }
     }
 }

@@ -76,7 +76,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                     return TestVerdict.Failed;
                 case Verdict.Unknown:
                     return TestVerdict.None;
-                // Every SDK verdict other than Pass, Fail and NotSet maps to Issue, so the round
+                // Every SDK verdict other than Pass, Fail and Unknown maps to Issue, so the round
                 // trip is not exact: Inconclusive becomes Issue, and Issue comes back as
                 // Inconclusive.
                 default:
