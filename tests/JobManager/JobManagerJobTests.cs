@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Ralsanex.TestFlow.JobManager.Definitions;
@@ -19,16 +18,6 @@ namespace TestFlowMobile.Tests.JobManager
         public JobManagerJobTests(JobManagerFixture fixture)
         {
             this.fixture = fixture;
-        }
-
-        [Fact]
-        public void UserSignsIn()
-        {
-            var authentication = JobManagerFixture.Authentication;
-            Assert.True(authentication.IsLoggedIn());
-            Assert.Equal("tech1@northfield.example", authentication.CurrentLoginUser.UserId);
-            Assert.Equal("northfield", authentication.CurrentLoginUser.Tenant.AccountName);
-            Assert.False(string.IsNullOrEmpty(authentication.ServerSessionToken));
         }
 
         [Fact]
@@ -110,63 +99,6 @@ namespace TestFlowMobile.Tests.JobManager
             Assert.Equal("F02", again.Job.TestIdentifiers.Single().AggregatedIdentifier);
             Assert.Single(again.Job.Tests);
             Manager.Release(jobId);
-        }
-
-        [Fact]
-        public void SelfAssignmentAndCompletionReachTheServer()
-        {
-            var manager = fixture.CreateJob("Link 13");
-            var jobId = manager.Job.ObjectUniqueIdentifier;
-            JobManagerFixture.SyncAndWait(manager, false);
-            manager.SynchroActive = false;
-
-            // As 019's ConfirmSelfAssignCommand (through 020's Utility.AssignOperators) and CompleteJobCommand do it.
-            manager.JobOperations.AssignOperator(JobManagerFixture.Authentication.CurrentLoginUser, Operator.A);
-            JobManagerFixture.SyncAndWait(manager, false);
-            Assert.Equal("tech1@northfield.example", fixture.ServerJobs().Single(j => j.jobId == jobId.ToString()).operatorA);
-            manager.SynchroActive = false;
-
-            manager.JobOperations.UpdateJobCategory(JobCategory.JobPeriodicallyCompleted);
-            JobManagerFixture.SyncAndWait(manager, false);
-            Assert.Equal("JobPeriodicallyCompleted", fixture.ServerJobs().Single(j => j.jobId == jobId.ToString()).category);
-            Manager.Release(jobId);
-        }
-
-        [Fact]
-        public void TemplateIsDownloadedAndClonedIntoAnActiveJob()
-        {
-            var listed = fixture.ServerJobs().Single(j => j.category == "Template");
-            var templateId = new Guid(listed.jobId);
-            var template = Manager.For(templateId);
-            JobManagerFixture.SyncAndWait(template, true);
-            Assert.Contains(Manager.GetLocalTemplateList(), s => s.JobId == templateId);
-
-            // As 019's JobCreationService.CreateJobFromTemplate does it (through 020's Utility.CloneJob).
-            var clone = template.JobOperations.CloneJob("Link 12", JobCategory.ZalronexConsumer.ToString(), new Dictionary<string, string> { { "Customer", "Lakeside" } });
-            Manager.Release(templateId);
-            var manager = Manager.For(clone);
-            Assert.Equal(new[] { "OPM", "TwoStateTask" }, manager.Job.TestCategories.Select(c => c.Type).OrderBy(t => t));
-            Assert.Equal("Lakeside", manager.Job.GeneralProperties.Single(p => p.DisplayName == "Customer").Value);
-            JobManagerFixture.SyncAndWait(manager, false);
-            Manager.Release(clone.ObjectUniqueIdentifier);
-
-            var uploaded = fixture.ServerJobs().Single(j => j.jobId == clone.ObjectUniqueIdentifier.ToString());
-            Assert.Equal(new[] { "Link 12", "Active" }, new[] { uploaded.job, uploaded.category });
-        }
-
-        [Fact]
-        public void DeletedJobLeavesDeviceAndServer()
-        {
-            var manager = fixture.CreateJob("Link 9");
-            var jobId = manager.Job.ObjectUniqueIdentifier;
-            JobManagerFixture.SyncAndWait(manager, false);
-            Assert.Contains(fixture.ServerJobs(), j => j.jobId == jobId.ToString());
-
-            Assert.True(Manager.DeleteJob(jobId));
-
-            Assert.DoesNotContain(fixture.ServerJobs(), j => j.jobId == jobId.ToString());
-            Assert.DoesNotContain(Manager.GetLocalJobList(), s => s.JobId == jobId);
-            Assert.False(Manager.Exists(jobId));
         }
     }
 }

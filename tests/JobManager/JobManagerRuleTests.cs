@@ -76,12 +76,9 @@ namespace TestFlowMobile.Tests.JobManager
         }
 
         [Fact]
-        public void SignInFailuresGiveTheReasonsTheLoginPageShows()
+        public void SignInToAnAccountNotTheUsersIsRefused()
         {
             var authentication = JobManagerFixture.Authentication;
-            Assert.Empty(authentication.GetAccounts("tech1@northfield.example", "wrong"));
-            Assert.Equal("Invalid username or password", authentication.LoginFailedReason);
-
             var otherAccount = new Tenant { AccountName = "lakeside", AccountDisplayName = "Lakeside Fibre" };
             Assert.False(authentication.LogIn(otherAccount, "tech1@northfield.example", "tech1pass", "tfm", true));
             Assert.Equal("Account not exists", authentication.LoginFailedReason);

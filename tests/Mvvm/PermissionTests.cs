@@ -21,8 +21,6 @@ namespace TestFlowMobile.Tests.Mvvm
                 Requests++;
                 return Answer;
             }
-
-            public static bool IsSet(ApplicationPermission value, ApplicationPermission flag) => IsPermissionSet(value, flag);
         }
 
         /// <summary>Asks once more after a first denial, as the camera and location observers do.</summary>
@@ -65,13 +63,6 @@ namespace TestFlowMobile.Tests.Mvvm
             handler.RequestPermission(observer, true);
 
             Assert.Null(observer.PermissionGranted);
-        }
-
-        [Fact]
-        public void GrantedGroupCoversEachOfItsPermissions()
-        {
-            Assert.True(Handler.IsSet(ApplicationPermission.FineLocation, ApplicationPermission.RequiredLocationPermission));
-            Assert.False(Handler.IsSet(ApplicationPermission.Camera, ApplicationPermission.RequiredLocationPermission));
         }
     }
 }

@@ -1,35 +1,29 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Ralsanex.TestFlow.Plugin.OLX.Extensions;
 using Ralsanex.TestFlowMobile.SDK;
 using Xunit;
-using Xunit.Abstractions;
-using Xunit.Sdk;
 
 namespace TestFlowMobile.Tests.OlxPlugin
 {
     /// <summary>
-    /// The jobs of the OLX plug-in on the simulated OX1, in the order a technician does them on one phone: the tool
-    /// from the side menu (connect, measurements, settings and Wi-Fi, PDF report), then a job test, then disconnect.
+    /// The jobs of the OLX plug-in on the simulated OX1: the tool from the side menu (connect, measurements, settings
+    /// and Wi-Fi, PDF report, disconnect) and a job test. Each test has a phone and servers of its own and opens the
+    /// tool connected first.
     /// </summary>
     [Collection("Phone")]
-    [TestCaseOrderer("TestFlowMobile.Tests.OlxPlugin.ByName", "TestFlowMobile.Tests")]
-    public class OlxJobsTests : IClassFixture<OlxPluginHost>
+    public class OlxJobsTests : IDisposable
     {
-        private readonly OlxPluginHost host;
+        private readonly OlxPluginHost host = new OlxPluginHost();
 
-        public OlxJobsTests(OlxPluginHost host)
-        {
-            this.host = host;
-        }
+        public void Dispose() => host.Dispose();
 
         private string Device(string file) => Path.Combine(host.DataFolder, "servers", "ox1", "SIMOX1-0001", file);
 
         [Fact]
-        public void Step1_connect_lists_the_measurements_by_day_and_opens_one_with_its_link_and_element_details_and_neighbour()
+        public void Connect_lists_the_measurements_by_day_and_opens_one_with_its_link_and_element_details_and_neighbour()
         {
             var screen = host.OpenToolConnected();
             var group = new DayGroups().FindGroupName(new DateTime(2026, 12, 3, 10, 0, 0, DateTimeKind.Utc).ToLocalTime());
@@ -59,9 +53,9 @@ namespace TestFlowMobile.Tests.OlxPlugin
         }
 
         [Fact]
-        public void Step2_pdf_report_of_a_measurement_is_made_by_the_reporting_server_and_opened()
+        public void Pdf_report_of_a_measurement_is_made_by_the_reporting_server_and_opened()
         {
-            host.BackToList();
+            host.OpenToolConnected();
             host.Run("tap \"Feeder A-12\"");
             host.WaitFor("4020");
             var screen = host.Run("tap \"PDF report\"");
@@ -77,9 +71,9 @@ namespace TestFlowMobile.Tests.OlxPlugin
         }
 
         [Fact]
-        public void Step3_settings_show_the_instrument_and_its_wifi_is_joined_then_forgotten()
+        public void Settings_show_the_instrument_and_its_wifi_is_joined_then_forgotten()
         {
-            host.BackToList();
+            host.OpenToolConnected();
             var screen = host.Run("tap \"OX1 settings\"");
             Assert.Contains("Serial number - OX1SIM0001", screen);
             Assert.Contains("Firmware version - 2.4.1", screen);
@@ -103,35 +97,17 @@ namespace TestFlowMobile.Tests.OlxPlugin
         }
 
         [Fact]
-        public void Step4_sync_saves_the_instrument_result_into_the_job_test_and_shows_it()
+        public void Sync_saves_the_instrument_result_into_the_job_test_and_shows_it()
         {
-            host.BackToList();
-            var workspace = Path.Combine(host.DataFolder, "workspace");
-            Directory.CreateDirectory(workspace);
-            var handle = new OlxPluginHost.TestHandle();
-            var test = new OlxPluginHost.TestInfo
-            {
-                JobProperties = new JobProperties(new Guid(OlxPluginHost.JobId), new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Job", "Drop survey") }, DateTime.Today.AddDays(3)),
-                TestProperties = new TestProperties
-                {
-                    UniqueId = OlxPluginHost.OlxTestId,
-                    TestType = new TestType("OLX"),
-                    DisplayName = "Drop B-3 link",
-                    InputFiles = new List<TestInputFile>(),
-                    Results = new TestResults { Files = new List<TestFile>(), Verdict = Verdict.Unknown, CompletionStatus = CompletionStatus.NotDone }
-                },
-                WorkspacePath = workspace
-            };
-            handle.Tests.Add(test);
-            ITestFlowTestView view = null;
-            host.OnUi(() => view = host.Extension.GetTestView());
-            host.ShowView(view.MainView, () => view.Enter(handle, test));
-            var screen = host.WaitFor("Drop B-3 link");
-            Assert.Contains("[Sync]", screen);
+            // The job's test syncs over the connection the tool made.
+            host.OpenToolConnected();
+            var (handle, test) = host.ShowJobTest();
+            // The connected instrument holds the test's result: the view asks to sync it.
+            Assert.Contains("Sync confirmation: OX1SIM0001", host.WaitFor("[Sync]"));
             Assert.Contains("Sync", handle.Menu.Keys);
 
             host.Run("tap \"Sync\"");
-            screen = host.WaitFor("812");
+            var screen = host.WaitFor("812");
 
             Assert.Equal(1, handle.Commits);
             Assert.Equal(Verdict.Pass, test.TestProperties.Results.Verdict);
@@ -147,7 +123,7 @@ namespace TestFlowMobile.Tests.OlxPlugin
         }
 
         [Fact]
-        public void Step5_disconnect_goes_back_to_the_instrument_list()
+        public void Disconnect_goes_back_to_the_instrument_list()
         {
             host.OpenToolConnected();
             host.Run("tap \"Disconnect from OX1\"");
@@ -155,12 +131,5 @@ namespace TestFlowMobile.Tests.OlxPlugin
             Assert.Contains("== DetectorViewPage ==", screen);
             Assert.Contains("SIMOX1-0001", screen);
         }
-    }
-
-    /// <summary>Runs the tests of a class in the order of their names.</summary>
-    public class ByName : ITestCaseOrderer
-    {
-        public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
-            => testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
     }
 }

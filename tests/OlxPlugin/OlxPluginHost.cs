@@ -54,7 +54,8 @@ namespace TestFlowMobile.Tests.OlxPlugin
             PrepareInstrument(Path.Combine(DataFolder, "servers", "ox1", "SIMOX1-0001", "records.json"));
             servers.StartAsync().GetAwaiter().GetResult();
             System.Environment.SetEnvironmentVariable("OX1_SIMULATOR_URL", Url);
-            System.Environment.SetEnvironmentVariable("TESTFLOW_APP_DATA", Path.Combine(DataFolder, "app"));
+            if (System.Environment.GetEnvironmentVariable("TESTFLOW_APP_DATA") == null)
+                System.Environment.SetEnvironmentVariable("TESTFLOW_APP_DATA", Path.Combine(Path.GetTempPath(), "olx-plugin-app-" + Guid.NewGuid().ToString("N")));
             ToolHandle.Information[TestFlowInformation.TFSWebApiAddress] = Url;
             ToolHandle.Information[TestFlowInformation.TAndMReportingServerAddress] = Url;
             ToolHandle.TestFlowAuthenticationToken = SignIn();
@@ -122,13 +123,28 @@ namespace TestFlowMobile.Tests.OlxPlugin
             return screen;
         }
 
-        /// <summary>Goes back until the tool's measurement list shows.</summary>
-        public string BackToList()
+        /// <summary>Shows the job's OLX test "Drop B-3 link" as the job's grid opens it: its test view entered with a handle of its own.</summary>
+        public (TestHandle handle, TestInfo test) ShowJobTest()
         {
-            var screen = Phone.Screen();
-            for (int i = 0; i < 6 && !(screen.Contains("== Optical Explorer ==") && screen.Contains("Feeder A-12")); i++)
-                screen = Run("back");
-            return screen;
+            var handle = new TestHandle();
+            var test = new TestInfo
+            {
+                JobProperties = new JobProperties(new Guid(JobId), new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Job", "Drop survey") }, DateTime.Today.AddDays(3)),
+                TestProperties = new TestProperties
+                {
+                    UniqueId = OlxTestId,
+                    TestType = new TestType("OLX"),
+                    DisplayName = "Drop B-3 link",
+                    InputFiles = new List<TestInputFile>(),
+                    Results = new TestResults { Files = new List<TestFile>(), Verdict = Verdict.Unknown, CompletionStatus = CompletionStatus.NotDone }
+                },
+                WorkspacePath = Directory.CreateDirectory(Path.Combine(DataFolder, "workspace")).FullName
+            };
+            handle.Tests.Add(test);
+            ITestFlowTestView view = null;
+            OnUi(() => view = Extension.GetTestView());
+            ShowView(view.MainView, () => view.Enter(handle, test));
+            return (handle, test);
         }
 
         /// <summary>Closes what is open and shows <paramref name="view"/> as the phone's page, then enters it.</summary>

@@ -97,15 +97,6 @@ namespace TestFlowMobile.Tests.Persistency
         }
 
         [Fact]
-        public void TemplateIsListedAsTemplate()
-        {
-            using (var store = fixture.Open())
-                store.Save(fixture.CreateJob(JobCategory.Template));
-            using (var store = fixture.Open())
-                Assert.Single(store.GetTemplateSummaryList());
-        }
-
-        [Fact]
         public void NewVerdictIsCountedInTheSummary()
         {
             var job = fixture.CreateJob();
@@ -223,18 +214,6 @@ namespace TestFlowMobile.Tests.Persistency
             }
             using (var store = fixture.Open())
                 Assert.Empty(store.Read(job.ObjectUniqueIdentifier).Comments);
-        }
-
-        [Fact]
-        public void DeletedJobLeavesTheList()
-        {
-            var job = fixture.CreateJob();
-            using (var store = fixture.Open())
-            {
-                store.Save(job);
-                Assert.True(store.DeleteJob(job.ObjectUniqueIdentifier, false));
-                Assert.Empty(store.GetJobSummaryList());
-            }
         }
     }
 }

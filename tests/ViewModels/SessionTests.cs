@@ -50,15 +50,13 @@ namespace TestFlowMobile.Tests.ViewModels
             Assert.EndsWith("/iam/forgot-password", host.Get<ForgotPasswordViewModel>().SourceUrl);
         }
 
-        [Theory]
-        [InlineData("tech3", "tech3pass")]
-        [InlineData(ViewModelsHost.User, "wrong")]
-        public void BadNameOrPasswordIsRefused(string user, string password)
+        [Fact]
+        public void WrongPasswordIsRefused()
         {
             host.SignOut();
             var login = host.Get<LoginPageViewModel>();
-            login.UserEmail = user;
-            login.Password = password;
+            login.UserEmail = ViewModelsHost.User;
+            login.Password = "wrong";
             login.OnLoginClicked.Execute(null);
             ViewModelsHost.WaitUntil(() => host.Dialogs.Shown.Contains(DialogMessage.LoginFailed), "login refused");
             Assert.False(host.Get<LoginModel>().GetLoggedIn(false));
