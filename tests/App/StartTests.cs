@@ -90,6 +90,34 @@ namespace TestFlowMobile.Tests.App
             }
         }
 
+        /// <summary>
+        /// With the servers the app's settings file names, the start shows their notice when the app's version (2.11)
+        /// lies within the notice's versions, bounds included, and none otherwise.
+        /// </summary>
+        [Fact]
+        public void StartShowsTheServerNoticeOfTheAppVersion()
+        {
+            var data = Path.Combine(Path.GetTempPath(), "app-notice-" + Guid.NewGuid());
+            var servers = Servers.StubServers.Create("http://127.0.0.1:5090", data);
+            servers.StartAsync().GetAwaiter().GetResult();
+            try
+            {
+                using (var phone = new AppProcess())
+                    phone.Run("wait 2", "== dialog: Notification - Server maintenance on Sunday");
+                var notice = Path.Combine(data, "notification", "notification.xml");
+                File.WriteAllText(notice, File.ReadAllText(notice).Replace("to=\"2.11\"", "to=\"2.10\""));
+                using (var phone = new AppProcess())
+                {
+                    phone.Run("wait 2", "Please login");
+                    Assert.DoesNotContain("Notification", phone.Output);
+                }
+            }
+            finally
+            {
+                servers.StopAsync().GetAwaiter().GetResult();
+            }
+        }
+
         [Fact]
         public void SupportPagesShowTheAssetsTheyLoad()
         {
