@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Ralsanex.TestFlowNG.ViewModels;
 using Ralsanex.TestFlowNG.ViewModels.Dialog;
 using Ralsanex.TestFlowNG.ViewModels.Login;
@@ -14,9 +16,11 @@ namespace TestFlowMobile.Tests.ViewModels
     public class SessionTests : IDisposable
     {
         private readonly ViewModelsHost host;
+        private readonly JobManagerFixture fixture;
 
         public SessionTests(JobManagerFixture fixture)
         {
+            this.fixture = fixture;
             host = ViewModelsHost.For(fixture);
         }
 
@@ -60,6 +64,42 @@ namespace TestFlowMobile.Tests.ViewModels
             login.OnLoginClicked.Execute(null);
             ViewModelsHost.WaitUntil(() => host.Dialogs.Shown.Contains(DialogMessage.LoginFailed), "login refused");
             Assert.False(host.Get<LoginModel>().GetLoggedIn(false));
+        }
+
+        [Fact]
+        public void SubscriptionPlanIsExpiredUnlessTheAccountHasAnActivePlan()
+        {
+            host.SignIn();
+            Assert.Equal("Expired", Plan().Status);
+
+            // Of the account's plans, the active one that started first counts.
+            var plans = Path.Combine(fixture.DataFolder, "servers", "testflow", "subscriptions.json");
+            var seeded = File.ReadAllText(plans);
+            File.WriteAllText(plans, @"{ ""northfield"": [
+                { ""planStartDate"": ""2026-03-01T00:00:00Z"", ""planLevelIndex"": 3, ""status"": ""Active"" },
+                { ""planStartDate"": ""2026-01-01T00:00:00Z"", ""planLevelIndex"": 2, ""status"": ""Active"" },
+                { ""planStartDate"": ""2025-01-01T00:00:00Z"", ""planLevelIndex"": 1, ""status"": ""Trial"" } ] }");
+            try
+            {
+                var plan = Plan();
+                Assert.Equal("Active", plan.Status);
+                Assert.Equal(2, plan.PlanLevelIndex);
+            }
+            finally
+            {
+                File.WriteAllText(plans, seeded);
+            }
+        }
+
+        private UserSubscriptionPlanModel Plan()
+        {
+            UserSubscriptionPlanModel plan = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                host.Get<UserSubscriptionPlanInfo>().GetUserSubscriptionPlan(p => { plan = p; done.Set(); });
+                Assert.True(done.Wait(TimeSpan.FromSeconds(30)), "no plan");
+            }
+            return plan;
         }
     }
 }
