@@ -115,10 +115,14 @@ namespace TestFlowMobile.Tests.ViewModels
             host.Get<JobsViewModel>().EditJobComment.Execute(null);
             ViewModelsHost.WaitUntil(() => host.States.SelectedModalPage == ApplicationStates.ModalPage.JobComments, "comment page");
             var comments = host.Get<JobCommentsViewModel>();
+            // Only the template's predefined comments of the "job" category are offered, after a blank one.
+            Assert.Equal(new[] { string.Empty, "Cabinet locked" }, comments.PredefinedCommentList.Select(c => c.Comment));
+            comments.JobPredefinedComment = comments.PredefinedCommentList.Last();
             comments.FreeTextComment = "Manhole 4 flooded";
             comments.CloseCommand.Execute(null);
             ViewModelsHost.WaitUntil(() => job.Comment != null && job.Comment.Contains("Manhole 4 flooded"), "job comment shown");
             Assert.Equal("Manhole 4 flooded", job.Job.Comments.Single().Comment);
+            Assert.Equal("Cabinet locked", job.Job.Comments.Single().PredefinedComment);
         }
 
         [Fact]
@@ -139,7 +143,7 @@ namespace TestFlowMobile.Tests.ViewModels
         }
 
         [Fact]
-        public void PredefinedCustomerIsChosenForTheJob()
+        public void PredefinedCustomerAndCustomPropertyAreChosenForTheJob()
         {
             var job = host.CreateJobFromTemplate("Feeder 21");
             host.Check(job);
@@ -157,8 +161,20 @@ namespace TestFlowMobile.Tests.ViewModels
             predefined.CloseCommand.Execute(null);
             ViewModelsHost.WaitUntil(() => host.States.SelectedModalPage == ApplicationStates.ModalPage.JobProperties, "back on the properties page");
             Assert.Equal("Rural Net", properties.CustomerName);
+
+            // The template's custom property, a row of its own with its predefined values.
+            Assert.Equal("Fibre type", properties.CustomProperties.Single().Key);
+            properties.SelectedGeneralProperty = job.Job.GeneralProperties.Single(p => p.DisplayName == "Fibre type");
+            properties.CurrentPredefinedProperty = properties.CustomProperties.Single().Value;
+            host.States.PushModalPage(ApplicationStates.ModalPage.PredefinedValue);
+            predefined = host.Get<JobPropertiesPredefinedViewModel>();
+            Assert.Equal(new[] { "G.652.D", "G.657.A2" }, predefined.PredefinedList.Skip(1).Select(p => p.DisplayName));
+            predefined.PredefinedValue = "G.657.A2";
+            predefined.CloseCommand.Execute(null);
+            ViewModelsHost.WaitUntil(() => host.States.SelectedModalPage == ApplicationStates.ModalPage.JobProperties, "back on the properties page");
             properties.CloseCommand.Execute(null);
             ViewModelsHost.WaitUntil(() => job.Job.GeneralProperties.Single(p => p.DisplayName == "Customer").Value == "Rural Net", "customer stored");
+            Assert.Equal("G.657.A2", job.Job.GeneralProperties.Single(p => p.DisplayName == "Fibre type").Value);
         }
 
         [Fact]

@@ -64,7 +64,6 @@ namespace TestFlowMobile.Tests.ViewModels
             this.fixture = fixture;
             Url = fixture.Url;
             AddUser(Path.Combine(fixture.DataFolder, "servers", "signin", "users.json"));
-            AddPredefinedCustomers(Path.Combine(fixture.DataFolder, "servers", "testflow", "northfield", "jobs", Template.ToString(), "job.json"));
             UiThread.Start();
             Ioc = new NinjectIoc();
             Ioc.BindToSelfAsSingleton<Geolocation>();
@@ -254,18 +253,6 @@ namespace TestFlowMobile.Tests.ViewModels
             Get<JobsViewModel>().UncheckedJobs();
             SignOut();
             fixture.SignIn();
-        }
-
-        /// <summary>The template offers predefined customers (the job properties page lists them).</summary>
-        private static void AddPredefinedCustomers(string templateFile)
-        {
-            var template = JObject.Parse(File.ReadAllText(templateFile));
-            var customer = template["job"]["generalProperties"].Single(p => (string)p["displayName"] == "Customer");
-            if (((JArray)customer["predefinedValues"]).Count > 0)
-                return;
-            foreach (var value in new[] { "Metro Fibre", "Rural Net" })
-                ((JArray)customer["predefinedValues"]).Add(new JObject { ["objectUniqueIdentifier"] = Guid.NewGuid(), ["value"] = value, ["constraint"] = "None", ["versionInCompatibleFields"] = "" });
-            File.WriteAllText(templateFile, template.ToString());
         }
 
         /// <summary>A user of its own, so the JobManager tests' jobs stay out of its job list.</summary>

@@ -22,7 +22,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Model
             public string Category { get; set; }
             public string[] MeasurementType { get; set; }
             public string Language { get; set; }
-            public object[] Metadata { get; set; }
+            public object Metadata { get; set; }
         }
 
 
