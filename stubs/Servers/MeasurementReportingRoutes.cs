@@ -1,10 +1,13 @@
 // Stand-in for the measurement and reporting servers (TM) that 019's ReportService calls: report
 // templates (from data/tm/templates.json), results stored as posted (data/tm/results/<id>.json),
-// and reports made from the posted results as a plain one-page PDF (data/tm/reports/<id>/), with
-// their file list and a link to the file that this server serves. Requests carry
+// and reports made from the posted results as a plain one-page PDF (data/tm/reports/<id>/): a job
+// summary's figures, or an OLX or OPM result's identification, verdict (an OLX one judged against
+// the thresholds it carries), measured values and the details typed for the report; with their
+// file list and a link to the file that this server serves. Requests carry
 // "authorization: Bearer <access token of the sign-in service>".
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -200,26 +203,122 @@ namespace Servers
             {
                 lines.Add(string.Empty);
                 lines.Add($"Result {result["name"]} ({result["resultid"]})");
-                var measurement = result["brief"]?["Measurement"] as JObject;
-                if (measurement == null)
-                    continue;
-                lines.Add($"Status: {measurement["status"]}  Creator: {measurement["creator"]}");
-                var properties = measurement["Properties"] as JObject;
-                if (properties != null)
-                    lines.Add($"Company: {properties["company"]}  Customer: {properties["customer"]}  Operator A: {properties["operatorA"]}  Operator B: {properties["operatorB"]}");
-                var stats = measurement["testsStats"];
-                if (stats != null)
-                    lines.Add($"Tests: {stats["count"]}  passed: {stats["completed"]?["passed"]?["count"]}  failed: {stats["completed"]?["failed"]?["count"]}  remaining: {stats["remaining"]?["count"]}");
-                var comment = measurement["comments"]?["userComment"];
-                if (comment != null && comment.Type != JTokenType.Null)
-                    lines.Add($"Comment: {comment}");
-                if (measurement["testDetails"] is JArray tests)
-                {
-                    foreach (var test in tests)
-                        lines.Add($"  {test["identifier"]}  {test["testType"]} {test["subType"]}  {test["verdict"]}  {test["executedBy"]}");
-                }
+                var posted = result["measurement"] as JObject;
+                if (posted?["LinkResults"] is JArray)
+                    lines.AddRange(OlxLines(posted, result));
+                else if (posted?["Measurements"] is JArray)
+                    lines.AddRange(OpmLines(posted, result));
+                else if (result["brief"]?["Measurement"] is JObject measurement)
+                    lines.AddRange(JobLines(measurement));
             }
             return lines;
+        }
+
+        /// <summary>A job summary (019's report of a job): its status, properties, test counts, comment and tests.</summary>
+        private static IEnumerable<string> JobLines(JObject measurement)
+        {
+            yield return $"Status: {measurement["status"]}  Creator: {measurement["creator"]}";
+            var properties = measurement["Properties"] as JObject;
+            if (properties != null)
+                yield return $"Company: {properties["company"]}  Customer: {properties["customer"]}  Operator A: {properties["operatorA"]}  Operator B: {properties["operatorB"]}";
+            var stats = measurement["testsStats"];
+            if (stats != null)
+                yield return $"Tests: {stats["count"]}  passed: {stats["completed"]?["passed"]?["count"]}  failed: {stats["completed"]?["failed"]?["count"]}  remaining: {stats["remaining"]?["count"]}";
+            var comment = measurement["comments"]?["userComment"];
+            if (comment != null && comment.Type != JTokenType.Null)
+                yield return $"Comment: {comment}";
+            foreach (var test in Items(measurement["testDetails"]))
+                yield return $"  {test["identifier"]}  {test["testType"]} {test["subType"]}  {test["verdict"]}  {test["executedBy"]}";
+        }
+
+        /// <summary>An OLX link measurement (OLM): when and by what, its verdict, length, each wavelength's loss and ORL, the details typed for the report.</summary>
+        private static IEnumerable<string> OlxLines(JObject measurement, JObject result)
+        {
+            yield return $"OLX {string.Join(", ", (measurement["MeasurementTypes"] as JArray ?? new JArray()).Select(type => (string)type))}  {Date(measurement["DateTime"])}  Device: {Field(result, "metadata", "deviceName")}";
+            yield return "Verdict: " + OlxVerdict(measurement);
+            yield return FormattableString.Invariant($"Length: {Number(measurement["LinkLength"]):0.0} m");
+            foreach (var link in Items(measurement["LinkResults"]))
+                yield return FormattableString.Invariant($"{Number(link["Wavelength"]):0} nm  Loss: {Number(link["Loss"]):0.00} dB  ORL: {Number(link["Orl"]):0.00} dB");
+            yield return $"Job ID: {Field(measurement, "JobInformation", "Id")}  Customer: {Field(measurement, "JobInformation", "CustomerName")}  Operator: {measurement["OperatorA"]}";
+            yield return string.Join("  ", Items(measurement["CustomIDList"]).Select(id => $"{id["Name"]}: {id["Value"]}"));
+            yield return $"Comment: {measurement["Comment"]}";
+        }
+
+        /// <summary>A PX1 result (OPM): when and by what, its verdict, each wavelength's readings with their status, the details typed for the report.</summary>
+        private static IEnumerable<string> OpmLines(JObject measurement, JObject result)
+        {
+            var wavelengths = Items(measurement["Measurements"]).ToList();
+            yield return $"OPM {wavelengths.FirstOrDefault()?["Type"]}  {Date(measurement["DateTime"])}  Device: {Field(result, "metadata", "deviceName")}";
+            yield return $"Verdict: {measurement["Status"]}";
+            foreach (var wavelength in wavelengths)
+                foreach (var reading in Items(wavelength["Readings"]))
+                    yield return $"{wavelength["Name"]}{(reading["Kind"] == null ? string.Empty : " " + reading["Kind"])}  {Field(reading, "Formatted", "Log") ?? reading["Value"] + " " + reading["Unit"]}  {reading["Status"]}";
+            yield return $"Job ID: {Field(measurement, "TestMetadata", "JobInformation", "Id")}  Customer: {Field(measurement, "TestMetadata", "JobInformation", "Customer")}  Operator: {Field(measurement, "TestMetadata", "Operator")}  Operator B: {Field(measurement, "TestMetadata", "OperatorB")}";
+            yield return string.Join("  ", Items(Field(measurement, "TestMetadata", "CustomFields")).Select(field => $"{field["Name"]}: {field["Value"]}"));
+            yield return $"Comment: {Field(measurement, "TestMetadata", "JobInformation", "Comment")}";
+        }
+
+        /// <summary>
+        /// The verdict of an OLX measurement judged against the thresholds it carries: the link length, each
+        /// wavelength's link loss and ORL, and the loss (connector or splice threshold by type) and reflectance
+        /// of each visible element and sub element. Fail when a value fails, Pass when any was judged, else None.
+        /// </summary>
+        private static string OlxVerdict(JObject measurement)
+        {
+            var thresholds = Items(Field(measurement, "Thresholds", "Otdr")).ToList();
+            JObject At(double wavelength) => thresholds.FirstOrDefault(t => Math.Abs(Number(t["Wavelength"]) - wavelength) < 0.5) ?? thresholds.FirstOrDefault(t => Number(t["Wavelength"]) == 0);
+            var fails = new List<bool>();
+            void Judge(JToken threshold, double value, bool failsAbove)
+            {
+                if (threshold is JObject && (bool?)threshold["Applicable"] == true && !double.IsNaN(value))
+                    fails.Add(failsAbove ? value > Number(threshold["Fail"]) : value < Number(threshold["Fail"]));
+            }
+            var length = Number(measurement["LinkLength"]);
+            Judge(thresholds.FirstOrDefault()?["MinimumSpanLength"], length, false);
+            Judge(thresholds.FirstOrDefault()?["MaximumSpanLength"], length, true);
+            foreach (var link in Items(measurement["LinkResults"]))
+            {
+                var threshold = At(Number(link["Wavelength"]));
+                Judge(threshold?["MinimumSpanLoss"], Number(link["Loss"]), false);
+                Judge(threshold?["MaximumSpanLoss"], Number(link["Loss"]), true);
+                Judge(threshold?["SpanOrl"], Number(link["Orl"]), false);
+            }
+            var elements = Items(measurement["LinkElements"]).Where(e => (bool?)e["Hidden"] != true).ToList();
+            foreach (var element in elements.Concat(elements.SelectMany(e => Items(e["SubLinkElements"])).Where(e => (bool?)e["Hidden"] != true)))
+            {
+                var type = (string)element["Type"];
+                foreach (var physical in Items(element["PhysicalEvents"]).Where(p => p["PhysicalEvent"] is JObject))
+                {
+                    var threshold = At(Number(physical["Wavelength"]));
+                    var loss = type == "Connector" ? threshold?["ConnectorLoss"] : type == "Splice" || type == "AttenuatingSplice" || type == "Macrobend" ? threshold?["SpliceLoss"] : null;
+                    Judge(loss, Number(physical["PhysicalEvent"]["Loss"]), true);
+                    Judge(threshold?["Reflectance"], Number(physical["PhysicalEvent"]["Reflectance"]), true);
+                }
+            }
+            return fails.Count == 0 ? "None" : fails.Contains(true) ? "Fail" : "Pass";
+        }
+
+        private static IEnumerable<JObject> Items(JToken token)
+        {
+            return (token as JArray)?.OfType<JObject>() ?? Enumerable.Empty<JObject>();
+        }
+
+        /// <summary>The value at the path of names through nested objects; null where one is missing or not an object.</summary>
+        private static JToken Field(JToken token, params string[] path)
+        {
+            foreach (var name in path)
+                token = (token as JObject)?[name];
+            return token;
+        }
+
+        private static double Number(JToken token)
+        {
+            return token == null || token.Type == JTokenType.Null ? double.NaN : (double)token;
+        }
+
+        private static string Date(JToken token)
+        {
+            return token?.Type == JTokenType.Date ? ((DateTime)token).ToUniversalTime().ToString("yyyy-MM-dd HH:mm 'UTC'", CultureInfo.InvariantCulture) : (string)token;
         }
 
         /// <summary>A plain one-page PDF (Helvetica, A4) holding the given lines as text.</summary>

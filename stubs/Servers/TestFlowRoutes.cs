@@ -245,15 +245,18 @@ namespace Servers
                     JToken measurement;
                     try { measurement = JToken.Parse(File.ReadAllText(file)); }
                     catch (Newtonsoft.Json.JsonException) { measurement = null; }
+                    // A file in the form a plug-in posts to the measurement server (name, brief, measurement) is taken as posted.
+                    var posted = (measurement as JObject)?["measurement"] is JObject ? (JObject)measurement : null;
                     var id = Guid.NewGuid().ToString();
                     File.WriteAllText(imported, new JObject
                     {
                         ["resultid"] = id,
-                        ["name"] = result["fileName"],
+                        ["name"] = posted?["name"] ?? result["fileName"],
                         ["status"] = "Processed",
                         ["importeddate"] = DateTime.UtcNow,
-                        ["metadata"] = new JObject { ["resultid"] = fileId, ["jobId"] = job["objectUniqueIdentifier"], ["testId"] = test["objectUniqueIdentifier"] },
-                        ["measurement"] = measurement
+                        ["metadata"] = new JObject { ["resultid"] = fileId, ["jobId"] = job["objectUniqueIdentifier"], ["testId"] = test["objectUniqueIdentifier"], ["deviceName"] = (posted?["metadata"] as JObject)?["deviceName"] },
+                        ["brief"] = posted?["brief"],
+                        ["measurement"] = posted != null ? posted["measurement"] : measurement
                     }.ToString());
                 }
             }

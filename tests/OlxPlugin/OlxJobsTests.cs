@@ -69,6 +69,11 @@ namespace TestFlowMobile.Tests.OlxPlugin
                 .Select(f => JObject.Parse(File.ReadAllText(f))).Single(r => (string)r["status"] == "Completed");
             Assert.Equal("km", (string)report["parameters"]["distanceUnit"]);
             Assert.Contains((string)report["files"][0]["fileId"], output);
+            // The report holds the measurement's values, its verdict and the details typed for it.
+            var pdf = File.ReadAllText(Path.Combine(host.DataFolder, "servers", "tm", "reports", (string)report["reportId"], report["files"][0]["fileId"] + ".pdf"));
+            Assert.Contains("Verdict: Fail", pdf);
+            Assert.Contains("1310 nm  Loss: 13.70 dB  ORL: 38.20 dB", pdf);
+            Assert.Contains("Job ID: JOB-77", pdf);
         }
 
         [Fact]

@@ -125,6 +125,7 @@ namespace TestFlowMobile.Tests.OpmPlugin
                 host.Connect("PX1-000123");
                 host.Run("tap \"Feeder 12 power\"");
                 host.Run("tap \"PDF report\"");
+                host.Run("type 9 JOB-12");
                 host.Run("tap CREATE");
                 host.Run("wait 3");
 
@@ -132,6 +133,10 @@ namespace TestFlowMobile.Tests.OpmPlugin
                 var posted = Directory.GetFiles(Path.Combine(host.ServersData, "tm", "results")).Single();
                 Assert.Equal("Cabinet 4", (string)JObject.Parse(File.ReadAllText(posted))["brief"]["FiberInformation"]["LocationB"]);
                 Assert.Contains("Feeder 12 power.pdf] (application/pdf)", host.Output.ToString());
+                // The report holds the result's readings with their status and the details typed for it.
+                var pdf = File.ReadAllText(Directory.GetFiles(Path.Combine(host.ServersData, "tm", "reports"), "*.pdf", SearchOption.AllDirectories).OrderBy(File.GetLastWriteTimeUtc).Last());
+                Assert.Contains("1310 nm  -12.34 dBm  Pass", pdf);
+                Assert.Contains("Job ID: JOB-12", pdf);
             }
             finally
             {
