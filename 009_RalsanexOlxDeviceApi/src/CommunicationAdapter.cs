@@ -49,6 +49,8 @@ namespace Ralsanex.Olx.DeviceApi
 			};
 
 			_hub = hub;
+			// A simulator device is not the adapter's: its disconnect is published on the hub alone.
+			hub.Subscribe<OlxBleDeviceDisconnected>(e => { services = null; bleCommandQueue.CancelPending(); });
 		}
 
 		protected virtual void Adapter_DeviceConnectionLost(object sender, DeviceErrorEventArgs e)

@@ -131,13 +131,17 @@ namespace TestFlowMobile.Tests.OlxPlugin
         }
 
         [Fact]
-        public void Disconnect_goes_back_to_the_instrument_list()
+        public void Disconnect_goes_back_to_the_instrument_list_and_connects_again()
         {
             host.OpenToolConnected();
             host.Run("tap \"Disconnect from OX1\"");
             var screen = host.WaitFor("Last connection");
             Assert.Contains("== DetectorViewPage ==", screen);
             Assert.Contains("SIMOX1-0001", screen);
+
+            host.Run("tap \"SIMOX1-0001\"");
+            screen = host.WaitFor("Feeder A-12");
+            Assert.True(screen.Contains("== Optical Explorer ==") && screen.Contains("Feeder A-12"), screen);
         }
 
         [Fact]
