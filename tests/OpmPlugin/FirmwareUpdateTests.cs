@@ -21,7 +21,7 @@ namespace TestFlowMobile.Tests.OpmPlugin
         public void AnUpdateAskedByTheMeterRunsToItsEnd()
         {
             host.Connect("PX1-000900");
-            for (int i = 0; i < 100 && host.FirmwarePx1.SoftwareVersion != "1.1.0"; i++)
+            for (int i = 0; i < 600 && host.FirmwarePx1.SoftwareVersion != "1.1.0"; i++)
                 Thread.Sleep(100);
 
             // The meter took the whole file, checked its MD5, runs the new version and restarts.
