@@ -97,10 +97,7 @@ namespace TestFlowMobile.Tests.App
         [Fact]
         public void StartShowsTheServerNoticeOfTheAppVersion()
         {
-            var data = Path.Combine(Path.GetTempPath(), "app-notice-" + Guid.NewGuid());
-            var servers = Servers.StubServers.Create("http://127.0.0.1:5090", data);
-            servers.StartAsync().GetAwaiter().GetResult();
-            try
+            WithServers(data =>
             {
                 using (var phone = new AppProcess())
                     phone.Run("wait 2", "== dialog: Notification - Server maintenance on Sunday");
@@ -111,11 +108,7 @@ namespace TestFlowMobile.Tests.App
                     phone.Run("wait 2", "Please login");
                     Assert.DoesNotContain("Notification", phone.Output);
                 }
-            }
-            finally
-            {
-                servers.StopAsync().GetAwaiter().GetResult();
-            }
+            });
         }
 
         [Fact]
@@ -153,11 +146,7 @@ namespace TestFlowMobile.Tests.App
         [Fact]
         public void StatusPopupClosesOnBackAndLongPressesOfferTestOptionsAndDeleteALine()
         {
-            var data = Path.Combine(Path.GetTempPath(), "app-grid-" + Guid.NewGuid());
-            // The servers the app's settings file names (this machine).
-            var servers = Servers.StubServers.Create("http://127.0.0.1:5090", data);
-            servers.StartAsync().GetAwaiter().GetResult();
-            try
+            WithServers(data =>
             {
                 using (var phone = new AppProcess())
                 {
@@ -188,6 +177,18 @@ namespace TestFlowMobile.Tests.App
                         Thread.Sleep(500);
                     Assert.Equal(0, Identifiers());
                 }
+            });
+        }
+
+        /// <summary>Runs <paramref name="test"/> with the servers the app's settings file names (this machine) over a fresh data folder.</summary>
+        private static void WithServers(Action<string> test)
+        {
+            var data = Path.Combine(Path.GetTempPath(), "app-servers-" + Guid.NewGuid());
+            var servers = Servers.StubServers.Create("http://127.0.0.1:5090", data);
+            servers.StartAsync().GetAwaiter().GetResult();
+            try
+            {
+                test(data);
             }
             finally
             {
