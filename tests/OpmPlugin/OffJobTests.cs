@@ -49,12 +49,12 @@ namespace TestFlowMobile.Tests.OpmPlugin
             Assert.Contains("-12.34", CachedResult("1001"));
             Assert.Contains("3.92", CachedResult("1002"));
 
-            screen = host.Run("tap \"Feeder 12 power\"");
+            screen = host.Tap("Feeder 12 power", "Min/Max Power 1310 nm");
             Assert.Contains("Min/Max Power 1310 nm", screen);
             Assert.Contains("-12.20", screen);
             Assert.Contains("-25.00 dBm", screen);
 
-            screen = host.Run("tap \"opm_ArrowRightBlue.png\"");
+            screen = host.Tap("opm_ArrowRightBlue.png", "3.92");
             Assert.Contains("Drop 7 loss", screen);
             Assert.Contains("3.92", screen);
             Assert.Contains("-3.40 dBm", screen);
@@ -73,7 +73,7 @@ namespace TestFlowMobile.Tests.OpmPlugin
         public void ThePowerUnitChosenInTheSettingsIsKept()
         {
             host.Connect("PX1-000123");
-            Assert.Contains("-12.34", host.Run("tap \"Feeder 12 power\""));
+            Assert.Contains("-12.34", host.Tap("Feeder 12 power", "-12.34"));
             var screen = host.Run("tap \"PX1 settings\"");
             Assert.Contains("Software version - 1.0.0", screen);
             screen = host.Run("tap W");
@@ -95,15 +95,14 @@ namespace TestFlowMobile.Tests.OpmPlugin
         {
             host.Handle.Information[TestFlowInformation.SelectedReportGeneration] = "Local";
             host.Connect("PX1-000123");
-            host.Run("tap \"Drop 7 loss\"");
+            host.Tap("Drop 7 loss", "3.92");
             var screen = host.Run("tap \"PDF report\"");
             Assert.Contains("[entry] : Drop 7 loss", screen);
             host.Run("type 6 Drop 7 report");
             host.Run("type 9 JOB-1");
             host.Run("tap CREATE");
-            host.Run("wait 3");
 
-            Assert.Contains("Drop 7 report.pdf] (application/pdf)", host.Output.ToString());
+            Assert.Contains("Drop 7 report.pdf] (application/pdf)", host.WaitForOutput("Drop 7 report.pdf] (application/pdf)"));
             // The report fields were written into the cached result.
             Assert.Contains("JOB-1", CachedResult("1002"));
         }
@@ -123,11 +122,11 @@ namespace TestFlowMobile.Tests.OpmPlugin
             try
             {
                 host.Connect("PX1-000123");
-                host.Run("tap \"Feeder 12 power\"");
+                host.Tap("Feeder 12 power", "-12.34");
                 host.Run("tap \"PDF report\"");
                 host.Run("type 9 JOB-12");
                 host.Run("tap CREATE");
-                host.Run("wait 3");
+                host.WaitForOutput("Feeder 12 power.pdf] (application/pdf)");
 
                 // The result was posted to the measurement server and the report made from it was downloaded and opened.
                 var posted = Directory.GetFiles(Path.Combine(host.ServersData, "tm", "results")).Single();
@@ -149,7 +148,7 @@ namespace TestFlowMobile.Tests.OpmPlugin
         {
             host.Handle.Information[TestFlowInformation.SelectedReportGeneration] = "Cloud";
             host.Connect("PX1-000123");
-            host.Run("tap \"Feeder 12 power\"");
+            host.Tap("Feeder 12 power", "-12.34");
             host.Run("tap \"PDF report\"");
             var screen = host.Run("type 6 Feeder/");
             Assert.Contains("Invalid character", screen);

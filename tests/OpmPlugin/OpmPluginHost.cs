@@ -88,7 +88,14 @@ namespace TestFlowMobile.Tests.OpmPlugin
         public string Connect(string name, string shown = "Feeder 12 power")
         {
             WaitFor(name);
-            Phone.Run("tap \"" + name + "\"");
+            return Tap(name, shown);
+        }
+
+        /// <summary>Taps the line showing <paramref name="line"/> and waits until the screen shows <paramref name="shown"/>
+        /// (a result's page is shown at once and filled when the result is read from the meter's cache).</summary>
+        public string Tap(string line, string shown)
+        {
+            Phone.Run("tap \"" + line + "\"");
             return WaitFor(shown);
         }
 
@@ -110,6 +117,14 @@ namespace TestFlowMobile.Tests.OpmPlugin
                 screen = Phone.Screen();
             }
             return screen;
+        }
+
+        /// <summary>Waits until what the phone printed to its host (files opened) shows <paramref name="text"/>.</summary>
+        public string WaitForOutput(string text, int seconds = 20)
+        {
+            for (int i = 0; i < seconds * 5 && !Output.ToString().Contains(text); i++)
+                Thread.Sleep(200);
+            return Output.ToString();
         }
 
         public void Dispose()
