@@ -142,8 +142,10 @@ namespace TestFlowMobile.Tests.ViewModels
         public JobViewModel CreateJobFromTemplate(string name, string from = null, string to = null)
         {
             var jobs = Jobs();
-            // The template must be downloaded and listed (the list keeps templates apart) first.
-            WaitUntil(() => { jobs.SetSelectedJob(Template); return jobs.SelectedJob != null; }, "template listed");
+            // The template must be downloaded and listed (the list keeps templates apart) first. A sign-in refills
+            // the list from its first sync; the selection an earlier wizard left (the template of the list before
+            // the sign-out) is dropped first, or it would pass for listed.
+            WaitUntil(() => { jobs.UnloadSelectedJob(); jobs.SetSelectedJob(Template); return jobs.SelectedJob != null; }, "template listed");
             Assert.Equal(new[] { ApplicationStates.Page.JobList }, States.GetPages());
             Get<CreateJobCommand>().Execute(null);
             Assert.Equal(ApplicationStates.ModalPage.BaseJobTestCreation, States.SelectedModalPage);
