@@ -252,6 +252,8 @@ namespace TestFlowMobile.Tests.ViewModels
                 States.PopModalPage();
             States.PopupPopPage();
             States.SetRootPage(ApplicationStates.Page.JobList);
+            // What the test left queued for the UI thread (a duplicate is checked there too) runs before the unchecking.
+            new UiThread().RunOnUiThreadAndSynchronize(() => { });
             Get<JobsViewModel>().UncheckedJobs();
             SignOut();
             fixture.SignIn();
