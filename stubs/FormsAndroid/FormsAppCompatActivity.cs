@@ -41,6 +41,12 @@ namespace Xamarin.Forms.Platform.Android
             application?.SendSleep();
         }
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            presenter?.Close();
+        }
+
         /// <summary>The top page (the top modal, else the main page) handles back first; if it does not, the activity ends.</summary>
         public override void OnBackPressed()
         {
@@ -82,7 +88,9 @@ namespace Xamarin.Forms.Platform.Android
         {
             readonly FormsAppCompatActivity activity;
             readonly Application application;
+            readonly List<AlertDialog> dialogs = new List<AlertDialog>();
             List<Page> shown = new List<Page>();
+            bool closed;
 
             public PagePresenter(FormsAppCompatActivity activity, Application application)
             {
@@ -96,8 +104,19 @@ namespace Xamarin.Forms.Platform.Android
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet", (sender, arguments) => ShowActionSheet(arguments));
             }
 
+            /// <summary>The activity is destroyed: its dialogs go with its window, and it shows nothing more.</summary>
+            public void Close()
+            {
+                closed = true;
+                MessagingCenter.Unsubscribe<Page, AlertArguments>(this, "Xamarin.SendAlert");
+                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet");
+                dialogs.ForEach(dialog => dialog.Dismiss());
+            }
+
             public bool QueueIdle()
             {
+                if (closed)
+                    return false;
                 var now = VisiblePages(application).ToList();
                 // A page in view is on the platform: what it queued (alerts, action sheets) goes out now.
                 foreach (var page in now.Where(p => !p.IsPlatformEnabled))
@@ -137,7 +156,7 @@ namespace Xamarin.Forms.Platform.Android
                 if (arguments.Accept != null)
                     builder.SetPositiveButton(arguments.Accept, (s, e) => arguments.SetResult(true));
                 builder.SetNegativeButton(arguments.Cancel, (s, e) => arguments.SetResult(false));
-                builder.Create().Show();
+                Show(builder.Create());
             }
 
             void ShowActionSheet(ActionSheetArguments arguments)
@@ -150,7 +169,13 @@ namespace Xamarin.Forms.Platform.Android
                     builder.SetPositiveButton(arguments.Destruction, (s, e) => arguments.SetResult(arguments.Destruction));
                 if (arguments.Cancel != null)
                     builder.SetNegativeButton(arguments.Cancel, (s, e) => arguments.SetResult(arguments.Cancel));
-                builder.Create().Show();
+                Show(builder.Create());
+            }
+
+            void Show(AlertDialog dialog)
+            {
+                dialogs.Add(dialog);
+                dialog.Show();
             }
         }
     }
