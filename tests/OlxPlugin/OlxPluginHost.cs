@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Input;
 using Android.App;
@@ -95,33 +96,49 @@ namespace TestFlowMobile.Tests.OlxPlugin
             if (Xamarin.Forms.Application.Current.MainPage != ToolView.MainView)
                 ShowView(ToolView.MainView, () => ToolView.Enter(ToolHandle));
             var screen = WaitUntil(text => text.Contains("DetectorViewPage") || text.Contains("Feeder A-12") || text.Contains("[CONNECT]"));
-            for (int i = 0; i < 8; i++)
+            // A minute in all: each wait below gets what is left of it.
+            var until = DateTime.UtcNow.AddSeconds(60);
+            int left() => Math.Max(1, (int)(until - DateTime.UtcNow).TotalSeconds);
+            while (DateTime.UtcNow < until)
             {
                 if (screen.Contains("== Optical Explorer ==") && screen.Contains("Feeder A-12"))
                     return screen;
                 if (screen.Contains("DetectorViewPage") && !simulatorOn)
                 {
-                    for (int tap = 0; tap < 5; tap++)
-                        Run("tap \"OPTICAL EXPLORER (OX1)\"");
+                    // The header counts taps no more than 500 ms apart, and the phone settles after each of its
+                    // commands: the five taps go in one go, as a finger makes them.
+                    OnUi(() =>
+                    {
+                        var page = Xamarin.Forms.Application.Current.MainPage;
+                        var header = Find<Label>(page.Navigation.ModalStack.LastOrDefault() ?? page, label => label.Text == "OPTICAL EXPLORER (OX1)");
+                        for (int tap = 0; tap < 5; tap++)
+                            foreach (var recognizer in header.GestureRecognizers.OfType<TapGestureRecognizer>())
+                                recognizer.SendTapped(header);
+                    });
                     // The tool shows the alert once the connect page is closed.
                     Run("tap 2");
-                    WaitFor("Simulator enabled: True");
+                    WaitFor("Simulator enabled: True", left());
                     screen = Run("answer \"OK\"");
                     simulatorOn = true;
                 }
                 else if (screen.Contains("DetectorViewPage"))
                 {
-                    WaitFor("SIMOX1-0001");
+                    WaitFor("SIMOX1-0001", left());
                     Run("tap \"SIMOX1-0001\"");
-                    screen = WaitFor("Feeder A-12");
+                    screen = WaitFor("Feeder A-12", left());
                 }
                 else if (screen.Contains("[CONNECT]"))
                     screen = Run("tap \"CONNECT\"");
                 else
                     screen = Run("back");
             }
+            Assert.Fail("The tool did not connect to SIMOX1-0001:\n" + screen);
             return screen;
         }
+
+        private static T Find<T>(Element element, Func<T, bool> match) where T : Element =>
+            element is T found && match(found) ? found
+            : ((IElementController)element).LogicalChildren.Select(child => Find(child, match)).FirstOrDefault(found => found != null);
 
         /// <summary>Shows the job's OLX test "Drop B-3 link" as the job's grid opens it: its test view entered with a handle of its own.</summary>
         public (TestHandle handle, TestInfo test) ShowJobTest()
@@ -205,7 +222,7 @@ namespace TestFlowMobile.Tests.OlxPlugin
         public string WaitUntil(Func<string, bool> shown, int seconds = 20)
         {
             string screen = Phone.Screen();
-            for (int i = 0; i < seconds * 5 && !shown(screen); i++)
+            for (var until = DateTime.UtcNow.AddSeconds(seconds); !shown(screen) && DateTime.UtcNow < until;)
             {
                 Thread.Sleep(200);
                 Phone.WaitIdle(100, 1000);
