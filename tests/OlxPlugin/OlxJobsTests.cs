@@ -105,7 +105,8 @@ namespace TestFlowMobile.Tests.OlxPlugin
 
             host.Run("tap \"[image button ic_Delete.png]\"");
             host.Run("tap \"Forget\"");
-            host.WaitUntil(text => !text.Contains("Current connected network"));
+            // The popup covers the page until the device has forgotten the network.
+            host.WaitUntil(text => text.Contains("== OX1 Wi-Fi ==") && !text.Contains("Current connected network"));
             Assert.Equal("FieldOffice", (string)JObject.Parse(File.ReadAllText(Device("networks.json")))["Saved"].Single()["Ssid"]);
         }
 
