@@ -91,7 +91,13 @@ namespace Android.App
         public void PerformResume() => OnResume();
         public void PerformPause() => OnPause();
         public void PerformStop() => OnStop();
-        public void PerformDestroy() => OnDestroy();
+        public void PerformDestroy()
+        {
+            OnDestroy();
+            // The activity's window goes, and the dialogs shown in it with it.
+            foreach (var dialog in HostDevice.OpenDialogs.Where(d => d.Context == this))
+                dialog.Dismiss();
+        }
     }
 
     public class DialogClickEventArgs : EventArgs
@@ -114,6 +120,9 @@ namespace Android.App
         AlertDialog()
         {
         }
+
+        /// <summary>The context (activity) whose window shows the dialog.</summary>
+        public Context Context { get; private set; }
 
         public string Title { get; private set; }
 
@@ -151,6 +160,7 @@ namespace Android.App
 
             public Builder(Context context)
             {
+                dialog.Context = context;
             }
 
             public Builder SetTitle(string title)

@@ -88,7 +88,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             readonly FormsAppCompatActivity activity;
             readonly Application application;
-            readonly List<AlertDialog> dialogs = new List<AlertDialog>();
             List<Page> shown = new List<Page>();
             bool closed;
 
@@ -104,13 +103,12 @@ namespace Xamarin.Forms.Platform.Android
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet", (sender, arguments) => ShowActionSheet(arguments));
             }
 
-            /// <summary>The activity is destroyed: its dialogs go with its window, and it shows nothing more.</summary>
+            /// <summary>The activity is destroyed: it shows nothing more.</summary>
             public void Close()
             {
                 closed = true;
                 MessagingCenter.Unsubscribe<Page, AlertArguments>(this, "Xamarin.SendAlert");
                 MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet");
-                dialogs.ForEach(dialog => dialog.Dismiss());
             }
 
             public bool QueueIdle()
@@ -156,7 +154,7 @@ namespace Xamarin.Forms.Platform.Android
                 if (arguments.Accept != null)
                     builder.SetPositiveButton(arguments.Accept, (s, e) => arguments.SetResult(true));
                 builder.SetNegativeButton(arguments.Cancel, (s, e) => arguments.SetResult(false));
-                Show(builder.Create());
+                builder.Create().Show();
             }
 
             void ShowActionSheet(ActionSheetArguments arguments)
@@ -169,13 +167,7 @@ namespace Xamarin.Forms.Platform.Android
                     builder.SetPositiveButton(arguments.Destruction, (s, e) => arguments.SetResult(arguments.Destruction));
                 if (arguments.Cancel != null)
                     builder.SetNegativeButton(arguments.Cancel, (s, e) => arguments.SetResult(arguments.Cancel));
-                Show(builder.Create());
-            }
-
-            void Show(AlertDialog dialog)
-            {
-                dialogs.Add(dialog);
-                dialog.Show();
+                builder.Create().Show();
             }
         }
     }
