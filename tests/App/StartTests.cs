@@ -11,8 +11,8 @@ namespace TestFlowMobile.Tests.App
     /// <summary>
     /// The app as on a phone: the host finds 003's launcher activity, which starts Forms and the
     /// TestFlow application; the first page is the login, from which the support pages are reached
-    /// without signing in; the back key and long presses go where the app joins them. Run in its own process, as the app's container, job manager and task
-    /// runner are made once per process.
+    /// without signing in; the back key and long presses go where the app joins them. Run in its own
+    /// process, as the app's container, job manager and task runner are made once per process.
     /// </summary>
     public class StartTests
     {
