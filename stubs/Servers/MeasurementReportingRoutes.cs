@@ -1,9 +1,9 @@
 // Stand-in for the measurement and reporting servers (TM) that 019's ReportService calls: report
 // templates (from data/tm/templates.json), results stored as posted (data/tm/results/<id>.json),
 // and reports made from the posted results as a plain one-page PDF (data/tm/reports/<id>/): a job
-// summary's figures, or an OLX or OPM result's identification, verdict (an OLX one judged against
-// the thresholds it carries), measured values and the details typed for the report; with their
-// file list and a link to the file that this server serves. Requests carry
+// summary's figures, or an OLX or OPM result's identification, verdict (an OLX one judged by the
+// OLX library against the thresholds it carries), measured values and the details typed for the
+// report; with their file list and a link to the file that this server serves. Requests carry
 // "authorization: Bearer <access token of the sign-in service>".
 using System;
 using System.Collections.Generic;
@@ -15,6 +15,9 @@ using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
+using Ralsanex.Kernos;
+using Ralsanex.Olm;
+using Ralsanex.Olm.Json;
 
 namespace Servers
 {
@@ -259,43 +262,23 @@ namespace Servers
         }
 
         /// <summary>
-        /// The verdict of an OLX measurement judged against the thresholds it carries: the link length, each
-        /// wavelength's link loss and ORL, and the loss (connector or splice threshold by type) and reflectance
-        /// of each visible element and sub element. Fail when a value fails, Pass when any was judged, else None.
+        /// The verdict of an OLX measurement judged by the OLX library's ThresholdsValidator against the thresholds it
+        /// carries: the link length, each wavelength's link loss and ORL, and each visible element (with its visible sub
+        /// elements). Fail when a value fails, Pass when any was judged, else None.
         /// </summary>
         private static string OlxVerdict(JObject measurement)
         {
-            var thresholds = Items(Field(measurement, "Thresholds", "Otdr")).ToList();
-            JObject At(double wavelength) => thresholds.FirstOrDefault(t => Math.Abs(Number(t["Wavelength"]) - wavelength) < 0.5) ?? thresholds.FirstOrDefault(t => Number(t["Wavelength"]) == 0);
-            var fails = new List<bool>();
-            void Judge(JToken threshold, double value, bool failsAbove)
+            var olm = (OlmMeasurement)new JsonStorage().Load(measurement.ToString(), typeof(OlmMeasurement), null);
+            var validator = ThresholdsValidator.Create(olm);
+            var states = new List<MeasureState> { ThresholdsValidator.ValidateLinkLength(olm) };
+            foreach (var link in olm.LinkResults)
             {
-                if (threshold is JObject && (bool?)threshold["Applicable"] == true && !double.IsNaN(value))
-                    fails.Add(failsAbove ? value > Number(threshold["Fail"]) : value < Number(threshold["Fail"]));
+                var wavelength = validator.GetValidator(link.Wavelength);
+                states.Add(wavelength.ValidateLinkLoss(link.Loss));
+                states.Add(wavelength.ValidateLinkOrl(link.Orl));
             }
-            var length = Number(measurement["LinkLength"]);
-            Judge(thresholds.FirstOrDefault()?["MinimumSpanLength"], length, false);
-            Judge(thresholds.FirstOrDefault()?["MaximumSpanLength"], length, true);
-            foreach (var link in Items(measurement["LinkResults"]))
-            {
-                var threshold = At(Number(link["Wavelength"]));
-                Judge(threshold?["MinimumSpanLoss"], Number(link["Loss"]), false);
-                Judge(threshold?["MaximumSpanLoss"], Number(link["Loss"]), true);
-                Judge(threshold?["SpanOrl"], Number(link["Orl"]), false);
-            }
-            var elements = Items(measurement["LinkElements"]).Where(e => (bool?)e["Hidden"] != true).ToList();
-            foreach (var element in elements.Concat(elements.SelectMany(e => Items(e["SubLinkElements"])).Where(e => (bool?)e["Hidden"] != true)))
-            {
-                var type = (string)element["Type"];
-                foreach (var physical in Items(element["PhysicalEvents"]).Where(p => p["PhysicalEvent"] is JObject))
-                {
-                    var threshold = At(Number(physical["Wavelength"]));
-                    var loss = type == "Connector" ? threshold?["ConnectorLoss"] : type == "Splice" || type == "AttenuatingSplice" || type == "Macrobend" ? threshold?["SpliceLoss"] : null;
-                    Judge(loss, Number(physical["PhysicalEvent"]["Loss"]), true);
-                    Judge(threshold?["Reflectance"], Number(physical["PhysicalEvent"]["Reflectance"]), true);
-                }
-            }
-            return fails.Count == 0 ? "None" : fails.Contains(true) ? "Fail" : "Pass";
+            states.AddRange(olm.LinkElements.Where(element => !element.Hidden).Select(validator.ValidateLinkElement));
+            return states.Any(state => (state & MeasureState.Fail) == MeasureState.Fail) ? "Fail" : states.Any(state => state != MeasureState.None) ? "Pass" : "None";
         }
 
         private static IEnumerable<JObject> Items(JToken token)
