@@ -34,7 +34,6 @@ namespace AndroidHost
 
         readonly TextWriter output;
         readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
-        readonly ConditionalWeakTable<WebView, WebViewRenderer> webViews = new ConditionalWeakTable<WebView, WebViewRenderer>();
         List<Line> lines = new List<Line>();
         Activity activity;
 
@@ -448,8 +447,8 @@ namespace AndroidHost
                         Add(depth, "[image " + Source(image.Source) + "]", tap);
                         return;
                     case WebView web:
-                        // The page's title as the web view that loaded it (made by its renderer once) reads it.
-                        var page = phone.webViews.GetValue(web, w => { var renderer = new WebViewRenderer(phone.activity); renderer.SetElement(w); return renderer; }).Control.Title;
+                        // The page's title as the native web view that its renderer loaded it in reads it.
+                        var page = (native as WebViewRenderer)?.Control.Title;
                         Add(depth, "[web " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? "html " + html.BaseUrl : "") + "]" + (page != null ? " " + page : ""), tap);
                         return;
                     case ActivityIndicator busy:

@@ -9,6 +9,9 @@ using Android.Widget;
 using AView = Android.Views.View;
 using AViewGroup = Android.Views.ViewGroup;
 
+// As in Forms' platform assembly: its own renderer draws a WebView that no app renderer is exported for.
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(Xamarin.Forms.Platform.Android.WebViewRenderer))]
+
 namespace Xamarin.Forms.Platform.Android
 {
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
