@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Ralsanex.Mvvm;
 using Xunit;
 
@@ -26,8 +27,10 @@ namespace TestFlowMobile.Tests.Mvvm
             Log.LogError(sender, "WebException:", "42", "timeout");
             Log.LogException(sender, new InvalidOperationException("broken", new TimeoutException("late")));
 
-            string[] lines = File.ReadAllText(path).Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
-            Assert.DoesNotContain(lines, l => l.Contains("hidden debug"));
+            string[] written = File.ReadAllText(path).Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            Assert.DoesNotContain(written, l => l.Contains("hidden debug"));
+            // The log is process-wide: threads that earlier tests left running may write to it too.
+            string[] lines = written.Where(l => l.Contains(" App Job ")).ToArray();
             Assert.EndsWith(" Info App Job saved comment", lines[0]);
             Assert.EndsWith(" Error App Job WebException: 42 timeout", lines[1]);
             Assert.Contains("InvalidOperationException: broken ---> System.TimeoutException: late", lines[2]);
