@@ -127,20 +127,31 @@ namespace TestFlowMobile.Tests.App
         }
 
         [Fact]
-        public void BackKeyClosesModalPagesThroughTheirCommandsAndTheMenuSignsInAgain()
+        public void BackKeyClosesTheServerPopupAndModalPagesAndTheMenuSignsInAgain()
         {
-            using (var phone = new AppProcess())
+            WithServers(data =>
             {
-                phone.Run("wait 2", "Please login");
-                phone.Run("tap \"Forget password\"", "== Recover password ==");
-                phone.Run("back", "Please login");
-                // Closed through ApplicationStates, the page opens again and Skip leaves the login.
-                phone.Run("tap \"Forget password\"", "== Recover password ==");
-                phone.Run("back", "Please login");
-                phone.Run("tap Skip", "Welcome to TestFlow");
-                phone.Run("menu", "[Sign in]");
-                phone.Run("tap \"Sign in\"", "Please login");
-            }
+                using (var phone = new AppProcess())
+                {
+                    phone.Run("wait 2", "== dialog: Notification");
+                    phone.Run("answer OK", "Please login");
+                    // Ten taps on the logo open the server configuration popup, which closes itself on back.
+                    for (var i = 0; i < 9; i++)
+                        phone.Run("tap 2", "Please login");
+                    phone.Run("tap 2", "== ServerConfigPopupPage ==");
+                    phone.Run("back", "Please login");
+                    phone.Run("tap \"Forget password\"", "== Recover password ==");
+                    phone.Run("back", "Please login");
+                    // Closed through ApplicationStates, the page opens again and Skip leaves the login.
+                    phone.Run("tap \"Forget password\"", "== Recover password ==");
+                    phone.Run("back", "Please login");
+                    phone.Run("tap Skip", "Welcome to TestFlow");
+                    phone.Run("menu", "[Sign in]");
+                    phone.Run("tap \"Sign in\"", "Please login");
+                    phone.Run("type 5 tech1@northfield.example", "tech1@northfield.example");
+                    phone.Run("type 7 tech1pass", "Cabinet 12 acceptance");
+                }
+            });
         }
 
         [Fact]

@@ -26,15 +26,17 @@ namespace Ralsanex.TestFlowNGMobile.App.Android
         }
 
         /// <summary>
-        /// The back key: the app's open popup goes back through GoBackOnPopupCommand, other popups
-        /// as Rg.Plugins.Popup closes them; the top modal page, else the page shown, may refuse
-        /// (IValidateGoBackPage) and goes back itself (IGoBackPage); any other page is popped by
-        /// Xamarin.Forms.
+        /// The back key: the app's open popup that goes back itself (IGoBackPage) goes back through
+        /// GoBackOnPopupCommand, other popups as Rg.Plugins.Popup closes them (the server
+        /// configuration's closes itself in OnBackButtonPressed); the top modal page, else the page
+        /// shown, may refuse (IValidateGoBackPage) and goes back itself (IGoBackPage); any other page
+        /// is popped by Xamarin.Forms.
         /// </summary>
         public override void OnBackPressed()
         {
             var goBackOnPopup = Ioc.Instance.Get<GoBackOnPopupCommand>();
-            if (goBackOnPopup.IsPopup())
+            var navigator = (Services.Navigator)Ioc.Instance.Get<INavigator>();
+            if (goBackOnPopup.IsPopup() && navigator.PopupPage is IGoBackPage)
             {
                 goBackOnPopup.Execute(null);
                 return;
@@ -42,7 +44,6 @@ namespace Ralsanex.TestFlowNGMobile.App.Android
             if (Rg.Plugins.Popup.Popup.SendBackPressed())
                 return;
 
-            var navigator = (Services.Navigator)Ioc.Instance.Get<INavigator>();
             var page = navigator.ModalPage ?? navigator.DetailPage;
             if (page is IValidateGoBackPage validateGoBackPage && !validateGoBackPage.CanGoBack())
                 return;
