@@ -134,6 +134,7 @@ namespace Ralsanex.Fip.ViewModels.ViewModels.TestConfigurations
             FiberArrangement = new AnalysisConfigurationItem("Fiber arrangement", new[] { "Single row", "Two rows" }, "Single row");
             InspectionAnalysis = new AnalysisConfigurationSwitchViewModel("Inspection analysis", true);
             StopOnFirstFail = new AnalysisConfigurationSwitchViewModel("Stop on first fail", false);
+            ContinuityAndPolarityNotSupported = new AnalysisConfigurationItem("Continuity and polarity", new string[0], "Continuity and polarity analysis is not supported by the probe") { Visible = !EnableContinuityAndPolarityChange };
             ContinuityAnalysis = new AnalysisConfigurationSwitchViewModel("Continuity analysis", false);
             PolarityAnalysis = new AnalysisConfigurationSwitchViewModel("Polarity analysis", false);
             PolarityExpected = new AnalysisConfigurationItem("Polarity expected", new[] { "Type A", "Type B", "Type C" }, "Type A");
@@ -156,6 +157,8 @@ namespace Ralsanex.Fip.ViewModels.ViewModels.TestConfigurations
         public AnalysisConfigurationItem KeyOrientation { get; private set; }
 
         public AnalysisConfigurationItem FiberArrangement { get; private set; }
+
+        public AnalysisConfigurationItem ContinuityAndPolarityNotSupported { get; private set; }
 
         public AnalysisConfigurationSwitchViewModel ContinuityAnalysis { get; private set; }
 
