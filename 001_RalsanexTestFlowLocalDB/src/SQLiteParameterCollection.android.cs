@@ -27,8 +27,7 @@ namespace Ralsanex.TestFlow.LocalDB
 
         DbType GetDbType(Type type)
         {
-            // Any type not listed below, including enums, byte arrays and nullables, is declared
-            // as String.
+            // Any type not listed below, including enums and nullables, is declared as String.
             DbType dbType = DbType.String;
 
             if (type == typeof(string)) dbType = DbType.String;
@@ -39,6 +38,8 @@ namespace Ralsanex.TestFlow.LocalDB
             else if (type == typeof(Decimal)) dbType = DbType.Decimal;
             else if (type == typeof(SByte)) dbType = DbType.SByte;
             else if (type == typeof(Double)) dbType = DbType.Double;
+            else if (type == typeof(Single)) dbType = DbType.Single;
+            else if (type == typeof(byte[])) dbType = DbType.Binary;
             else if (type == typeof(Int16)) dbType = DbType.Int16;
             else if (type == typeof(UInt16)) dbType = DbType.UInt16;
             else if (type == typeof(Int32)) dbType = DbType.Int32;
