@@ -108,21 +108,25 @@ namespace Alnerix.Plugin.Mobile.TestFlow
         }
 
         /// <summary>
-        /// Pops modal pages from the bottom of the stack while the top-level loop sees any left.
+        /// Pops modal pages from the top of the stack while the top-level loop sees any left.
         /// </summary>
         private async Task RemoveModalPages()
         {
             while (Navigation.ModalStack.Count > 0)
             {
-                var modalPage = Navigation.ModalStack[0] as IModalPage;
-                // If the first modal page cannot close or is not an IModalPage, nothing is popped
-                // and the count never drops, so the loop does not end.
+                var modalPage = Navigation.ModalStack[Navigation.ModalStack.Count - 1] as IModalPage;
+                // If the top modal page cannot close or is not an IModalPage, nothing is popped
+                // and the loop stops there.
                 if (modalPage != null && modalPage.CanClose)
                 {
                     modalPage.Close();
                     await Navigation.PopModalAsync();
 
                     HideModalPage(modalPage);
+                }
+                else
+                {
+                    break;
                 }
             }
         }
