@@ -32,8 +32,6 @@ namespace Alnerix.Plugin.Mobile.TestFlow
                 if (msgDetails.UserMessageType != UserMessageType.Toast &&
                     !msgDetails.IsProgress)
                 {
-                    _testFlowFipCallback.WaitToGetFocus();
-
                     if (!_testFlowFipCallback.WaitToGetFocus())
                         //wait is cancelled
                         return;
