@@ -54,10 +54,10 @@ namespace Alnerix.Plugin.Mobile.TestFlow
                     view = _viewFactory.GetView<MeasureView>();
                     break;
 
-                // An unlisted state keeps the current content; if no container exists yet, this
-                // throws.
+                // An unlisted state keeps the current content; if no container exists yet, the
+                // container starts without main content.
                 default:
-                    view = CurrentView.Content;
+                    view = CurrentView?.Content;
                     break;
             }
 
