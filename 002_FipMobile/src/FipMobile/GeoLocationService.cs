@@ -87,8 +87,8 @@ namespace FipMobile
                     return;
                 }
 
-                // The token source is recreated after Stop, but an existing task is never
-                // replaced, so a restart after Stop does not start a new poll loop.
+                // Stop clears the task, so a restart after Stop starts a new poll loop
+                // with the new token source.
                 if (updateTask != null)
                 {
                     return;
@@ -105,6 +105,7 @@ namespace FipMobile
             {
                 _cancellationTokenSource.Cancel();
                 _cancellationTokenSource = null;
+                updateTask = null;
             }
         }
 
