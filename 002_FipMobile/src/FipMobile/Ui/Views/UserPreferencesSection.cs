@@ -280,10 +280,11 @@ namespace FipMobile.Ui.Views
                             if (pickerWithNoteSection != null)
                             {
                                 // Removing and re-adding the row forces the table to lay it out
-                                // again after the note appears or hides, but it also moves the row
-                                // to the end of the section.
+                                // again after the note appears or hides; it goes back at its
+                                // earlier position in the section.
+                                int pickerWithNoteIndex = _section.IndexOf(pickerWithNoteSection);
                                 _section.Remove(pickerWithNoteSection);
-                                _section.Add(pickerWithNoteSection);
+                                _section.Insert(pickerWithNoteIndex, pickerWithNoteSection);
                             }
                         };
                         // This row wraps the picker alone and is never added to the section; the
