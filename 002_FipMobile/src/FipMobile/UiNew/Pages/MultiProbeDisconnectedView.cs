@@ -128,6 +128,8 @@ namespace FipMobile.UiNew.Pages
                             _viewModel.PropertyChanged += ViewModelOnPropertyChanged;
                         }
                     }
+
+                    Device.BeginInvokeOnMainThread(UpdateList);
                 }
 
                 private void ViewModelOnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
