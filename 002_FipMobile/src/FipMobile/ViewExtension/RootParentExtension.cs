@@ -21,8 +21,7 @@ namespace FipMobile.ViewExtension
         }
 
         /// <summary>
-        /// Searches depth-first, but returns the result of the first child layout even when it is
-        /// null, so later siblings are never searched.
+        /// Searches depth-first and returns the first matching view, or null when none is found.
         /// </summary>
         public static TChildrenType GetChildrenOfType<TChildrenType>(this Xamarin.Forms.Layout<View> layout)
             where TChildrenType : View
@@ -33,7 +32,11 @@ namespace FipMobile.ViewExtension
                     return tChildrenType;
 
                 if (childView is Xamarin.Forms.Layout<View> childLayout)
-                    return childLayout.GetChildrenOfType<TChildrenType>();
+                {
+                    var found = childLayout.GetChildrenOfType<TChildrenType>();
+                    if (found != null)
+                        return found;
+                }
             }
 
             return null;
