@@ -116,8 +116,8 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControls
 
         protected override bool OnBackButtonPressed()
         {
-            // Returning false leaves the default back handling in place.
-            return false;
+            // Returning true consumes the back press, so the popup stays open while loading.
+            return true;
             
         }
         public bool CanGoBack()
