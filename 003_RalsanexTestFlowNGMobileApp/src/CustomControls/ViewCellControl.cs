@@ -68,10 +68,17 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControls
 
         protected override void OnTapped()
         {
+            base.OnTapped();
+
             View.BackgroundColor = Color.Transparent;
             SelectedBackgroundColor = Color.LightGray;
 
             OnTappedCommandChanged(this, null, null);
+
+            if (TappedCommand?.CanExecute(null) == true)
+            {
+                TappedCommand.Execute(null);
+            }
         }
 
         /// <summary>
