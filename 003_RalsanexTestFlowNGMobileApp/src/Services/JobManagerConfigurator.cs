@@ -122,10 +122,11 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
                 {ServerNames.TFSServer, serverConfiguration.TFSWebApiAddress},
                 {ServerNames.TMServer, serverConfiguration.TMServerAddress}
             };
-            // Only the two server addresses are refreshed here; TFSWebPageRedirect and IAMClientId
-            // keep the values set at startup.
+            // The server addresses, TFSWebPageRedirect and IAMClientId are refreshed here.
             _jobManagerConfiguration.UserAuthenticationOptions.IAMServerAddress = serverConfiguration.IAMServerAddress;
             _jobManagerConfiguration.UserAuthenticationOptions.TestFlowServerAddress = serverConfiguration.TFSWebApiAddress;
+            _jobManagerConfiguration.UserAuthenticationOptions.TFSWebPageRedirect = serverConfiguration.TFSWebPageRedirect;
+            _jobManagerConfiguration.UserAuthenticationOptions.IAMClientId = serverConfiguration.IAMClientId;
         }
 
         private ClientInformation getClientInformation()
