@@ -25,6 +25,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
         private readonly MainPage _mainPage;
         private readonly NavigationPage _jobList;
         private INavigation _navigation;
+        private bool _isSyncPop;
 
         public PopupPage PopupPage { get; private set; }
 
@@ -57,6 +58,8 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
 
         private void NavPageOnPopped(object sender, NavigationEventArgs e)
         {
+            if (_isSyncPop)
+                return;
             SynchronizeApplicationState();
         }
 
@@ -177,9 +180,17 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
             if (_mainPage == null || iPage == 0)
                 return;
 
-            while (_navigation.NavigationStack.Count > iPage)
+            _isSyncPop = true;
+            try
             {
-                await PopAsync();
+                while (_navigation.NavigationStack.Count > iPage)
+                {
+                    await PopAsync();
+                }
+            }
+            finally
+            {
+                _isSyncPop = false;
             }
         }
         
