@@ -50,7 +50,7 @@ namespace Ralsanex.TestFlowNGMobile.App
 
         private static void HandleExceptions(object sender, UnhandledExceptionEventArgs exceptionEventArgs)
         {
-            Log.Fatal(nameof(TestFlowNgMobileApplication), exceptionEventArgs.ToString());
+            Log.Fatal(nameof(TestFlowNgMobileApplication), exceptionEventArgs.ExceptionObject.ToString());
         }
 
         /// <summary>
