@@ -104,7 +104,7 @@ public class JobAttachmentsPage: BaseAttachmentsPage
                 if (stream != null)
                 {
                     var path = FileSystem.CacheDirectory;
-                    string filepath = Path.Combine(path, fileData.FileName);
+                    string filepath = Path.Combine(path, Path.GetFileName(fileData.FileName));
                     // FileMode.Create overwrites an earlier cached copy with the same name.
                     using (var outputStream = new FileStream(filepath, FileMode.Create))
                     {

@@ -52,7 +52,7 @@ public class TestAttachmentsPage: BaseAttachmentsPage
                 if (stream != null)
                 {
                     var path = FileSystem.CacheDirectory;
-                    string filepath = Path.Combine(path, fileData.FileName);
+                    string filepath = Path.Combine(path, Path.GetFileName(fileData.FileName));
                     // The cached copy is found and deleted later by the same file name;
                     // FileMode.Create overwrites an older copy.
                     using (var outputStream = new FileStream(filepath, FileMode.Create))
