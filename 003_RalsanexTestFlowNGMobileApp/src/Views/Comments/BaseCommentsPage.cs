@@ -129,8 +129,9 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Comments
             else
             {
                 CloseCommand = null;
-                // Assumes LeftButton is not null; if it is null this line throws.
-                LeftButton.Command = null;
+                // LeftButton exists only when it was added, so it is checked before use.
+                if (LeftButton != null)
+                    LeftButton.Command = null;
             }
         }
 
