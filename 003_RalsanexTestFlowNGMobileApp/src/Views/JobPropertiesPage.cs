@@ -207,10 +207,13 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
             // among allowed properties. First throws if the label is not an allowed value.
             var loggerDesc =
                 jobPropertiesViewModel.AllowedProperties.First(s => s.Value == editPropertyControl.Label);
-            // Only Location A/B, Customer and Company are written back here. Job and Operator text
+            // Only Job, Location A/B, Customer and Company are written back here. Operator text
             // changes through this handler are ignored.
             switch (loggerDesc.Key)
             {
+                case "Job":
+                    jobPropertiesViewModel.JobName = editPropertyControl.Text;
+                    break;
                 case "Location A":
                     jobPropertiesViewModel.LocationA = editPropertyControl.Text;
                     break;
