@@ -46,9 +46,9 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Jobs
         }
         private void ReportGenerationViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // This check runs on every property change. The file opens only when a link exists,
+            // This check runs when the finished state changes. The file opens only when a link exists,
             // but the page is popped once the report is finished, even without a link.
-            if (viewModel != null && viewModel.IsReportFinished)
+            if (viewModel != null && e.PropertyName == nameof(ReportGenerationViewModel.IsReportFinished) && viewModel.IsReportFinished)
             {
                 TaskRunner.Current.RunOnUiThread(() =>
                 {
