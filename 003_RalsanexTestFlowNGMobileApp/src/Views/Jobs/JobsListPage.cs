@@ -264,14 +264,18 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Jobs
             else
             {
                 // The not-logged-in view appears after one second on a background task. The
-                // delayed block does not re-check the state, so it runs even if the state changes
-                // during that second.
+                // delayed block re-checks the state and does nothing if it changed during that
+                // second.
                 TaskRunner.Current.Run(() =>
                 {
                     TaskRunner.Current.Sleep(1000);
 
                     TaskRunner.Current.RunOnUiThread(() =>
                     {
+                        if (_viewModel == null || !_viewModel.LoggingValidated || _viewModel.LoggedIn)
+                        {
+                            return;
+                        }
                         _notloggedInGrid.IsVisible = true;
                         _jobList.IsVisible = false;
                         _noActiveJobsLabel.IsVisible = false;
