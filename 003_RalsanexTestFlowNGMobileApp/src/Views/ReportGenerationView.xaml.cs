@@ -44,11 +44,12 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
 
         private void ReportGenerationViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Any property change is enough once IsReportFinished is true, so this can run more
-            // than once. PopPage runs right away, without waiting for the file to open on the UI
-            // thread.
+            // Any property change is enough once IsReportFinished is true; the handler then
+            // detaches so this runs only once. PopPage runs right away, without waiting for the
+            // file to open on the UI thread.
             if (viewModel != null && viewModel.IsReportFinished)
             {
+                viewModel.PropertyChanged -= ReportGenerationViewModel_PropertyChanged;
                 Ralsanex.Mvvm.TaskRunner.Current.RunOnUiThread(() =>
                 {
                     // An empty link means nothing is opened, but the page still closes.
