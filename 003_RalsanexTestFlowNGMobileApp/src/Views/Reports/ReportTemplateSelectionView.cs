@@ -146,6 +146,9 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Reports
 
             if (viewModel != null)
             {
+                // The handler is attached before the fetch is queued, so an early result is seen.
+                // Each rebinding adds another handler.
+                viewModel.PropertyChanged += ViewModel_PropertyChanged;
                 // Templates are fetched off the UI thread; the null-conditional call covers the
                 // view model being set to null before the task runs.
                 TaskRunner.Current.RunNotOnUiThread(
@@ -153,10 +156,6 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Reports
                     {
                         viewModel?.GetReportTemplate();
                     });
-                // The handler is attached after the fetch is queued, so a result that arrives
-                // before this line is not seen and the loader stays visible. Each rebinding adds
-                // another handler.
-                viewModel.PropertyChanged += ViewModel_PropertyChanged;
             }
         }
 
@@ -166,19 +165,20 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Reports
         {
             // On the first change that reports templates received, the loader is removed, the
             // handler is detached and the list is built once.
-            if (viewModel.IsTemplateReceived)
+            var changedViewModel = (ReportTemplateSelectionViewModel)sender;
+            if (changedViewModel.IsTemplateReceived)
             {
                 TaskRunner.Current.RunOnUiThread(HideActivityLoader);
 
-                viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+                changedViewModel.PropertyChanged -= ViewModel_PropertyChanged;
 
                 TaskRunner.Current.RunOnUiThread(UpdateTemplateListUi);
             }
 
             // On error only the handler is detached; the loader keeps spinning.
-            if (viewModel.IsErrorOccured)
+            if (changedViewModel.IsErrorOccured)
             {
-                viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+                changedViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             }
         }
 
