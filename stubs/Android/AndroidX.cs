@@ -53,6 +53,8 @@ namespace AndroidX.RecyclerView.Widget
 
         public void AddItemDecoration(ItemDecoration decor) => decorations.Add(decor);
 
+        public Adapter GetAdapter() => adapter;
+
         /// <summary>The previous adapter's holders are detached from it; the new adapter's items are bound.</summary>
         public void SetAdapter(Adapter adapter)
         {

@@ -42,7 +42,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.ReycleListView
     {
       // NotifyDataSetChanged must run on the UI thread, so callers on any thread are marshalled
       // there.
-      Device.BeginInvokeOnMainThread(_dataSource.NotifyDataSetChanged);
+      Device.BeginInvokeOnMainThread(() => GetAdapter()?.NotifyDataSetChanged());
     }
 
     /// <summary>
@@ -50,7 +50,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.ReycleListView
     /// </summary>
     public void UpdateAdapter(RecycleListViewAdapter adapter)
     {
-      // Only swaps what is shown; ReloadData still notifies the adapter given to the constructor.
+      // Only swaps what is shown; ReloadData notifies whichever adapter is currently set.
       SetAdapter(adapter);
     }
 
