@@ -214,7 +214,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
 
         /// <summary>
         /// Remembers the swiped line as the delete target. On non-Android, pdfReportItem and
-        /// completeJobItem are null, and adding them here puts null items into the toolbar.
+        /// completeJobItem are null and are not added to the toolbar.
         /// </summary>
         private void OnSwipe(TestLineViewModel testLinesViewModel)
         {
@@ -223,11 +223,11 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
             {
                 ToolbarItems.Remove(moreTestItem);
             }
-            if (!ToolbarItems.Contains(pdfReportItem))
+            if (pdfReportItem != null && !ToolbarItems.Contains(pdfReportItem))
             {
                 ToolbarItems.Add(pdfReportItem);
             }
-            if (!ToolbarItems.Contains(completeJobItem))
+            if (completeJobItem != null && !ToolbarItems.Contains(completeJobItem))
             {
                 ToolbarItems.Add(completeJobItem);
             }
@@ -257,8 +257,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
 
         /// <summary>
         /// This does nothing unless delete is showing, so a cancel with no swipe leaves the toolbar
-        /// alone. The more item is not restored here, so on non-Android it is gone after the first
-        /// swipe.
+        /// alone. On non-Android the more item is restored here.
         /// </summary>
         private void RemoveDeleteItem()
         {
@@ -267,15 +266,15 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
                 return;
             }
             ToolbarItems.Remove(deleteItem);
-            if (ToolbarItems.Contains(moreTestItem))
+            if (moreTestItem != null && !ToolbarItems.Contains(moreTestItem))
             {
-                ToolbarItems.Remove(moreTestItem);
+                ToolbarItems.Add(moreTestItem);
             }
-            if (!ToolbarItems.Contains(pdfReportItem))
+            if (pdfReportItem != null && !ToolbarItems.Contains(pdfReportItem))
             {
                 ToolbarItems.Add(pdfReportItem);
             }
-            if (!ToolbarItems.Contains(completeJobItem))
+            if (completeJobItem != null && !ToolbarItems.Contains(completeJobItem))
             {
                 ToolbarItems.Add(completeJobItem);
             }
