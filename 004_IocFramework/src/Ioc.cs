@@ -135,10 +135,9 @@ namespace IocFramework
 
         public void RegisterAwaitAsyncInitialization()
         {
-            // The lambda is async void under an Action, so the initializer returns at the first
-            // await; resolution does not wait for Initialization to finish, and a fault surfaces
-            // outside GetInstance.
-            container.RegisterInitializer<IAsyncInitialization>(async c => { await c.Initialization; });
+            // The initializer blocks until Initialization finishes, so resolution returns an
+            // initialized component and a fault surfaces during resolution.
+            container.RegisterInitializer<IAsyncInitialization>(c => c.Initialization.GetAwaiter().GetResult());
         }
 
         private void RegisterInitializer<T1, T2>(Action<IIoc, T2> onActivate) where T2 : T1
@@ -150,19 +149,19 @@ namespace IocFramework
         private void RegisterInitializer<T1, T2>(Action<IIoc, T2> onActivate, Action<IIoc, T2> onDeactivate)
             where T2 : T1
         {
-            // The predicate accepts every registration, so onActivate runs for any instance the
-            // container creates, and the cast to T2 throws for components that are not T2.
+            // The predicate accepts only registrations whose implementation is a T2, so onActivate
+            // runs just for the bound component.
             container.RegisterInitializer(i =>
                 {
                     onActivate((IIoc)this, (T2)i.Instance);
 
-                    // Deactivation needs an active scope of the default scoped lifestyle; if none
-                    // is configured or active, this path throws during resolution.
+                    // Deactivation is tied to the container scope, which ends when the container
+                    // is disposed together with its singletons.
                     if (onDeactivate != null)
-                        container.Options.DefaultScopedLifestyle.GetCurrentScope(container)
+                        container.ContainerScope
                             .WhenScopeEnds(() => onDeactivate((IIoc)this, (T2)i.Instance));
                 },
-                ic => true);
+                ic => typeof(T2).IsAssignableFrom(ic.Registration.ImplementationType));
         }
 
         protected virtual void Dispose(bool disposing)
