@@ -13,7 +13,8 @@ namespace Ralsanex.Olx.Core.Encoding
         {
             using (MemoryStream ms = new MemoryStream())
             {
-                using (StreamWriter sw = new StreamWriter(ms, new Utf8StringEncoding(), 4096, true))
+                using (StreamWriter sw = new StreamWriter(ms, new Utf8StringEncoding(),
+                                                          Math.Max(4096, utf8String == null ? 0 : utf8String.Length), true))
                 {
                     sw.Write(utf8String);
                 }
@@ -168,6 +169,9 @@ namespace Ralsanex.Olx.Core.Encoding
                         break;
                     case 0x0B:
                         escapedChar = 'v';
+                        break;
+                    case 0x5C:
+                        escapedChar = '\\';
                         break;
                     default:
                         if (byteToEncode > 0x7F)
