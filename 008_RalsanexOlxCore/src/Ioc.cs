@@ -129,14 +129,14 @@ namespace Ralsanex.Olx.Core
         }
 
         /// <summary>
-        /// The async lambda becomes async void: resolution does not wait for Initialization, and
-        /// its exceptions are not returned to the caller.
+        /// Resolution blocks until Initialization completes, and its exceptions are returned to
+        /// the caller.
         /// </summary>
         public void RegisterAwaitAsyncInitialization()
         {
-            this.container.RegisterInitializer<IAsyncInitialization>(async obj =>
+            this.container.RegisterInitializer<IAsyncInitialization>(obj =>
             {
-                await obj.Initialization;
+                obj.Initialization.GetAwaiter().GetResult();
             });
         }
 
@@ -148,21 +148,20 @@ namespace Ralsanex.Olx.Core
         private void RegisterInitializer<T1, T2>(Action<IIoc, T2> onActivate, Action<IIoc, T2> onDeactivate)
             where T2 : T1
         {
-            // The predicate c => true runs the initializer for every resolved instance, not only
-            // T2, so the cast to T2 relies on the lambda being hit only for T2 instances.
+            // The predicate limits the initializer to registrations whose implementation is a T2,
+            // so the cast to T2 holds.
             this.container.RegisterInitializer(
                 instanceInit =>
                 {
                     onActivate(this, (T2)instanceInit.Instance);
                     if (onDeactivate != null)
                     {
-                        // Needs a default scoped lifestyle and an active scope; onDeactivate runs
-                        // when that scope ends.
-                        this.container.Options.DefaultScopedLifestyle.GetCurrentScope(this.container)
+                        // onDeactivate runs when the container scope ends, on container disposal.
+                        this.container.ContainerScope
                             .WhenScopeEnds(
                             () => onDeactivate(this, (T2)instanceInit.Instance));
                     }
-                }, c => true);
+                }, c => typeof(T2).IsAssignableFrom(c.Registration.ImplementationType));
         }
 
         #region Dispose pattern
