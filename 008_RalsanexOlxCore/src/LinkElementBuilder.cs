@@ -263,7 +263,8 @@ namespace Ralsanex.Olx.Core
                     {
                         // A segment is drawn as on only when both this element and its neighbour
                         // are on link.
-                        if (OlmPreviousLinkElement != null)
+                        if (OlmPreviousLinkElement != null
+                            && !(OlmLinkElement is SubLinkElement && !isFirstSubLink))
                         {
                             LinkElementCore.ImagesLeft |= (linkElement.IsOnLink() && OlmPreviousLinkElement.IsOnLink()
                                                               ? LinkElementLeftRightImages.Connector_On | LinkElementLeftRightImages.Fiber_On
