@@ -119,7 +119,9 @@ namespace Ralsanex.Olx.Core.Models
                                                 new Tuple<string, string, TestVerdict, string, Kernos.Unit>(
                                                     wavelength,
                                                     new Loss(pe.PhysicalEvent.Loss, pe.PhysicalEvent.Status).ToString(),
-                                                    thresholdValidator.ValidateLoss((LinkElement)linkElement, pe.PhysicalEvent.Loss).ToTestVerdict(),
+                                                    linkElement is LinkElement
+                                                        ? thresholdValidator.ValidateLoss((LinkElement)linkElement, pe.PhysicalEvent.Loss).ToTestVerdict()
+                                                        : thresholdValidator.ValidateLoss(parentlinkElement, subLinkElement, pe.PhysicalEvent.Loss).ToTestVerdict(),
                                                     string.Empty,
                                                     Kernos.Unit.dB));
                     }
@@ -169,12 +171,12 @@ namespace Ralsanex.Olx.Core.Models
                 // no reflectance row is added.
                 if (olmPEWithWorstReflectance != null && linkElement.Type != LinkElementType.AttenuatingSplice && linkElement.Type != LinkElementType.NoReflection && linkElement.Type != LinkElementType.ModuleReflection)
                 {
-                    // Thresholds switch to the worst-reflectance wavelength. The row label still
-                    // uses the worst-loss wavelength computed above.
+                    // Thresholds switch to the worst-reflectance wavelength. The row label also
+                    // uses the worst-reflectance wavelength.
                     thresholdValidator = thresholdsValidator.GetValidator(olmPEWithWorstReflectance.Wavelength);
                     details.ReflectanceValues.Add(
                                             new Tuple<string, string, TestVerdict, string, Kernos.Unit>(
-                                                wavelength,
+                                                new Wavelength(olmPEWithWorstReflectance.Wavelength).ToString("N"),
                                                 new Reflectance(olmPEWithWorstReflectance.PhysicalEvent.Reflectance, olmPEWithWorstReflectance.PhysicalEvent.Status).ToString(),
                                                 thresholdValidator.ValidateReflectance(parentlinkElement, subLinkElement, olmPEWithWorstReflectance.PhysicalEvent.Reflectance, (olmPEWithWorstReflectance.PhysicalEvent.Status & OtdrStatus.EstimationUsed) == OtdrStatus.EstimationUsed).ToTestVerdict(),
                                                 string.Empty,
