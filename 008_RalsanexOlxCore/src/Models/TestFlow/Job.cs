@@ -94,6 +94,9 @@ namespace Ralsanex.Olx.Core.Models.TestFlow
 
         private void ConsolidateIdentifiers(IList<OptionalId> idList)
         {
+            if (idList == null)
+                return;
+
             int index = 0;
             while (index < idList.Count)
             {
