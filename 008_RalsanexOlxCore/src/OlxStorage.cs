@@ -87,14 +87,16 @@ namespace Ralsanex.Olx.Core
                 try 
                 {
                     olxStorage.SaveOlmMeasurement(olmMeasurement, tempFileName, overwrite, options);
-                    // File.Move throws if the destination exists, hence the delete first; between
-                    // the two calls the target is briefly absent.
-                    File.Delete(fileName);
-                    File.Move(tempFileName, fileName);
+                    // File.Replace swaps the temp file in without deleting the target first;
+                    // File.Move is used when there is no existing target to replace.
+                    if (File.Exists(fileName))
+                        File.Replace(tempFileName, fileName, null);
+                    else
+                        File.Move(tempFileName, fileName);
                 }
                 finally 
                 {
-                    // After a successful move the temp file no longer exists and File.Delete
+                    // After a successful replace or move the temp file no longer exists and File.Delete
                     // ignores missing files; after a failure this cleans it up.
                     File.Delete(tempFileName);
                 }

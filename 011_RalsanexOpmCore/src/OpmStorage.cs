@@ -238,10 +238,12 @@ namespace Ralsanex.Opm.Core
                         stream.Flush(true);
                     }
                     
-                    // File.Move will not replace an existing target, so the old file is deleted
-                    // first. A failure between the delete and the move loses the old file.
-                    File.Delete(fileName);
-                    File.Move(tmpFile, fileName);
+                    // File.Replace swaps the temp file in without deleting the target first;
+                    // File.Move is used when there is no existing target to replace.
+                    if (File.Exists(fileName))
+                        File.Replace(tmpFile, fileName, null);
+                    else
+                        File.Move(tmpFile, fileName);
 
                 }
                 finally
