@@ -67,10 +67,8 @@ namespace Ralsanex.Olx.Core.Utilities
                 throw new ArgumentNullException("predicate should not be null.");
             }
 
-            // The predicate runs even when the optional is empty, receiving default(T); an empty
-            // optional whose predicate accepts that default reaches Of, which throws for reference
-            // types.
-            if (!predicate(value))
+            // The predicate runs only when a value is present; an empty optional stays empty.
+            if (!IsPresent() || !predicate(value))
             {
                 return Empty();
             }
@@ -99,8 +97,12 @@ namespace Ralsanex.Olx.Core.Utilities
                 throw new ArgumentNullException("mapper should not be null.");
             }
 
-            // The mapper runs without checking IsPresent, so on an empty optional it receives
-            // default(T) and its result is returned as is.
+            // The mapper runs only when a value is present; an empty optional maps to empty.
+            if (!IsPresent())
+            {
+                return Optional<TResult>.Empty();
+            }
+
             var result = mapper(value);
             if (result == null)
             {
@@ -153,9 +155,8 @@ namespace Ralsanex.Olx.Core.Utilities
         /// </exception>
         public T Get()
         {
-            // Checks the value, not the present flag: an empty optional of a value type returns
-            // default(T) here instead of throwing.
-            if (value == null)
+            // Checks the present flag, so an empty optional of a value type throws as well.
+            if (!IsPresent())
             {
                 throw new InvalidOperationException("The value of the optional is null");
             }
