@@ -198,11 +198,14 @@ namespace Ralsanex.Olx.DeviceApi
             try
             {
                 await _adapter.StopScanningForDevicesAsync();
-                // Skipped if the stop is cancelled, which leaves the scan flag set.
-                EndScan();
             }
             catch (TaskCanceledException)
             {
+            }
+            finally
+            {
+                // Runs even if the stop is cancelled, so the scan flag is cleared.
+                EndScan();
             }
         }
 

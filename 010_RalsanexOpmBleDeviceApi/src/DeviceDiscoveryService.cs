@@ -158,13 +158,15 @@ namespace Ralsanex.Opm.BleDeviceApi
             try
             {
                 await adapter.StopScanningForDevicesAsync();
-
-                // If stopping is canceled, EndScan is skipped and scanning stays true.
-                EndScan(displayNoDeviceFoundAlert);
             }
             catch (TaskCanceledException)
             {
                 // OK
+            }
+            finally
+            {
+                // Runs even if stopping is canceled, so scanning is cleared.
+                EndScan(displayNoDeviceFoundAlert);
             }
         }
 
