@@ -469,8 +469,8 @@ namespace Ralsanex.Olx.DeviceApi
         }
 
         /// <summary>
-        /// Downloads the content at url into stream. The parameters argument is never attached to
-        /// the command.
+        /// Downloads the content at url into stream. The parameters argument is attached to the
+        /// command.
         /// </summary>
         public async Task GetContentAsync(
                             string url,
@@ -483,6 +483,7 @@ namespace Ralsanex.Olx.DeviceApi
             {
                 var contentCommand = new DeviceContentCommand();
                 contentCommand.Url = url;
+                contentCommand.Parameters = parameters;
 
                 using (var contentMemoryStream = new MemoryStream() as Stream)
                 {
