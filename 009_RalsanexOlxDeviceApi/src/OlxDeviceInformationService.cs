@@ -42,9 +42,7 @@ namespace Ralsanex.Olx.DeviceApi
 
                 if (string.IsNullOrEmpty(this.Session.DeviceInformation.Manufacturer))
                 {
-                    // Manufacturer is filled from the HardwareRevision characteristic, the same
-                    // one used for Hardware below.
-                    this.Session.DeviceInformation.Manufacturer = await this.GetValueAsStringAsync(GattUuids.HardwareRevision, cancellationToken);
+                    this.Session.DeviceInformation.Manufacturer = await this.GetValueAsStringAsync(GattUuids.ManufacturerName, cancellationToken);
                 }
 
                 if (string.IsNullOrEmpty(this.Session.DeviceInformation.Hardware))
