@@ -178,7 +178,7 @@ namespace Ralsanex.Olx.DeviceApi
 
             _isNotifying = false;
             _notifyingCts?.Cancel();
-            await _notifyTask;
+            await (_notifyTask ?? Task.CompletedTask);
             _notifyTask = null;
         }
 
