@@ -80,8 +80,8 @@ namespace Ralsanex.Opm.BleDeviceApi
             }
             catch (Exception ex)
             {
-                // Only an exception of the plain base Exception type is rethrown; any derived type
-                // counts as a connection failure and is reported as a disconnect.
+                // Only a device connection failure is reported as a disconnect; any other
+                // exception is rethrown.
                 if (!IsDeviceConnectionException(ex))
                     throw;
 
@@ -91,7 +91,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 
         private bool IsDeviceConnectionException(Exception exception)
         {
-            return exception.GetType() != typeof(Exception);
+            return exception is DeviceConnectionException;
         }
 
         /// <summary>
