@@ -133,7 +133,7 @@ namespace Ralsanex.Opm.BleDeviceApi
         {
             try
             {
-                await sessionManager?.CurrentSession?.UnregisterAllNotifyCallbacksAsync();
+                await (sessionManager?.CurrentSession?.UnregisterAllNotifyCallbacksAsync() ?? Task.CompletedTask);
                 // Not awaited, so CloseSession runs without waiting for the disconnect to finish.
                 sessionManager?.CurrentSession?.OpmDevice?.DisconnectAsync(e.Device);
                 sessionManager?.CloseSession();
@@ -150,7 +150,7 @@ namespace Ralsanex.Opm.BleDeviceApi
         {
             try
             {
-                await sessionManager?.CurrentSession?.UnregisterAllNotifyCallbacksAsync();
+                await (sessionManager?.CurrentSession?.UnregisterAllNotifyCallbacksAsync() ?? Task.CompletedTask);
                 sessionManager?.CurrentSession?.OpmDevice?.DisconnectAsync(e.Device);
                 sessionManager?.CloseSession();
 
