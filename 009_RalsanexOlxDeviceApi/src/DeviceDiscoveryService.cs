@@ -152,7 +152,15 @@ namespace Ralsanex.Olx.DeviceApi
                 _adapter.ScanTimeout = (int)ScanTimeout.TotalMilliseconds;
                 // The scan ends via OnScanTimeoutElapsed; the call itself is not expected to block
                 // until then.
-                await _adapter.StartScanningForDevicesAsync(null, OlxDeviceFactory.FilterDevice, false, default(CancellationToken));
+                try
+                {
+                    await _adapter.StartScanningForDevicesAsync(null, OlxDeviceFactory.FilterDevice, false, default(CancellationToken));
+                }
+                catch
+                {
+                    _scanning = false;
+                    throw;
+                }
             }
         }
 

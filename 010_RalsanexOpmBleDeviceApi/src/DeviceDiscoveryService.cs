@@ -139,9 +139,17 @@ namespace Ralsanex.Opm.BleDeviceApi
 
             // The adapter takes the timeout in milliseconds: 20 s gives 20000.
             adapter.ScanTimeout = (int)ScanTimeout.TotalMilliseconds;
-            await adapter.StartScanningForDevicesAsync(
-                deviceFilter: OpmDeviceFactory.FilterDevice,
-                allowDuplicatesKey: false);
+            try
+            {
+                await adapter.StartScanningForDevicesAsync(
+                    deviceFilter: OpmDeviceFactory.FilterDevice,
+                    allowDuplicatesKey: false);
+            }
+            catch
+            {
+                scanning = false;
+                throw;
+            }
         }
 
         private void EndScan(bool displayNoDeviceFoundAlert = true)
