@@ -147,7 +147,7 @@ namespace Ralsanex.Opm.BleDeviceApi
                     using (var fileStream = File.OpenText(repoFilePath))
                     {
                         var json = await fileStream.ReadToEndAsync();
-                        deviceInfos = JsonConvert.DeserializeObject<List<DeviceInformation>>(json);
+                        deviceInfos = JsonConvert.DeserializeObject<List<DeviceInformation>>(json) ?? new List<DeviceInformation>();
                     }
                 }
             }
