@@ -178,8 +178,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 		/// <param name="cancellationToken">Token for operation cancellation.</param>
 		public async Task PushNewFirmwareData(CancellationToken cancellationToken)
 		{
-			// All exceptions are swallowed here, cancellation included, so callers get no failure
-			// signal.
+			// Failures, cancellation included, are passed on to the caller.
 			try
 			{
 				if (firmwareByteStream != null)
@@ -202,14 +201,25 @@ namespace Ralsanex.Opm.BleDeviceApi
 							packet = new byte[bytesLeftToTransfer + 1];
 						}
 						packet[0] = 0x01;
+						long chunkStart = firmwareByteStream.Position;
 						firmwareByteStream.Read(packet, 1, packet.Length - 1);
-						cancellationToken.ThrowIfCancellationRequested();
-						await Adapter.CallToDeviceAsync(Session, GattUuids.FirmwareUpdateService, GattUuids.FirmwareUpdateCommand, packet, cancellationToken);
+						try
+						{
+							cancellationToken.ThrowIfCancellationRequested();
+							await Adapter.CallToDeviceAsync(Session, GattUuids.FirmwareUpdateService, GattUuids.FirmwareUpdateCommand, packet, cancellationToken);
+						}
+						catch (Exception)
+						{
+							// Rewind so the same chunk is sent again on the next call.
+							firmwareByteStream.Position = chunkStart;
+							throw;
+						}
 					}
 				}
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 
@@ -220,7 +230,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 		/// <param name="cancellationToken">Token for operation cancellation.</param>
 		public async Task ValidateFirmwareData(string fileName, CancellationToken cancellationToken)
 		{
-			// All exceptions are swallowed, cancellation included.
+			// Failures, cancellation included, are passed on to the caller.
 			try
 			{
 				byte[] hash;
@@ -239,6 +249,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 			}
 			catch (Exception)
 			{ 
+				throw;
 			}
 		}
 
@@ -248,7 +259,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 		/// <param name="cancellationToken">Token for operation cancellation.</param>
 		public async Task UpdateFirmwareData(CancellationToken cancellationToken)
 		{
-			// All exceptions are swallowed, cancellation included.
+			// Failures, cancellation included, are passed on to the caller.
 			try
 			{
 				byte[] packet = new byte[1];
@@ -258,6 +269,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 

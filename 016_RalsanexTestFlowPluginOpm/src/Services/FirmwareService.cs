@@ -162,27 +162,39 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
 
             currentFirmwareState = firmwareStateNotification.FirmwareUpdateState;
 
-            switch (firmwareStateNotification.FirmwareUpdateState)
+            // A failed transfer, validation or update ends the update; a cancellation is handled
+            // by the token's own callback.
+            try
             {
-                case (byte)FirmwareUpdateState.Error:
-                    HandleFirmwareUpdateFailure(FIRMWARE_UPDATE_FAILURE_CODE);
-                    break;
-                case (byte)FirmwareUpdateState.Initialized:
-                    Session.FirmwareUpdateService.SetupDataTransfer(firmwareDownloadService.FileNameWithPath);
-                    await Session.FirmwareUpdateService.PushNewFirmwareData(cancellationTokenSource.Token);
-                    break;
-                case (byte)FirmwareUpdateState.Transferred:
-                    Session.FirmwareUpdateService.ResetDataTransfer();
-                    await Session.FirmwareUpdateService.ValidateFirmwareData(firmwareDownloadService.FileNameWithPath, cancellationTokenSource.Token);
-                    break;
-                case (byte)FirmwareUpdateState.Validated:
-                    await Session.FirmwareUpdateService.UpdateFirmwareData(cancellationTokenSource.Token);
-                    break;
-                case (byte)FirmwareUpdateState.Idle:
-                case (byte)FirmwareUpdateState.Booting:
-                    break;
-                default:
-                    break;
+                switch (firmwareStateNotification.FirmwareUpdateState)
+                {
+                    case (byte)FirmwareUpdateState.Error:
+                        HandleFirmwareUpdateFailure(FIRMWARE_UPDATE_FAILURE_CODE);
+                        break;
+                    case (byte)FirmwareUpdateState.Initialized:
+                        Session.FirmwareUpdateService.SetupDataTransfer(firmwareDownloadService.FileNameWithPath);
+                        await Session.FirmwareUpdateService.PushNewFirmwareData(cancellationTokenSource.Token);
+                        break;
+                    case (byte)FirmwareUpdateState.Transferred:
+                        Session.FirmwareUpdateService.ResetDataTransfer();
+                        await Session.FirmwareUpdateService.ValidateFirmwareData(firmwareDownloadService.FileNameWithPath, cancellationTokenSource.Token);
+                        break;
+                    case (byte)FirmwareUpdateState.Validated:
+                        await Session.FirmwareUpdateService.UpdateFirmwareData(cancellationTokenSource.Token);
+                        break;
+                    case (byte)FirmwareUpdateState.Idle:
+                    case (byte)FirmwareUpdateState.Booting:
+                        break;
+                    default:
+                        break;
+                }
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception)
+            {
+                HandleFirmwareUpdateFailure(FIRMWARE_UPDATE_FAILURE_CODE);
             }
         }
 
