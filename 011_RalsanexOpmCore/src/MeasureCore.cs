@@ -32,7 +32,7 @@ namespace Ralsanex.Opm.Core
 	    {
 	        public string Id
 	        {
-	            get => new Guid("-1").ToString();
+	            get => Guid.Empty.ToString();
                 set => NotSupported();
 	        }
 
