@@ -223,10 +223,9 @@ namespace Ralsanex.Opm.Core
                JObject jsonObject = json as JObject;
                if(jsonObject != null)
                {
-                  // Reads from the root of the tree the object belongs to, not from the object
-                  // itself, so an object nested inside a larger tree is read as the whole
-                  // document.
-                  using (var jTokenReader = new MyJTokenReader(jsonObject.Root))
+                  // Reads from the given object itself, even when it is nested inside a larger
+                  // tree.
+                  using (var jTokenReader = new MyJTokenReader(jsonObject))
                   {
                      value = serializer.Deserialize(jTokenReader, objectType);
                      return true;
@@ -943,8 +942,8 @@ namespace Ralsanex.Opm.Core
                               }
                   
                               // The list grows while it is walked, so known types of known types
-                              // are followed breadth first. A cycle between KnownType attributes
-                              // would make this loop forever.
+                              // are followed breadth first. A type already in the list is not
+                              // added again, so a cycle between KnownType attributes ends.
                               for(int i = 0; i < knownTypes.Count; i++)
                               {
                                  var knownType = knownTypes[i];
@@ -960,7 +959,10 @@ namespace Ralsanex.Opm.Core
 
                                  foreach (KnownTypeAttribute knownType2 in inType.GetCustomAttributes(typeof(KnownTypeAttribute), false))
                                  {
-                                    knownTypes.Add((KnownTypeAttribute)knownType2);
+                                    if(knownTypes.Exists(k => k.Type == knownType2.Type) == false)
+                                    {
+                                       knownTypes.Add((KnownTypeAttribute)knownType2);
+                                    }
                                  }
                               }
                            }
@@ -1061,9 +1063,8 @@ namespace Ralsanex.Opm.Core
          {
             private readonly Dictionary<string, string> lookup;
             /// <summary>
-            /// Starts at zero for every instance, including one built from an existing dictionary,
-            /// so calling AddAuto on a table loaded with FromJson can hand out a short name that is
-            /// already in use.
+            /// Starts at zero for every instance, including one built from an existing dictionary.
+            /// AddAuto skips any short name that is already in use.
             /// </summary>
             private int nextBuildValue;
 
@@ -1094,6 +1095,10 @@ namespace Ralsanex.Opm.Core
                   // first name added gets "0", the eleventh gets "a", the seventeenth gets "10".
                   // Names already present keep their earlier value, so calling this twice for one
                   // name uses no counter value.
+                  while(lookup.ContainsValue(nextBuildValue.ToString("x", CultureInfo.InvariantCulture)))
+                  {
+                     nextBuildValue++;
+                  }
                   lookup.Add (keyName, nextBuildValue.ToString("x", CultureInfo.InvariantCulture));
                   nextBuildValue++;
                }
