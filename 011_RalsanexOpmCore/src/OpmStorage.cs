@@ -177,7 +177,7 @@ namespace Ralsanex.Opm.Core
         /// <returns></returns>
         public IOpmMeasurement LoadOpmMeasurementFromJson(string json, PropertyNameLookup nameLookup = null)
         {
-            return (IOpmMeasurement)jsonStorage.Load(json, typeof(IOpmMeasurement), nameLookup);
+            return (IOpmMeasurement)jsonStorage.Load(json, typeof(OpmMeasurement), nameLookup);
         }
 
         /// <summary>
