@@ -41,7 +41,9 @@ namespace Ralsanex.Olx.Core.Encoding
             var memoryStream = new MemoryStream(cipherTextBytes);
             var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Read);
             var t = new byte[cipherTextBytes.Length];
-            var n = cryptoStream.Read(t, 0, t.Length);
+            var n = 0;
+            int r;
+            while (n < t.Length && (r = cryptoStream.Read(t, n, t.Length - n)) > 0) n += r;
             memoryStream.Close();
             cryptoStream.Close();
             return System.Text.Encoding.UTF8.GetString(t, 0, n).TrimEnd("\0".ToCharArray());
