@@ -17,8 +17,8 @@ namespace Ralsanex.Olx.Core.Encoding
         {
             using (var strm = new MemoryStream())
             {
-                using (var wrt = new StreamWriter(strm, new Utf8StringEncoding(), 4096, true))
-                    wrt.Write(utf8String);
+                var data = new Utf8StringEncoding().GetBytes(utf8String ?? string.Empty);
+                strm.Write(data, 0, data.Length);
                 strm.Position = 0;
                 using (var rdr = new StreamReader(strm, UTF8, false))
                     return rdr.ReadToEnd();
@@ -157,6 +157,9 @@ namespace Ralsanex.Olx.Core.Encoding
                         break;
                     case 11:
                         nextChar = 'v';
+                        break;
+                    case 92:
+                        nextChar = '\\';
                         break;
                     default:
                         if (b > 0x7f)
