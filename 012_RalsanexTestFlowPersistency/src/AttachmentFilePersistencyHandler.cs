@@ -104,7 +104,7 @@ namespace Ralsanex.TestFlow.Persistency
         {
             foreach (ISynchroObject attachmentFile in jobEntities)
             {
-                DeleteJobEntity(attachmentFile, false);
+                DeleteJobEntity(attachmentFile, keepWithFlag);
             }
 
             return true;

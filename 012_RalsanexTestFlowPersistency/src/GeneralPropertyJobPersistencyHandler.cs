@@ -321,9 +321,8 @@ namespace Ralsanex.TestFlow.Persistency
         {
             foreach (var jobEntity in jobEntities)
             {
-                // Rows are always removed for good here; the keepWithFlag argument is not passed
-                // on.
-                DeleteJobEntity(jobEntity, false);
+                // keepWithFlag is passed on, so each row is either flagged or removed for good.
+                DeleteJobEntity(jobEntity, keepWithFlag);
             }
 
             return true;
