@@ -76,9 +76,8 @@ namespace Ralsanex.TestFlow.Persistency
         {
             foreach (var entity in jobEntities)
             {
-                // Always passes false, so the keepWithFlag argument is ignored and every entity in
-                // the list is removed outright.
-                DeleteJobEntity(entity, false);
+                // Passes keepWithFlag on, so each entity is either flagged or removed outright.
+                DeleteJobEntity(entity, keepWithFlag);
             }
             return true;
         }
@@ -120,9 +119,23 @@ namespace Ralsanex.TestFlow.Persistency
         }
         IConfigurationFile ReadConfigurationFile(Guid id)
         {
-            // Read filters by DependentEntityGuid, so this finds the row only when the given id is
-            // also the row's dependent guid; otherwise it returns null.
-            return Read(id).Find(x => x.ObjectUniqueIdentifier == id);
+            // Looks the row up by its ObjectUniqueIdentifier; returns null when there is none.
+            return ReadByObjectId(id);
+        }
+        IConfigurationFile ReadByObjectId(Guid objectUniqueIdentifier)
+        {
+            Guid dependentEntityGuid;
+            using (var sqliteCommand = m_sqliteConnectionAdapter.CreateSQLiteCommand("SELECT DependentEntityGuid FROM ConfigurationFile where ObjectUniqueIdentifier = :objectUniqueIdentifier"))
+            {
+                sqliteCommand.Parameters.AddWithValue("objectUniqueIdentifier", objectUniqueIdentifier);
+                using (var reader = sqliteCommand.ExecuteReader())
+                {
+                    if (!reader.Read())
+                        return null;
+                    dependentEntityGuid = (Guid)reader["DependentEntityGuid"];
+                }
+            }
+            return Read(dependentEntityGuid).Find(x => x.ObjectUniqueIdentifier == objectUniqueIdentifier);
         }
         void UpdateSyncStatus(Guid objectUniqueIdentifier, byte syncState)
         {
@@ -273,7 +286,7 @@ namespace Ralsanex.TestFlow.Persistency
                 {
                     // The old row must be read before INSERT OR REPLACE overwrites it, or the
                     // history would hold the new values instead of the previous ones.
-                    IConfigurationFile oldConfigFile = ReadConfigFile(jobEntity.ObjectUniqueIdentifier);
+                    IConfigurationFile oldConfigFile = ReadByObjectId(jobEntity.ObjectUniqueIdentifier) ?? m_persistencyJobEntityFactory.CreateConfigurationFile();
                     UpdateHistoryTable(oldConfigFile, dependentEntityUniqueId);
                 }
                 using (var sqliteCommand = m_sqliteConnectionAdapter.CreateSQLiteCommand())
