@@ -94,11 +94,11 @@ namespace Ralsanex.TestFlow.Persistency
 
         public bool DeleteJobEntity(Guid dependentEntityUniqueId)
         {
-            // The WHERE clause matches ObjectUniqueIdentifier, so the guid passed in is compared
-            // against the identifier's own id, not its dependent guid.
-            using (var sqliteCommand = m_sqliteConnectionAdapter.CreateSQLiteCommand("delete from CustomIdentifier where ObjectUniqueIdentifier = :objectUniqueIdentifier"))
+            // The WHERE clause matches DependentEntityGuid, so all identifiers of the given
+            // dependent entity are removed.
+            using (var sqliteCommand = m_sqliteConnectionAdapter.CreateSQLiteCommand("delete from CustomIdentifier where DependentEntityGuid = :dependentEntityGuid"))
             {
-                sqliteCommand.Parameters.AddWithValue("objectUniqueIdentifier", dependentEntityUniqueId);
+                sqliteCommand.Parameters.AddWithValue("dependentEntityGuid", dependentEntityUniqueId);
                 sqliteCommand.ExecuteNonQuery();
             }
             return true;
