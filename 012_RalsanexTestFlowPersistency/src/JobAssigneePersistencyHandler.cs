@@ -308,12 +308,12 @@ namespace Ralsanex.TestFlow.Persistency
 
         #region IDependentJobEntityPersistencyHandler
         /// <summary>
-        /// The keepWithFlag argument is ignored, so every entity passed in is physically deleted.
+        /// keepWithFlag is passed on, so each entity is either flagged or physically deleted.
         /// </summary>
         public bool DeleteJobEntities(IEnumerable<ISynchroObject> jobEntities, bool keepWithFlag)
         {
             foreach (ISynchroObject instruction in jobEntities)
-                DeleteJobEntity(instruction, false);
+                DeleteJobEntity(instruction, keepWithFlag);
             return true;
         }
         /// <summary>
@@ -369,12 +369,24 @@ namespace Ralsanex.TestFlow.Persistency
 
 
         /// <summary>
-        /// This passes the assignee's own id as the owner id, so it finds a row only if that row's
-        /// DependentEntityGuid equals its ObjectUniqueIdentifier. Otherwise it returns null.
+        /// Looks up the owner id of the row with this ObjectUniqueIdentifier and reads the assignee
+        /// from that owner's rows. Returns null when no such row exists.
         /// </summary>
         private IAssignee ReadAssignee(Guid id)
         {
-            return Read(id)
+            Guid ownerId;
+            using (var command = m_sqLiteConnectionAdapter.CreateSQLiteCommand())
+            {
+                command.CommandText = "SELECT DependentEntityGuid FROM Assignee where ObjectUniqueIdentifier = @objectUniqueIdentifier";
+                command.Parameters.AddWithValue("@objectUniqueIdentifier", id);
+                using (var reader = command.ExecuteReader())
+                {
+                    if (!reader.Read())
+                        return null;
+                    ownerId = (Guid)reader["DependentEntityGuid"];
+                }
+            }
+            return Read(ownerId)
               .Find(x => x.ObjectUniqueIdentifier == id);
         }
 
