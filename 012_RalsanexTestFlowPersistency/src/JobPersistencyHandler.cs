@@ -508,21 +508,21 @@ namespace Ralsanex.TestFlow.Persistency
                     job.TestCategories.Merge(((IJobEntitiesPersistencyHandler<ITestCategory>)persistencyHandlers["TestCategory"]).Read());
                     job.Assignees = ((IDependentJobEntityPersistencyHandler<IAssignee>)persistencyHandlers["Assignee"]).Read(jobUniqueIdentifier);
                     
-                    // Test identifiers are loaded on demand through the shared main connection.
-                    // The loader opens that connection itself, because ReadJob has closed it by
-                    // the time the loader runs.
+                    // Test identifiers are loaded on demand through a connection of their own,
+                    // so the load does not open or close the shared main connection.
                     job.MasterTestIdentifiers.RegisterDelayLoading(() =>
                     {
                         lock (lockObjReadDelayLoadingTestIdentifiers)
                         {
-                            sqliteConnectionAdapter.Open();
+                            ISQLiteConnectionAdapter sqLiteConnectionAdapter = sqliteFactory.CreateConnection(GetDatabasePath("Job.db"));
+                            sqLiteConnectionAdapter.Open();
                             try
                             {
-                                return ((TestIdentifiersPersistencyHandler)persistencyHandlers["TestIdentifier"]).Read();
+                                return new TestIdentifiersPersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, job).Read();
                             }
                             finally
                             {
-                                sqliteConnectionAdapter.Close();
+                                sqLiteConnectionAdapter.Close();
                             }
                         }
                     });
@@ -910,11 +910,12 @@ namespace Ralsanex.TestFlow.Persistency
         /// <summary>
         /// Every handler shares the main connection. The keys must equal the runtime type names of
         /// the entities, because the update, delete and sync methods look them up through
-        /// type.Name. Dictionary.Add throws on a duplicate key, so registering twice on the same
-        /// instance fails.
+        /// type.Name. The map is cleared first, so registering again replaces the earlier
+        /// handlers.
         /// </summary>
         private void InitializeInternalPersistencyHandlers(IJob job)
         {
+            persistencyHandlers.Clear();
             var generalPropertyJob = new GeneralPropertyJobPersistencyHandler(sqliteConnectionAdapter, persistencyJobEntityFactory, job);
             var configurationFile = new ConfigurationFilePersistencyHandler(sqliteConnectionAdapter, persistencyJobEntityFactory, job);
             var attachmentFile = new AttachmentFilePersistencyHandler(sqliteConnectionAdapter, persistencyJobEntityFactory, job, localPersistencyFolder);
@@ -961,9 +962,9 @@ namespace Ralsanex.TestFlow.Persistency
         /// </summary>
         private TestsPersistencyHandler GetTestPersistencyHandler(ISQLiteConnectionAdapter sqLiteConnectionAdapter, TestUserCommentPersistencyHandler testUserCommentPersistencyHandler, TestConfigurationFilePersistencyHandler testConfigurationFilePersistencyHandler, TestAttachmentFilePersistencyHandler testAttachmentFilePersistencyHandler, IJob job)
         {
-            var resultHistory = new TestResultHistoryPersistencyHandler(sqliteConnectionAdapter, persistencyJobEntityFactory, jobId.ToString(), localPersistencyFolder);
+            var resultHistory = new TestResultHistoryPersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, jobId.ToString(), localPersistencyFolder);
             var resultFile = new TestResultFilePersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, resultHistory, jobId.ToString(), job, localPersistencyFolder);
-            var testHistory = new TestHistoryPersistencyHandler(sqliteConnectionAdapter, persistencyJobEntityFactory, resultHistory, job);
+            var testHistory = new TestHistoryPersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, resultHistory, job);
             var test = new TestsPersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, testConfigurationFilePersistencyHandler, testUserCommentPersistencyHandler, resultFile, testHistory, testAttachmentFilePersistencyHandler, job);
             return test;
         }
@@ -1055,8 +1056,8 @@ namespace Ralsanex.TestFlow.Persistency
         #region Members
 
         /// <summary>
-        /// This maps a runtime type name to the handler for that entity type. It is filled once per
-        /// instance by InitializeInternalPersistencyHandlers.
+        /// This maps a runtime type name to the handler for that entity type. It is filled by
+        /// InitializeInternalPersistencyHandlers.
         /// </summary>
         private readonly Dictionary<string, IPersistencyHandler> persistencyHandlers = new Dictionary<string, IPersistencyHandler>();
         private IJob job;
