@@ -879,8 +879,9 @@ namespace Ralsanex.TestFlow.Persistency
                 string preComment = null;
                 if (m_job != null)
                 {
-                    // Only the first comment is stored in the summary. With no comments, both
-                    // flags are written as false, including the attachment flag.
+                    // Only the first comment is stored in the summary. With no comments, the
+                    // comment flag is written as false.
+                    isAttachmentAvailable = m_job.Attachments.Any();
                     if (m_job.Comments.Any())
                     {
                         IUserComment userComment1 = m_job.Comments.FirstOrDefault();
@@ -889,7 +890,6 @@ namespace Ralsanex.TestFlow.Persistency
                         // A comment counts as present if either the free text is non-empty or the
                         // predefined text is non-empty.
                         isCommentsAvailable = !userComment1.Comment.Equals(string.Empty) || !string.IsNullOrEmpty(userComment1.PredefinedComment);
-                        isAttachmentAvailable = m_job.Attachments.Any();
                     }
                 }
                 
@@ -1134,7 +1134,12 @@ namespace Ralsanex.TestFlow.Persistency
             js.IsSynced = (Boolean) (object) sqReader[cIsSynced];
             // Enum.Parse accepts both the numeric text and the name, ignoring case, so either
             // stored form reads back.
-            js.JobType = (JobType)Enum.Parse(typeof(JobType), ((object)sqReader[cJobType]).ToString(), true);
+            // A NULL JobType from a migrated row keeps the factory default.
+            var jobTypeText = Convert.ToString((object)sqReader[cJobType]);
+            if (!string.IsNullOrEmpty(jobTypeText))
+            {
+                js.JobType = (JobType)Enum.Parse(typeof(JobType), jobTypeText, true);
+            }
             js.JobCategory = (JobCategory)Enum.Parse(typeof(JobCategory), ((object)sqReader[cJobCategory]).ToString(), true);
             js.CreationDate = Utility.GetDateFromSqLiteString(sqReader.GetValueOrDefault<String>(cCreationDate, ""));
             js.UserComment = sqReader.GetValueOrDefault<String>(cUserComment, string.Empty);
