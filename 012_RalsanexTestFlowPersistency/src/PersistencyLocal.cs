@@ -98,12 +98,15 @@ namespace Ralsanex.TestFlow.Persistency
             {
                 string jobFolder = Path.Combine(m_localPersistencyFolder, jobId.ToString());
                 string jobDb     = Path.Combine(jobFolder, @"Job.db");
-                // If the job folder or its Job.db is missing, Job keeps its previous value and
-                // that value is returned. The result is null only when no job was loaded before.
+                // If the job folder or its Job.db is missing, Job is cleared and null is returned.
                 if (Directory.Exists(jobFolder) && File.Exists(jobDb))
                 {
                     Job = m_jobPersistencyHandler.ReadJob();
                     m_jobSummaryPersistencyHandler.BindJob(Job);
+                }
+                else
+                {
+                    Job = null;
                 }
             }
 
@@ -135,6 +138,8 @@ namespace Ralsanex.TestFlow.Persistency
 
                 // The summary database is created on every save, so the first save also works when
                 // JobSummary.db does not exist yet.
+                if (m_jobSummaryPersistencyHandler == null)
+                    m_jobSummaryPersistencyHandler = GetNewJobSummaryPersistencyHandler();
                 m_jobSummaryPersistencyHandler.CreateJobSummaryDatabase();
                 m_jobSummaryPersistencyHandler.BindJob(Job);
                 m_jobSummaryPersistencyHandler.SaveJobSummary();
@@ -305,13 +310,14 @@ namespace Ralsanex.TestFlow.Persistency
         /// <param name="jobEntity"></param>
         public bool DeleteJobEntity<T>(T jobEntity, bool keepWithFlag) where T : ISynchroObject
         {
-            // Returns false when no job has been read or saved. The summary handler must be
-            // non-null once this check passes.
+            // Returns false when no job has been read or saved. The summary is null between
+            // SaveBegin and SaveEnd and is then skipped.
             var jobPersistency = m_jobPersistencyHandler as IJobPersistencyHandler;
             if (jobPersistency != null)
             {
                 jobPersistency.DeleteJobEntity(jobEntity, keepWithFlag);
-                m_jobSummaryPersistencyHandler.DeleteJobEntity(jobEntity, keepWithFlag);
+                if (m_jobSummaryPersistencyHandler != null)
+                    m_jobSummaryPersistencyHandler.DeleteJobEntity(jobEntity, keepWithFlag);
                 return true;
             }
             
@@ -328,7 +334,8 @@ namespace Ralsanex.TestFlow.Persistency
             List<T> jobEntityList = jobEntities.ToList();
             // Unlike the single-entity overload, this one does not check for a null handler.
             m_jobPersistencyHandler.DeleteJobEntity(jobEntityList, keepWithFlag);
-            m_jobSummaryPersistencyHandler.DeleteJobEntity(jobEntityList, keepWithFlag);
+            if (m_jobSummaryPersistencyHandler != null)
+                m_jobSummaryPersistencyHandler.DeleteJobEntity(jobEntityList, keepWithFlag);
 
             return true;
         }
@@ -426,8 +433,8 @@ namespace Ralsanex.TestFlow.Persistency
             if (File.Exists(jobSummaryDbFile))
             {
                 // Skipped when JobSummary.db is missing. This uses the shared summary handler,
-                // which is null between SaveBegin and SaveEnd.
-                m_jobSummaryPersistencyHandler.DeleteJobSummary(jobId, keepWithFlag);
+                // or a new one while it is null between SaveBegin and SaveEnd.
+                (m_jobSummaryPersistencyHandler ?? GetNewJobSummaryPersistencyHandler()).DeleteJobSummary(jobId, keepWithFlag);
             }
 
             return true;
