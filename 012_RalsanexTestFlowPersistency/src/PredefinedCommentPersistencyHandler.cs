@@ -254,7 +254,7 @@ namespace Ralsanex.TestFlow.Persistency
         public bool DeleteJobEntities(IEnumerable<ISynchroObject> jobEntities, bool keepWithFlag)
         {
             foreach(var jobEntity in jobEntities) 
-                DeleteJobEntity(jobEntity, false);
+                DeleteJobEntity(jobEntity, keepWithFlag);
             
             return true;
         }
@@ -331,10 +331,22 @@ namespace Ralsanex.TestFlow.Persistency
         /// <returns></returns>
         private IPredefinedComment ReadPredefinedComment(Guid id) 
         {
-           // Read returns every comment whose DependentEntityGuid equals id, and Find then looks
-           // for one whose own Guid is also id. The result is null unless both Guids are the same
-           // value.
-           return this.Read(id).Find( x=> x.ObjectUniqueIdentifier == id);
+           // The parent Guid of the comment is looked up first, then Read returns the comments of
+           // that parent and Find picks the one whose own Guid is id. The result is null when no
+           // row has that Guid.
+           Guid dependentEntityGuid;
+           using (var command = m_sqliteConnectionAdapter.CreateSQLiteCommand())
+           {
+               command.CommandText = @"SELECT DependentEntityGuid FROM PredefinedComment where ObjectUniqueIdentifier = :objectUniqueIdentifier";
+               command.Parameters.AddWithValue("objectUniqueIdentifier", id);
+               using (var reader = command.ExecuteReader())
+               {
+                   if (!reader.Read())
+                       return null;
+                   dependentEntityGuid = (Guid)reader["DependentEntityGuid"];
+               }
+           }
+           return this.Read(dependentEntityGuid).Find( x=> x.ObjectUniqueIdentifier == id);
         }
 
 
@@ -368,12 +380,13 @@ namespace Ralsanex.TestFlow.Persistency
         private void PersistEntity(IPredefinedComment jobEntity, Guid dependentEntityUniqueId)
         {
            
-                // INSERT OR REPLACE on the primary key replaces the whole row, so IsDeleted, which
-                // is left out of the column list, goes back to its default of 0.
+                // INSERT OR REPLACE on the primary key replaces the whole row, so IsDeleted is
+                // carried over from the existing row, or 0 for a new row.
                 string commandText  = "INSERT OR REPLACE INTO PredefinedComment(DependentEntityGuid,ObjectUniqueIdentifier,Category,Comment," +
-                                                                               "TimeStamp,State,Json)";
+                                                                               "TimeStamp,State,Json,IsDeleted)";
                        commandText += "VALUES(@dependentEntityGuid, @objectUniqueIdentifier,@category,@comment," + 
-                                             "@timeStamp,@state,@json)";
+                                             "@timeStamp,@state,@json," +
+                                             "COALESCE((SELECT IsDeleted FROM PredefinedComment WHERE ObjectUniqueIdentifier = @objectUniqueIdentifier), 0))";
                       
                 using (var command = m_sqliteConnectionAdapter.CreateSQLiteCommand(commandText))
                 {
