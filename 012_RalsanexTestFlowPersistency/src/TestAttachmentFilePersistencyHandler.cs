@@ -115,8 +115,8 @@ namespace Ralsanex.TestFlow.Persistency
 
             foreach (var entity in jobEntities)
             {
-                // keepWithFlag is ignored; these entities are always removed from the table.
-                DeleteJobEntity(entity, false);
+                // keepWithFlag is passed on, so each entity is either flagged or removed.
+                DeleteJobEntity(entity, keepWithFlag);
             }
 
             return true;
@@ -161,7 +161,7 @@ namespace Ralsanex.TestFlow.Persistency
                     ITest entityHavingAttachement = job.Tests.FirstOrDefault(x => x.AttachmentFiles.Any(c => c != null && c.ObjectUniqueIdentifier == synchroEntity.ObjectUniqueIdentifier));
                     if (entityHavingAttachement != null)
                     {
-                        ITestAttachmentFile attachmentFileEntity = entityHavingAttachement.AttachmentFiles.FirstOrDefault(a => a.ObjectUniqueIdentifier == synchroEntity.ObjectUniqueIdentifier);
+                        ITestAttachmentFile attachmentFileEntity = entityHavingAttachement.AttachmentFiles.FirstOrDefault(a => a != null && a.ObjectUniqueIdentifier == synchroEntity.ObjectUniqueIdentifier);
                         if (attachmentFileEntity != null)
                         {
                             attachmentFileEntity.UpdateSyncStateFromSyncCopy(synchroEntity);
