@@ -79,7 +79,7 @@ namespace Ralsanex.TestFlow.Persistency
         {
             foreach (var jobentuty in jobEntities)
             {
-                DeleteJobEntity(jobentuty, false);
+                DeleteJobEntity(jobentuty, keepWithFlag);
 
             }
             return true;
