@@ -306,6 +306,15 @@ namespace Ralsanex.TestFlow.Persistency
                     insertCommand.Parameters.AddWithValue<string>("horizontalAccuracy", jobentity.Geolocation.HorzAccuracy);
                     insertCommand.Parameters.AddWithValue<GeoLocationError>("geoError", jobentity.Geolocation.Error);
                 }
+                else
+                {
+                    insertCommand.Parameters.AddWithValue<string>("latitude", null);
+                    insertCommand.Parameters.AddWithValue<string>("longitude", null);
+                    insertCommand.Parameters.AddWithValue<string>("geoTimeStamp", null);
+                    insertCommand.Parameters.AddWithValue<string>("altitude", null);
+                    insertCommand.Parameters.AddWithValue<string>("horizontalAccuracy", null);
+                    insertCommand.Parameters.AddWithValue<string>("geoError", null);
+                }
                 // The new HistoryId and the history flag are written back to the entity before the
                 // insert, so callers see the id the row is stored under.
                 var internalObject = jobentity as IEntityHistory;

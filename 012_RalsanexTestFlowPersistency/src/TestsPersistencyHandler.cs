@@ -435,6 +435,15 @@ namespace Ralsanex.TestFlow.Persistency
             LocalSqliteCommand.Parameters.AddWithValue("horizontalAccuracy", jobEntity.Geolocation.HorzAccuracy);
             LocalSqliteCommand.Parameters.AddWithValue("geoError", jobEntity.Geolocation.Error);
           }
+          else
+          {
+            LocalSqliteCommand.Parameters.AddWithValue<string>("latitude", null);
+            LocalSqliteCommand.Parameters.AddWithValue<string>("longitude", null);
+            LocalSqliteCommand.Parameters.AddWithValue<string>("geoTimeStamp", null);
+            LocalSqliteCommand.Parameters.AddWithValue<string>("altitude", null);
+            LocalSqliteCommand.Parameters.AddWithValue<string>("horizontalAccuracy", null);
+            LocalSqliteCommand.Parameters.AddWithValue<string>("geoError", null);
+          }
           // A null ExecutedBy is stored as an empty string, not as NULL.
           string executedBy = string.Empty;
           if (jobEntity.ExecutedBy != null)
