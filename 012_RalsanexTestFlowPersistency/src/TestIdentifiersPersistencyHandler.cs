@@ -95,7 +95,7 @@ namespace Ralsanex.TestFlow.Persistency
         {
             foreach (var jobEntity in jobEntities)
             {
-                DeleteJobEntity(jobEntity, false);
+                DeleteJobEntity(jobEntity, keepWithFlag);
             }
             
             return true;
