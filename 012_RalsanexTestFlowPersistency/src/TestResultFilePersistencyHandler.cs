@@ -161,10 +161,14 @@ namespace Ralsanex.TestFlow.Persistency
             // The file name is looked up by DependentEntityGuid before the row is deleted, because
             // it cannot be read once the row is gone.
             DeleteResultFilesFromPhysicalLocation(dependentEntityUniqueId);
-            // DeleteTestResult matches on ObjectUniqueIdentifier, so this removes rows only where
-            // that column equals the given id. Rows that only share the DependentEntityGuid stay
-            // in the table.
-            DeleteTestResult(dependentEntityUniqueId);
+            // Every row that belongs to the given dependent entity is removed.
+            using (var command = m_sqliteConnectionAdapter.CreateSQLiteCommand())
+            {
+                command.CommandText = @"delete from TestResultFile where DependentEntityGuid = @dependentEntityGuid";
+                command.Parameters.AddWithValue("@dependentEntityGuid", dependentEntityUniqueId);
+
+                command.ExecuteNonQuery();
+            }
             return true;
         }
 
@@ -338,10 +342,10 @@ namespace Ralsanex.TestFlow.Persistency
                 if (System.IO.Directory.Exists(testResultFolder))
                 {
                     var testResultName = System.IO.Path.GetFileNameWithoutExtension(testResultFileName);
-                    // The pattern is the bare name plus "*.*", so it matches every file whose name
-                    // starts with that name. For example, "R1" also matches "R1.pdf", "R1_raw.csv"
-                    // and "R10.pdf".
-                    var list = System.IO.Directory.GetFiles(testResultFolder, testResultName + "*.*").ToList();
+                    // The pattern is the bare name plus ".*", so it matches every file with that
+                    // base name, whatever its extension. For example, "R1" matches "R1.pdf" but not
+                    // "R10.pdf".
+                    var list = System.IO.Directory.GetFiles(testResultFolder, testResultName + ".*").ToList();
                     list.ForEach(file =>
                     {
                         System.IO.File.Delete(file);
