@@ -161,7 +161,12 @@ namespace Ralsanex.TestFlow.Persistency
             //The result files db as well as the actual result files need to be deleted
             DeleteResultFilesFromPhysicalLocation(dependentEntityUniqueId);
 
-            DeleteTestResult(dependentEntityUniqueId);
+            using (ISQLiteCommandAdapter cmd = m_sqliteConnectionAdapter.CreateSQLiteCommand())
+            {
+                cmd.CommandText = "delete from TestResultFileHistory where DependentEntityGuid = @dependentEntityGuid";
+                cmd.Parameters.AddWithValue("@dependentEntityGuid", dependentEntityUniqueId);
+                cmd.ExecuteNonQuery();
+            }
             return true;
         }
 
