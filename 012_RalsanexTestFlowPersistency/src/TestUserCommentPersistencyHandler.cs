@@ -231,7 +231,7 @@ namespace Ralsanex.TestFlow.Persistency
         public bool UpdateJobEntity(ITestUserComment jobEntity, bool keepHistory)
         {
             // The owning test id comes from the comment itself.
-            return UpdateJobEntity(jobEntity, jobEntity.TestId, false);
+            return UpdateJobEntity(jobEntity, jobEntity.TestId, keepHistory);
         }
         public bool SaveJobEntity(IEnumerable<ITestUserComment> jobEntity, bool keepHistory)
         {
@@ -305,8 +305,8 @@ namespace Ralsanex.TestFlow.Persistency
         {
             foreach (var testUserComment in jobEntities)
             {
-                // Every entity is hard deleted whatever keepWithFlag is.
-                DeleteJobEntity(testUserComment, false);
+                // Every entity is deleted as keepWithFlag asks.
+                DeleteJobEntity(testUserComment, keepWithFlag);
             }
 
             return true;
