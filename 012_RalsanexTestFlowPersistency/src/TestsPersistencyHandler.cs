@@ -97,7 +97,7 @@ namespace Ralsanex.TestFlow.Persistency
     {
       foreach (ISynchroObject entity in jobEntities)
       {
-        this.DeleteJobEntity(entity, false);
+        this.DeleteJobEntity(entity, keepWithFlag);
       }
       return true;
     }
@@ -249,6 +249,7 @@ namespace Ralsanex.TestFlow.Persistency
       }
       catch (Exception)
       {
+        throw;
       }
       return tests;
     }
