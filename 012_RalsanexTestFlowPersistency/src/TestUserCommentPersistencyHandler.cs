@@ -418,16 +418,16 @@ namespace Ralsanex.TestFlow.Persistency
             }
 
             // INSERT OR REPLACE replaces the whole row that clashes on a unique key, so a save is
-            // both insert and update. IsDeleted is not in the column list, so a replaced row takes
-            // that column's default rather than keeping its old value.
+            // both insert and update. IsDeleted is written from the comment, so a replaced row
+            // keeps its deleted flag.
             var querySql = (m_userCommentUserInfoColumnsExists
-                            ? "INSERT OR REPLACE INTO UserComment(DependentEntityGuid,ObjectUniqueIdentifier,PredefinedComment,Comment,TimeStamp,State,Json,UserId,FirstName,LastName)"
-                            : "INSERT OR REPLACE INTO UserComment(DependentEntityGuid,ObjectUniqueIdentifier,PredefinedComment,Comment,TimeStamp,State,Json)");
+                            ? "INSERT OR REPLACE INTO UserComment(DependentEntityGuid,ObjectUniqueIdentifier,PredefinedComment,Comment,TimeStamp,State,Json,IsDeleted,UserId,FirstName,LastName)"
+                            : "INSERT OR REPLACE INTO UserComment(DependentEntityGuid,ObjectUniqueIdentifier,PredefinedComment,Comment,TimeStamp,State,Json,IsDeleted)");
 
             // The VALUES list must stay in the same order as the column list above.
             querySql += m_userCommentUserInfoColumnsExists ?
-                            "VALUES(@dependentEntityGuid, @objectUniqueIdentifier,@predefinedComment,@comment,@timeStamp,@state,@json,@userId,@firstName,@lastName)" :
-                            "VALUES(@dependentEntityGuid, @objectUniqueIdentifier,@predefinedComment,@comment,@timeStamp,@state,@json)";
+                            "VALUES(@dependentEntityGuid, @objectUniqueIdentifier,@predefinedComment,@comment,@timeStamp,@state,@json,@isDeleted,@userId,@firstName,@lastName)" :
+                            "VALUES(@dependentEntityGuid, @objectUniqueIdentifier,@predefinedComment,@comment,@timeStamp,@state,@json,@isDeleted)";
 
 
             using (var command = m_sqliteConnectionAdapter.CreateSQLiteCommand())
@@ -435,6 +435,7 @@ namespace Ralsanex.TestFlow.Persistency
 
                 command.CommandText = querySql;
                 command.Parameters.AddWithValue("dependentEntityGuid", dependentEntityUniqueId);
+                command.Parameters.AddWithValue("isDeleted", jobEntity.IsDeleted);
                 command.Parameters.AddWithValue("objectUniqueIdentifier", jobEntity.ObjectUniqueIdentifier);
                 command.Parameters.AddWithValue("predefinedComment", jobEntity.PredefinedComment);
                 command.Parameters.AddWithValue("comment", jobEntity.Comment);

@@ -293,10 +293,10 @@ namespace Ralsanex.TestFlow.Persistency
         /// <returns>Success or failure</returns>
         public bool DeleteJobEntities(IEnumerable<ISynchroObject> jobEntities, bool keepWithFlag)
         {
-            // keepWithFlag is not passed on; every entity is removed for good.
+            // keepWithFlag is passed on to each single delete.
             foreach (var jobEntity in jobEntities)
             {
-                DeleteJobEntity(jobEntity, false);
+                DeleteJobEntity(jobEntity, keepWithFlag);
             }
 
             return true;
@@ -432,8 +432,8 @@ namespace Ralsanex.TestFlow.Persistency
         }
 
         /// <summary>
-        /// INSERT OR REPLACE on the primary key creates or overwrites the row; IsDeleted is not in
-        /// the list, so a replaced row returns to the default of 0.
+        /// INSERT OR REPLACE on the primary key creates or overwrites the row; IsDeleted is written
+        /// from the comment, so a replaced row keeps its deleted flag.
         /// </summary>
         private void PersistData(IUserComment jobentity, Guid dependentEntityUniqueId)
         {
@@ -443,15 +443,16 @@ namespace Ralsanex.TestFlow.Persistency
             }
 
             // The user columns are written only when the table has all three of them.
-            var commandCommentText = m_userCommentUserInfoColumnsExists ? "INSERT OR REPLACE INTO UserComment(DependentEntityGuid,ObjectUniqueIdentifier,PredefinedComment,Comment,TimeStamp,State,Json,UserId,FirstName,LastName)" :
-                                                                          "INSERT OR REPLACE INTO UserComment(DependentEntityGuid,ObjectUniqueIdentifier,PredefinedComment,Comment,TimeStamp,State,Json)";
+            var commandCommentText = m_userCommentUserInfoColumnsExists ? "INSERT OR REPLACE INTO UserComment(DependentEntityGuid,ObjectUniqueIdentifier,PredefinedComment,Comment,TimeStamp,State,Json,IsDeleted,UserId,FirstName,LastName)" :
+                                                                          "INSERT OR REPLACE INTO UserComment(DependentEntityGuid,ObjectUniqueIdentifier,PredefinedComment,Comment,TimeStamp,State,Json,IsDeleted)";
 
-            commandCommentText += m_userCommentUserInfoColumnsExists ? "VALUES(@dependentEntityGuid, @objectUniqueIdentifier,@predefinedComment,@comment,@timeStamp,@state,@json,@userId,@firstName,@lastName)" :
-                                                                       "VALUES(@dependentEntityGuid, @objectUniqueIdentifier,@predefinedComment,@comment,@timeStamp,@state,@json)";
+            commandCommentText += m_userCommentUserInfoColumnsExists ? "VALUES(@dependentEntityGuid, @objectUniqueIdentifier,@predefinedComment,@comment,@timeStamp,@state,@json,@isDeleted,@userId,@firstName,@lastName)" :
+                                                                       "VALUES(@dependentEntityGuid, @objectUniqueIdentifier,@predefinedComment,@comment,@timeStamp,@state,@json,@isDeleted)";
             using (var command = m_sqliteConnectionAdapter.CreateSQLiteCommand())
             {
                 command.CommandText = commandCommentText;
                 command.Parameters.AddWithValue("dependentEntityGuid", dependentEntityUniqueId);
+                command.Parameters.AddWithValue("isDeleted", jobentity.IsDeleted);
                 command.Parameters.AddWithValue("objectUniqueIdentifier", jobentity.ObjectUniqueIdentifier);
                 command.Parameters.AddWithValue("predefinedComment", jobentity.PredefinedComment);
                 command.Parameters.AddWithValue("comment", jobentity.Comment);
@@ -505,9 +506,8 @@ namespace Ralsanex.TestFlow.Persistency
                     while (jobentityReader.Read())
                     {
                         comments.ObjectUniqueIdentifier = (Guid)jobentityReader["ObjectUniqueIdentifier"];
-                        // Unlike Read, a NULL PredefinedComment makes this cast fail or give null
-                        // instead of an empty string.
-                        comments.PredefinedComment = (string)jobentityReader["PredefinedComment"];
+                        // As in Read, a NULL PredefinedComment gives an empty string.
+                        comments.PredefinedComment = jobentityReader.GetValueOrDefault<string>("PredefinedComment", string.Empty);
                         comments.Comment = jobentityReader.GetValueOrDefault<string>("Comment", string.Empty);
                         comments.TimeStamp = Utility.GetDateFromSqLiteString(jobentityReader["TimeStamp"].ToString());
                         comments.State = byte.Parse(jobentityReader["State"].ToString());
