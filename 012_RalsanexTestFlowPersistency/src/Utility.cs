@@ -13,14 +13,14 @@ namespace Ralsanex.TestFlow.Persistency
         {
             // The 'Z' is a literal and the value is not converted to UTC; the caller must pass a
             // UTC time or the stored string will claim a zone it is not in.
-            return dateTime.ToString(@"yyyy-MM-dd'T'HH:mm:ss.fffffff'Z'");
+            return dateTime.ToString(@"yyyy-MM-dd'T'HH:mm:ss.fffffff'Z'", CultureInfo.InvariantCulture);
         }
 
         public static string GetSqLiteDateTimeOffsetString(DateTimeOffset dateTimeOffset)
         {
-            // Formats the offset's clock time as it stands; the offset itself is dropped, not
-            // converted to UTC.
-            return dateTimeOffset.ToString(@"yyyy-MM-dd'T'HH:mm:ss.fffffff'Z'");
+            // Converts the value to UTC before formatting, so the stored clock time matches the
+            // trailing Z.
+            return dateTimeOffset.ToUniversalTime().ToString(@"yyyy-MM-dd'T'HH:mm:ss.fffffff'Z'", CultureInfo.InvariantCulture);
         }
 
         public static DateTime GetDateFromSqLiteString(string dateTime)
