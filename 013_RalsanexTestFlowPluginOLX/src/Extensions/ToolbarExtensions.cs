@@ -113,18 +113,18 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Extensions
 
             // The choice is matched by display text, so menu labels and checks must use the same
             // properties.
-            if (action.Equals(DisconnectCommandText))
+            if (string.Equals(action, DisconnectCommandText))
             {
                 if (deviceService != null)
                 {
                     await deviceService.DisconnectAsync();
                 }
             }
-            else if (action.Equals(DeviceSettingCommandText))
+            else if (string.Equals(action, DeviceSettingCommandText))
             {
                 NavigateToDeviceSettingPage();
             }
-            else if (action.Equals(PdfReportText))
+            else if (string.Equals(action, PdfReportText))
             {
                 NavigateToPdfReportPage();
             }
