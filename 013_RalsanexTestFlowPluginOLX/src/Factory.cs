@@ -175,7 +175,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX
             }
             catch (Exception)
             {
-                // do nothing...
+                // a partly built factory must not be used, so the error is passed on
+                throw;
             }
         }
 
