@@ -50,6 +50,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX
         {
             base.Dispose();
             MenuIcon = null;
+            IsDisposed = true;
         }
 
         public Task Enter(ITestFlowToolHandle handle)
