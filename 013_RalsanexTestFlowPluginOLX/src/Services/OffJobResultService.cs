@@ -105,6 +105,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
 				cancellationTokenSource = new CancellationTokenSource();
 			}
 
+			var token = cancellationTokenSource.Token;
 			Task.Run(async () =>
 			{
 				try
@@ -113,7 +114,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
 					// pass.
 					foreach (var item in TestRecordList)
 					{
-						await DownloadMeasurement(item, cancellationTokenSource.Token);
+						await DownloadMeasurement(item, token);
 					}
 				}
 				catch (OperationCanceledException) { }
@@ -219,6 +220,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
 		{
 			try
 			{
+				StopDownloadSequence();
 				if (cancellationTokenSource != null)
 				{
 					cancellationTokenSource.Dispose();
