@@ -405,7 +405,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
 
                 // False when the server reports "Failed" or polling times out, leaving ReportLink
                 // empty.
-                if (IsReportCompleted(reportId, token))
+                if (await Task.Run(() => IsReportCompleted(reportId, token)))
                 {
                     string fileId = await GetFileId(token);
                     this.ReportLink = await GetFileLink(currentMeasure, fileId, token);
@@ -429,8 +429,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             try
             {
                 string reportToken = await PostReportForToken(currentMeasure, cancellationToken);
-                // Blocks this thread until polling completes, fails, times out or is cancelled.
-                this.ReportLink = this.GetReportUsingToken(currentMeasure, reportToken, cancellationToken);
+                // Blocks a pool thread until polling completes, fails, times out or is cancelled.
+                this.ReportLink = await Task.Run(() => this.GetReportUsingToken(currentMeasure, reportToken, cancellationToken));
             }
             catch (OperationCanceledException opEx)
             {

@@ -389,7 +389,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
                 reportId = await PostReport(resultId, templateId, token);
 
                 // A false result, such as a failed report or a timeout, leaves ReportLink empty.
-                if (IsReportCompleted(reportId, token))
+                if (await Task.Run(() => IsReportCompleted(reportId, token)))
                 {
                     var fileId = await GetFileId(token);
                     resultId = await GetFileLink(fileId, token);
@@ -416,7 +416,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
                 // An empty token makes GetReportUsingToken throw ArgumentNullException. The
                 // general catch records it.
                 var reportToken = await PostReportForToken(currentMeasure, cancellationToken);
-                ReportLink = GetReportUsingToken(reportToken, cancellationToken);
+                ReportLink = await Task.Run(() => GetReportUsingToken(reportToken, cancellationToken));
 
             }
             catch (OperationCanceledException ex)
