@@ -164,6 +164,14 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
                             }
 
                             WifiState = state;
+                            try
+                            {
+                                ConnectedNetwork = (state & WlanState.ConnectedOrPrimary) != 0 ? GetConnectedNetworkAsync().GetAwaiter().GetResult() : null;
+                            }
+                            catch (Exception)
+                            {
+                                ConnectedNetwork = null;
+                            }
                             UpdateConnectedWifiName();
 
                             // Raised on the worker thread, not the UI thread.
@@ -230,15 +238,27 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             // Event handling is stopped around the command and restarted afterwards, which also
             // drops any queued states.
             EndHandleWlanEvents();
-            await session.DeviceSettingsService.TurnWlanUpAsync();
-            BeginHandleWlanEvents();
+            try
+            {
+                await session.DeviceSettingsService.TurnWlanUpAsync();
+            }
+            finally
+            {
+                BeginHandleWlanEvents();
+            }
         }
 
         public async Task TurnWifiDownAsync()
         {
             EndHandleWlanEvents();
-            await session.DeviceSettingsService.TurnWlanDownAsync();
-            BeginHandleWlanEvents();
+            try
+            {
+                await session.DeviceSettingsService.TurnWlanDownAsync();
+            }
+            finally
+            {
+                BeginHandleWlanEvents();
+            }
         }
         public async Task BeginWifiScanAsync()
         {

@@ -230,18 +230,28 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             // states that arrived in between.
             EndHandleWlanEvents();
 
-            await session.DeviceSettingsService.TurnWlanUpAsync();
-
-            BeginHandleWlanEvents();
+            try
+            {
+                await session.DeviceSettingsService.TurnWlanUpAsync();
+            }
+            finally
+            {
+                BeginHandleWlanEvents();
+            }
         }
 
         public async Task TurnWifiDownAsync()
         {
             EndHandleWlanEvents();
 
-            await session.DeviceSettingsService.TurnWlanDownAsync();
-
-            BeginHandleWlanEvents();
+            try
+            {
+                await session.DeviceSettingsService.TurnWlanDownAsync();
+            }
+            finally
+            {
+                BeginHandleWlanEvents();
+            }
         }
 
         public async Task BeginWifiScanAsync()
