@@ -59,7 +59,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             // list reflects the removal. The popup closes in every case.
             if (resultService != null && resultService.Session != null)
             {
-                if (wifiService.IsWifiUp())
+                if (wifiService.IsWifiUp() && NetworkToForget != null)
                 {
                     await wifiService.ForgetSavedWifiAsync(NetworkToForget.Id);
                     await wifiService.BeginWifiScanAsync();
