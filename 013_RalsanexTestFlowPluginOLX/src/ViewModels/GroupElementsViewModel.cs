@@ -158,6 +158,9 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                                 refelectanceVerdict = thresholds.GetValidator(element.WorstReflectance.Wavelength).ValidateReflectance(selectedElement, element, element.WorstReflectance.PhysicalEvent.Reflectance, (element.WorstReflectance.PhysicalEvent.Status & EventStatus.IsAboveThresholdReflectance) == EventStatus.IsAboveThresholdReflectance).ToTestVerdict();
                             }
 
+                            isConnector = false;
+                            reflectanceValue = string.Empty;
+
                             if (element.Type == LinkElementType.Connector)
                             {
                                 isConnector = true;

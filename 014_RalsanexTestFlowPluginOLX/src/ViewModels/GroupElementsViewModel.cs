@@ -168,6 +168,9 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 								reflectanceVerdict = tvalidator.GetValidator(item.WorstReflectance.Wavelength).ValidateReflectance(linkElement, item, item.WorstReflectance.PhysicalEvent.Reflectance, (item.WorstReflectance.PhysicalEvent.Status & OtdrStatus.Saturated) == OtdrStatus.Saturated).ToTestVerdict();
 							}
 
+							isConnector = false;
+							Reflectance = string.Empty;
+
 							if (item.Type == LinkElementType.Connector)
 							{
 								isConnector = true;
@@ -181,8 +184,6 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 							else if (item.Type == LinkElementType.Fiber)
 							{ isConnector = false; }
 
-							// Reflectance carries over between rows, so a span row after a
-							// connector still holds that connector's text, with IsConnector false.
 							AddGroupElementsList(SubLinkElementCore, subType, isConnector, testMessage, Position, Loss, Reflectance, statusVerdict, lossVerdict, reflectanceVerdict, isLastElement, LengthUnit.ToString());
 						}
 					}
