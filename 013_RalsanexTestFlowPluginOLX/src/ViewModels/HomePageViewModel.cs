@@ -56,7 +56,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 
             // Only a returned title that matches an entry runs a command, so choosing Cancel does
             // nothing.
-            if (ContextMenuItems.ContainsKey(text))
+            if (text != null && ContextMenuItems.ContainsKey(text))
             {
                 ContextMenuItems[text].Execute(null);
             }
