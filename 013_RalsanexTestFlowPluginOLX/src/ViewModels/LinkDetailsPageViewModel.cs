@@ -564,9 +564,9 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                 this.DisplayDemarcationSection = this.resultService.CurrentResult.OlmMeasurement.Thresholds.Otdr[0].CumulatedLoss.Applicable;
 
                 var linkLength = this.resultService.CurrentResult.OlmMeasurement.LinkLength;
-                // Assumes at least one link result. The first link's own distance is preferred,
-                // and the measurement-wide distance is used when it is NaN.
-                var cumulativeLossDistance = double.IsNaN(this.resultService.CurrentResult.OlmMeasurement.LinkResults[0].CumulatedLossDistance) ? this.resultService.CurrentResult.OlmMeasurement.CumulatedLossDistance : this.resultService.CurrentResult.OlmMeasurement.LinkResults[0].CumulatedLossDistance;
+                // The first link's own distance is preferred, and the measurement-wide distance is
+                // used when there is no link result or that distance is NaN.
+                var cumulativeLossDistance = !this.resultService.CurrentResult.OlmMeasurement.LinkResults.Any() || double.IsNaN(this.resultService.CurrentResult.OlmMeasurement.LinkResults[0].CumulatedLossDistance) ? this.resultService.CurrentResult.OlmMeasurement.CumulatedLossDistance : this.resultService.CurrentResult.OlmMeasurement.LinkResults[0].CumulatedLossDistance;
                 var linkLengthAccuracy = this.resultService.CurrentResult.OlmMeasurement.LinkLengthAccuracy;
 
                 // When shorter links are allowed, the shown distance is capped at the link length.
