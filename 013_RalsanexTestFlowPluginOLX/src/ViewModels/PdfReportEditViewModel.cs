@@ -255,7 +255,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             string deviceFolderPath = offJobResultService.GetActualDevicePath();
             // If the folder or file is missing the save is skipped without notice, and the edits
             // exist only in memory.
-            if (!Directory.Exists(deviceFolderPath))
+            if (!Directory.Exists(deviceFolderPath) || CurrentMeasure.TestRecord == null)
             {
                 return;
             }
@@ -296,7 +296,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                 }
                 else
                 {
-                    CurrentMeasure.OlmMeasurement.TestMetadata.Name = CurrentMeasure.TestRecord.Name;
+                    CurrentMeasure.OlmMeasurement.TestMetadata.Name = CurrentMeasure.TestRecord?.Name ?? CurrentMeasure.OlmMeasurement.TestMetadata.Name;
                 }
             }
 
