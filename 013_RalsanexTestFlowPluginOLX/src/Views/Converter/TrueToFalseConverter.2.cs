@@ -13,8 +13,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			// Returns an int, 1 for true and 0 for false, not a negated bool.
-			return (bool)value ? 1 : 0;
+			// Returns the negated bool.
+			return !(bool)value;
 		}
 	}
 }
