@@ -14,7 +14,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.DataTemplateSelectors
             // InvalidCastException.
             var record = (ITestRecord)item;
             // Only both conditions together pick ThresholdModeTemplate.
-            if (record.Mode != MeasurementType.Threshold && record.UseAdvisor == false)
+            if (record.Mode != MeasurementType.Advisor && record.UseAdvisor == false)
             {
                 return ThresholdModeTemplate;
             }
