@@ -289,7 +289,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
             if (bindingContext.OverviewResults != null)
             {
                 elementList = bindingContext.OverviewResults.ElementList;
-                totalEvents = elementList.Count;
+                totalEvents = elementList?.Count ?? 0;
             }
 
             DrawLinkOverviewLine(info, canvas);
