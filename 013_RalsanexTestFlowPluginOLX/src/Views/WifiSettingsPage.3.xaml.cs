@@ -41,14 +41,14 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
                 var listView = (ListView)sender;
                 var wifi = (Wifi)e.SelectedItem;
                 var cell = (ListViewCellBase)listView.ItemTemplate.CreateContent();
-                // The connection state is matched as text, ignoring case. Any state other than
-                // these two opens the popup.
+                // The connection state is matched as text, ignoring case. An out-of-range network
+                // opens the popup; any other state connects.
                 if (wifi.ConnectionState.Equals("Connected", StringComparison.OrdinalIgnoreCase))
                     ((WifiSettingsViewModel)BindingContext).DisconnectWifi(cell);
                 else if (wifi.ConnectionState.Equals("Not in Range", StringComparison.OrdinalIgnoreCase))
-                    ((WifiSettingsViewModel)BindingContext).ConnectWifi(cell);
+                    ((WifiSettingsViewModel)BindingContext).ShowPopup(cell, wifi, MS.NotConnected);
                 else
-                    ((WifiSettingsViewModel)BindingContext).ShowPopup(cell, wifi, MS.Connected);
+                    ((WifiSettingsViewModel)BindingContext).ConnectWifi(cell);
                 // Clearing the selection lets the same row be tapped again. It also raises this
                 // handler with a null item, which the check above ignores.
                 listView.SelectedItem = null;
