@@ -63,6 +63,9 @@ namespace Android.Views
 
         public bool PerformLongClick() => longClickListener?.OnLongClick(this) ?? false;
 
+        public bool PostDelayed(Action action, long delayMillis) =>
+            new Android.OS.Handler(Android.OS.Looper.MainLooper).PostDelayed(action, delayMillis);
+
         public void Layout(int l, int t, int r, int b)
         {
             Left = l;

@@ -77,9 +77,18 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Android
             CreateFile();
             // Gives the page time to render the injected data before drawing, since the evaluation
             // callback fires before layout completes.
-            System.Threading.Thread.Sleep(2000);
-            PrintWebViewToPdf();
-            messageHub.Publish(new OnPdfReportGenerated());
+            webView.PostDelayed(() =>
+            {
+                try
+                {
+                    PrintWebViewToPdf();
+                    messageHub.Publish(new OnPdfReportGenerated());
+                }
+                catch
+                {
+                    messageHub.Publish(new OnPdfReportFailed());
+                }
+            }, 2000);
         }
 
 		/// <summary>
