@@ -30,9 +30,18 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Commands
 
             executing = true;
 
-            await syncConfirmationViewModel.StartSyncAsync();
-
-            executing = false;
+            try
+            {
+                await syncConfirmationViewModel.StartSyncAsync();
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
+            finally
+            {
+                executing = false;
+            }
         }
     }
 }

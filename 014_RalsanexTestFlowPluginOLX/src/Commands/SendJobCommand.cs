@@ -17,8 +17,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Commands
         }
 
         /// <summary>
-        /// The flag stops overlapping syncs from repeated taps. It is not reset if StartSyncAsync
-        /// throws, which leaves later taps ignored.
+        /// The flag stops overlapping syncs from repeated taps. It is reset when StartSyncAsync
+        /// completes, whether or not it throws.
         /// </summary>
         public async override void Execute(object parameter)
         {
@@ -29,9 +29,18 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Commands
 
             executing = true;
 
-            await syncConfirmationViewModel.StartSyncAsync();
-
-            executing = false;
+            try
+            {
+                await syncConfirmationViewModel.StartSyncAsync();
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
+            finally
+            {
+                executing = false;
+            }
         }
     }
 }
