@@ -30,8 +30,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX
         public static IIoc IocInstance;
 
         /// <summary>
-        /// Any exception during registration is swallowed, which can leave the container partly
-        /// bound and the mapping dictionaries null.
+        /// Any exception during registration is passed on to the caller.
         /// </summary>
         public Factory() : base(new Ioc())
         {
@@ -182,6 +181,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

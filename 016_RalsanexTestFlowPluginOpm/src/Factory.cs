@@ -46,9 +46,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm
 
         internal Factory() : base(new Ioc())
         {
-            // Any exception in a step below is swallowed. The factory then exists with only the
-            // bindings and mappings made before that step, and a later Resolve for a missing state
-            // throws.
+            // Any exception in a step below is passed on to the caller.
             try
             {
                 IocConfiguration.Register(this.Kernel);
@@ -185,6 +183,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
