@@ -404,12 +404,11 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Interaction
 
 
 		/// <summary>
-		/// The page argument is ignored: this always pops the top popup, so a predicate match that
-		/// is not on top still removes whatever is on top.
+		/// Removes the given popup from the popup stack, wherever it sits in the stack.
 		/// </summary>
 		public async Task PopPopupAsync(PopupPage page)
 		{
-			await PopupNavigation.Instance.PopAsync();
+			await PopupNavigation.Instance.RemovePageAsync(page);
 		}
 
 
