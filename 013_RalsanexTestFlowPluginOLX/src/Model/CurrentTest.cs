@@ -20,7 +20,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Model
         /// <summary>
         /// The first call publishes test then job selected. A new job publishes job then test. A
         /// new test in the same job publishes only test. An unchanged test publishes nothing. The
-        /// handle is set only on the first call.
+        /// handle is set together with the test.
         /// </summary>
         public void SetNewTest(ITestFlowTestHandle testHandle, ITestInfo testInfo)
         {
@@ -34,12 +34,14 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Model
             else if (IsJobIsDifferent(TestInfo, testInfo))
             {
                 TestInfo = testInfo;
+                TestFlowTestHandle = testHandle;
                 messageHub.Publish(new OnJobSelected());
                 messageHub.Publish(new OnJobTestSelected());
             }
             else if (IsTestInfoDifferent(TestInfo, testInfo))
             {
                 TestInfo = testInfo;
+                TestFlowTestHandle = testHandle;
                 messageHub.Publish(new OnJobTestSelected());
             }
         }

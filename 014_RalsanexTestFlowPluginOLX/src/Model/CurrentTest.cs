@@ -32,16 +32,18 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Model
 			else
 			{
 				// The job check comes first, so a job change raises both events, job first; the
-				// handle is only set on the first selection.
+				// handle is set together with the test info.
 				if (IsJobIsDifferent(TestInfo, testInfo))
 				{
 					TestInfo = testInfo;
+					TestFlowTestHandle = testHandle;
 					messageHub.Publish(new OnJobSelected());
 					messageHub.Publish(new OnJobTestSelected());
 				}
 				else if (IsTestInfoDifferent(TestInfo, testInfo))
 				{
 					TestInfo = testInfo;
+					TestFlowTestHandle = testHandle;
 					messageHub.Publish(new OnJobTestSelected());
 				}
 			}
