@@ -44,6 +44,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX
         {
             base.Dispose();
             MenuIcon = null;
+            IsDisposed = true;
         }
 
         public Task Enter(ITestFlowToolHandle handle)
