@@ -108,7 +108,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             StopDownloadSequence();
 
             // A disposed source cannot be reused, so a fresh one is created. When the field is
-            // null (after Dispose), no new source is made and reading Token below will throw.
+            // null (after Dispose), no new source is made and using the token below will throw.
             if (cancellationTokenSource != null)
             {
                 cancellationTokenSource.Dispose();
@@ -116,6 +116,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
 
                 cancellationTokenSource = new CancellationTokenSource();
             }
+
+            var sequenceToken = cancellationTokenSource?.Token;
 
             Task.Run(async () =>
             {
@@ -125,7 +127,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
                     // this again only fetches what is still missing.
                     foreach (var testRecord in TestRecordList)
                     {
-                        await DownloadMeasurement(testRecord, cancellationTokenSource.Token);
+                        await DownloadMeasurement(testRecord, sequenceToken.Value);
                     }
                 }
                 catch (OperationCanceledException)
