@@ -502,11 +502,14 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             // measurement's test name as the file name.
             Uri tokenUri = new Uri(baseAddressReporting + "/" + reportToken + String.Format(tokenLink, currentMeasure.OlmMeasurement.TestMetadata.Name));
 
+            DateTime pollDeadline = DateTime.UtcNow.AddMilliseconds(totalTimeoutForPDFGenerationInMilliseconds);
+
             Task taskGetReport = Task.Run(async () =>
             {
-                // Only a "Completed" or "Failed" status ends the loop. Any other status waits 500
-                // ms and polls again. The status match is exact and case-sensitive.
-                for (; ; )
+                // A "Completed" or "Failed" status or the 60 s deadline ends the loop. Any other
+                // status or a failed request waits 500 ms and polls again. The status match is
+                // exact and case-sensitive.
+                while (DateTime.UtcNow < pollDeadline)
                 {
                     HttpResponseMessage responseGetFileLink = await this.reportingClient.GetAsync(tokenUri, cancellationToken);
                     if (responseGetFileLink != null)
@@ -526,8 +529,11 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
 
                             //Sleep
                             Thread.Sleep(timeoutPDFGenerationInMilliseconds);
+                            continue;
                         }
                     }
+
+                    Thread.Sleep(timeoutPDFGenerationInMilliseconds);
                 }
             });
 
@@ -669,11 +675,13 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             // these calls must stay in this order, with PostReport first.
             this.requestUri = this.requestUri + "/" + reportId;
 
+            DateTime pollDeadline = DateTime.UtcNow.AddMilliseconds(totalTimeoutForPDFGenerationInMilliseconds);
+
             Task taskWaitForReportCompletion = Task.Run(async () =>
             {
-                // Only a "Completed" or "Failed" status ends the loop. Any other status waits 500
-                // ms and polls again.
-                for (; ; )
+                // A "Completed" or "Failed" status or the 60 s deadline ends the loop. Any other
+                // status or a failed request waits 500 ms and polls again.
+                while (DateTime.UtcNow < pollDeadline)
                 {
                     HttpResponseMessage responseWaitForReportCompletion = await this.reportingClient.GetAsync(requestUri, cancellationToken);
                     if (responseWaitForReportCompletion != null)
@@ -694,8 +702,11 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
 
                             //Sleep
                             Thread.Sleep(timeoutPDFGenerationInMilliseconds);
+                            continue;
                         }
                     }
+
+                    Thread.Sleep(timeoutPDFGenerationInMilliseconds);
                 }
             });
 

@@ -476,9 +476,10 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             // The token is appended to the absolute reporting base address. It is not a relative
             // path against BaseAddress.
             var tokenUri = new Uri(baseAddressReporting + "/" + reportToken);
+            var pollDeadline = DateTime.UtcNow.AddMilliseconds(totalTimeoutForPDFGenerationInMilliseconds);
             Task task = Task.Run(async () =>
             {
-                while (true)
+                while (DateTime.UtcNow < pollDeadline)
                 {
                     HttpResponseMessage responseMessage = await reportingClient.GetAsync(tokenUri, cancellationToken);
                     if (responseMessage != null)
@@ -503,6 +504,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
                             continue;
                         }
                     }
+                    System.Threading.Thread.Sleep(timeoutPDFGenerationInMilliseconds);
                 }
             });
             // This waits up to 60000 ms for the token poll. If the wait runs out, fileLink is
@@ -630,9 +632,10 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             // "/reporting/reports/42/files", then "/reporting/reports/42/files/7/link".
             requestUri = requestUri + "/" + reportId;
 
+            var pollDeadline = DateTime.UtcNow.AddMilliseconds(totalTimeoutForPDFGenerationInMilliseconds);
             Task task = Task.Run(async () =>
             {
-                while (true)
+                while (DateTime.UtcNow < pollDeadline)
                 {
                     HttpResponseMessage responseMessage = await reportingClient.GetAsync(requestUri, cancellationToken);
                     if (responseMessage != null)
@@ -660,10 +663,11 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
                             continue;
                         }
                     }
+                    System.Threading.Thread.Sleep(timeoutPDFGenerationInMilliseconds);
                 }
             });
-            // This waits at most 60000 ms for the polling task. A timeout returns false without
-            // stopping the loop. A cancelled token throws OperationCanceledException, which
+            // This waits at most 60000 ms for the polling task. A timeout returns false, and the
+            // loop ends at the same deadline. A cancelled token throws OperationCanceledException, which
             // GeneratePdfReportWithLogin records as a cancellation.
             Task.WaitAll(new[] { task }, totalTimeoutForPDFGenerationInMilliseconds, cancellationToken);
             return isReportId;
