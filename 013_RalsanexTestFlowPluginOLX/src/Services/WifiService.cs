@@ -104,11 +104,15 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
         private async Task GetWifiInformation()
         {
             WifiState = await session.DeviceStateService.GetWlanStateAsync();
-            // The network is fetched only when a connected or primary flag is set. Otherwise the
-            // previous value is kept.
+            // The network is fetched only when a connected or primary flag is set. Otherwise it
+            // is cleared.
             if ((WifiState & WlanState.ConnectedOrPrimary) != 0)
             {
                 ConnectedNetwork = await GetConnectedNetworkAsync();
+            }
+            else
+            {
+                ConnectedNetwork = null;
             }
 
             UpdateConnectedWifiName();

@@ -116,6 +116,10 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             { 
                 ConnectedNetwork = await GetConnectedNetworkAsync();
             }
+            else
+            {
+                ConnectedNetwork = null;
+            }
             UpdateConnectedWifiName();
         }
 
@@ -136,7 +140,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
             wlanStateQueue.Clear();
             handleWlanEvents = true;
             session.DeviceStateService.WlanStateChanged += DeviceStateService_WlanStateChanged;
-            taskWlanEvents = Task.Run(() =>
+            taskWlanEvents = Task.Run(async () =>
             {
                 while (handleWlanEvents)
                 {
@@ -162,6 +166,17 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
                         // States are applied in arrival order; only the last one in a batch is
                         // left in WifiState.
                         WifiState = readyEvent;
+
+                        try
+                        {
+                            ConnectedNetwork = (readyEvent & WlanState.Connected) != 0
+                                ? await GetConnectedNetworkAsync()
+                                : null;
+                        }
+                        catch (Exception)
+                        {
+                            ConnectedNetwork = null;
+                        }
                             
                         UpdateConnectedWifiName();
 
@@ -192,10 +207,14 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Services
         }
 
         /// <summary>
-        /// Assumes BeginHandleWlanEvents ran; with no session or task this throws.
+        /// Does nothing when BeginHandleWlanEvents has not run since the last call.
         /// </summary>
         private void EndHandleWlanEvents()
         {
+            if (taskWlanEvents == null)
+            {
+                return;
+            }
             session.DeviceStateService.WlanStateChanged -= DeviceStateService_WlanStateChanged;
             handleWlanEvents = false;
             wlanEventsSignal.Set();
