@@ -76,10 +76,13 @@ namespace Ralsanex.TestFlow.Plugin.OLX.TestFlow
             }
             else
             {
-                // Renaming the existing file keeps one file per folder. File.Move throws if a file
-                // with the target name already exists, which includes saving the id that is
-                // already stored.
-                File.Move(Directory.GetFiles(localJobFolderPath)[0], localJobFilePath);
+                // Renaming the existing file keeps one file per folder. Nothing is renamed when the
+                // id that is already stored is saved again.
+                var existingFilePath = Directory.GetFiles(localJobFolderPath)[0];
+                if (!string.Equals(Path.GetFileName(existingFilePath), lastKnownResultId, StringComparison.Ordinal))
+                {
+                    File.Move(existingFilePath, localJobFilePath);
+                }
             }
         }
 
