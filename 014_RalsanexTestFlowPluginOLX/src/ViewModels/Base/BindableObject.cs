@@ -28,10 +28,9 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels.Base
 
         protected T Get<T>(Func<T> factory, [CallerMemberName]string propertyName = null)
         {
-            // The factory runs only when the property has not been stored yet. The "as" cast gives
-            // null for a factory of a value type, since Func is covariant only over reference
-            // types.
-            return (T)_properties.FindOrCreate(propertyName, factory as Func<object>);
+            // The factory runs only when the property has not been stored yet. Its result is
+            // boxed, so factories of value types work as well as those of reference types.
+            return (T)_properties.FindOrCreate(propertyName, () => factory());
         }
 
         protected void Set<T>(T value, [CallerMemberName]string propertyName = null)
