@@ -276,6 +276,13 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         {
             foreach (var device in newItems)
             {
+                var existingIndex = orderedList.ToList().FindIndex(existing => existing.Id == device.Id);
+                if (existingIndex >= 0)
+                {
+                    orderedList[existingIndex] = device;
+                    continue;
+                }
+
                 var added = false;
 
                 for (int i = 0; i <orderedList.Count; i++)
@@ -364,7 +371,14 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                     await appStates.DisplayAlert(Resources.Resources.Connection, Resources.Resources.UnableToConnect, Resources.Resources.CommandOK);
                 });
                 
-                await deviceDiscoveryService.TryScanNearbyDevicesAsync();
+                try
+                {
+                    await deviceDiscoveryService.TryScanNearbyDevicesAsync();
+                }
+                catch (BluetoothDisabledException)
+                {
+                    // Bluetooth off is handled by OnBleStatusChanged.
+                }
                 IsConnected = false;
                 deviceService.IsDeviceConnected = false;
             }

@@ -370,6 +370,12 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         {
             foreach (var newItem in newItems)
             {
+                var existingIndex = orderedList.ToList().FindIndex(existing => existing.Id == newItem.Id);
+                if (existingIndex >= 0)
+                {
+                    orderedList[existingIndex] = newItem;
+                    continue;
+                }
                 bool added = false;
                 for (int i = 0; i < orderedList.Count; i++)
                 {
@@ -456,7 +462,14 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                                 Resources.Resources.UnableToConnect,
                                 Resources.Resources.CommandOK));
 
-                await this.deviceDiscoveryService.TryScanNearbyDevicesAsync();
+                try
+                {
+                    await this.deviceDiscoveryService.TryScanNearbyDevicesAsync();
+                }
+                catch (BluetoothDisabledException)
+                {
+                    // Bluetooth off is handled by OnBleStatusChanged.
+                }
                 IsConnected = false;
                 this.deviceService.IsDeviceConnected = false;
             }

@@ -255,7 +255,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
         }
 
         /// <summary>
-        /// Inserts each new item into the list in place. An item whose Id is met in the scan
+        /// Inserts each new item into the list in place. An item whose Id is already listed
         /// replaces that entry, so a device seen again does not grow the list. A timestamped item
         /// goes before the first item with an older or null timestamp. Otherwise it goes before the
         /// first item whose name sorts after it ordinally, and failing both it is appended.
@@ -265,6 +265,12 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
         {
             foreach (var newItem in newItems)
             {
+                var existingIndex = orderedList.ToList().FindIndex(existing => existing.Id == newItem.Id);
+                if (existingIndex >= 0)
+                {
+                    orderedList[existingIndex] = newItem;
+                    continue;
+                }
                 bool inserted = false;
                 for (int i = 0; i < orderedList.Count; i++)
                 {
