@@ -75,9 +75,9 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 
 			userChoice = await appStates.GetNavigationPage().DisplayActionSheet(Resources.Resources.OLX, Resources.Resources.Cancel, null, listOfCommands);
 
-			// Cancel, or dismissing the sheet, returns a label that is not a key, so nothing runs
-			// in those cases.
-			if (ContextMenuItems.ContainsKey(userChoice))
+			// Cancel returns a label that is not a key and dismissing the sheet returns null, so
+			// nothing runs in those cases.
+			if (userChoice != null && ContextMenuItems.ContainsKey(userChoice))
 				ContextMenuItems[userChoice].Execute(null);
 		}
 
