@@ -117,6 +117,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         readonly IOffJobResultService offJobResultService;
         readonly IDistanceUnitService distanceUnitService;
         readonly ApplicationStates appStates;
+        Action unhookCurrentResult;
         #endregion
 
         #region commands
@@ -168,11 +169,15 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 
         private void UpdateCurrentMeasure(OnCurrentMeasureUpdated obj)
         {
-            if (offJobResultService.CurrentResult != null)
+            unhookCurrentResult?.Invoke();
+            unhookCurrentResult = null;
+            var currentResult = offJobResultService.CurrentResult;
+            if (currentResult != null)
             {
-                // Hooks the selection changes of the new current result, so that stepping between
-                // elements refreshes this view.
-                offJobResultService.CurrentResult.PropertyChanged += CurrentMeasure_PropertyChanged;
+                // Hooks the selection changes of the new current result only, so that stepping
+                // between elements refreshes this view; the previous result is unhooked first.
+                currentResult.PropertyChanged += CurrentMeasure_PropertyChanged;
+                unhookCurrentResult = () => currentResult.PropertyChanged -= CurrentMeasure_PropertyChanged;
             }
             UpdateResults();
         }

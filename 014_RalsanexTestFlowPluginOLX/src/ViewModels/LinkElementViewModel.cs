@@ -24,6 +24,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         private readonly IOffJobResultService offJobResultService;
         private readonly IDistanceUnitService distanceUnitService;
         private readonly ApplicationStates appStates;
+        private Action unhookCurrentResult;
 
         /// <summary>
         /// Event used to redraw the options scheme
@@ -152,11 +153,15 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
 
         private void UpdateCurrentMeasure(OnCurrentMeasureUpdated obj)
         {
-            if (offJobResultService.CurrentResult != null)
+            unhookCurrentResult?.Invoke();
+            unhookCurrentResult = null;
+            var currentResult = offJobResultService.CurrentResult;
+            if (currentResult != null)
             {
-                // A handler is added on every measure update; the same result object raised twice
-                // gets it twice, and results replaced later are never unhooked.
-                offJobResultService.CurrentResult.PropertyChanged += CurrentMeasure_PropertyChanged;
+                // The handler stays on the current result only; the previous result is unhooked
+                // before the current one is hooked.
+                currentResult.PropertyChanged += CurrentMeasure_PropertyChanged;
+                unhookCurrentResult = () => currentResult.PropertyChanged -= CurrentMeasure_PropertyChanged;
             }
 
             UpdateResults();
