@@ -321,7 +321,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             // The redraw is queued on the main thread and skipped when no surface has subscribed.
             if (ReDraw != null)
             {
-                Device.BeginInvokeOnMainThread(() => ReDraw());
+                Device.BeginInvokeOnMainThread(() => ReDraw?.Invoke());
             }
         }
 

@@ -93,7 +93,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    ReDraw();
+                    ReDraw?.Invoke();
                 });
             }
         }

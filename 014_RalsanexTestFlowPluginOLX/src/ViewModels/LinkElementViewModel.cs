@@ -282,7 +282,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             // property-change callbacks on other threads.
             if (ReDraw != null)
             {
-                Device.BeginInvokeOnMainThread(() => { ReDraw(); });
+                Device.BeginInvokeOnMainThread(() => { ReDraw?.Invoke(); });
             }
         }
 

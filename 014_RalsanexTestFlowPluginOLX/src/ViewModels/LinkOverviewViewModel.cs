@@ -108,7 +108,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             // ReDraw may be raised from a non-UI thread, so the call is marshalled to the main
             // thread; nothing is queued when no one listens.
             if (ReDraw != null) 
-                Device.BeginInvokeOnMainThread(() => ReDraw());
+                Device.BeginInvokeOnMainThread(() => ReDraw?.Invoke());
         }
 
         private void CurrentMeasure_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
