@@ -286,8 +286,13 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                 return;
             }
 
-            // The result file is named by the test record's ResultId, so this line assumes
-            // TestRecord is not null here.
+            // The result file is named by the test record's ResultId, so saving is skipped when
+            // there is no test record.
+            if (CurrentMeasure.TestRecord == null)
+            {
+                return;
+            }
+
             var offJobResultSamplePathName = Path.Combine(offJobResultPath, CurrentMeasure.TestRecord.ResultId);
             if (!File.Exists(offJobResultSamplePathName))
             {
