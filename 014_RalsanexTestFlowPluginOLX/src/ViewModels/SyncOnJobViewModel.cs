@@ -94,10 +94,16 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                 return;
             }
             // The button stays disabled for the whole sync so a second tap cannot start a parallel
-            // run. If StartSyncAsync throws, the button is not re-enabled.
+            // run. The button is re-enabled even if StartSyncAsync throws.
             IsSyncButtonEnabled = false;
-            await syncConfirmationViewModel.StartSyncAsync();
-            IsSyncButtonEnabled = true;
+            try
+            {
+                await syncConfirmationViewModel.StartSyncAsync();
+            }
+            finally
+            {
+                IsSyncButtonEnabled = true;
+            }
         }
 
         private void OnDeviceConnectionCompleted(OlxDeviceConnectionCompleted obj)
