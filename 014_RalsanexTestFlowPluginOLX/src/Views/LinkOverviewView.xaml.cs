@@ -266,7 +266,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
             if (viewModel.OverviewResults != null)
             {
                 elementList = viewModel.OverviewResults.ElementList;
-                totalEvents = elementList.Count;
+                totalEvents = elementList?.Count ?? 0;
             }
 
             // Order sets the stacking: base line first, then the selection marker, then the
