@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -60,12 +61,14 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
         }
 
         /// <summary>
-        /// The view model is disposed whenever the page disappears, so a later OnAppearing calls
-        /// GeneratePdfReport on a disposed instance.
+        /// The view model is disposed only once the page has left the navigation and modal stacks,
+        /// so it stays usable when the page appears again.
         /// </summary>
         protected override void OnDisappearing()
         {
-            if (viewModel != null)
+            if (viewModel != null
+                && !Navigation.NavigationStack.Contains(this)
+                && !Navigation.ModalStack.Contains(this))
             {
                 viewModel.Dispose();
             }
