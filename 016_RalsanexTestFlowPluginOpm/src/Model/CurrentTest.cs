@@ -35,8 +35,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Model
             // Null handle or info leaves the current state unchanged.
             if (testInfo != null && testHandle != null)
             {
-                // The handle is kept from the first test set; later calls update only TestInfo.
-                if (TestInfo == null) TestFlowTestHandle = testHandle;
+                // The handle and TestInfo are both updated on every call.
+                TestFlowTestHandle = testHandle;
 
                 TestInfo = testInfo;
             }
