@@ -281,7 +281,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Interaction
 		public void ResetNavigationStack(bool isBleStatusChanged)
 		{
 			// The loop waits 500 ms after each pop so the modal stack count can drop before it is
-			// checked again. If popping does not shrink the stack, the loop never ends.
+			// checked again.
 			Device.BeginInvokeOnMainThread(async () =>
 			{
 				var mainPage = GetNavigationPage();
@@ -289,6 +289,13 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Interaction
 
 				while (mainPage.Navigation.ModalStack.Count > 0)
 				{
+					// Stop once no modal can be closed from here, since the stack would never shrink.
+					if ((AppMode != ApplicationMode.Offjob || modalPages.Count == 0)
+						&& (AppMode != ApplicationMode.Onjob || TestFlowHandle == null))
+					{
+						break;
+					}
+
 					PopModalState();
 					await Task.Delay(500);
 				}

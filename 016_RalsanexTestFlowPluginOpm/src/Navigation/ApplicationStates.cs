@@ -290,6 +290,13 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Navigation
 					CurrentPopupPage = PopupPage.None;
 					while (mainPage.Navigation.ModalStack.Count > 0)
 						{
+						// Stop once no modal can be closed from here, since the stack would never shrink.
+						if ((AppMode != ApplicationMode.Offjob || modalPages.Count == 0)
+							&& (AppMode != ApplicationMode.Onjob || TestFlowHandle == null))
+							{
+							break;
+							}
+
 						// The delay gives each modal close time to update the modal stack before
 						// it is checked again; without it the loop could issue extra closes.
 						PopModalState();
