@@ -276,14 +276,13 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Navigation
         }
 
         /// <summary>
-        /// Pops the top popup when any popup on the stack matches, not necessarily the matching
-        /// one.
+        /// Removes the first popup on the stack that matches, wherever it lies in the stack.
         /// </summary>
         private async Task PopPopupAsync(Func<PopupPage, bool> predicate)
         {
             var page = PopupNavigation.Instance.PopupStack.FirstOrDefault(predicate);
             if (page != null)
-                await PopPopupAsync();
+                await PopupNavigation.Instance.RemovePageAsync(page, true);
         }
 
         public Task PushPopupAsync<TPopupPage>() where TPopupPage : PopupPage
