@@ -113,9 +113,9 @@ namespace Ralsanex.TestFlow.Plugin.Opm.OpmDataStructure
             string tempWavelengthValue = string.Empty;
             if (!string.IsNullOrEmpty(wavelengthValue))
             {
-                // Converts metres back to nanometres: 1.31e-6 becomes "1310". Floating-point
-                // rounding can give a string that does not match.
-                tempWavelengthValue = (Convert.ToDouble(wavelengthValue) * 1000000000).ToString();
+                // Converts metres back to nanometres: 1.31e-6 becomes "1310". The product is printed
+                // with 15 significant digits so floating-point rounding residue is dropped.
+                tempWavelengthValue = (Convert.ToDouble(wavelengthValue) * 1000000000).ToString("G15");
             }
 
             return tempWavelengthValue;
