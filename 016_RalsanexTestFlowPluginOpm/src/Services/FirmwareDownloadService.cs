@@ -290,12 +290,13 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
                     if (File.Exists(FileNameWithPath) && (IsFileEmpty() || IsFileCorrupt()))
                     {
                         File.Delete(FileNameWithPath);
+                        progressPercentage = 0;
                     }
                     else
                     {
                         errorCode = (byte)FileDownloadErrorCode.NoError;
                         foreach (var filePathEntry in Directory.GetFiles(actualDevicePath)
-                            .Where(fileEntry => fileEntry.Contains(Resources.Resources.OpticalPowerExpert) 
+                            .Where(fileEntry => Path.GetFileName(fileEntry).Contains(Resources.Resources.OpticalPowerExpert) 
                             && string.CompareOrdinal(fileEntry, FileNameWithPath) != 0))
                         {
                             File.Delete(filePathEntry);
@@ -397,7 +398,11 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
         {
             try
             {
-                await firmwareWebClient.DownloadFileTaskAsync(new Uri(ProductInformation.Location), path);
+                token.ThrowIfCancellationRequested();
+                using (token.Register(firmwareWebClient.CancelAsync))
+                {
+                    await firmwareWebClient.DownloadFileTaskAsync(new Uri(ProductInformation.Location), path);
+                }
             }
             catch (OperationCanceledException ex)
             {
