@@ -211,7 +211,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
                         // The first record of a full sync is requested at once. Any later record,
                         // and every selected download, first waits for the previous result to be
                         // stored or skipped.
-                        if (downloadedRecordCount > 0 || isSelectedDownload)
+                        if ((downloadedRecordCount > 0 || isSelectedDownload) && tcs != null)
                         {
                             await tcs.Task;
                         }
@@ -268,7 +268,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
                     List<ITestRecord> testList = new List<ITestRecord>();
                     testList.Add(selectedTestRecord);
                     SelectedResultId = selectedTestRecord.Id;
-                    await tcs.Task;
+                    if (tcs != null)
+                        await tcs.Task;
                     StartDownloadSequence(testList);
                 }
                 else
