@@ -444,12 +444,13 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
             var tokenUri = new Uri(baseAddressReporting + @"/" + reportToken + string.Format(TOKEN_LINK, currentMeasure.ReportName));
 
             // Same polling pattern as IsReportCompleted: Completed yields the link, Failed ends
-            // with an empty link, and any other outcome repeats. The task is not stopped when the
+            // with an empty link, and any other outcome repeats. The task is cancelled when the
             // wait below times out.
+            var pollSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             var task = Task.Run(async () =>
             {
                 while(true) {
-                    var responseMessageTask = await reportingClient.GetAsync(tokenUri, cancellationToken);
+                    var responseMessageTask = await reportingClient.GetAsync(tokenUri, pollSource.Token);
                     
                     if ((responseMessageTask != null) && (responseMessageTask.IsSuccessStatusCode)) {
                         var reportResponse = JsonConvert.DeserializeObject<ReportResponseWithLink>(await responseMessageTask.Content.ReadAsStringAsync());
@@ -465,18 +466,21 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
                             break;
                         }
 
-                        // Thread.Sleep blocks a thread-pool thread between polls rather than
-                        // yielding; about 120 polls fit in the 60000 ms limit when each request
-                        // returns quickly.
-                        Thread.Sleep(TIMEOUT_PDF_GENERATION_IN_MILLISECONDS);
                     }
+
+                    // Thread.Sleep blocks a thread-pool thread between polls rather than
+                    // yielding; about 120 polls fit in the 60000 ms limit when each request
+                    // returns quickly.
+                    Thread.Sleep(TIMEOUT_PDF_GENERATION_IN_MILLISECONDS);
                 }
             });
 
             // On timeout fileLink stays empty, which PublishReportStatus reports as a failure.
             // Because the background task may still assign fileLink later, that late value is
             // lost.
-            Task.WaitAll(new[] { task }, TOTAL_TIMEOUT_FOR_PDF_GENERATION_IN_MILLISECONDS, cancellationToken);
+            if (!Task.WaitAll(new[] { task }, TOTAL_TIMEOUT_FOR_PDF_GENERATION_IN_MILLISECONDS, cancellationToken)) {
+                pollSource.Cancel();
+            }
 
             return fileLink;
         }
@@ -632,12 +636,13 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
             requestUri += @"/" + reportId;
 
             // The loop has no exit of its own when a response is unsuccessful or the status is
-            // neither Completed nor Failed. It only ends on those two statuses or when a request
-            // throws, and an unsuccessful response is retried at once without the 500 ms pause.
+            // neither Completed nor Failed. It only ends on those two statuses, when a request
+            // throws, or when the wait below times out and cancels it; each retry waits 500 ms.
+            var pollSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             var task = Task.Run(async () =>
             {
                 while (true) {
-                    var responseMessageTask = await reportingClient.GetAsync(requestUri, cancellationToken);
+                    var responseMessageTask = await reportingClient.GetAsync(requestUri, pollSource.Token);
 
                     if ((responseMessageTask != null) && (responseMessageTask.IsSuccessStatusCode)) {
                         var reportResponse = JsonConvert.DeserializeObject<ReportResponseWithLink>(await responseMessageTask.Content.ReadAsStringAsync());
@@ -651,17 +656,19 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
                             break;
                         }
 
-                        Thread.Sleep(TIMEOUT_PDF_GENERATION_IN_MILLISECONDS);
-
                     }
+
+                    Thread.Sleep(TIMEOUT_PDF_GENERATION_IN_MILLISECONDS);
                 }
             });
 
-            // This blocks the calling thread for up to 60000 ms. A timeout does not stop the
-            // polling task, which keeps running in the background; the method then returns false.
+            // This blocks the calling thread for up to 60000 ms. A timeout cancels the polling
+            // task, and the method then returns false.
             // A cancelled token makes WaitAll throw OperationCanceledException, which the caller
             // records as a cancellation.
-            Task.WaitAll(new[] { task }, TOTAL_TIMEOUT_FOR_PDF_GENERATION_IN_MILLISECONDS, cancellationToken);
+            if (!Task.WaitAll(new[] { task }, TOTAL_TIMEOUT_FOR_PDF_GENERATION_IN_MILLISECONDS, cancellationToken)) {
+                pollSource.Cancel();
+            }
 
             return isReportId;
         }
