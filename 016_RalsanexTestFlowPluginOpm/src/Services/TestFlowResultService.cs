@@ -61,9 +61,9 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
         {
             var resultModel = Factory.IocInstance.Get<ManualResultViewModel>();
             // The "u" format gives "yyyy-MM-dd HH:mm:ssZ", and replacing the space gives an
-            // ISO-like stamp such as 2024-05-01T10:20:30Z. The local time is labelled with Z and
-            // is not converted.
-            var date = DateTime.Now.ToString("u").Replace(" ", "T");
+            // ISO-like stamp such as 2024-05-01T10:20:30Z. The time is taken in UTC, so the Z
+            // label is accurate.
+            var date = DateTime.UtcNow.ToString("u").Replace(" ", "T");
 
             var measurementCollection = new List<Measurement>();
             // The overall verdict starts from the first row. Any failing row then forces it to
@@ -258,8 +258,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
 
             do //if we arrived here, we reset the iterator and search until we found the correct test info
             {
-                if (current != null
-                    && IsTestRecordAndTestInfoHasSameId(current.TestProperties.UniqueId.ToString(), testRecord.TestId))
+                if (enumerator.Current != null
+                    && IsTestRecordAndTestInfoHasSameId(enumerator.Current.TestProperties.UniqueId.ToString(), testRecord.TestId))
                 {
                     // Re-reads Current at the match, so the returned value is the matched test
                     // rather than the one taken before the loop.
