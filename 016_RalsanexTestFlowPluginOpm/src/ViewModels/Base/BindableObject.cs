@@ -36,7 +36,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels.Base
         /// </summary>
         protected T Get<T>(Func<T> factory, [CallerMemberName] string propertyName = null)
         {
-            return (T) properties.FindOrCreate(propertyName, (object) factory as Func<object>);
+            return (T) properties.FindOrCreate(propertyName, () => (object) factory());
         }
 
         protected void Set<T>(T value, [CallerMemberName] string propertyName = null)
