@@ -362,7 +362,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                     await appStates.DisplayAlert(Resources.Resources.ConnectionProblem, message, Resources.Resources.Ok);
                     // Scanning resumes only after the alert is dismissed; SetUpConnection stopped
                     // it before connecting.
-                    await deviceDiscoveryService.TryScanNearbyDevicesAsync();
+                    await Scan();
                     IsConnected = false;
                     deviceService.IsDeviceConnected = false;
                 }
