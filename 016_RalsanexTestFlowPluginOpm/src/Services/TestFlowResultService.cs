@@ -9,6 +9,7 @@ using Ralsanex.TestFlow.Plugin.Opm.TestFlow;
 using Ralsanex.TestFlowMobile.SDK;
 using Ralsanex.TestFlow.Plugin.Opm.ViewModels.ManualResult;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -85,7 +86,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
                     reference = new Reference
                     {
                         Timestamp = date,
-                        Value = double.Parse(result.ReferenceValue),
+                        Value = double.Parse(result.ReferenceValue, CultureInfo.InvariantCulture),
                         Unit = Resources.Resources.dBmUnit,
                         Method = null,
                         From = MANUAL,

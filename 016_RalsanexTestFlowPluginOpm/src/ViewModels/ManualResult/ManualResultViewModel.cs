@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
@@ -285,14 +286,14 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels.ManualResult
         {
             try
             {
-                // double.Parse uses the current culture, so how "." is read depends on the
-                // device's culture settings.
-                double doubleValue = double.Parse(value.Replace(">", "").Replace("<", ""));
+                // The invariant culture is used, so "." is always read and written as the decimal
+                // separator, whatever the device's culture settings are.
+                double doubleValue = double.Parse(value.Replace(">", "").Replace("<", ""), CultureInfo.InvariantCulture);
                 if (value.Contains(">"))
-                    return ">" + doubleValue.ToString();
+                    return ">" + doubleValue.ToString(CultureInfo.InvariantCulture);
                 if (value.Contains("<"))
-                    return "<" + doubleValue.ToString();
-                return doubleValue.ToString();
+                    return "<" + doubleValue.ToString(CultureInfo.InvariantCulture);
+                return doubleValue.ToString(CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
@@ -337,8 +338,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels.ManualResult
         }
 
         /// <summary>
-        /// The loading popup is closed before the values are remembered and the view is reset. Any
-        /// exception is caught and ignored, so a failed save leaves the entry open with no message.
+        /// The loading popup is closed before the values are remembered and the view is reset. If
+        /// the save fails, the loading popup is closed and an error is shown, leaving the entry open.
         /// </summary>
         private async void SaveResult()
         {
@@ -352,7 +353,12 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels.ManualResult
                 SaveWavelengthReferenceValues();
                 Cancel();
             }
-            catch (Exception) { };
+            catch (Exception ex)
+            {
+                if (PopupNavigation.Instance.PopupStack.Count > 0)
+                    await PopupNavigation.Instance.PopAllAsync(true);
+                DisplayError(ex.Message);
+            }
         }
 
         private void SaveWavelengthReferenceValues()
