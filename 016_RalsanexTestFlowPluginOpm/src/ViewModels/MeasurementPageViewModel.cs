@@ -202,6 +202,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
             }
             catch (Exception)
             {
+                TaskRunner.Current.RunOnUiThread(() => IsRefreshing = false);
+                return new ObservableCollection<MeasurementGroup>();
             }
             return null;
         }
