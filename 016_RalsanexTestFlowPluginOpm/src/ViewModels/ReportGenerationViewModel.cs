@@ -98,7 +98,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
 
         private void PopulateTfmToken()
         {
-            tfmToken = string.IsNullOrEmpty(appStates.TestFlowHandle.TestFlowAuthenticationToken) ? string.Empty : appStates.TestFlowHandle.TestFlowAuthenticationToken;
+            tfmToken = string.IsNullOrEmpty(appStates.TestFlowHandle?.TestFlowAuthenticationToken) ? string.Empty : appStates.TestFlowHandle.TestFlowAuthenticationToken;
         }
 
         private void OnTimerElapsed(object sender, ElapsedEventArgs e)
@@ -138,13 +138,14 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
             {
                 // Set before closing so other code can tell a user cancel from a failure.
                 IsReportCancelled = true;
-                // CloseOperation disposes the source and sets it to null, so the Cancel below only
-                // runs when it is called before CloseOperation. Any exception here is swallowed.
+                // The source is taken out before Cancel, so the failure the cancel raises finds no
+                // run and is ignored; Cancel runs before CloseOperation. Any exception here is
+                // swallowed.
+                var source = cancellationTokenSource;
+                cancellationTokenSource = null;
+                source?.Cancel();
+                source?.Dispose();
                 CloseOperation();
-                if (cancellationTokenSource != null)
-                {
-                    cancellationTokenSource.Cancel();
-                }
             }
             catch (Exception)
             {
