@@ -46,12 +46,12 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views.ManualResult
             Content = layout;
         }
         /// <summary>
-        /// Returning false hands the back press on to the platform's default handling; the popup
+        /// Returning true marks the back press as handled, so the popup stays open; the popup
         /// itself runs no code of its own for it.
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            return false;
+            return true;
         }
     }
 }
