@@ -292,9 +292,9 @@ namespace Ralsanex.TestFlowNG.ViewModels
 
             var page = SelectedPage;
 
-            // Remove deletes the first matching entry, not the last. If the same page also sits
-            // lower in the stack, the lower copy goes and the top stays.
-            _activePages.Remove(page);
+            // The last entry is removed, even if the same page also sits
+            // lower in the stack.
+            _activePages.RemoveAt(_activePages.Count - 1);
 
             OnPropertyChanged(PropertySelectedPage);
 
@@ -310,9 +310,9 @@ namespace Ralsanex.TestFlowNG.ViewModels
 
             var page = SelectedModalPage;
 
-            // Remove takes the first equal entry in the list. If the same modal is stacked twice,
-            // a lower copy is removed.
-            _modalPages.Remove(page);
+            // The last entry is removed. If the same modal is stacked twice,
+            // the lower copy stays.
+            _modalPages.RemoveAt(_modalPages.Count - 1);
 
             OnPropertyChanged(PropertySelectedModalPage);
 

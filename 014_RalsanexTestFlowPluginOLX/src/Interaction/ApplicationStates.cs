@@ -185,9 +185,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Interaction
 				return Page.None;
 			}
 			Page poppedPage = SelectedPage;
-			// Remove deletes the first match, not the last entry, so if the same page appears
-			// earlier in the stack, that earlier entry is the one removed.
-			activePages.Remove(poppedPage);
+			// The last entry is removed, even if the same page appears earlier in the stack.
+			activePages.RemoveAt(activePages.Count - 1);
 			OnPropertyChanged(PropertySelectedPage);
 
 			return poppedPage;
@@ -200,9 +199,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Interaction
 				return ModalPage.None;
 			}
 			ModalPage poppedPage = SelectedModalPage;
-			// Remove deletes the first matching entry, so a modal page that appears twice loses
-			// its earliest entry instead of the top one.
-			modalPages.Remove(poppedPage);
+			// The last entry is removed, even if the same modal page appears twice.
+			modalPages.RemoveAt(modalPages.Count - 1);
 			OnPropertyChanged(PropertySelectedModalPage);
 			return poppedPage;
 		}
@@ -214,8 +212,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Interaction
 		{
 			while(activePages.Count > 1)
 			{
-				Page poppedPage = SelectedPage;
-				activePages.Remove(poppedPage);
+				activePages.RemoveAt(activePages.Count - 1);
 			}
 			
 			OnPropertyChanged(PropertyJumpToRootPage);

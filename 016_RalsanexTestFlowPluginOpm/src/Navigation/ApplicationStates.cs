@@ -196,8 +196,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Navigation
 				return;
 				}
 
-			var removeThis = SelectedPage;
-			activePages.Remove(removeThis);
+			activePages.RemoveAt(activePages.Count - 1);
 			OnPropertyChanged(PROPERTY_SELECTED_PAGE);
 			}
 
@@ -208,8 +207,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Navigation
 				return;
 				}
 
-			var removeThis = SelectedModalPage;
-			modalPages.Remove(removeThis);
+			modalPages.RemoveAt(modalPages.Count - 1);
 			OnPropertyChanged(PROPERTY_SELECTED_MODAL_PAGE);
 			}
 
@@ -222,8 +220,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Navigation
 
 			while (activePages.Count > 1)
 				{
-				var removeThis = SelectedPage;
-				activePages.Remove(removeThis);
+				activePages.RemoveAt(activePages.Count - 1);
 				}
 
 			// Raises the jump-to-root notice instead of the selected-page notice so listeners can
