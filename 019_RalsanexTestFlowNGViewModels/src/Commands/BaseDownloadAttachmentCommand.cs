@@ -121,7 +121,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             var ret = DialogMessage.None;
             using (var resetEvent = new AutoResetEvent(false))
             {
-                Action action = () => { resetEvent.Set(); };
+                Action action = () => { try { resetEvent.Set(); } catch (ObjectDisposedException) { } };
                 ret = DownloadOperation(action);
                 // This waits at most 45000 ms, that is 45 s. On timeout the result is whatever
                 // DownloadOperation returned synchronously, usually None.
