@@ -130,9 +130,13 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
                 if (result.Response != DialogResponse.Ok)
                     return;
 
+                var selectedJob = _jobsViewModel.SelectedJob;
+                if (selectedJob == null)
+                    return;
+
                 using (_dialogService.DisplayProgress(ResourceTestFlowMobile.DELETE_IDENTIFIER_INPROGRESS))
                 {
-                    _jobsViewModel.SelectedJob.DeleteIdentifier(testLine.Identifier.ObjectUniqueIdentifier);
+                    selectedJob.DeleteIdentifier(testLine.Identifier.ObjectUniqueIdentifier);
 
                     // Stamped only after DeleteIdentifier returns. A thrown delete does not start
                     // the three-second window.
