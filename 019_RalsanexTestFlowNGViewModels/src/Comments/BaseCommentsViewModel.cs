@@ -38,8 +38,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Comments
         private string _previousPredefinedComment;
         private string _previousComment;
         /// <summary>
-        /// Set by the first non-null comment loaded, so later loads do not move the baseline used
-        /// to detect changes.
+        /// Set by the first non-null comment loaded after GetPredefinedComments, so later loads do
+        /// not move the baseline used to detect changes.
         /// </summary>
         private bool _previousValuesInitialized;
 
@@ -141,6 +141,11 @@ namespace Ralsanex.TestFlowNG.ViewModels.Comments
 
         protected void GetPredefinedComments()
         {
+            // Each load starts a fresh change baseline for the item being edited.
+            _previousValuesInitialized = false;
+            _previousComment = null;
+            _previousPredefinedComment = null;
+
             var comments = new List<IPredefinedComment>();
             // A blank entry always heads the list so the user can choose no predefined comment.
             var defaultValue = JobManager.Factory.CreatePredefinedComment(string.Empty, string.Empty);
