@@ -111,9 +111,17 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
         {
             if (templateList.Any())
             {
-                // First throws if no entry has a matching JobGuid; the list always holds the "no
-                // template" entry, so Any is true here.
-                templateList.First(template => template.JobGuid == jobPropertiesModel.SelectedTemplateId).IsSelected = true;
+                // Falls back to the default when no entry has a matching JobGuid; the list always
+                // holds the "no template" entry, so Any is true here.
+                var selectedTemplate = templateList.FirstOrDefault(template => template.JobGuid == jobPropertiesModel.SelectedTemplateId);
+                if (selectedTemplate != null)
+                {
+                    selectedTemplate.IsSelected = true;
+                }
+                else
+                {
+                    SetDefaultTemplate();
+                }
             }
         }
 
@@ -223,8 +231,13 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
         /// <inheritdoc />
         protected override void Next()
         {
-            // Null if nothing is selected, and the next line would then dereference it.
+            // Null if nothing is selected, in which case nothing happens.
             SelectedTemplate = templateList.FirstOrDefault(testType => testType.IsSelected);
+            if (SelectedTemplate == null)
+            {
+                return;
+            }
+
             var job = LoadJob();
             
             // A template counts as missing when its job cannot be loaded. The "no template" entry
