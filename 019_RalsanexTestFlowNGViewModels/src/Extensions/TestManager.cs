@@ -108,9 +108,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Extensions
 
         public void OnJobEntityDeleteEventHandler(object sender, EventArgs<System.Collections.Generic.List<ISynchroObject>> e)
         {
-            // Returns unless the first entity is an ITestIdentifier, because TakeWhile stops at
-            // the first match. An empty list falls through and pops the page too.
-            if (e.Data.TakeWhile(entity => (entity is ITestIdentifier == false)).Any())
+            // Returns unless at least one deleted entity is an ITestIdentifier.
+            if (!e.Data.Any(entity => entity is ITestIdentifier))
             {
                 return;
             }
@@ -195,6 +194,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Extensions
             }
 
             var testVerdict = SDKTypeConverter.GetTestVerdictFromTest(testResult.Verdict);
+            var aborted = false;
 
             try
             {
@@ -228,14 +228,18 @@ namespace Ralsanex.TestFlowNG.ViewModels.Extensions
             catch (System.Exception ex)
             {
                 System.Console.WriteLine(ex.ToString());
+                aborted = true;
                 RollbackedAbortedTestResult();
             }
             finally
             {
-                // Runs even after the catch, so the Aborted update made there is followed by one
-                // carrying the parsed verdict and the result's completion status.
-                _test.InProgress = false;
-                _test.UpdateTestVerdict(new TestResultsChangedEventArgs(TestUniqueId, testVerdict, testResult.CompletionStatus));
+                // Skipped after the catch, so the Aborted update made there is kept; otherwise
+                // the parsed verdict and the result's completion status are reported.
+                if (!aborted)
+                {
+                    _test.InProgress = false;
+                    _test.UpdateTestVerdict(new TestResultsChangedEventArgs(TestUniqueId, testVerdict, testResult.CompletionStatus));
+                }
             }
         }
 
