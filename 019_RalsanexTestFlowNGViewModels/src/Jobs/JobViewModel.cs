@@ -586,9 +586,9 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
             var testCategory = Job.TestCategories.FirstOrDefault(item => item.ObjectUniqueIdentifier.Equals(currentTest.TestCategoryGuid));
 
             // Re-entering the same test object reuses its manager and refreshes the existing
-            // properties in place instead of calling ChangeTest. This path assumes a manager was
-            // already registered for the category, so GetTestManager must not return null here.
-            if (ReferenceEquals(currentTest, _currentTest))
+            // properties in place instead of calling ChangeTest. This path is taken only when a
+            // manager is already registered for the category.
+            if (ReferenceEquals(currentTest, _currentTest) && GetTestManager(testCategory) != null)
             {
                 testManager = GetTestManager(testCategory);
                 testManager.TestAttentionRequest = false;
