@@ -36,7 +36,9 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
         /// Deferred so the registry for a job is only built on first use; Unload disposes it
         /// through Registry, which creates it if it was never touched.
         /// </summary>
-        private readonly Ralsanex.Mvvm.Lazy<TestItemsRegistry> _registry;
+        private Ralsanex.Mvvm.Lazy<TestItemsRegistry> _registry;
+
+        private readonly Guid _jobId;
 
         public TestItemsRegistry Registry
         {
@@ -58,6 +60,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
         private JobViewModelsContainer(CommandFactory commandFactory, Guid jobId)
         {
             _commandFactory = commandFactory;
+            _jobId = jobId;
             // The lambda captures jobId, so the registry is always bound to the job this container
             // was registered under.
             _registry = new Ralsanex.Mvvm.Lazy<TestItemsRegistry>(() => TestItemsRegistry.Create(commandFactory, jobId));
@@ -104,6 +107,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
             }
 
             Registry.Dispose();
+            _registry = new Ralsanex.Mvvm.Lazy<TestItemsRegistry>(() => TestItemsRegistry.Create(_commandFactory, _jobId));
         }
 
         public TestHeadersViewModel GetTestHeaders(IJob job)
