@@ -53,9 +53,9 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
 
         public JobViewModel RemoveJob(Guid jobGuid, Action onJobRemoved)
         {
-            // The lookup runs without the lock and on the caller's thread, so a job added but not
+            // The lookup runs on a locked copy on the caller's thread, so a job added but not
             // yet inserted is not found.
-            var matchedItem = this.FirstOrDefault(x => x.JobGuid == jobGuid);
+            var matchedItem = GetJobs().FirstOrDefault(x => x.JobGuid == jobGuid);
 
             if (matchedItem == null)
             {
