@@ -230,6 +230,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
                 _disposed = true;
                 base.Dispose();
                 this._synchronizationService.PropertyChanged -= this.SynchronizationServiceOnPropertyChanged;
+                _jobsApplicationStateObserver.PropertyChanged -= JobsApplicationStateObserverOnPropertyChanged;
+                _loginModel.PropertyChanged -= this.LoginModelOnChanged;
                 _jobModelsNotifier.PropertyChanged -= JobModelsNotifierOnPropertyChanged;
                 _jobModelsNotifier.Dispose();
                 UnloadJobs();
