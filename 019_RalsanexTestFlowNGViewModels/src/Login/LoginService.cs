@@ -176,6 +176,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Login
                 var user = _authentication.CurrentLoginUser;
 
                 var jobsFolders = Constants.GetUserJobsFolders();
+                UserList = new List<IUser>();
                 // Every account folder is a candidate except the current user's own account
                 // folder, which is removed from the list when the folder name matches the user id.
                 foreach (var folder in jobsFolders)
@@ -194,8 +195,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Login
                     foreach (var acc in accountExists)
                     {
                         var accFolderName = Path.GetFileName(acc);
-                        // UserList is never cleared, so repeated checks on one instance append
-                        // duplicates and the background cleanup visits them again.
+                        // Each check fills a fresh UserList, so an earlier background cleanup keeps
+                        // enumerating its own list.
                         UserList.Add(JobManagerInterface.Factory.CreateUser(folderName, string.Empty, string.Empty,
                             accFolderName));
                     }
