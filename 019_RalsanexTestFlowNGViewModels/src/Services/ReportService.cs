@@ -163,12 +163,12 @@ namespace Ralsanex.TestFlowNG.ViewModels.Services
         private bool ValidateServerInformation()
         {
             // The "Bearer " prefix makes tfmToken non-empty even without a logged-in user, so this
-            // check only really requires the reporting address. An empty or invalid measurement
-            // address throws later in SetupHttpClients, when new Uri is created.
+            // check only really requires both server addresses, which SetupHttpClients turns into
+            // Uris.
             tfmToken = BEARER + (authentication.CurrentLoginUser != null ? authentication.CurrentLoginUser.IAMToken : string.Empty);
             baseAddressMeasurement = configurationService.Current.TMMeasurementServerAddress;
             baseAddressReporting = configurationService.Current.TMReportingServerAddress;
-            return (!string.IsNullOrEmpty(tfmToken) && !string.IsNullOrEmpty(baseAddressReporting));
+            return (!string.IsNullOrEmpty(tfmToken) && !string.IsNullOrEmpty(baseAddressMeasurement) && !string.IsNullOrEmpty(baseAddressReporting));
         }
 
         private void SetupHttpClients()

@@ -136,9 +136,9 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
             baseAddressMeasurement = configurationService.Current.TMMeasurementServerAddress;
             baseAddressReporting = configurationService.Current.TMReportingServerAddress;
 
-            // The measurement address is not checked here, so an empty one makes the Uri
-            // constructor in SetupHttpClients throw.
-            return !string.IsNullOrEmpty(tfmToken) && !string.IsNullOrEmpty(baseAddressReporting);
+            // Both server addresses must be set before the clients are created in
+            // SetupHttpClients.
+            return !string.IsNullOrEmpty(tfmToken) && !string.IsNullOrEmpty(baseAddressMeasurement) && !string.IsNullOrEmpty(baseAddressReporting);
         }
 
         private void SetupHttpClients()
