@@ -59,7 +59,13 @@ namespace Ralsanex.TestFlowNG.ViewModels.Reports
 
         public ReportTemplate SelectedTemplate { get; set; }
 
-        public double Height { get; private set; }
+        private double height;
+
+        public double Height
+        {
+            get => height;
+            private set => ChangeProperty(nameof(Height), value, ref height);
+        }
 
         public ReportTemplateSelectionViewModel(
             ApplicationStates appStates,
@@ -213,9 +219,9 @@ namespace Ralsanex.TestFlowNG.ViewModels.Reports
                 ReportTemplateList.Add(item);
             }
 
-            // First throws if no template is named SummaryJobTemplate.xlsx, so the server list
-            // must contain it.
-            SelectedTemplate = ReportTemplateList.First(templateViewModel => templateViewModel.IsSelected).Template;
+            // SelectedTemplate stays null if no template is named SummaryJobTemplate.xlsx or the
+            // server list is empty.
+            SelectedTemplate = ReportTemplateList.FirstOrDefault(templateViewModel => templateViewModel.IsSelected)?.Template;
             Height = ReportTemplateList.Count * ITEM_HEIGHT;
             IsTemplateReceived = true;
         }
@@ -283,10 +289,11 @@ namespace Ralsanex.TestFlowNG.ViewModels.Reports
             {
                 reportService.IsReportCancelled = true;
 
-                // The token source is disposed only while the request may still be running; once
-                // templates are in, it is left alone.
+                // The token source is cancelled and disposed only while the request may still be
+                // running; once templates are in, it is left alone.
                 if (!IsTemplateReceived)
                 {
+                    cancellationTokenSource?.Cancel();
                     cancellationTokenSource?.Dispose();
                 }
             }
