@@ -150,7 +150,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Tests
 
         private bool IndexIsValid(int index)
         {
-            return index <= _tests.Count;
+            return index <= _tests.Count && index < _testIdentifiers.Count;
         }
     }
 }
