@@ -15,8 +15,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Tests
     public class TestItemsRegistry : IDisposable
     {
         /// <summary>
-        /// One registry per job id, shared process-wide. Dispose clears the contents but never
-        /// removes the entry, so Create returns the same emptied instance afterwards.
+        /// One registry per job id, shared process-wide. Dispose clears the contents and removes
+        /// the entry, so Create returns a new instance afterwards.
         /// </summary>
         private static readonly Dictionary<Guid, TestItemsRegistry> ItemsRegistries = new Dictionary<Guid, TestItemsRegistry>();
 
@@ -84,6 +84,13 @@ namespace Ralsanex.TestFlowNG.ViewModels.Tests
             // Setting this to null lets the next CreateTestLinesViewModel rebuild the lines and
             // capture a new job, headers and callback.
             TestLinesOnDemandList = null;
+            _headersViewModel = null;
+            _onVerdictChange = null;
+            _job = null;
+            foreach (var key in ItemsRegistries.Where(p => p.Value == this).Select(p => p.Key).ToList())
+            {
+                ItemsRegistries.Remove(key);
+            }
         }
 
         public TestItemByCategoryOnDemandList GetTestOnDemandList(Guid testCategoryGuid)
