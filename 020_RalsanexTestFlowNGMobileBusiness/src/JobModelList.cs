@@ -149,6 +149,10 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
         {
             lock (this.myJobs)
             {
+                foreach (var job in this.myJobs.Values)
+                {
+                    job.MarkDeleted();
+                }
                 this.myJobs.Clear();
             }
         }
