@@ -253,6 +253,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                     return ;
                     // Setting the current prog
                     currentInProgressJob = JobId;
+                    isJobSynced = false;
 
                     // Sending the Event that JOB SYNCHRONIZATION IS STARTED, now the progress bar can be activated
                     if(!isLocalJobSynced)
