@@ -137,6 +137,8 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
         public void UploadJobToServer(IJobSummary localJobSummary, IList<JobSummary> serverAllJobSummaries, JobListFilterOptions filterOptions, string accessToken, bool isJobListView)
         {
             var canJobDelete = false;
+            isJobSynced = false;
+            isError = false;
             // For the opened job, the delete check runs only from the job list view; otherwise the
             // job is left alone.
             if (openedJobId == localJobSummary.JobId)
@@ -228,8 +230,8 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
             finally
             {
                 Log.LogDebug(this, string.Format(" UploadJobToServer: OnJobUploadCompleted {0} Upload {1}", localJobSummary.JobId, isJobSynced));
-                // Raised on every path, including early returns; isJobSynced keeps the value of
-                // the last upload that reported it.
+                // Raised on every path, including early returns; isJobSynced is false unless this
+                // upload reported a sync.
                 this.OnJobUploadCompletedStatus(isJobSynced);
                 Log.LogDebug(this, string.Format("SET WaitHandle - ServerJobUploader: {0}", localJobSummary.JobId));
                 // Clears any Set left over from an error or a late event so the next upload waits
@@ -240,9 +242,9 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
 
                 if (jobManager != null)
                 {
-                    // OnException is not detached here, so repeated uploads of the same job
-                    // manager add one more handler each time.
+                    // All handlers attached for this upload are detached here.
                     jobManager.JobSyncedToServer -= this.JobManager_OnJobSyncToServer;
+                    jobManager.OnException -= this.JobManager_OnException;
                     jobManager.JobUpdated -= this.JobManager_OnJobUpdate;
                 }
                 // Runs after the manager handlers are detached so that deleting and releasing
