@@ -20,6 +20,11 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
         /// </summary>
         private readonly List<TestExtensionProxy> _extensions;
 
+        /// <summary>
+        /// Concrete types of the extensions wrapped by the proxies in _extensions.
+        /// </summary>
+        private readonly HashSet<Type> _extensionTypes = new HashSet<Type>();
+
         #endregion
 
         #region Constructors
@@ -97,7 +102,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
             }
 
             // We test extensions shouldn't be loaded multiple times so I don't allow adding the same test extension
-            if (_extensions.Exists(x => x.GetType() == testExtension.GetType()))
+            if (_extensionTypes.Contains(testExtension.GetType()))
             {
                 // Duplicates are detected by runtime type, not by reference, so a second instance
                 // of a type already added is ignored. The stored items are proxies, so the
@@ -106,6 +111,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
             }
 
             _extensions.Add(new TestExtensionProxy(testExtension));
+            _extensionTypes.Add(testExtension.GetType());
         }
 
         /// <summary>
