@@ -44,6 +44,15 @@ namespace TestFlowMobile.Tests.Olx
         }
 
         [Fact]
+        public async Task Session_reads_the_manufacturer_and_the_hardware_revision_each_from_its_own_characteristic()
+        {
+            var session = await fixture.ConnectAsync();
+
+            Assert.Equal("Simulated", session.DeviceInformation.Manufacturer);
+            Assert.Equal("B", session.DeviceInformation.Hardware);
+        }
+
+        [Fact]
         public async Task Off_job_record_downloads_into_a_measure_core_matching_the_device_file()
         {
             var session = await fixture.ConnectAsync();
