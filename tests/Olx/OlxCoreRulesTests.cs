@@ -210,6 +210,13 @@ namespace TestFlowMobile.Tests.Olx
         }
 
         [Fact]
+        public void Escaped_strings_keep_their_backslashes_and_escapes_that_cross_the_writer_buffer()
+        {
+            Assert.Equal(@"C:\temp\n", Utf8StringEncoding.FromString(Utf8StringEncoding.ToString(@"C:\temp\n")));
+            Assert.Equal(new string('a', 4094) + "O", Utf8StringEncoding.FromString(new string('a', 4094) + @"\x4f"));
+        }
+
+        [Fact]
         public void Encoding_with_a_name_lookup_uses_the_short_names_and_decodes_back()
         {
             var jsonStorage = new JsonStorage();
