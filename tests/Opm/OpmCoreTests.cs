@@ -76,6 +76,15 @@ namespace TestFlowMobile.Tests.Opm
         }
 
         [Fact]
+        public void AMeasurementIsLoadedFromItsJson()
+        {
+            var loaded = new OpmStorage().LoadOpmMeasurementFromJson(ResultJson);
+
+            Assert.Equal("42", loaded.Id);
+            Assert.Equal(MeasurementType.Loss, Assert.Single(loaded.Measurements).Type);
+        }
+
+        [Fact]
         public void LoadRejectsFilesThatAreNotOpmArchives()
         {
             var notZip = Path.Combine(folder, "text.opm");
