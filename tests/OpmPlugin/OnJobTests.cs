@@ -56,20 +56,23 @@ namespace TestFlowMobile.Tests.OpmPlugin
             public bool GoToNextTest() => false;
             public ITestTransaction BeginTestTransaction(ITestInfo testInfo) => this;
             public void SetAttentionRequest(ITestInfo testInfo) { }
-            public ITestInfo Test { get; set; }
-            public IEnumerator<ITestInfo> GetTestsEnumerator() => new TestsEnumerator { Test = Test };
+            public ITestInfo Test { get => Tests[0]; set => Tests = new[] { value }; }
+            /// <summary>The tests of the job, in the flow's order.</summary>
+            public ITestInfo[] Tests { get; set; }
+            public IEnumerator<ITestInfo> GetTestsEnumerator() => new TestsEnumerator { Tests = Tests };
             public void Commit() => Commits++;
             public void Rollback() { }
         }
 
-        /// <summary>As the host's: Reset positions it on the first test (the job has one).</summary>
+        /// <summary>As the host's: Reset positions it on the first test.</summary>
         private sealed class TestsEnumerator : IEnumerator<ITestInfo>
         {
-            public ITestInfo Test;
-            public ITestInfo Current { get; private set; }
+            public ITestInfo[] Tests;
+            private int index;
+            public ITestInfo Current => index < Tests.Length ? Tests[index] : null;
             object System.Collections.IEnumerator.Current => Current;
-            public bool MoveNext() { Current = null; return false; }
-            public void Reset() => Current = Test;
+            public bool MoveNext() => ++index < Tests.Length;
+            public void Reset() => index = 0;
             public void Dispose() { }
         }
 
@@ -167,6 +170,54 @@ namespace TestFlowMobile.Tests.OpmPlugin
             Assert.Contains("\"Type\":\"Loss\"", saved);
             Assert.Contains("-3.1 dBm", saved);
             Assert.Contains("Loss 1550 nm", host.Run("screen"));
+            Directory.Delete(workspace, true);
+        }
+
+        [Fact]
+        public void AResultOfTheSecondTestOfTheJobIsSavedIntoThatTest()
+        {
+            var workspace = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "opm-onjob-" + Guid.NewGuid().ToString("N"))).FullName;
+            var first = NewTest(workspace);
+            var second = NewTest(workspace);
+            handle.Tests = new ITestInfo[] { first, second };
+            OpenManualEntry(handle, second);
+
+            foreach (var command in new[] { "tap \"Manual result wavelength\"", "toggle \"1310 nm\"", "tap ic_tfm_actionbar_back.png", "type 11 -12.5", "tap \"Manual result save\"" })
+                host.Run(command);
+            for (int i = 0; i < 100 && handle.Commits == 0; i++)
+                System.Threading.Thread.Sleep(100);
+
+            Assert.Empty(first.TestProperties.Results.Files);
+            Assert.Contains("-12.5", File.ReadAllText(second.TestProperties.Results.Files.Single().FilePath));
+            Directory.Delete(workspace, true);
+        }
+
+        [Fact]
+        public void ALossTypedWithDecimalCommasKeepsItsValues()
+        {
+            var workspace = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "opm-onjob-" + Guid.NewGuid().ToString("N"))).FullName;
+            var info = NewTest(workspace);
+            info.TestProperties.SubTestType = new SubTestType("Loss");
+            handle.Test = info;
+            var culture = System.Globalization.CultureInfo.GetCultureInfo("de-DE");
+            System.Globalization.CultureInfo previous = null;
+            Device.InvokeOnMainThreadAsync(() => { previous = System.Globalization.CultureInfo.CurrentCulture; System.Globalization.CultureInfo.CurrentCulture = culture; }).Wait();
+            try
+            {
+                OpenManualEntry(handle, info);
+                foreach (var command in new[] { "tap \"Manual result wavelength\"", "toggle \"1550 nm\"", "tap ic_tfm_actionbar_back.png", "type 11 2,4", "type 14 -3,1", "tap \"Manual result save\"" })
+                    host.Run(command);
+                for (int i = 0; i < 100 && handle.Commits == 0; i++)
+                    System.Threading.Thread.Sleep(100);
+            }
+            finally
+            {
+                Device.InvokeOnMainThreadAsync(() => System.Globalization.CultureInfo.CurrentCulture = previous).Wait();
+            }
+
+            var saved = File.ReadAllText(info.TestProperties.Results.Files.Single().FilePath);
+            Assert.Contains("2.4 dB", saved);
+            Assert.Contains("\"Value\":-3.1}", saved);
             Directory.Delete(workspace, true);
         }
 
