@@ -97,6 +97,17 @@ namespace TestFlowMobile.Tests.Persistency
         }
 
         [Fact]
+        public void SavedTemplateIsListedAsTemplate()
+        {
+            var job = fixture.CreateJob(JobCategory.Template);
+            using (var store = fixture.Open())
+            {
+                store.Save(job);
+                Assert.Equal(job.ObjectUniqueIdentifier, store.GetTemplateSummaryList().Single().JobId);
+            }
+        }
+
+        [Fact]
         public void NewVerdictIsCountedInTheSummary()
         {
             var job = fixture.CreateJob();
