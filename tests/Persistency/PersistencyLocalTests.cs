@@ -205,6 +205,51 @@ namespace TestFlowMobile.Tests.Persistency
         }
 
         [Fact]
+        public void SoftDeletedCommentStaysDeletedWhenSavedAgain()
+        {
+            var job = fixture.CreateJob();
+            var comment = (UserComment)job.Comments.Single();
+            using (var store = fixture.Open())
+            {
+                store.Save(job);
+                comment.IsDeleted = true;
+                store.DeleteJobEntity<IUserComment>(comment, true);
+                comment.Comment = "edited after delete";
+                store.SaveEntity<IUserComment>(comment, false, out _);
+            }
+            using (var store = fixture.Open())
+                Assert.True(store.Read(job.ObjectUniqueIdentifier).Comments.Single().IsDeleted);
+        }
+
+        [Fact]
+        public void TestWithoutGeolocationIsSavedAndReadBack()
+        {
+            var job = fixture.CreateJob();
+            var test = (Test)job.Tests.Single();
+            test.Geolocation = null;
+            using (var store = fixture.Open())
+            {
+                store.Save(job);
+                test.Verdict = TestVerdict.Failed;
+                store.SaveEntity<ITest>(test, true, out _);
+            }
+            using (var store = fixture.Open())
+                Assert.Equal(TestVerdict.Failed, store.Read(job.ObjectUniqueIdentifier).Tests.Single().Verdict);
+        }
+
+        [Fact]
+        public void GeolocationTimeWithAnOffsetIsReadBackAsTheSameInstant()
+        {
+            var job = fixture.CreateJob();
+            var test = (Test)job.Tests.Single();
+            test.Geolocation.TimeStamp = new DateTimeOffset(2026, 1, 2, 14, 4, 5, TimeSpan.FromHours(2));
+            using (var store = fixture.Open())
+                store.Save(job);
+            using (var store = fixture.Open())
+                Assert.Equal(test.Geolocation.TimeStamp, store.Read(job.ObjectUniqueIdentifier).Tests.Single().Geolocation.TimeStamp);
+        }
+
+        [Fact]
         public void SoftDeletedCommentIsPurgedOnceTheServerHasIt()
         {
             var job = fixture.CreateJob();
