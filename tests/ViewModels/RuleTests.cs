@@ -62,6 +62,24 @@ namespace TestFlowMobile.Tests.ViewModels
             next.SetCanExecuteOverride(true);
         }
 
+        [Fact]
+        public void BackLeavesTheTopPageWhenItIsAlsoLowerInTheStack()
+        {
+            // Settings, Support, then Settings again from the side menu.
+            var states = new ApplicationStates();
+            states.PushPage(ApplicationStates.Page.Settings);
+            states.PushPage(ApplicationStates.Page.Support);
+            states.PushPage(ApplicationStates.Page.Settings);
+            Assert.Equal(ApplicationStates.Page.Settings, states.PopPage());
+            Assert.Equal(new[] { ApplicationStates.Page.JobList, ApplicationStates.Page.Settings, ApplicationStates.Page.Support }, states.GetPages());
+
+            states.PushModalPage(ApplicationStates.ModalPage.JobComments);
+            states.PushModalPage(ApplicationStates.ModalPage.JobProperties);
+            states.PushModalPage(ApplicationStates.ModalPage.JobComments);
+            states.PopModalPage();
+            Assert.Equal(ApplicationStates.ModalPage.JobProperties, states.SelectedModalPage);
+        }
+
         [Theory]
         [InlineData(ErrorResponseCodes.DiskFull, "Feeder 9", "MSG_LOCAL_FULLDISK_WITH_JOB_NAME")]
         [InlineData(ErrorResponseCodes.DiskFull, "", "MSG_LOCAL_FULLDISK_NO_JOB_NAME")]
