@@ -70,7 +70,7 @@ namespace AndroidHost
                 return here;
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
             {
-                var bin = new DirectoryInfo(Path.Combine(dir.FullName, "003_RalsanexTestFlowNGMobileApp", "bin"));
+                var bin = new DirectoryInfo(Path.Combine(dir.FullName, "com.dorlerex.testflow", "bin"));
                 if (bin.Exists)
                     return bin.GetFiles(AppAssemblyName + ".dll", SearchOption.AllDirectories).OrderByDescending(f => f.LastWriteTimeUtc).FirstOrDefault()?.FullName;
             }

@@ -36,7 +36,7 @@ namespace TestFlowMobile.Tests.App
                 // The host beside the tests and the app from 003's build output, which lays out its native libraries.
                 var tests = new DirectoryInfo(AppContext.BaseDirectory);
                 start.ArgumentList.Add(Path.Combine(tests.FullName, "AndroidHost.dll"));
-                start.ArgumentList.Add(Path.Combine(tests.Parent.Parent.Parent.Parent.FullName, "003_RalsanexTestFlowNGMobileApp", "bin", tests.Parent.Name, tests.Name, "com.dorlerex.testflow.dll"));
+                start.ArgumentList.Add(Path.Combine(tests.Parent.Parent.Parent.Parent.FullName, "com.dorlerex.testflow", "bin", tests.Parent.Name, tests.Name, "com.dorlerex.testflow.dll"));
                 start.Environment["TESTFLOW_APP_DATA"] = Path.Combine(Path.GetTempPath(), "app-start-" + Guid.NewGuid());
                 phone = Process.Start(start);
                 phone.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
