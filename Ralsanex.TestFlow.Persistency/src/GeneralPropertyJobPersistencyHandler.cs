@@ -32,7 +32,7 @@ namespace Ralsanex.TestFlow.Persistency
         private readonly IJob m_job;
 
         /// <summary>
-        /// displayOrderColumnExists variable that acts as a flag whether the column is present for a General Property(wi.712694).
+        /// displayOrderColumnExists variable that acts as a flag whether the column is present for a General Property.
         /// </summary>
         private bool displayOrderColumnExists;
         #endregion
