@@ -88,7 +88,7 @@ namespace Ralsanex.TestFlow.Persistency
             // later is picked up without recreating the handler.
             if (!displayOrderColumnExists)
             {
-                HasJsonColumn();
+                HasDisplayOrderColumn();
             }
 
             var generalProperties = new List<IGeneralProperty>();
@@ -138,9 +138,9 @@ namespace Ralsanex.TestFlow.Persistency
         }
 
         /// <summary>
-        /// Despite the name, this looks for the DisplayOrder column and sets only that flag.
+        /// Looks for the DisplayOrder column and sets only that flag.
         /// </summary>
-        private void HasJsonColumn()
+        private void HasDisplayOrderColumn()
         {
             using (var sqliteCommand = m_sqliteConnectionAdapter.CreateSQLiteCommand())
             {
@@ -406,7 +406,7 @@ namespace Ralsanex.TestFlow.Persistency
 
             if (!displayOrderColumnExists)
             {
-                HasJsonColumn();
+                HasDisplayOrderColumn();
             }
 
             if (displayOrderColumnExists)

@@ -72,10 +72,10 @@ namespace Ralsanex.TestFlow.Persistency
             {
                 // This is the same path as databasePath, because databasePath is this folder
                 // combined with databaseName.
-                string lconPath = Path.Combine(directoryName, databaseName);
-                if (File.Exists(lconPath))
+                string oldDatabasePath = Path.Combine(directoryName, databaseName);
+                if (File.Exists(oldDatabasePath))
                 {
-                    File.Delete(lconPath);
+                    File.Delete(oldDatabasePath);
                 }
             }
 
@@ -326,9 +326,9 @@ namespace Ralsanex.TestFlow.Persistency
             {
                 // The Json column is included only after HasJsonColumn has found it on this
                 // instance. Until then the flag is false, and Json is left out of both statements.
-                string cmdSelect = authorJsonColumnExists ? "INSERT OR IGNORE INTO Author(ObjectUniqueIdentifier,UserId,Account,FirstName,LastName,TimeStamp,State,Json) VALUES (@objectUniqueIdentifier, @userId, @account,@firstName,@lastName,@timeStamp,@state,@json);" : "INSERT OR IGNORE INTO Author(ObjectUniqueIdentifier,UserId,Account,FirstName,LastName,TimeStamp,State) VALUES (@objectUniqueIdentifier, @userId, @account,@firstName,@lastName,@timeStamp,@state);";
-                cmdSelect += authorJsonColumnExists ? "UPDATE Author SET UserId = @userId,Account = @account,FirstName= @firstName, LastName=@lastName,TimeStamp =@timeStamp, State=@state, Json=@json where ObjectUniqueIdentifier = @objectUniqueIdentifier" : "UPDATE Author SET UserId = @userId,Account = @account,FirstName= @firstName, LastName=@lastName,TimeStamp =@timeStamp, State=@state where ObjectUniqueIdentifier = @objectUniqueIdentifier";
-                using (var command = sqliteConnectionAdapter.CreateSQLiteCommand(cmdSelect))
+                string cmdInsertOrUpdate = authorJsonColumnExists ? "INSERT OR IGNORE INTO Author(ObjectUniqueIdentifier,UserId,Account,FirstName,LastName,TimeStamp,State,Json) VALUES (@objectUniqueIdentifier, @userId, @account,@firstName,@lastName,@timeStamp,@state,@json);" : "INSERT OR IGNORE INTO Author(ObjectUniqueIdentifier,UserId,Account,FirstName,LastName,TimeStamp,State) VALUES (@objectUniqueIdentifier, @userId, @account,@firstName,@lastName,@timeStamp,@state);";
+                cmdInsertOrUpdate += authorJsonColumnExists ? "UPDATE Author SET UserId = @userId,Account = @account,FirstName= @firstName, LastName=@lastName,TimeStamp =@timeStamp, State=@state, Json=@json where ObjectUniqueIdentifier = @objectUniqueIdentifier" : "UPDATE Author SET UserId = @userId,Account = @account,FirstName= @firstName, LastName=@lastName,TimeStamp =@timeStamp, State=@state where ObjectUniqueIdentifier = @objectUniqueIdentifier";
+                using (var command = sqliteConnectionAdapter.CreateSQLiteCommand(cmdInsertOrUpdate))
                 {
                     command.Parameters.AddWithValue("@objectUniqueIdentifier", job.Author.ObjectUniqueIdentifier);
                     command.Parameters.AddWithValue("@userId", job.Author.UserId);
@@ -581,21 +581,21 @@ namespace Ralsanex.TestFlow.Persistency
                 {
                     command.CommandText = "SELECT * FROM Author where ObjectUniqueIdentifier = :objectUniqueIdentifier";
                     command.Parameters.AddWithValue("objectUniqueIdentifier", authorId);
-                    using (var sqLiteDataWriter = command.ExecuteReader())
+                    using (var sqLiteDataReader = command.ExecuteReader())
                     {
-                        while (sqLiteDataWriter.Read())
+                        while (sqLiteDataReader.Read())
                         {
                             var assignee = (IAssigneeInternal)persistencyJobEntityFactory.CreateAssignee();
-                            assignee.ObjectUniqueIdentifier = (Guid)sqLiteDataWriter["ObjectUniqueIdentifier"];
-                            assignee.Tenant.AccountName = sqLiteDataWriter.GetValueOrDefault("Account", string.Empty);
-                            assignee.FirstName = sqLiteDataWriter.GetValueOrDefault("FirstName", string.Empty);
-                            assignee.LastName = sqLiteDataWriter.GetValueOrDefault("LastName", string.Empty);
-                            assignee.UserId = sqLiteDataWriter.GetValueOrDefault("UserId", string.Empty);
-                            assignee.TimeStamp = Utility.GetDateFromSqLiteString(sqLiteDataWriter["TimeStamp"].ToString());
-                            assignee.State = Byte.Parse(sqLiteDataWriter["State"].ToString());
+                            assignee.ObjectUniqueIdentifier = (Guid)sqLiteDataReader["ObjectUniqueIdentifier"];
+                            assignee.Tenant.AccountName = sqLiteDataReader.GetValueOrDefault("Account", string.Empty);
+                            assignee.FirstName = sqLiteDataReader.GetValueOrDefault("FirstName", string.Empty);
+                            assignee.LastName = sqLiteDataReader.GetValueOrDefault("LastName", string.Empty);
+                            assignee.UserId = sqLiteDataReader.GetValueOrDefault("UserId", string.Empty);
+                            assignee.TimeStamp = Utility.GetDateFromSqLiteString(sqLiteDataReader["TimeStamp"].ToString());
+                            assignee.State = Byte.Parse(sqLiteDataReader["State"].ToString());
                             if (authorJsonColumnExists)
                             {
-                                assignee.VersionInCompatibleFields = sqLiteDataWriter.GetValueOrDefault("Json", string.Empty);
+                                assignee.VersionInCompatibleFields = sqLiteDataReader.GetValueOrDefault("Json", string.Empty);
                             }
                             return assignee;
                         }
@@ -648,11 +648,11 @@ namespace Ralsanex.TestFlow.Persistency
                             if (persistencyHandlers.ContainsKey(type.Name))
                             {
                                 IPersistencyHandler persistencyHandler = persistencyHandlers[type.Name];
-                                ISynchroObject temp;
-                                updateStatus = persistencyHandler.UpdateJobEntity(jobEntity, testId, keepHistory, out temp);
-                                if (temp != null)
+                                ISynchroObject historyCopy;
+                                updateStatus = persistencyHandler.UpdateJobEntity(jobEntity, testId, keepHistory, out historyCopy);
+                                if (historyCopy != null)
                                 {
-                                    historyEntity = (T)temp;
+                                    historyEntity = (T)historyCopy;
                                 }
                             }
                         }
@@ -801,10 +801,10 @@ namespace Ralsanex.TestFlow.Persistency
         /// </summary>
         public bool DeleteJob()
         {
-            string jobDatabasePath = GetJobDatabasePath();
-            if (Directory.Exists(jobDatabasePath))
+            string jobFolderPath = GetJobFolderPath();
+            if (Directory.Exists(jobFolderPath))
             {
-                Directory.Delete(jobDatabasePath, true);
+                Directory.Delete(jobFolderPath, true);
             }
             return true;
         }
@@ -813,7 +813,7 @@ namespace Ralsanex.TestFlow.Persistency
         /// For example, a folder of "/data/jobs" and a job id g give "/data/jobs/g". Each job gets
         /// its own folder.
         /// </summary>
-        private string GetJobDatabasePath()
+        private string GetJobFolderPath()
         {
             return Path.Combine(localPersistencyFolder, jobId.ToString());
         }
@@ -902,8 +902,8 @@ namespace Ralsanex.TestFlow.Persistency
         /// </summary>
         private string GetDatabasePath(string databaseName)
         {
-            var jobDatabasePath = GetJobDatabasePath();
-            var databasePath = Path.Combine(jobDatabasePath, databaseName);
+            var jobFolderPath = GetJobFolderPath();
+            var databasePath = Path.Combine(jobFolderPath, databaseName);
             return databasePath;
         }
 
