@@ -126,8 +126,8 @@ namespace Ralsanex.TestFlow.Persistency
 
         public bool UpdateJobEntity(IEnumerable<ISynchroObject> jobEntities, Guid dependentEntityUniqueId, bool keepHistory)
         {
-            foreach (ISynchroObject instruction in jobEntities)
-                PersistGeneralProperty((IGeneralProperty) instruction, dependentEntityUniqueId);
+            foreach (ISynchroObject jobEntity in jobEntities)
+                PersistGeneralProperty((IGeneralProperty) jobEntity, dependentEntityUniqueId);
             return true;
         }
 
@@ -146,8 +146,8 @@ namespace Ralsanex.TestFlow.Persistency
 
         public bool SaveJobEntity(IEnumerable<IGeneralProperty> jobEntities, Guid dependentEntityUniqueId, bool keepHistory)
         {
-            foreach (IGeneralProperty instruction in jobEntities)
-                PersistGeneralProperty(instruction, dependentEntityUniqueId);
+            foreach (IGeneralProperty generalProperty in jobEntities)
+                PersistGeneralProperty(generalProperty, dependentEntityUniqueId);
             return true;
         }
 
@@ -158,18 +158,18 @@ namespace Ralsanex.TestFlow.Persistency
         {
             lock (m_locObj)
             {
-                string deleteSteps =
+                string deleteCommandText =
                     "delete from GeneralProperty where DependentEntityGuid = @dependentEntityGuid";
-                using (ISQLiteCommandAdapter commandDeleteStep = m_sqLiteConnectionAdapter.CreateSQLiteCommand(deleteSteps))
+                using (ISQLiteCommandAdapter deleteCommand = m_sqLiteConnectionAdapter.CreateSQLiteCommand(deleteCommandText))
                 {
                     // This repeats the text already given to CreateSQLiteCommand. Both strings
                     // must be kept identical.
-                    commandDeleteStep.CommandText =
+                    deleteCommand.CommandText =
                         "delete from GeneralProperty where DependentEntityGuid = @dependentEntityGuid";
-                    commandDeleteStep.Parameters.AddWithValue(
+                    deleteCommand.Parameters.AddWithValue(
                         "@dependentEntityGuid",
                         dependentEntityUniqueId);
-                    commandDeleteStep.ExecuteNonQuery();
+                    deleteCommand.ExecuteNonQuery();
                 }
             }
             return true;
@@ -199,8 +199,8 @@ namespace Ralsanex.TestFlow.Persistency
 
         public bool DeleteJobEntities(IEnumerable<ISynchroObject> jobEntities, bool keepWithFlag)
         {
-            foreach (ISynchroObject instruction in jobEntities)
-                DeleteJobEntity(instruction, false);
+            foreach (ISynchroObject jobEntity in jobEntities)
+                DeleteJobEntity(jobEntity, false);
             return true;
         }
 

@@ -245,14 +245,14 @@ namespace Ralsanex.TestFlow.Persistency
         }
         public bool UpdateJobEntity(IEnumerable<ISynchroObject> jobEntities, Guid dependentEntityUniqueId, bool keepHistory)
         {
-            foreach (ISynchroObject instruction in jobEntities)
-                PersistAssignee((IAssignee)instruction, dependentEntityUniqueId);
+            foreach (ISynchroObject jobEntity in jobEntities)
+                PersistAssignee((IAssignee)jobEntity, dependentEntityUniqueId);
             return true;
         }
         public bool SaveJobEntity(IEnumerable<IAssignee> jobEntities, Guid dependentEntityUniqueId, bool keepHistory)
         {
-            foreach (IAssignee instruction in jobEntities)
-                PersistAssignee(instruction, dependentEntityUniqueId);
+            foreach (IAssignee assignee in jobEntities)
+                PersistAssignee(assignee, dependentEntityUniqueId);
             return true;
         }
         /// <summary>
@@ -262,14 +262,14 @@ namespace Ralsanex.TestFlow.Persistency
         {
             lock (m_locObj)
             {
-                string deleteSteps =
+                string deleteCommandText =
                     "delete from Assignee where DependentEntityGuid = @dependentEntityGuid";
-                using (ISQLiteCommandAdapter commandDeleteStep = m_sqLiteConnectionAdapter.CreateSQLiteCommand(deleteSteps))
+                using (ISQLiteCommandAdapter deleteCommand = m_sqLiteConnectionAdapter.CreateSQLiteCommand(deleteCommandText))
                 {
-                    commandDeleteStep.Parameters.AddWithValue(
+                    deleteCommand.Parameters.AddWithValue(
                         "@dependentEntityGuid",
                         dependentEntityUniqueId);
-                    commandDeleteStep.ExecuteNonQuery();
+                    deleteCommand.ExecuteNonQuery();
                 }
             }
             return true;
@@ -312,8 +312,8 @@ namespace Ralsanex.TestFlow.Persistency
         /// </summary>
         public bool DeleteJobEntities(IEnumerable<ISynchroObject> jobEntities, bool keepWithFlag)
         {
-            foreach (ISynchroObject instruction in jobEntities)
-                DeleteJobEntity(instruction, keepWithFlag);
+            foreach (ISynchroObject jobEntity in jobEntities)
+                DeleteJobEntity(jobEntity, keepWithFlag);
             return true;
         }
         /// <summary>

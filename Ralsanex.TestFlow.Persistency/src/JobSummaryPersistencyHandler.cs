@@ -884,12 +884,12 @@ namespace Ralsanex.TestFlow.Persistency
                     isAttachmentAvailable = m_job.Attachments.Any();
                     if (m_job.Comments.Any())
                     {
-                        IUserComment userComment1 = m_job.Comments.FirstOrDefault();
-                        userComment = userComment1.Comment;
-                        preComment = userComment1.PredefinedComment;
+                        IUserComment firstComment = m_job.Comments.FirstOrDefault();
+                        userComment = firstComment.Comment;
+                        preComment = firstComment.PredefinedComment;
                         // A comment counts as present if either the free text is non-empty or the
                         // predefined text is non-empty.
-                        isCommentsAvailable = !userComment1.Comment.Equals(string.Empty) || !string.IsNullOrEmpty(userComment1.PredefinedComment);
+                        isCommentsAvailable = !firstComment.Comment.Equals(string.Empty) || !string.IsNullOrEmpty(firstComment.PredefinedComment);
                     }
                 }
                 

@@ -141,9 +141,9 @@ namespace Ralsanex.TestFlow.Persistency
             // Soft-deleted attachments that the server has acknowledged (State 0) are now removed
             // for good. Where() is lazy, so this filter runs during the deletion, after the states
             // have been written.
-            var i = changeEntities.Where(entity => ((ISynchroObjectInternal)entity).IsDeleted && entity.State == 0);
+            var deletedEntities = changeEntities.Where(entity => ((ISynchroObjectInternal)entity).IsDeleted && entity.State == 0);
 
-            DeleteJobEntities(i.Cast<ISynchroObject>(), false);
+            DeleteJobEntities(deletedEntities.Cast<ISynchroObject>(), false);
         }
 
         private void UpdateAllSyncStatus<T>(IEnumerable<T> synchroEntities) where T : ISynchroObject
@@ -183,12 +183,12 @@ namespace Ralsanex.TestFlow.Persistency
 
         }
 
-        private void UpdateSyncStatus(Guid objectUniqueIdentifier, byte isSynced)
+        private void UpdateSyncStatus(Guid objectUniqueIdentifier, byte syncState)
         {
             using (ISQLiteCommandAdapter sqlCmd = sqliteConnectionAdapter.CreateSQLiteCommand())
             {
                 sqlCmd.CommandText = "UPDATE AttachmentFile SET State=@IsSynced where ObjectUniqueIdentifier = @objectUniqueIdentifier";
-                sqlCmd.Parameters.AddWithValue("@IsSynced", isSynced);
+                sqlCmd.Parameters.AddWithValue("@IsSynced", syncState);
                 sqlCmd.Parameters.AddWithValue("@objectUniqueIdentifier", objectUniqueIdentifier);
                 sqlCmd.ExecuteNonQuery();
             }

@@ -166,24 +166,24 @@ namespace Ralsanex.TestFlow.Persistency
             {
                 while (reader.Read())
                 {
-                    var reportTestStepLinkParameter = (ITestCategoryInternal)m_persistencyJobEntityFactory.CreateTestCategory();
-                     reportTestStepLinkParameter.ObjectUniqueIdentifier = (Guid)reader["ObjectUniqueIdentifier"];
+                    var testCategory = (ITestCategoryInternal)m_persistencyJobEntityFactory.CreateTestCategory();
+                     testCategory.ObjectUniqueIdentifier = (Guid)reader["ObjectUniqueIdentifier"];
                      // Only DisplayName tolerates a missing value, falling back to an empty
                      // string. The other columns are cast directly, so a NULL in Type, SubType,
                      // the Guid columns or Json makes the cast fail for the whole read.
-                     reportTestStepLinkParameter.DisplayName = reader.GetValueOrDefault("DisplayName", string.Empty);
-                     reportTestStepLinkParameter.Type = (string)reader["Type"];
-                     reportTestStepLinkParameter.SubType = (string)reader["SubType"];
-                     reportTestStepLinkParameter.PreviousObjectUniqueIdentifier = (Guid)reader["PreviousObjectUniqueIdentifier"];
-                     reportTestStepLinkParameter.NextObjectUniqueIdentifier = (Guid)reader["NextObjectUniqueIdentifier"];
+                     testCategory.DisplayName = reader.GetValueOrDefault("DisplayName", string.Empty);
+                     testCategory.Type = (string)reader["Type"];
+                     testCategory.SubType = (string)reader["SubType"];
+                     testCategory.PreviousObjectUniqueIdentifier = (Guid)reader["PreviousObjectUniqueIdentifier"];
+                     testCategory.NextObjectUniqueIdentifier = (Guid)reader["NextObjectUniqueIdentifier"];
                      // TimeStamp is stored as text in the format written by
                      // Utility.GetSqLiteDateString, and is read back with the matching parser.
-                     reportTestStepLinkParameter.TimeStamp = Utility.GetDateFromSqLiteString(reader["TimeStamp"].ToString());
+                     testCategory.TimeStamp = Utility.GetDateFromSqLiteString(reader["TimeStamp"].ToString());
                      // State is parsed from its text form, so it must hold a value from 0 to 255.
-                     reportTestStepLinkParameter.State = byte.Parse(reader["State"].ToString());
-                     reportTestStepLinkParameter.IsDeleted = (bool)reader["IsDeleted"];
-                     reportTestStepLinkParameter.VersionInCompatibleFields = (string)reader["Json"];
-                     list.Add(reportTestStepLinkParameter);
+                     testCategory.State = byte.Parse(reader["State"].ToString());
+                     testCategory.IsDeleted = (bool)reader["IsDeleted"];
+                     testCategory.VersionInCompatibleFields = (string)reader["Json"];
+                     list.Add(testCategory);
                 }
             }
             return list;
@@ -200,9 +200,9 @@ namespace Ralsanex.TestFlow.Persistency
         /// </summary>
         public bool SaveJobEntity(IEnumerable<ITestCategory> jobentity, bool keepHistory)
         {
-            foreach (var job in jobentity)
+            foreach (var testCategory in jobentity)
             {
-                SaveJobEntity(job, keepHistory);
+                SaveJobEntity(testCategory, keepHistory);
             }
             return true;
         }

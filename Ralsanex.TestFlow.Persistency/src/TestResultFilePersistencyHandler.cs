@@ -285,12 +285,12 @@ namespace Ralsanex.TestFlow.Persistency
             }
         }
 
-        private void DeleteTestResult(Guid dependentEntityUniqueId)
+        private void DeleteTestResult(Guid objectUniqueIdentifier)
         {
             using (var command = m_sqliteConnectionAdapter.CreateSQLiteCommand())
             {
                 command.CommandText = @"delete from TestResultFile where ObjectUniqueIdentifier = @objectUniqueIdentifier";
-                command.Parameters.AddWithValue("@objectUniqueIdentifier", dependentEntityUniqueId);
+                command.Parameters.AddWithValue("@objectUniqueIdentifier", objectUniqueIdentifier);
 
                 command.ExecuteNonQuery();
             }

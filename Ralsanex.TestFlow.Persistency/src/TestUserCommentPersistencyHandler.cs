@@ -208,13 +208,13 @@ namespace Ralsanex.TestFlow.Persistency
         }
         public bool DeleteJobEntity( Guid dependentEntityUniqueId)
         {
-            using (var selectCommand = m_sqliteConnectionAdapter.CreateSQLiteCommand())
+            using (var deleteCommand = m_sqliteConnectionAdapter.CreateSQLiteCommand())
             {
                 // Removes every comment of one test in a single statement, with no soft-delete
                 // flag.
-                selectCommand.CommandText = "delete from UserComment where DependentEntityGuid = :dependentEntityGuid";
-                selectCommand.Parameters.AddWithValue("dependentEntityGuid", dependentEntityUniqueId);
-                selectCommand.ExecuteNonQuery();
+                deleteCommand.CommandText = "delete from UserComment where DependentEntityGuid = :dependentEntityGuid";
+                deleteCommand.Parameters.AddWithValue("dependentEntityGuid", dependentEntityUniqueId);
+                deleteCommand.ExecuteNonQuery();
             }
 
             return true;
@@ -525,7 +525,7 @@ namespace Ralsanex.TestFlow.Persistency
                 {
                   
                     int column = reader.GetOrdinal("Name");
-                    bool hasFirstName = false, hasLastName = false, hasEmailAddress = false;
+                    bool hasFirstName = false, hasLastName = false, hasUserId = false;
                     while (reader.Read())
                     {
                         // The name comparison is exact and case-sensitive.
@@ -539,12 +539,12 @@ namespace Ralsanex.TestFlow.Persistency
                         }
                         if (reader.GetString(column).Equals("UserId"))
                         {
-                            hasEmailAddress = true;
+                            hasUserId = true;
                         }
                     }
                     reader.Close();
                     // A non-short-circuit AND of the three flags; all must be true.
-                    m_userCommentUserInfoColumnsExists = hasFirstName & hasLastName & hasEmailAddress;
+                    m_userCommentUserInfoColumnsExists = hasFirstName & hasLastName & hasUserId;
                 }
             }
             // Marked as read even when the columns are missing, so the probe is not repeated.

@@ -231,9 +231,9 @@ namespace Ralsanex.TestFlow.Persistency
         public bool SaveJobEntity(IEnumerable<IUserComment> jobentity, Guid dependentEntityUniqueId, bool keepHistory)
         {
             // keepHistory is ignored; this writes rows only.
-            foreach (var job in jobentity)
+            foreach (var comment in jobentity)
             {
-                PersistData(job, dependentEntityUniqueId);
+                PersistData(comment, dependentEntityUniqueId);
             }
 
             return true;
@@ -259,7 +259,7 @@ namespace Ralsanex.TestFlow.Persistency
         /// <inheritdoc/>
         public bool DeleteJobEntity(ISynchroObject jobEntity, bool keepWithFlag)
         {
-            var jobentity = (IUserComment)jobEntity;
+            var userComment = (IUserComment)jobEntity;
             using (var command = m_sqliteConnectionAdapter.CreateSQLiteCommand())
             {
                 if (keepWithFlag)
@@ -277,7 +277,7 @@ namespace Ralsanex.TestFlow.Persistency
                     command.CommandText = "delete from UserComment where ObjectUniqueIdentifier = @objectUniqueIdentifier";
                 }
 
-                command.Parameters.AddWithValue("objectUniqueIdentifier", jobentity.ObjectUniqueIdentifier);
+                command.Parameters.AddWithValue("objectUniqueIdentifier", userComment.ObjectUniqueIdentifier);
 
                 command.ExecuteNonQuery();
             }
@@ -493,7 +493,7 @@ namespace Ralsanex.TestFlow.Persistency
                 HasUserInfoColumns();
             }
 
-            IUserCommentInternal comments = (IUserCommentInternal)m_persistencyJobEntityFactory.CreateUserComment();
+            IUserCommentInternal comment = (IUserCommentInternal)m_persistencyJobEntityFactory.CreateUserComment();
 
             using (var command = m_sqliteConnectionAdapter.CreateSQLiteCommand())
             {
@@ -505,27 +505,27 @@ namespace Ralsanex.TestFlow.Persistency
                 {
                     while (jobentityReader.Read())
                     {
-                        comments.ObjectUniqueIdentifier = (Guid)jobentityReader["ObjectUniqueIdentifier"];
+                        comment.ObjectUniqueIdentifier = (Guid)jobentityReader["ObjectUniqueIdentifier"];
                         // As in Read, a NULL PredefinedComment gives an empty string.
-                        comments.PredefinedComment = jobentityReader.GetValueOrDefault<string>("PredefinedComment", string.Empty);
-                        comments.Comment = jobentityReader.GetValueOrDefault<string>("Comment", string.Empty);
-                        comments.TimeStamp = Utility.GetDateFromSqLiteString(jobentityReader["TimeStamp"].ToString());
-                        comments.State = byte.Parse(jobentityReader["State"].ToString());
-                        comments.IsDeleted = (bool)jobentityReader["IsDeleted"];
-                        comments.VersionInCompatibleFields = jobentityReader.GetValueOrDefault<string>("Json", string.Empty);
+                        comment.PredefinedComment = jobentityReader.GetValueOrDefault<string>("PredefinedComment", string.Empty);
+                        comment.Comment = jobentityReader.GetValueOrDefault<string>("Comment", string.Empty);
+                        comment.TimeStamp = Utility.GetDateFromSqLiteString(jobentityReader["TimeStamp"].ToString());
+                        comment.State = byte.Parse(jobentityReader["State"].ToString());
+                        comment.IsDeleted = (bool)jobentityReader["IsDeleted"];
+                        comment.VersionInCompatibleFields = jobentityReader.GetValueOrDefault<string>("Json", string.Empty);
                         if (m_userCommentUserInfoColumnsExists)
                         {
                             var addedBy = new UserBasicInformation();
                             addedBy.FirstName = jobentityReader.GetValueOrDefault<string>("FirstName", string.Empty);
                             addedBy.LastName = jobentityReader.GetValueOrDefault<string>("LastName", string.Empty);
                             addedBy.UserId = jobentityReader.GetValueOrDefault<string>("UserId", string.Empty);
-                            comments.AddedBy = addedBy;
+                            comment.AddedBy = addedBy;
                         }
                     }
                 }
             }
 
-            return comments;
+            return comment;
         }
 
         /// <summary>
