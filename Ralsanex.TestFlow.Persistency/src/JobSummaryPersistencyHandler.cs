@@ -1117,30 +1117,30 @@ namespace Ralsanex.TestFlow.Persistency
             // Rebuild a jobsummary Object using the configured factory
             IJobSummary js = m_persistencyJobEntityFactory.CreateJobSummary();
 
-            Guid jobId = (Guid) (object) sqReader[cJobId];
+            Guid jobId = (Guid) sqReader[cJobId];
 
             js.JobId = jobId;
 
             js.CreatorApp = sqReader.GetValueOrDefault<String>(cCreatorApp, string.Empty);
-            js.PassTests = (int) (object) sqReader[cPass];
-            js.FailTests = (int) (object) sqReader[cFail];
-            js.UnknownTests = (int) (object) sqReader[cUnknown];
-            js.UndoneTests = (int) (object) sqReader[cUndone];
-            js.IsCommentsAvailable = (Boolean) (object) sqReader[cIsCommentsAvailable];
+            js.PassTests = (int) sqReader[cPass];
+            js.FailTests = (int) sqReader[cFail];
+            js.UnknownTests = (int) sqReader[cUnknown];
+            js.UndoneTests = (int) sqReader[cUndone];
+            js.IsCommentsAvailable = (Boolean) sqReader[cIsCommentsAvailable];
             js.IsAttachmentAvailable = sqReader.GetValueOrDefault<Boolean>(cIsAttachmentsAvailable, false);
             js.LastUpdated = sqReader.GetValueOrDefault<Int64>(cLastUpdated, 0);
 
             js.IsDeleted = sqReader.GetValueOrDefault<Boolean>(cIsDeleted, false);
-            js.IsSynced = (Boolean) (object) sqReader[cIsSynced];
+            js.IsSynced = (Boolean) sqReader[cIsSynced];
             // Enum.Parse accepts both the numeric text and the name, ignoring case, so either
             // stored form reads back.
             // A NULL JobType from a migrated row keeps the factory default.
-            var jobTypeText = Convert.ToString((object)sqReader[cJobType]);
+            var jobTypeText = Convert.ToString(sqReader[cJobType]);
             if (!string.IsNullOrEmpty(jobTypeText))
             {
                 js.JobType = (JobType)Enum.Parse(typeof(JobType), jobTypeText, true);
             }
-            js.JobCategory = (JobCategory)Enum.Parse(typeof(JobCategory), ((object)sqReader[cJobCategory]).ToString(), true);
+            js.JobCategory = (JobCategory)Enum.Parse(typeof(JobCategory), sqReader[cJobCategory].ToString(), true);
             js.CreationDate = Utility.GetDateFromSqLiteString(sqReader.GetValueOrDefault<String>(cCreationDate, ""));
             js.UserComment = sqReader.GetValueOrDefault<String>(cUserComment, string.Empty);
             js.PredefinedComment = sqReader.GetValueOrDefault<String>(cPreComment, string.Empty);

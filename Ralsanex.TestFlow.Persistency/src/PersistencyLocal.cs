@@ -312,10 +312,9 @@ namespace Ralsanex.TestFlow.Persistency
         {
             // Returns false when no job has been read or saved. The summary is null between
             // SaveBegin and SaveEnd and is then skipped.
-            var jobPersistency = m_jobPersistencyHandler as IJobPersistencyHandler;
-            if (jobPersistency != null)
+            if (m_jobPersistencyHandler != null)
             {
-                jobPersistency.DeleteJobEntity(jobEntity, keepWithFlag);
+                m_jobPersistencyHandler.DeleteJobEntity(jobEntity, keepWithFlag);
                 if (m_jobSummaryPersistencyHandler != null)
                     m_jobSummaryPersistencyHandler.DeleteJobEntity(jobEntity, keepWithFlag);
                 return true;

@@ -388,7 +388,7 @@ namespace Ralsanex.TestFlow.Persistency
             using (ISQLiteCommandAdapter updateCommand = m_sqliteConnectionAdapter.CreateSQLiteCommand())
             {
                 updateCommand.CommandText = "UPDATE TestHistory SET State=@syncState where ObjectUniqueIdentifier = @objectUniqueIdentifier";
-                updateCommand.Parameters.AddWithValue<byte>("@syncState", (byte)syncState);
+                updateCommand.Parameters.AddWithValue<byte>("@syncState", syncState);
                 updateCommand.Parameters.AddWithValue<Guid>("@objectUniqueIdentifier", objectUniqueIdentifier);
                 updateCommand.ExecuteNonQuery();
             }

@@ -316,7 +316,7 @@ namespace Ralsanex.TestFlow.Persistency
     {
       foreach (ITest test in jobentity)
       {
-        this.PersistData((ITest)test, false, out _);
+        this.PersistData(test, false, out _);
       }
       return true;
     }
