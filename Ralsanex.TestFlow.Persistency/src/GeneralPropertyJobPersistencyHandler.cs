@@ -366,8 +366,7 @@ namespace Ralsanex.TestFlow.Persistency
         private IGeneralProperty Read(Guid id)
         {
             // This reads the whole table and returns null when no row has the id.
-            var generalProperties = Read();
-            return generalProperties.Find(x => x.ObjectUniqueIdentifier == id);
+            return Read().Find(x => x.ObjectUniqueIdentifier == id);
         }
 
         /// <summary>

@@ -902,9 +902,7 @@ namespace Ralsanex.TestFlow.Persistency
         /// </summary>
         private string GetDatabasePath(string databaseName)
         {
-            var jobFolderPath = GetJobFolderPath();
-            var databasePath = Path.Combine(jobFolderPath, databaseName);
-            return databasePath;
+            return Path.Combine(GetJobFolderPath(), databaseName);
         }
 
         /// <summary>
@@ -965,8 +963,7 @@ namespace Ralsanex.TestFlow.Persistency
             var resultHistory = new TestResultHistoryPersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, jobId.ToString(), localPersistencyFolder);
             var resultFile = new TestResultFilePersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, resultHistory, jobId.ToString(), job, localPersistencyFolder);
             var testHistory = new TestHistoryPersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, resultHistory, job);
-            var test = new TestsPersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, testConfigurationFilePersistencyHandler, testUserCommentPersistencyHandler, resultFile, testHistory, testAttachmentFilePersistencyHandler, job);
-            return test;
+            return new TestsPersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, testConfigurationFilePersistencyHandler, testUserCommentPersistencyHandler, resultFile, testHistory, testAttachmentFilePersistencyHandler, job);
         }
 
         /// <summary>
@@ -975,8 +972,7 @@ namespace Ralsanex.TestFlow.Persistency
         private TestHistoryPersistencyHandler GetTestHistoryPersistencyHandler(ISQLiteConnectionAdapter sqLiteConnectionAdapter, IJob job)
         {
             var resultHistory = new TestResultHistoryPersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, jobId.ToString(), localPersistencyFolder);
-            var testHistory = new TestHistoryPersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, resultHistory, job);
-            return testHistory;
+            return new TestHistoryPersistencyHandler(sqLiteConnectionAdapter, persistencyJobEntityFactory, resultHistory, job);
         }
 
         /// <summary>

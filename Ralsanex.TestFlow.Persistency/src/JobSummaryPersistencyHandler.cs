@@ -351,15 +351,12 @@ namespace Ralsanex.TestFlow.Persistency
             {
                 // skipJobs is the caller's list of jobs it already knows. It is compared against
                 // the job folders on disk in both directions.
-                List<IJobSummary> jSummeryAdded = GetAddedJobSummaries(skipJobs);
-                jSummaryList.AddRange(jSummeryAdded);
+                jSummaryList.AddRange(GetAddedJobSummaries(skipJobs));
 
-                List<IJobSummary> jSummeryDeleted = GetDeletedJobSummaries(skipJobs);
-                jSummaryList.AddRange(jSummeryDeleted);
+                jSummaryList.AddRange(GetDeletedJobSummaries(skipJobs));
 
                 // lastUpdated is in UTC ticks, as written by DateTime.UtcNow.Ticks.
-                List<IJobSummary> jSummaryUpdated = GetUpdatedJobSummaries(lastUpdated);
-                jSummaryList.AddRange(jSummaryUpdated);
+                jSummaryList.AddRange(GetUpdatedJobSummaries(lastUpdated));
 
                 return jSummaryList;
             }
@@ -1117,9 +1114,7 @@ namespace Ralsanex.TestFlow.Persistency
             // Rebuild a jobsummary Object using the configured factory
             IJobSummary js = m_persistencyJobEntityFactory.CreateJobSummary();
 
-            Guid jobId = (Guid) sqReader[cJobId];
-
-            js.JobId = jobId;
+            js.JobId = (Guid) sqReader[cJobId];
 
             js.CreatorApp = sqReader.GetValueOrDefault<String>(cCreatorApp, string.Empty);
             js.PassTests = (int) sqReader[cPass];
@@ -1217,9 +1212,7 @@ namespace Ralsanex.TestFlow.Persistency
         // check if database is created
         private Boolean ChkDatabaseExist()
         {
-            var dbFilePath = GetDatabasePath();
-
-            return File.Exists(dbFilePath);
+            return File.Exists(GetDatabasePath());
         }
 
         /// <summary>
