@@ -709,7 +709,7 @@ namespace Ralsanex.TestFlow.Persistency
                                 {
                                     // A State of 0 is taken as synced for attachments here,
                                     // instead of SyncObjectState.IsSynced.
-                                    PersistJobSummaryAttachmentData(jobEntity.State.Equals((byte)0));
+                                    PersistJobSummaryAttachmentData(jobEntity.State.Equals(SyncObjectState.Synced));
                                 }
                             }
                             else if (jobEntities.ElementAt(0) is IGeneralProperty)
@@ -809,7 +809,7 @@ namespace Ralsanex.TestFlow.Persistency
                         {
                             // A State of 0 is taken as synced, as in the batch update for
                             // attachments.
-                            DeleteAttachmentSummary(jobEntity.State.Equals((byte)0));
+                            DeleteAttachmentSummary(jobEntity.State.Equals(SyncObjectState.Synced));
                         }
                         else if (jobEntity is IGeneralProperty)
                         {

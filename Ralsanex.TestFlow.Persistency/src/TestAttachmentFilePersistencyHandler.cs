@@ -141,7 +141,7 @@ namespace Ralsanex.TestFlow.Persistency
             // Soft-deleted attachments that the server has acknowledged (State 0) are now removed
             // for good. Where() is lazy, so this filter runs during the deletion, after the states
             // have been written.
-            var deletedEntities = changeEntities.Where(entity => ((ISynchroObjectInternal)entity).IsDeleted && entity.State == 0);
+            var deletedEntities = changeEntities.Where(entity => ((ISynchroObjectInternal)entity).IsDeleted && entity.State == SyncObjectState.Synced);
 
             DeleteJobEntities(deletedEntities.Cast<ISynchroObject>(), false);
         }

@@ -368,7 +368,7 @@ namespace Ralsanex.TestFlow.Persistency
           ITest existingEntity = this.ReadTestTable(jobEntity.ObjectUniqueIdentifier);
 
           if (this.testHistoryPersistencyHandler != null && existingEntity != null && existingEntity.Verdict != TestVerdict.NotExecuted && jobEntity.AcquisitionTime != existingEntity.AcquisitionTime &&
-            existingEntity.State == 1)
+            existingEntity.State == SyncObjectState.Dirty)
           {
             this.testHistoryPersistencyHandler.SaveJobEntity(new[] { existingEntity }, true);
             history = existingEntity;
