@@ -266,7 +266,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                     // Creating the JobManager object 
                     jobManager = JobManager.For(JobId);
                     
-                    // NG-4914 - To complete the Job Synchronisation the app has to be polled while the sync takes place to confirm that sync has ended
+                    // To complete the Job Synchronisation the app has to be polled while the sync takes place to confirm that sync has ended
                     jobManager.OnJobComplete += JobManager_OnJobComplete;
                     // Exception Handling
                     jobManager.OnException += JobManager_OnException;
