@@ -51,7 +51,7 @@ namespace Ralsanex.TestFlow.JobManager.Client
 
         internal static UserAuthentication Authentication => authentication;
 
-        internal static ILocalPersistencyOptions LocalPersistencyOptions => (ILocalPersistencyOptions)configuration?.LocalPersistencyOptions ?? new LocalPersistencyOptions { IsHistoryRequire = true };
+        internal static ILocalPersistencyOptions LocalPersistencyOptions => configuration?.LocalPersistencyOptions ?? new LocalPersistencyOptions { IsHistoryRequire = true };
 
         internal static string ServerAddress => configuration?.StreamPersistencyOptions?.ServerAddress ?? configuration?.TFSCommunicationOptions?.TFSServerAddress;
 

@@ -141,7 +141,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                 Guid serverJobId = new Guid(jobSummary2.jobId);
                 IJobSummary localJobSummary = this.allLocalJobs.FirstOrDefault(summary => summary.JobId == serverJobId);
                 JobSyncState syncState = GetJobSyncState(serverJobId);
-                syncState.SetServerOffsets((long)jobSummary2.jobOffset, (long)jobSummary2.testOffset);
+                syncState.SetServerOffsets(jobSummary2.jobOffset, jobSummary2.testOffset);
                 SyncModel model = new SyncModel
                 {
                     JobId = serverJobId,

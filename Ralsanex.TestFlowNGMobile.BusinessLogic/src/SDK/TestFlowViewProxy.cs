@@ -104,7 +104,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic.SDK
                     // ChangeView disposes the failing view, and that Dispose goes back through
                     // this method. An exception there is only logged because InError is already
                     // true.
-                    ChangeView((TView)null);
+                    ChangeView(null);
                 }
             }
 
