@@ -219,8 +219,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
             {
                 using (StreamReader file = new StreamReader(offsetFilePath))
                 {
-                    var offset = file.ReadToEnd();
-                    JObject offsetAttributes = JObject.Parse(offset);
+                    JObject offsetAttributes = JObject.Parse(file.ReadToEnd());
                     offsetId = (long)offsetAttributes["offsetId"];
                 }
                 return offsetId;

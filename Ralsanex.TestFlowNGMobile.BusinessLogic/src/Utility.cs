@@ -74,8 +74,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
             }
             else
             {
-                var job = JobManager.Factory.CreateUserComment(newComment, newPreDefComment);
-                jobManagerInternal.JobOperations.AddUserComments(job);
+                jobManagerInternal.JobOperations.AddUserComments(JobManager.Factory.CreateUserComment(newComment, newPreDefComment));
             }
         }
 

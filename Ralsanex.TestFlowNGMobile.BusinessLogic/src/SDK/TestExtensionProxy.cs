@@ -54,8 +54,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic.SDK
 
             try
             {
-                var realView = _testExtension.GetTestView();
-                _testProxy.ChangeView(realView);
+                _testProxy.ChangeView(_testExtension.GetTestView());
             }
             catch (Exception ex)
             {
