@@ -169,14 +169,14 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                 {
                     if (e.InnerException != null)
                     {
-                        TestFlowDownloadException serverPersistencyException = e.InnerException;
-                        IJobSummary job = serverJobSummaries.FirstOrDefault(js => js.JobId == serverPersistencyException.JobId);
+                        TestFlowDownloadException downloadException = e.InnerException;
+                        IJobSummary job = serverJobSummaries.FirstOrDefault(js => js.JobId == downloadException.JobId);
                         if (job != null)
                         {
                             // Null properties are skipped; a property with a null DisplayName
                             // would throw here.
                             var jobProperty = job.GeneralProperties.FirstOrDefault((prop) => (prop != null) && prop.DisplayName.Equals("Job", StringComparison.InvariantCultureIgnoreCase));
-                            serverPersistencyException.JobName = (jobProperty == null) ? String.Empty : jobProperty.Value;
+                            downloadException.JobName = (jobProperty == null) ? String.Empty : jobProperty.Value;
                         }
                     }
                 }

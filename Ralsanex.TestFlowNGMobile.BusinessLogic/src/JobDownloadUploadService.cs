@@ -322,10 +322,10 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
         /// </summary>
         private void ReleaseJobManagers(bool releaseAll)
         {
-            var contaminatedObjs = releaseAll
+            var jobIdsToRelease = releaseAll
                 ? activeJobManagers.Keys.ToArray()
                 : activeJobManagers.Where(x => x.Value.ShouldAbort(_currentSyncCycle)).Select(x => x.Key).ToArray();
-            foreach (var jobid in contaminatedObjs)
+            foreach (var jobid in jobIdsToRelease)
             {
                 Log.LogDebug(this, $"Releasing JobManager for job {jobid}");
                 // Unsubscribe before Release so that a released manager cannot still push progress

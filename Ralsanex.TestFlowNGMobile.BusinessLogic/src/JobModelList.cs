@@ -107,10 +107,10 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                     changed = true;
                     foreach (var obsolete in obsoletes)
                     {
-                        JobModel oldTrsdModel;
-                        if (myJobs.Remove(obsolete, out oldTrsdModel))
+                        JobModel removedModel;
+                        if (myJobs.Remove(obsolete, out removedModel))
                         {
-                            oldTrsdModel.MarkDeleted();
+                            removedModel.MarkDeleted();
                         }
                     }
                 }

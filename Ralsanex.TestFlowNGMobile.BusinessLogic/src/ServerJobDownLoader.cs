@@ -19,7 +19,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
     /// </summary>
     public class ServerJobDownLoader : IServerJobDownloader, IDisposable
     {
-        private List<TestFlowDownloadException> exception = new List<TestFlowDownloadException>();
+        private List<TestFlowDownloadException> exceptions = new List<TestFlowDownloadException>();
         const string TAG = nameof(ServerJobDownLoader);
         static readonly object Lock = new object();
         /// <summary>
@@ -139,7 +139,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
             }
             Log.LogDebug(this, "DownloadServerJobsInternal - Start");
             //Clean the Exception List.
-            exception.Clear();
+            exceptions.Clear();
 
             var JobId = new Guid(serverJobSummary.jobId);
             Log.LogDebug(this, "DownloadServerJobsInternal - Get the local job summaries.");
@@ -291,7 +291,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                         jobManager.JobSyncedToServer += JobManager_OnJobSyncToServer;
 
                         // If there is any exception waiting for more time is not required
-                        if (!exception.Any())
+                        if (!exceptions.Any())
                         {
                             // waiting for JobManager_OnJobSyncToServer
                             if (!isDisposed)
@@ -456,7 +456,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                     // others only release the wait.
                     var exceptionResult = new TestFlowDownloadException(persistantException.Message, ErrorResponseCodes.DownloadFailed);
                     // Recorded errors make the sync wait skip for this job.
-                    this.exception.Add(exceptionResult);
+                    this.exceptions.Add(exceptionResult);
                     OnError(sender, new ExceptionEventArgs<TestFlowDownloadException>(exceptionResult));
                     return;
                 }
@@ -469,7 +469,7 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                 {
                     Log.LogError(this, incompatibleVersionException);
                     var exceptionResult = new TestFlowDownloadException(incompatibleVersionException.Message, ErrorResponseCodes.DownloadFailedInCompatibleJob);
-                    this.exception.Add(exceptionResult);
+                    this.exceptions.Add(exceptionResult);
                     OnError(sender, new ExceptionEventArgs<TestFlowDownloadException>(exceptionResult));
                 }
             }

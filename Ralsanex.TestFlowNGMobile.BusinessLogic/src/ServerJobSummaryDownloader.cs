@@ -37,9 +37,9 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
 
 			// we does not need cancellation token, we exactly need a List , cancelation should e handled by UI
 			var cancelToken = new CancellationToken();
-			ServerJobSummaryDownloadOperation serverJobSummaryList = new ServerJobSummaryDownloadOperation(this._tfsCommunicationOptions, cancelToken);
+			ServerJobSummaryDownloadOperation downloadOperation = new ServerJobSummaryDownloadOperation(this._tfsCommunicationOptions, cancelToken);
 			// Blocks on the result, so this call must not run on the UI thread.
-			return serverJobSummaryList.DownloadJobSummaryList(jobCategoryToDownload, jobListFilterOptions, accessToken).Data.Result.List;
+			return downloadOperation.DownloadJobSummaryList(jobCategoryToDownload, jobListFilterOptions, accessToken).Data.Result.List;
         }
 
         /// <summary>

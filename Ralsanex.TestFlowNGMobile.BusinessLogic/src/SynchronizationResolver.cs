@@ -120,32 +120,32 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
             List<TestFlow.TFSCommunication.JobSummary> currentActiveServerJobsList = this.FilterServerJobs(allServerJobs);
 
             //Reset local changes from previously accessable and now inaccessable jobs
-            foreach (TestFlow.TFSCommunication.JobSummary jobs in this._previousActiveServerJobsList)
+            foreach (TestFlow.TFSCommunication.JobSummary previousJobSummary in this._previousActiveServerJobsList)
             {
                 // A job active on the last run but no longer visible to this user is resynced if
                 // it exists locally.
-                if (currentActiveServerJobsList.FirstOrDefault(x => x.jobId == jobs.jobId) == null)
+                if (currentActiveServerJobsList.FirstOrDefault(x => x.jobId == previousJobSummary.jobId) == null)
                 {
-                    Guid serverJobId = new Guid(jobs.jobId);
+                    Guid serverJobId = new Guid(previousJobSummary.jobId);
                     if (this.allLocalJobs.FirstOrDefault(summary => summary.JobId == serverJobId) != null)
                     {
-                        this.syncModels.Add(serverJobId, new SyncModel { JobId = serverJobId, JobName = jobs.job, Operation = SyncOperation.Sync, SyncState = GetJobSyncState(serverJobId) });
+                        this.syncModels.Add(serverJobId, new SyncModel { JobId = serverJobId, JobName = previousJobSummary.job, Operation = SyncOperation.Sync, SyncState = GetJobSyncState(serverJobId) });
                     }
                 }
             }
             // Stored only after the comparison so the next call compares against this run.
             this._previousActiveServerJobsList = currentActiveServerJobsList;
 
-            foreach (TestFlow.TFSCommunication.JobSummary jobSummary2 in currentActiveServerJobsList)
+            foreach (TestFlow.TFSCommunication.JobSummary serverJobSummary in currentActiveServerJobsList)
             {
-                Guid serverJobId = new Guid(jobSummary2.jobId);
+                Guid serverJobId = new Guid(serverJobSummary.jobId);
                 IJobSummary localJobSummary = this.allLocalJobs.FirstOrDefault(summary => summary.JobId == serverJobId);
                 JobSyncState syncState = GetJobSyncState(serverJobId);
-                syncState.SetServerOffsets(jobSummary2.jobOffset, jobSummary2.testOffset);
+                syncState.SetServerOffsets(serverJobSummary.jobOffset, serverJobSummary.testOffset);
                 SyncModel model = new SyncModel
                 {
                     JobId = serverJobId,
-                    JobName = jobSummary2.job,
+                    JobName = serverJobSummary.job,
                     SyncState = syncState,
                     Operation = SyncOperation.None,
                     Hint = string.Empty
