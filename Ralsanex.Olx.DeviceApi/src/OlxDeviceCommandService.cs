@@ -53,7 +53,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                          GattUuids.Command,
                                                          GattUuids.CommandDataLength,
                                                          GattUuids.CommandData,
-                                                         (byte)1,
+                                                         (byte)GattCmdCode.GetOffJobTestRecordsSummary,
                                                          cancellationToken);
                 // If the device sends the JSON literal null, the list is null and the Cast below
                 // throws. The catch then turns that into an empty list.
@@ -77,7 +77,7 @@ namespace Ralsanex.Olx.DeviceApi
             {
                 // The request is opcode 3 followed by the id in host byte order. For an int id of
                 // 5 on a little-endian host, that gives 03 05 00 00 00.
-                var command = new byte[] { 3 }.Concat(BitConverter.GetBytes(testRecord.Id)).ToArray();
+                var command = new byte[] { (byte)GattCmdCode.GetMeasure }.Concat(BitConverter.GetBytes(testRecord.Id)).ToArray();
                 var deviceCommandResult = await this.Adapter.GetBytesFromDeviceAsync(this.Session,
                                                          GattUuids.DeviceCommandService,
                                                          GattUuids.Command,
@@ -134,7 +134,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                         GattUuids.Command,
                                                         GattUuids.CommandDataLength,
                                                         GattUuids.CommandData,
-                                                        13,
+                                                        (byte)GattCmdCode.Content,
                                                         contentMemoryStream,
                                                         0,
                                                         outputStream,
@@ -196,7 +196,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                         GattUuids.Command,
                                                         GattUuids.CommandDataLength,
                                                         GattUuids.CommandData,
-                                                        13,
+                                                        (byte)GattCmdCode.Content,
                                                         contentMemoryStream,
                                                         0,
                                                         outputStream,
@@ -225,7 +225,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                          GattUuids.Command,
                                                          GattUuids.CommandDataLength,
                                                          GattUuids.CommandData,
-                                                         (byte)4,
+                                                         (byte)GattCmdCode.AddNewMeasure,
                                                          bytes,
                                                          cancellationToken);
             }
@@ -245,7 +245,7 @@ namespace Ralsanex.Olx.DeviceApi
                 await this.Adapter.CallToDeviceAsync(this.Session,
                                                          GattUuids.DeviceCommandService,
                                                          GattUuids.Command,
-                                                         5,
+                                                         (byte)GattCmdCode.DeleteAllMeasures,
                                                          null);
             }
             catch (Exception ex)
@@ -263,7 +263,7 @@ namespace Ralsanex.Olx.DeviceApi
         {
             try
             {
-                var commandBytes = new byte[] { 6, 0x02 };
+                var commandBytes = new byte[] { (byte)GattCmdCode.GetMeasureJsonLookup, 0x02 };
                 var deviceCommandResult = await this.Adapter.GetBytesFromDeviceAsync(this.Session,
                                                          GattUuids.DeviceCommandService,
                                                          GattUuids.Command,
@@ -328,7 +328,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                          GattUuids.Command,
                                                          GattUuids.CommandDataLength,
                                                          GattUuids.CommandData,
-                                                         13,
+                                                         (byte)GattCmdCode.Content,
                                                          contentMemoryStream,
                                                          0,
                                                          outputStream,
@@ -372,7 +372,7 @@ namespace Ralsanex.Olx.DeviceApi
                     // disposed.
                     using (var writer = new BinaryWriter(memoryStream, System.Text.Encoding.UTF8, true))
                     {
-                        writer.Write((byte)10);
+                        writer.Write((byte)GattCmdCode.GetJobHashCode);
                         writer.Write(jobId.ToByteArray());
                     }
 
@@ -414,7 +414,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                          GattUuids.Command,
                                                          GattUuids.CommandDataLength,
                                                          GattUuids.CommandData,
-                                                         (byte)11,
+                                                         (byte)GattCmdCode.SyncJob,
                                                          bytes,
                                                          (byte)0,
                                                          uploadProgress,
@@ -453,7 +453,7 @@ namespace Ralsanex.Olx.DeviceApi
                             GattUuids.Command,
                             GattUuids.CommandDataLength,
                             GattUuids.CommandData,
-                            13,
+                            (byte)GattCmdCode.Content,
                             contentMemoryStream,
                             0,
                             stream,
@@ -495,7 +495,7 @@ namespace Ralsanex.Olx.DeviceApi
                             GattUuids.Command,
                             GattUuids.CommandDataLength,
                             GattUuids.CommandData,
-                            13,
+                            (byte)GattCmdCode.Content,
                             contentMemoryStream,
                             0,
                             stream,

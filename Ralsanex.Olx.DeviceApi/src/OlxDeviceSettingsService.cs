@@ -56,7 +56,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                             GattUuids.Command,
                                                             GattUuids.CommandDataLength,
                                                             GattUuids.CommandData,
-                                                            (byte)7,
+                                                            (byte)GattCmdCode.SetSystemDateTimeUtc,
                                                             data,
                                                             (byte)0,
                                                             null,
@@ -70,7 +70,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                             GattUuids.Command,
                                                             GattUuids.CommandDataLength,
                                                             GattUuids.CommandData,
-                                                            (byte)7,
+                                                            (byte)GattCmdCode.SetSystemDateTimeUtc,
                                                             data,
                                                             (byte)1,
                                                             null,
@@ -93,7 +93,7 @@ namespace Ralsanex.Olx.DeviceApi
                 await this.Adapter.CallToDeviceAsync(this.Session,
                                                          GattUuids.DeviceCommandService,
                                                          GattUuids.Command,
-                                                         16,
+                                                         (byte)GattCmdCode.TurnWlanUp,
                                                          null);
             }
             catch (Exception ex)
@@ -109,7 +109,7 @@ namespace Ralsanex.Olx.DeviceApi
                 await this.Adapter.CallToDeviceAsync(this.Session,
                                                          GattUuids.DeviceCommandService,
                                                          GattUuids.Command,
-                                                         17,
+                                                         (byte)GattCmdCode.TurnWlanDown,
                                                          null);
             }
             catch (Exception ex)
@@ -128,7 +128,7 @@ namespace Ralsanex.Olx.DeviceApi
                 await this.Adapter.CallToDeviceAsync(this.Session,
                                                          GattUuids.DeviceCommandService,
                                                          GattUuids.Command,
-                                                         18,
+                                                         (byte)GattCmdCode.BeginWlanScan,
                                                          null);
             }
             catch (Exception ex)
@@ -145,7 +145,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                          GattUuids.Command,
                                                          GattUuids.CommandDataLength,
                                                          GattUuids.CommandData,
-                                                         (byte)19,
+                                                         (byte)GattCmdCode.GetWlanScannedNetworks,
                                                          cancellationToken);
                 return JsonConvert.DeserializeObject<List<WifiNetwork>>(deviceCommandResult.Data.DecodeToString());
             }
@@ -165,7 +165,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                          GattUuids.Command,
                                                          GattUuids.CommandDataLength,
                                                          GattUuids.CommandData,
-                                                         (byte)20,
+                                                         (byte)GattCmdCode.GetWlanSavedNetworks,
                                                          cancellationToken);
                 return JsonConvert.DeserializeObject<List<WifiEntry>>(deviceCommandResult.Data.DecodeToString());
             }
@@ -185,7 +185,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                          GattUuids.Command,
                                                          GattUuids.CommandDataLength,
                                                          GattUuids.CommandData,
-                                                         (byte)21,
+                                                         (byte)GattCmdCode.GetWlanConnectedNetwork,
                                                          cancellationToken);
                 // On failure this returns WifiNetwork.Empty instead of null. A JSON null reply
                 // still comes back as null.
@@ -210,7 +210,7 @@ namespace Ralsanex.Olx.DeviceApi
                                                          GattUuids.Command,
                                                          GattUuids.CommandDataLength,
                                                          GattUuids.CommandData,
-                                                         (byte)22,
+                                                         (byte)GattCmdCode.ConnectWlanNetwork,
                                                          data,
                                                          cancellationToken);
             }
@@ -231,7 +231,7 @@ namespace Ralsanex.Olx.DeviceApi
                 await this.Adapter.CallToDeviceAsync(this.Session,
                                                          GattUuids.DeviceCommandService,
                                                          GattUuids.Command,
-                                                         23,
+                                                         (byte)GattCmdCode.ForgetWlanNetwork,
                                                          bytes);
             }
             catch (Exception ex)

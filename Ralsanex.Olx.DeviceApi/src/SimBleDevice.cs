@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Easy.MessageHub;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
+using Ralsanex.Olx.Core;
 
 namespace Ralsanex.Olx.DeviceApi
 {
@@ -120,7 +121,7 @@ namespace Ralsanex.Olx.DeviceApi
         public Task<int> RequestMtuAsync(int requestValue)
         {
             // The requested size is ignored and a fixed MTU is always reported.
-            return Task.FromResult(185);
+            return Task.FromResult(GattConstants.SimulatorMtu);
         }
 
         public bool UpdateConnectionInterval(ConnectionInterval interval)
