@@ -273,22 +273,21 @@ namespace Ralsanex.Olx.DeviceApi
 		{
 			var characteristic = await GetCharacteristicAsync(session, svcId, chrId);
 
-			var chr = (ICharacteristic)characteristic;
-			if (!chr.CanUpdate)
+			if (!characteristic.CanUpdate)
 			{
 				throw new NotSupportedException($"Cannot notify characteristic '{chrId}'");
 			}
 
 			// Avoid a double registration of the value updated handler
-			chr.ValueUpdated -= OnCharacteristicValueUpdated;
-			chr.ValueUpdated += OnCharacteristicValueUpdated;
+			characteristic.ValueUpdated -= OnCharacteristicValueUpdated;
+			characteristic.ValueUpdated += OnCharacteristicValueUpdated;
 			// The handler is attached before updates start so no early notification is missed.
 			await _gattLock.WaitAsync();
 			try
 			{
 				await bleCommandQueue.EnqueueAsync(async () =>
 				{
-					await chr.StartUpdatesAsync();
+					await characteristic.StartUpdatesAsync();
 					return true;
 				});
 			}
@@ -320,16 +319,15 @@ namespace Ralsanex.Olx.DeviceApi
 		{
 			var characteristic = await GetCharacteristicAsync(session, svcId, chrId);
 
-			var chr = (ICharacteristic)characteristic;
 			// Detached before stopping, so values arriving while the stop is in flight are not
 			// published.
-			chr.ValueUpdated -= OnCharacteristicValueUpdated;
+			characteristic.ValueUpdated -= OnCharacteristicValueUpdated;
 			await _gattLock.WaitAsync();
 			try
 			{
 				await bleCommandQueue.EnqueueAsync(async () =>
 				{
-					await chr.StopUpdatesAsync();
+					await characteristic.StopUpdatesAsync();
 					return true;
 				});
 			}

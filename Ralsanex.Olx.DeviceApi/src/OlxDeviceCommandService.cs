@@ -94,7 +94,7 @@ namespace Ralsanex.Olx.DeviceApi
                 }
                 else
                 {
-                    return new MeasureCore((OlmMeasurement)null, testRecord)
+                    return new MeasureCore(null, testRecord)
                     {
                         ErrorCode = deviceCommandResult.ErrorCode,
                     };
@@ -122,7 +122,7 @@ namespace Ralsanex.Olx.DeviceApi
                 var deviceContentCommand = new DeviceContentCommand();
                 deviceContentCommand.Url = string.Format(CultureInfo.InvariantCulture, "UnsyncMeasurement({0})", testRecord.ResultId);
 
-                using (var contentMemoryStream = new MemoryStream() as Stream)
+                using (var contentMemoryStream = new MemoryStream())
                 {
                     olxStorage.JsonStorage.EncodeToBytesStream(null, deviceContentCommand, contentMemoryStream);
                     // Rewind so the adapter reads the encoded request from the start.
@@ -157,7 +157,7 @@ namespace Ralsanex.Olx.DeviceApi
                     {
                         // Unlike GetMeasureAsync, the error result here drops the test record as
                         // well.
-                        return new MeasureCore((OlmMeasurement)null, (ITestRecord)null)
+                        return new MeasureCore(null, null)
                         {
                             ErrorCode = deviceCommandResult.ErrorCode,
                         };
@@ -185,7 +185,7 @@ namespace Ralsanex.Olx.DeviceApi
                 deviceContentCommand.Url = string.Format(CultureInfo.InvariantCulture, "SyncedMeasurement({0})", testRecord.ResultId);
                 // The flag goes as the lowercase text "true" or "false", not as a JSON boolean.
                 deviceContentCommand.Parameters = new[] { synced ? "true" : "false" };
-                using (var contentMemoryStream = new MemoryStream() as Stream)
+                using (var contentMemoryStream = new MemoryStream())
                 {
                     olxStorage.JsonStorage.EncodeToBytesStream(null, deviceContentCommand, contentMemoryStream);
                     contentMemoryStream.Position = 0;
@@ -318,11 +318,11 @@ namespace Ralsanex.Olx.DeviceApi
                     deviceContentCommand.Parameters = new[] { lastKnownResultId.ToString("D", CultureInfo.InvariantCulture) };
                 }
 
-                using (var contentMemoryStream = new MemoryStream() as Stream)
+                using (var contentMemoryStream = new MemoryStream())
                 {
                     olxStorage.JsonStorage.EncodeToBytesStream(null, deviceContentCommand, contentMemoryStream);
                     contentMemoryStream.Position = 0;
-                    var outputStream = new MemoryStream() as Stream;
+                    var outputStream = new MemoryStream();
                     var deviceCommandResult = await this.Adapter.InvokeCommandAsync(this.Session,
                                                          GattUuids.DeviceCommandService,
                                                          GattUuids.Command,
@@ -443,7 +443,7 @@ namespace Ralsanex.Olx.DeviceApi
                 var payload = new byte[stream.Length];
                 await stream.ReadAsync(payload, 0, payload.Length);
                 contentCommand.BytesPayload = payload;
-                using (var contentMemoryStream = new MemoryStream() as Stream)
+                using (var contentMemoryStream = new MemoryStream())
                 {
                     olxStorage.JsonStorage.EncodeToBytesStream(null, contentCommand, contentMemoryStream);
                     contentMemoryStream.Position = 0;
@@ -485,7 +485,7 @@ namespace Ralsanex.Olx.DeviceApi
                 contentCommand.Url = url;
                 contentCommand.Parameters = parameters;
 
-                using (var contentMemoryStream = new MemoryStream() as Stream)
+                using (var contentMemoryStream = new MemoryStream())
                 {
                     olxStorage.JsonStorage.EncodeToBytesStream(null, contentCommand, contentMemoryStream);
                     contentMemoryStream.Position = 0;
