@@ -84,8 +84,7 @@ namespace Ralsanex.Olx.DeviceApi
 		/// <returns>Task&lt;Byte[]&gt;.</returns>
 		public virtual async Task<Byte[]> GetValueAsync(IOlxSession session, Guid svcId, Guid chrId)
 		{
-			var result = await GetValueInternalAsync(session, svcId, chrId);
-			return result;
+			return await GetValueInternalAsync(session, svcId, chrId);
 		}
 
 		private async Task<Byte[]> GetValueInternalAsync(IOlxSession session, Guid svcId, Guid chrId)
@@ -350,8 +349,7 @@ namespace Ralsanex.Olx.DeviceApi
 		/// <returns>Task&lt;Byte[]&gt;.</returns>
 		public virtual async Task<DeviceCommandResult> GetBytesFromDeviceAsync(IOlxSession session, Guid svc, Guid cmdChr, Guid lengthChr, Guid dataChr, byte command, CancellationToken cancellationToken)
 		{
-			var result = await GetBytesFromDeviceInternalAsync(session, svc, cmdChr, lengthChr, dataChr, new[] { command }, null, cancellationToken);
-			return result;
+			return await GetBytesFromDeviceInternalAsync(session, svc, cmdChr, lengthChr, dataChr, new[] { command }, null, cancellationToken);
 		}
 
 		/// <summary>
@@ -368,8 +366,7 @@ namespace Ralsanex.Olx.DeviceApi
 		/// <returns>Task&lt;Byte[]&gt;.</returns>
 		public virtual async Task<DeviceCommandResult> GetBytesFromDeviceAsync(IOlxSession session, Guid svc, Guid cmdChr, Guid lengthChr, Guid dataChr, byte command, IProgress<DeviceCommandProgress> progress, CancellationToken cancellationToken)
 		{
-			var result = await GetBytesFromDeviceInternalAsync(session, svc, cmdChr, lengthChr, dataChr, new[] { command }, progress, cancellationToken);
-			return result;
+			return await GetBytesFromDeviceInternalAsync(session, svc, cmdChr, lengthChr, dataChr, new[] { command }, progress, cancellationToken);
 		}
 
 		/// <summary>
@@ -385,8 +382,7 @@ namespace Ralsanex.Olx.DeviceApi
 		/// <returns>Task&lt;Byte[]&gt;.</returns>
 		public virtual async Task<DeviceCommandResult> GetBytesFromDeviceAsync(IOlxSession session, Guid svc, Guid cmdChr, Guid lengthChr, Guid dataChr, byte[] command, CancellationToken cancellationToken)
 		{
-			var result = await GetBytesFromDeviceInternalAsync(session, svc, cmdChr, lengthChr, dataChr, command, null, cancellationToken);
-			return result;
+			return await GetBytesFromDeviceInternalAsync(session, svc, cmdChr, lengthChr, dataChr, command, null, cancellationToken);
 		}
 
 		/// <summary>
@@ -403,8 +399,7 @@ namespace Ralsanex.Olx.DeviceApi
 		/// <returns>Task&lt;Byte[]&gt;.</returns>
 		public virtual async Task<DeviceCommandResult> GetBytesFromDeviceAsync(IOlxSession session, Guid svc, Guid cmdChr, Guid lengthChr, Guid dataChr, byte[] command, IProgress<DeviceCommandProgress> progress, CancellationToken cancellationToken)
 		{
-			var result = await GetBytesFromDeviceInternalAsync(session, svc, cmdChr, lengthChr, dataChr, command, progress, cancellationToken);
-			return result;
+			return await GetBytesFromDeviceInternalAsync(session, svc, cmdChr, lengthChr, dataChr, command, progress, cancellationToken);
 		}
 
 		private async Task<DeviceCommandResult> GetBytesFromDeviceInternalAsync(IOlxSession session, Guid svc, Guid cmdChr, Guid lengthChr, Guid dataChr, byte[] command, IProgress<DeviceCommandProgress> progress, CancellationToken cancellationToken)

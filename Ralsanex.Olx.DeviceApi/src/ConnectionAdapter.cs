@@ -80,8 +80,7 @@ namespace Ralsanex.Olx.DeviceApi
 				// Parameters are passed to the platform library; cancellation applies to the whole
 				// connect attempt.
 				var connectParameters = new ConnectParameters(false, true);
-				var device = await _adapter.ConnectToKnownDeviceAsync(deviceGuid, connectParameters, cancellationToken);
-				return device;
+				return await _adapter.ConnectToKnownDeviceAsync(deviceGuid, connectParameters, cancellationToken);
 			}
 			catch (DeviceConnectionException)
 			{

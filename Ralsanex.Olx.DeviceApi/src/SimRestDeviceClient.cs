@@ -39,10 +39,8 @@ namespace Ralsanex.Olx.DeviceApi
         /// </summary>
         public async Task<bool> PutCommandAsync(byte[] command)
         {
-            ByteArrayContent byteArray = new ByteArrayContent(command);
-            var result = await _client.PutAsync($"session/{_sessionName}/command", byteArray);
-            bool success = result.IsSuccessStatusCode;
-            return success;
+            var result = await _client.PutAsync($"session/{_sessionName}/command", new ByteArrayContent(command));
+            return result.IsSuccessStatusCode;
         }
 
         /// <summary>
@@ -51,18 +49,14 @@ namespace Ralsanex.Olx.DeviceApi
         /// </summary>
         public async Task<bool> PutCommandDataLengthAsync(byte[] length)
         {
-            ByteArrayContent byteArray = new ByteArrayContent(length);
-            var result = await _client.PutAsync($"session/{_sessionName}/command/length", byteArray);
-            bool success = result.IsSuccessStatusCode;
-            return success;
+            var result = await _client.PutAsync($"session/{_sessionName}/command/length", new ByteArrayContent(length));
+            return result.IsSuccessStatusCode;
         }
 
         public async Task<bool> PutCommandDataAsync(byte[] data)
         {
-            ByteArrayContent byteArray = new ByteArrayContent(data);
-            var result = await _client.PutAsync($"session/{_sessionName}/command/data", byteArray);
-            bool success = result.IsSuccessStatusCode;
-            return success;
+            var result = await _client.PutAsync($"session/{_sessionName}/command/data", new ByteArrayContent(data));
+            return result.IsSuccessStatusCode;
         }
 
         /// <summary>
@@ -74,9 +68,7 @@ namespace Ralsanex.Olx.DeviceApi
             var result = await _client.GetAsync($"session/{_sessionName}/command/length");
             if (result.IsSuccessStatusCode)
             {
-                byte[] content = await result.Content.ReadAsByteArrayAsync();
-
-                return content;
+                return await result.Content.ReadAsByteArrayAsync();
             }
 
             return null;
@@ -87,9 +79,7 @@ namespace Ralsanex.Olx.DeviceApi
             var result = await _client.GetAsync($"session/{_sessionName}/command/data");
             if (result.IsSuccessStatusCode)
             {
-                byte[] content = await result.Content.ReadAsByteArrayAsync();
-
-                return content;
+                return await result.Content.ReadAsByteArrayAsync();
             }
 
             return null;
@@ -103,9 +93,7 @@ namespace Ralsanex.Olx.DeviceApi
             var result = await _client.GetAsync($"session/{_sessionName}/command/errorCode");
             if (result.IsSuccessStatusCode)
             {
-                byte[] content = await result.Content.ReadAsByteArrayAsync();
-
-                return content;
+                return await result.Content.ReadAsByteArrayAsync();
             }
 
             return null;
@@ -144,9 +132,7 @@ namespace Ralsanex.Olx.DeviceApi
             var result = await _client.GetAsync($"session/{_sessionName}/info/{field}");
             if (result.IsSuccessStatusCode)
             {
-                byte[] content = await result.Content.ReadAsByteArrayAsync();
-
-                return content;
+                return await result.Content.ReadAsByteArrayAsync();
             }
             return null;
         }
@@ -159,9 +145,7 @@ namespace Ralsanex.Olx.DeviceApi
             var result = await _client.GetAsync($"session/{_sessionName}/forgetMe");
             if (result.IsSuccessStatusCode)
             {
-                byte[] content = await result.Content.ReadAsByteArrayAsync();
-
-                return content;
+                return await result.Content.ReadAsByteArrayAsync();
             }
 
             return null;
@@ -172,9 +156,7 @@ namespace Ralsanex.Olx.DeviceApi
             var result = await _client.GetAsync($"session/{_sessionName}/wlanState");
             if (result.IsSuccessStatusCode)
             {
-                byte[] content = await result.Content.ReadAsByteArrayAsync();
-
-                return content;
+                return await result.Content.ReadAsByteArrayAsync();
             }
 
             return null;
@@ -185,9 +167,7 @@ namespace Ralsanex.Olx.DeviceApi
             var result = await _client.GetAsync($"session/{_sessionName}/measurementState");
             if (result.IsSuccessStatusCode)
             {
-                byte[] content = await result.Content.ReadAsByteArrayAsync();
-
-                return content;
+                return await result.Content.ReadAsByteArrayAsync();
             }
 
             return null;

@@ -59,8 +59,7 @@ namespace Ralsanex.Olx.DeviceApi
 
             if (result.IsSuccessStatusCode)
             {
-                var sessionList = await Task.FromResult(JsonConvert.DeserializeObject<List<DeviceIdentity>>(await result.Content.ReadAsStringAsync()));
-                return sessionList;
+                return await Task.FromResult(JsonConvert.DeserializeObject<List<DeviceIdentity>>(await result.Content.ReadAsStringAsync()));
             }
 
             return null;
