@@ -313,11 +313,11 @@ namespace Ralsanex.Olx.Core.Device
                 {
 
                     string id = ExtractIdUrl(this.url);
-                    int ttyd;
+                    int recordId;
 
-                    if (!string.IsNullOrEmpty(id) && int.TryParse(id, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out ttyd))
+                    if (!string.IsNullOrEmpty(id) && int.TryParse(id, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out recordId))
                     {
-                        return ttyd;
+                        return recordId;
                     }
                 }
 
@@ -379,11 +379,11 @@ namespace Ralsanex.Olx.Core.Device
         {
 
             string regularExpression = @"\(([^)]*)\)";
-            GroupCollection ogc = Regex.Match(url, regularExpression).Groups;
+            GroupCollection groups = Regex.Match(url, regularExpression).Groups;
 
-            if (ogc.Count >= 2)
+            if (groups.Count >= 2)
             {
-                return ogc[1].Value;
+                return groups[1].Value;
             }
 
             return string.Empty;
