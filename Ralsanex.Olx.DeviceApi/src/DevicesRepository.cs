@@ -19,7 +19,7 @@ namespace Ralsanex.Olx.DeviceApi
         private readonly IOlxDeviceFactory _olxDeviceFactory;
 
         public Task Initialization { get; }
-        private readonly SemaphoreSlim _sessionLock = new SemaphoreSlim(1, 1);
+        private readonly SemaphoreSlim _devicesLock = new SemaphoreSlim(1, 1);
         private readonly string _repoFilePath;
         private List<DeviceInformation> _deviceInfos;
 
@@ -36,7 +36,7 @@ namespace Ralsanex.Olx.DeviceApi
         {
             await Initialization;
 
-            await _sessionLock.WaitAsync();
+            await _devicesLock.WaitAsync();
 
             try
             {
@@ -53,7 +53,7 @@ namespace Ralsanex.Olx.DeviceApi
             }
             finally
             {
-                _sessionLock.Release();
+                _devicesLock.Release();
             }
         }
 
@@ -61,7 +61,7 @@ namespace Ralsanex.Olx.DeviceApi
         {
             await Initialization;
 
-            await _sessionLock.WaitAsync();
+            await _devicesLock.WaitAsync();
 
             // Stays null when the uuid is not found or the lookup throws.
             DeviceInformation deviceInfo = null;
@@ -76,7 +76,7 @@ namespace Ralsanex.Olx.DeviceApi
             }
             finally
             {
-                _sessionLock.Release();
+                _devicesLock.Release();
             }
 
             return deviceInfo;
@@ -86,7 +86,7 @@ namespace Ralsanex.Olx.DeviceApi
         {
             await Initialization;
 
-            await _sessionLock.WaitAsync();
+            await _devicesLock.WaitAsync();
 
             try
             {
@@ -101,7 +101,7 @@ namespace Ralsanex.Olx.DeviceApi
             }
             finally
             {
-                _sessionLock.Release();
+                _devicesLock.Release();
             }
         }
 
@@ -109,7 +109,7 @@ namespace Ralsanex.Olx.DeviceApi
         {
             await Initialization;
 
-            await _sessionLock.WaitAsync();
+            await _devicesLock.WaitAsync();
 
             IOlxDevice olxDevice = null;
 
@@ -132,7 +132,7 @@ namespace Ralsanex.Olx.DeviceApi
             }
             finally
             {
-                _sessionLock.Release();
+                _devicesLock.Release();
             }
 
             return olxDevice;
