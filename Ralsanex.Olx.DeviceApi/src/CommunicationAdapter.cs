@@ -578,8 +578,8 @@ namespace Ralsanex.Olx.DeviceApi
 
 			// Three bytes of each ATT packet are protocol header, so each data write carries at
 			// most MTU minus 3 bytes; for MTU 23 that is 20 bytes.
-			var mtu = session.Mtu - 3;
-			var packetData = new byte[mtu];
+			var packetSize = session.Mtu - 3;
+			var packetData = new byte[packetSize];
 			var finished = false;
 			int nbBytesRead;
 
