@@ -100,7 +100,7 @@ namespace Ralsanex.TestFlowNGMobile.App
             // Log entries at Info level and above go to the client log file under the "App" tag.
             var logFile = TestFlow.JobManager.Client.Constants.LogFilePath;
             Ralsanex.Mvvm.Log.Initialize(
-                new FileWriter(logFile, " ", LogLevel.Info) as ILogWriter, "App");
+                new FileWriter(logFile, " ", LogLevel.Info), "App");
         }
 
         /// <summary>

@@ -9,8 +9,8 @@ namespace Ralsanex.TestFlowNGMobile.App.Effects
     /// </summary>
     public class LongPressedEffect : RoutingEffect
     {
-        public static readonly BindableProperty CommandProperty = BindableProperty.CreateAttached("Command", typeof(ICommand), typeof(LongPressedEffect), (object)null);
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.CreateAttached("CommandParameter", typeof(object), typeof(LongPressedEffect), (object)null);
+        public static readonly BindableProperty CommandProperty = BindableProperty.CreateAttached("Command", typeof(ICommand), typeof(LongPressedEffect), null);
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.CreateAttached("CommandParameter", typeof(object), typeof(LongPressedEffect), null);
 
         public LongPressedEffect() : base("TestFlow.LongPressedEffect")
         {
@@ -24,7 +24,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Effects
 
         public static void SetCommand(BindableObject view, ICommand value)
         {
-            view.SetValue(LongPressedEffect.CommandProperty, (object)value);
+            view.SetValue(LongPressedEffect.CommandProperty, value);
         }
 
         /// <summary>

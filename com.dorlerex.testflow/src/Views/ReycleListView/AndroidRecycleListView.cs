@@ -85,7 +85,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.ReycleListView
             global::Android.Views.View childView = parent.GetChildAt(i);
             // Drawn one pixel above each child's bottom edge so the 1-pixel line stays inside the
             // child's bounds, from x 0 to the child's right edge.
-            c.DrawLine(0, (float)childView.Bottom - 1, childView.Right, (float)childView.Bottom - 1, separatorPaint);
+            c.DrawLine(0, childView.Bottom - 1, childView.Right, childView.Bottom - 1, separatorPaint);
           }
         }
         base.OnDraw(c, parent, state);
