@@ -19,7 +19,7 @@ namespace Ralsanex.TestFlowNGMobile.App
                 VerticalOptions = LayoutOptions.Center,
                 Margin = new Thickness(20, 0, 0, 0),
                 FontSize = 16,
-                MaxLength = 256,
+                MaxLength = JobPropertiesPredefinedPage.CustomEntryMaxLength,
                 Placeholder = Ralsanex.TestFlowNGMobile.MobileResources.ResourceTestFlowMobile.CUSTOM_PREDEFINED_VALUE,
                 IsEnabled = false
             };
@@ -27,7 +27,6 @@ namespace Ralsanex.TestFlowNGMobile.App
             customValueEntry.Unfocused += CustomValueEntry_Unfocused;
 
             // Typed text is stored two-way in the custom PredefinedViewModel's DisplayName.
-            // MaxLength above must stay equal to JobPropertiesPredefinedPage.CustomEntryMaxLength.
             customValueEntry.SetBinding(Entry.TextProperty, new Binding(nameof(PredefinedViewModel.DisplayName), BindingMode.TwoWay));
             View = customValueEntry;
             SetBinding(IsSelectedProperty, new Binding(nameof(PredefinedViewModel.IsSelected), BindingMode.TwoWay));

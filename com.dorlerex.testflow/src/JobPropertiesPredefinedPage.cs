@@ -8,8 +8,7 @@ namespace Ralsanex.TestFlowNGMobile.App
     public class JobPropertiesPredefinedPage : ContentView
     {
 		/// <summary>
-		/// Limits the Android custom entry. CustomValueCell repeats 256 as a literal for iOS, so
-		/// change both together.
+		/// Limits the Android custom entry and the entry of CustomValueCell.
 		/// </summary>
 		public const int CustomEntryMaxLength = 256;
 
