@@ -29,18 +29,18 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControlRenderer
             
             // The casts assume the base layout: row > first child LinearLayout > its second child
             // holding text and detail views. A layout change throws InvalidCastException.
-            var viewForMap2 = (global::Android.Widget.LinearLayout) viewForMap;
-            viewForMap2.ShowDividers = global::Android.Widget.ShowDividers.Beginning;
+            var rowLayout = (global::Android.Widget.LinearLayout) viewForMap;
+            rowLayout.ShowDividers = global::Android.Widget.ShowDividers.Beginning;
             var textView =
-                (global::Android.Widget.TextView) ((global::Android.Widget.LinearLayout) ((global::Android.Widget.LinearLayout) viewForMap2.GetChildAt(0))
+                (global::Android.Widget.TextView) ((global::Android.Widget.LinearLayout) ((global::Android.Widget.LinearLayout) rowLayout.GetChildAt(0))
                                            .GetChildAt(1)).GetChildAt(0);
 
-            var textView2 = (global::Android.Widget.TextView)((global::Android.Widget.LinearLayout)((global::Android.Widget.LinearLayout)viewForMap2.GetChildAt(0))
+            var detailTextView = (global::Android.Widget.TextView)((global::Android.Widget.LinearLayout)((global::Android.Widget.LinearLayout)rowLayout.GetChildAt(0))
                        .GetChildAt(1)).GetChildAt(1);
 
             // The main text turns black only when the detail text is non-empty.
-            if (textView2 != null)
-                if (!string.IsNullOrEmpty(textView2.Text))
+            if (detailTextView != null)
+                if (!string.IsNullOrEmpty(detailTextView.Text))
                 {
                     textView.SetTextColor(Color.Black);
 
@@ -48,7 +48,7 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControlRenderer
             
             // Second child of the row is the separator; making it transparent hides the per-row
             // line.
-            var separator = viewForMap2.GetChildAt(1);
+            var separator = rowLayout.GetChildAt(1);
             separator.SetBackgroundColor(global::Android.Graphics.Color.Transparent);
             return viewForMap;
         }

@@ -30,7 +30,7 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControls
 
         public StatusView()
         {
-            PaintSurface += StatusView2_PaintSurface;
+            PaintSurface += StatusView_PaintSurface;
 
             // Phone sizes. Android tablets draw a thinner bar (28) with smaller text (13).
             StatusHeight = 60;
@@ -109,7 +109,7 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControls
             });
         }
 
-        private void StatusView2_PaintSurface(object sender, SKPaintSurfaceEventArgs e)
+        private void StatusView_PaintSurface(object sender, SKPaintSurfaceEventArgs e)
         {
             var surface = e.Surface;
             var canvas = surface.Canvas;
@@ -192,12 +192,12 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControls
         {
             var widthStatus = StatusWidth(useFullWidth ? 100 : status, width);
 
-            using (var paint1 = new SKPaint
+            using (var barPaint = new SKPaint
             {
                 Color = color
             })
             {
-                using (var paint2 = new SKPaint
+                using (var textPaint = new SKPaint
                 {
                     Color = useBlackText ? SKColors.Black : SKColors.White,
                     IsAntialias = true,
@@ -208,17 +208,17 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControls
                 {
                     var rect = new SKRect(currentX, StrokeWidth, currentX + widthStatus, StatusHeight);
 
-                    canvas.DrawRect(rect, paint1);
+                    canvas.DrawRect(rect, barPaint);
 
                     // Labels are drawn only for shares of 7% or more, so the text fits inside
                     // narrow segments. The full-width bar always gets its label.
                     if (status >= 7 || useFullWidth)
                     {
                         SKRect textBounds = default;
-                        paint2.MeasureText(status + "%", ref textBounds);
+                        textPaint.MeasureText(status + "%", ref textBounds);
                         // The text is centered in the segment, with its baseline set so the text
                         // sits in the middle of the bar.
-                        canvas.DrawText(status + "%", currentX + (widthStatus / 2), ((StatusHeight + textBounds.Height) / 2), paint2);
+                        canvas.DrawText(status + "%", currentX + (widthStatus / 2), ((StatusHeight + textBounds.Height) / 2), textPaint);
                     }
                     currentX += widthStatus;
                 }

@@ -140,17 +140,17 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
             if (testSets.Count > 0)
             {
                 // Only the first TestSets element is read.
-                var platformNode = testSets[0].ChildNodes;
-                foreach (XmlNode item1 in platformNode)
+                var platformNodes = testSets[0].ChildNodes;
+                foreach (XmlNode platformNode in platformNodes)
                 {
-                    if (item1 != null && item1.Name == platform)
+                    if (platformNode != null && platformNode.Name == platform)
                     {
                         // When the platform node has several children, the last non-null one
                         // decides the result, even if it is not a Version node.
-                        foreach (XmlNode item2 in item1.ChildNodes)
+                        foreach (XmlNode versionNode in platformNode.ChildNodes)
                         {
-                            if (item2 != null)
-                                notificationDetails = GetNodificationDetails(item2);
+                            if (versionNode != null)
+                                notificationDetails = GetNodificationDetails(versionNode);
                         }
                         break;
                     }
@@ -163,13 +163,13 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
         /// Returns an empty result for a node other than Version; an unparsable from or to falls
         /// back to 1.0, and a missing one stays null.
         /// </summary>
-        private static NotificationDetails GetNodificationDetails(XmlNode item2)
+        private static NotificationDetails GetNodificationDetails(XmlNode versionNode)
         {
             var result = new NotificationDetails();
 
-            if (item2 != null && item2.Name == VERSION)
+            if (versionNode != null && versionNode.Name == VERSION)
             {
-                foreach (XmlAttribute att in item2.Attributes)
+                foreach (XmlAttribute att in versionNode.Attributes)
                 {
                     if (att.Name == FROM)
                     {
@@ -186,11 +186,11 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
                             result.ToVersion = new Version("1.0");
                     }
                 }
-                foreach (XmlNode item3 in item2.ChildNodes)
+                foreach (XmlNode childNode in versionNode.ChildNodes)
                 {
-                    if (item3.Name == NOTIFICATION_TEXT)
+                    if (childNode.Name == NOTIFICATION_TEXT)
                     {
-                        result.NotificationText = item3.InnerText;
+                        result.NotificationText = childNode.InnerText;
                     }
                 }
             }
