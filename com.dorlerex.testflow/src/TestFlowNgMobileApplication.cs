@@ -38,8 +38,7 @@ namespace Ralsanex.TestFlowNGMobile.App
             this.geolocationMonitor = geolocationMonitor;
             this.testFlowNotificationService = testFlowNotificationService;
 
-            AppDomain currentDomain = AppDomain.CurrentDomain;
-            currentDomain.UnhandledException += HandleExceptions;
+            AppDomain.CurrentDomain.UnhandledException += HandleExceptions;
 
             VersionNumber = AppInfo.BuildString;
 
@@ -94,8 +93,7 @@ namespace Ralsanex.TestFlowNGMobile.App
         {
             // On iOS, gray is returned and the resource is never read. Elsewhere the key must
             // exist and hold a Color, or the lookup or the cast throws.
-            var color = Device.RuntimePlatform == Device.iOS ? Color.Gray : (Color)Current.Resources["MainForegroundColor"];
-            return color;
+            return Device.RuntimePlatform == Device.iOS ? Color.Gray : (Color)Current.Resources["MainForegroundColor"];
         }
     }
 }

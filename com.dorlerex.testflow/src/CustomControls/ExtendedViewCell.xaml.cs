@@ -11,8 +11,7 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControls
             // Must run before the lookup below, or lblText is not created yet.
             InitializeComponent();
             this.ClassId = ClassId;
-            Label _lblText = this.FindByName<Label>("lblText");
-            _lblText.Text = LabelText;
+            this.FindByName<Label>("lblText").Text = LabelText;
         }
     }
 }

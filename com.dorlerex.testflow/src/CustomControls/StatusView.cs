@@ -111,8 +111,7 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControls
 
         private void StatusView_PaintSurface(object sender, SKPaintSurfaceEventArgs e)
         {
-            var surface = e.Surface;
-            var canvas = surface.Canvas;
+            var canvas = e.Surface.Canvas;
 
             canvas.Clear(SKColors.Transparent);
 

@@ -18,8 +18,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Services
         /// </summary>
         public void ShowToast(string message)
         {
-            Toast toast = Toast.MakeText(global::Android.App.Application.Context, message, ToastLength.Long);
-            toast.Show();
+            Toast.MakeText(global::Android.App.Application.Context, message, ToastLength.Long).Show();
         }
         
         /// <summary>

@@ -16,8 +16,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views
 		public NotLoggedInPage ()
 		{
 			Title = ResourceTestFlowMobile.GENERAL_JOBS;
-			NotLoggedInView notLoggedInView = new NotLoggedInView ();
-			Content = notLoggedInView;
+			Content = new NotLoggedInView ();
 		}
 		#endregion
 	}

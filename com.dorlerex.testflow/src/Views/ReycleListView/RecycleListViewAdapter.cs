@@ -79,9 +79,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.ReycleListView
             if (_recycleView.GetItem(index) is TestFlowNG.ViewModels.Tests.TestLineViewModel viewModel)
                 return viewModel;
             
-            var newViewModel = AddItem(index) as TestFlowNG.ViewModels.Tests.TestLineViewModel;
-
-            return newViewModel;
+            return AddItem(index) as TestFlowNG.ViewModels.Tests.TestLineViewModel;
         }
 
         /// <summary>
@@ -137,8 +135,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.ReycleListView
 
         private object AddItem(int position)
         {
-            var obj = _recycleView.AddItem(position);
-            return obj;
+            return _recycleView.AddItem(position);
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
