@@ -31,10 +31,9 @@ namespace Ralsanex.Mvvm {
             List<string> permissionsToRequest = GetPermissionsToRequest(permission);
             if(permissionsToRequest.Count <= 0)
                 return true;
-            List<string> request = permissionsToRequest;
             // The rationale check and the system dialog run on the UI thread, so the request is
             // posted there.
-            TaskRunner.Current.RunOnUiThread(() => RequestPermissions(request.ToArray()));
+            TaskRunner.Current.RunOnUiThread(() => RequestPermissions(permissionsToRequest.ToArray()));
             return null;
 
         }
