@@ -18,8 +18,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Create
         private CustomRadioButton customPredefinedRadioButton;
         private BindableRadioGroup<PredefinedViewModel> predefinedValueRadioGroup;
         /// <summary>
-        /// Shared limit for the Android entry; CustomValueCell sets its own 256 separately, so keep
-        /// the two in step.
+        /// Shared limit for the Android entry and the entry of CustomValueCell.
         /// </summary>
         public const int CustomEntryMaxLength = 256;
 
@@ -273,7 +272,7 @@ namespace Ralsanex.TestFlowNGMobile.App.Views.Create
                 VerticalOptions = LayoutOptions.Center,
                 Margin = new Thickness(20, 0, 0, 0),
                 FontSize = 16,
-                MaxLength = 256,
+                MaxLength = PredefinedListViewPage.CustomEntryMaxLength,
                 IsEnabled = false,
                 Placeholder = ResourceTestFlowMobile.CUSTOM_PREDEFINED_VALUE
             };
