@@ -69,7 +69,7 @@ namespace FipMobile.Ui
         }
         public object SelectedItem
         {
-            get { return (object)GetValue(SelectedItemProperty); }
+            get { return GetValue(SelectedItemProperty); }
             set { SetValue(SelectedItemProperty, value); }
         }
         public string Title

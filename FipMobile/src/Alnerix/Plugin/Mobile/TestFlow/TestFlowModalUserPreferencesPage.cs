@@ -12,7 +12,7 @@ namespace Alnerix.Plugin.Mobile.TestFlow
     class TestFlowModalUserPreferencesPage : ModalPage
     {
         public TestFlowModalUserPreferencesPage(TestFlowUserPreferencesViewModel testFlowUserPreferencesViewModel, CommandFactory commandFactory, ViewModelFactory viewModelFactory) : 
-            base((System.Windows.Input.ICommand)commandFactory.GetCommand<CloseModalPageCommand>(), Ralsanex.Fip.Resources.Properties.Fip.Resources.UserPreferences, new TestFlowUserPreferencesPage(testFlowUserPreferencesViewModel, viewModelFactory))
+            base(commandFactory.GetCommand<CloseModalPageCommand>(), Ralsanex.Fip.Resources.Properties.Fip.Resources.UserPreferences, new TestFlowUserPreferencesPage(testFlowUserPreferencesViewModel, viewModelFactory))
         {
 
         }
