@@ -25,7 +25,7 @@ namespace FipMobile
             container.BindToSelf<BrightnessView>();
             // API level 29 and later use the single-probe disconnected view. Older levels get the
             // multi-probe one.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Q)
                 container.BindAsSingleton<DisconnectedView, SingleProbeDisconnectedView>();
             else
                 container.BindAsSingleton<DisconnectedView, MultiProbeDisconnectedView>();

@@ -33,7 +33,7 @@ namespace FipMobile.UiNew.Pages
             var batteryLevelView = viewFactory.GetView<BatteryLevelView>();
             // Battery level is bound to the view model's Battery property and placed in the focus
             // layout next to the focus controls.
-            batteryLevelView.HeightRequest = 26;
+            batteryLevelView.HeightRequest = FipMobile.Ui.Styles.BatteryHeight;
             batteryLevelView.SetBinding(BindingContextProperty, ProbeViewModel.PropertyBattery);
 
             FocusLayout.Children.Add(batteryLevelView);
