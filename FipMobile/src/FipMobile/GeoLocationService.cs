@@ -80,9 +80,7 @@ namespace FipMobile
             if (_cancellationTokenSource == null)
             {
                 _cancellationTokenSource = new CancellationTokenSource();
-                var isSucess = await BeginStart();
-
-                if (!isSucess && Device.RuntimePlatform == Device.iOS)
+                if (!await BeginStart() && Device.RuntimePlatform == Device.iOS)
                 {
                     return;
                 }

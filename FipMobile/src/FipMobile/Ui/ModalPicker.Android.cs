@@ -127,9 +127,7 @@ namespace FipMobile.Ui
         {
             return new DataTemplate(() =>
             {
-                ModalPickerItemView view = new ModalPickerItemView();
-
-                return view;
+                return new ModalPickerItemView();
             });
         }
 
@@ -184,9 +182,8 @@ namespace FipMobile.Ui
         private void InitGestureRecognizers()
         {
             TapGestureRecognizer recognizer = new TapGestureRecognizer();
-            Command command = new Command(OpenPage);
 
-            recognizer.Command = command;
+            recognizer.Command = new Command(OpenPage);
             GestureRecognizers.Add(recognizer);
         }
 
@@ -200,9 +197,7 @@ namespace FipMobile.Ui
             // completes, not when the modal page closes.
             BackgroundColor = Styles.DORLEREXMediumBlue;
 
-            Page page = CreatePage();
-
-            await Navigation.PushModalAsync(page);
+            await Navigation.PushModalAsync(CreatePage());
 
             BackgroundColor = Color.Transparent;
         }

@@ -70,9 +70,8 @@ namespace FipMobile.ViewModels
 
         public UserPreferencesFieldViewModel(T defaultValue)
         {
-            T defaultVal;
-            FactoryValue = defaultVal = defaultValue;
-            Value = defaultVal;
+            FactoryValue = defaultValue;
+            Value = defaultValue;
         }
 
         public bool CanResetValue

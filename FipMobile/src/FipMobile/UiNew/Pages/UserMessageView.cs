@@ -117,8 +117,7 @@ namespace FipMobile.UiNew.Pages
             var choices = GetChoices(answers);
             if (choices.Length >= 2)
             {
-                var page = Application.Current.MainPage;
-                var question = page.DisplayAlert(title ?? _title, message, GetText(choices[0]), GetText(choices[1]))
+                var question = Application.Current.MainPage.DisplayAlert(title ?? _title, message, GetText(choices[0]), GetText(choices[1]))
                     .ContinueWith(task => task.Result ? choices[0] : choices[1]);
                 Complete(userMessage, question);
                 return;

@@ -62,8 +62,7 @@ namespace FipMobile.ViewModels.Ui
         /// </summary>
         public void ChangeSelectedSegment(Segment segment)
         {
-            var index = _segments.IndexOf(segment);
-            ChangeSelectedSegment(index);
+            ChangeSelectedSegment(_segments.IndexOf(segment));
         }
 
         public void ChangeSelectedSegment(int index)
@@ -95,8 +94,7 @@ namespace FipMobile.ViewModels.Ui
 
         public void EnableSegment(Segment segment, bool enable)
         {
-            var index = _segments.IndexOf(segment);
-            EnableSegment(index, enable);
+            EnableSegment(_segments.IndexOf(segment), enable);
         }
 
         public void EnableSegment(int index, bool enable)

@@ -306,9 +306,7 @@ namespace Alnerix.Plugin.Mobile.TestFlow
 
         private void ChangeModalState(FipApp.States.ApplicationStates appState)
         {
-            var modalState = appState.ModalState;
-
-            switch (modalState)
+            switch (appState.ModalState)
             {
                 case FipApp.States.ModalState.None:
                     {
@@ -357,8 +355,7 @@ namespace Alnerix.Plugin.Mobile.TestFlow
 
                 Log.LogInfo(this, $"RequestModalView: {modalState.ToString()}");
                 // The modal page for the given modal state is shown through the host handle.
-                var modalView = _testFlowViewAdapater.GetPage(modalState);
-                TestFlowHandle.DisplayModalPage(modalView);
+                TestFlowHandle.DisplayModalPage(_testFlowViewAdapater.GetPage(modalState));
             });
         }
 
@@ -624,9 +621,7 @@ namespace Alnerix.Plugin.Mobile.TestFlow
                 testProperties.Results.Files.Add(file);
             }
 
-            var lastFilePath = GetLastFilePath(testProperties.Results);
-
-            return lastFilePath;
+            return GetLastFilePath(testProperties.Results);
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace Alnerix.Plugin.Mobile.TestFlow
                 CurrentView.SetNavigationButtons(_viewFactory.GetView<NavigationLayout>());
                 CurrentView.SetInfoContent(infoView);
                 CurrentView.SetMainContent(view);
-                var toolBarViewModel = _viewModelFactory.GetViewModel<ToolbarViewModel>();
+                _viewModelFactory.GetViewModel<ToolbarViewModel>();
             }
             else if (CurrentView.Content != view)
                 CurrentView.SetMainContent(view);

@@ -74,8 +74,7 @@ namespace FipMobile.Ui.Views.Result
 
                 if (zone.Scratches.Length>0)
                 {
-                    var line = Styles.CreateSeparator();
-                    scratches.Children.Add(line);
+                    scratches.Children.Add(Styles.CreateSeparator());
                 }
 
             }
@@ -116,9 +115,7 @@ namespace FipMobile.Ui.Views.Result
 
                 if (zone.Defects.Length>0)
                 {
-                    var line = Styles.CreateSeparator();
-
-                    defects.Children.Add(line);
+                    defects.Children.Add(Styles.CreateSeparator());
                 }
                 
             }
