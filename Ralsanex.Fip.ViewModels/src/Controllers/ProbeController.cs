@@ -138,8 +138,7 @@ namespace Ralsanex.Fip.ViewModels.Controllers
 
             _sampleSubject.State = SampleState.Saving;
             test.SaveInProgress = true;
-            var testFlowTest = test as TestFlowTest;
-            test.SaveFilePath = testFlowTest?.GetResultFileName();
+            test.SaveFilePath = (test as TestFlowTest)?.GetResultFileName();
             if (!string.IsNullOrEmpty(test.SaveFilePath))
             {
                 MeasureFile.Save(test, test.SaveFilePath);
