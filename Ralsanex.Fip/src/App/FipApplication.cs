@@ -22,8 +22,7 @@ namespace Fip.App
 
         public void Initialize()
         {
-            var storage = Container.Get<IUserPreferencesStorage>();
-            storage.Load(Container.Get<UserPreferencesModel>());
+            Container.Get<IUserPreferencesStorage>().Load(Container.Get<UserPreferencesModel>());
             // A capture the probe asks for goes to the capture command as one asked by the probe.
             Container.Get<IFipDevice>().CaptureRequested += (sender, args) => TaskRunner.Current.RunOnUiThread(() => Container.Get<FipCaptureButtonCommand>().Execute(true));
         }
