@@ -15,16 +15,16 @@ namespace FipMobile.Ui.Views.Result
         {
             // A null result and a result flagged with an analysis error each get their own message
             // instead of the grid.
-            var grid = viewModel.GetResult();
-            if (grid != null)
+            var result = viewModel.GetResult();
+            if (result != null)
             {
-                if (grid.AnalysisError)
+                if (result.AnalysisError)
                 {
                     Content = GetMessageView(Ralsanex.Fip.Resources.Properties.Fip.Resources.AnalysisFailedErrorMessage);
                 }
                 else
                 {
-                    Content = GetInspectionResultGrid(grid, landscape);
+                    Content = GetInspectionResultGrid(result, landscape);
                 }
                 
             }
@@ -124,11 +124,11 @@ namespace FipMobile.Ui.Views.Result
 
             foreach (var zone in result.Zones)
             {
-                var grid1 = new StackLayout();
+                var zoneLayout = new StackLayout();
                 var zoneGrid = new ZoneView(zone, landscape);
-                grid1.Children.Add(zoneGrid);
-                grid1.Children.Add(Styles.CreateSeparator());
-                resultGridLayout.Children.Add(grid1, 0, zoneIndex++);
+                zoneLayout.Children.Add(zoneGrid);
+                zoneLayout.Children.Add(Styles.CreateSeparator());
+                resultGridLayout.Children.Add(zoneLayout, 0, zoneIndex++);
             }
 
             return resultGridLayout;
@@ -150,7 +150,7 @@ namespace FipMobile.Ui.Views.Result
             // titles inside each zone instead.
             if (landscape)
             {
-                var scratchesLabel = new Label
+                var titleLabel = new Label
                 {
                     HorizontalTextAlignment =  TextAlignment.Center,
                     VerticalTextAlignment = TextAlignment.Start,
@@ -161,7 +161,7 @@ namespace FipMobile.Ui.Views.Result
 
                 };
 
-                resultCriteria.Children.Add(scratchesLabel, 0,3,0,1);
+                resultCriteria.Children.Add(titleLabel, 0,3,0,1);
             }
 
             var criteriaLabel =  new Label
