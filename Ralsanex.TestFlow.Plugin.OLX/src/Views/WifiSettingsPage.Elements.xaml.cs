@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace Ralsanex.TestFlow.Plugin.OLX.Views
 {
     /// <summary>
-    /// The named elements that the code-built InitializeComponent (WifiSettingsPage.2) fills, and
+    /// The named elements that the code-built InitializeComponent (WifiSettingsPage.Layout) fills, and
     /// the row template loaders of its two network lists.
     /// </summary>
     public partial class WifiSettingsPage : ContentPage, Common.IGoBackPage
