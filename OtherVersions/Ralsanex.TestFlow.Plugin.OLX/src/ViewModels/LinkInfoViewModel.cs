@@ -370,7 +370,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
         /// does not fail. It reads CurrentResult.OlmMeasurement directly, so it is only called once
         /// both are known to be non-null.
         /// </summary>
-        private bool IsDemarcationSectionLossFailLinkLossPass //#OTD-2797
+        private bool IsDemarcationSectionLossFailLinkLossPass
         {
             get
             {
