@@ -44,8 +44,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.TestFlow
         /// </summary>
         private bool IsOlxTestConfigInTest(string testInputFilePath)
         {
-            var isMatching = Path.GetExtension(testInputFilePath);
-            return string.CompareOrdinal($".{OlxTestConfigurationBetaExtension.ToLowerInvariant()}", isMatching) == 0;
+            var extension = Path.GetExtension(testInputFilePath);
+            return string.CompareOrdinal($".{OlxTestConfigurationBetaExtension.ToLowerInvariant()}", extension) == 0;
         }
     }
 }

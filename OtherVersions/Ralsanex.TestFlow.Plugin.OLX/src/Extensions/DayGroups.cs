@@ -33,11 +33,11 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Extensions
 				var cultureInfo = CultureInfo.CurrentUICulture;
 				currentdate = dateTimeHelper.GetDateTimeNow();
 				var dayIndex = (int)currentdate.DayOfWeek;
-				var path = (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
+				var firstDayOfWeek = (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
 				// Days since the culture's first day of the week; the +7 keeps % non-negative.
 				// Monday first, today Sunday: (7 + (0 - 1)) % 7 = 6.
-				int num = (7 + (dayIndex - path)) % 7;
-				startDateOfWeek = currentdate.Date.AddDays(-num).Date;
+				int daysSinceStartOfWeek = (7 + (dayIndex - firstDayOfWeek)) % 7;
+				startDateOfWeek = currentdate.Date.AddDays(-daysSinceStartOfWeek).Date;
 				groupNames.Add(MeasurementGroupName.Today, Resources.Resources.Today);
 				groupNames.Add(MeasurementGroupName.Yesterday, Resources.Resources.Yesterday);
 				groupNames.Add(MeasurementGroupName.LastWeek, Resources.Resources.LastWeek);
@@ -55,12 +55,12 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Extensions
 				groupNames.Add(MeasurementGroupName.Sunday, Resources.Resources.Sunday);
 				DayGroup.Add(groupNames[MeasurementGroupName.Today]);
 				DayGroup.Add(groupNames[MeasurementGroupName.Yesterday]);
-				if (num > 0)
+				if (daysSinceStartOfWeek > 0)
 				{
 
 					// Days from week start up to the day before yesterday, newest first. Today
-					// Thursday, Monday first: num = 3, so "Tuesday", "Monday".
-					Enumerable.Range(0, num - 1).Select(x => cultureInfo.DateTimeFormat.DayNames[(int)startDateOfWeek.AddDays(x).DayOfWeek])
+					// Thursday, Monday first: daysSinceStartOfWeek = 3, so "Tuesday", "Monday".
+					Enumerable.Range(0, daysSinceStartOfWeek - 1).Select(x => cultureInfo.DateTimeFormat.DayNames[(int)startDateOfWeek.AddDays(x).DayOfWeek])
 					.Reverse().ToList().ForEach(DayGroup.Add);
 				}
 
