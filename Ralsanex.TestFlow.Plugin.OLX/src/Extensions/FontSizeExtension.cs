@@ -16,7 +16,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Extensions
 
         public object ProvideValue(IServiceProvider serviceProvider)
         {
-            var sizeString = Source as string;
+            var sizeString = Source;
 
             // The number in a key is not always the multiplier: "Micro15x" scales by 1.8, while
             // "Micro25x" and "Large25x" scale by 2.5. Any unknown or null key falls back to the

@@ -98,7 +98,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
 
             // Logical width is 360 units, the x of the next square, so after canvas.Scale(scaleX)
             // x coordinates are in those units whatever the pixel width.
-            scaleX = (float)info.Width / squareStartNext;
+            scaleX = info.Width / squareStartNext;
             // Logical height is 70, matching the 70-unit canvas row; y values are multiplied by
             // scaleY / scaleX to undo the uniform scale vertically.
             scaleY = (float)info.Height / 70;

@@ -247,8 +247,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
             // The drawing is laid out on a 360 x 40 logical grid. Only scaleX is applied to the
             // canvas below, so every Y coordinate and radius is multiplied by scaleY / scaleX to
             // turn back into the real height while the X positions stay in logical units.
-            scaleX = (float)(info.Width / 360f);
-            scaleY = (float)(info.Height / 40f);
+            scaleX = info.Width / 360f;
+            scaleY = info.Height / 40f;
             // Length of the line in logical units, lineEndXPosition - lineStartXPosition (335 -
             // 25).
             lineDiff = 310;

@@ -25,7 +25,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views.Converter
             // The cast truncates toward zero. Example: rating 3.5 gives fullStars 3, remainder 0.5
             // and halfStar 4, so indexes 1-3 are full, 4 is half and 5 is empty.
             Int32 fullStars = (Int32)rating;
-            Double remainder = rating - (Double)fullStars;
+            Double remainder = rating - fullStars;
             Int32 halfStar = fullStars + 1;
             // parameter is the 1-based position of this star in the row; a null parameter converts
             // to 0, which always counts as full.
