@@ -160,9 +160,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Android
         {
             try
             {
-                var callBack = new EvalCallBack(messageHub);
-
-                webView.EvaluateJavascript(jString, callBack);
+                webView.EvaluateJavascript(jString, new EvalCallBack(messageHub));
             }
             catch
             {

@@ -143,8 +143,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Interaction
 
 		private async Task PushPage(ApplicationStates.Page page)
 		{
-			Page p = factory.Resolve(page);
-			await PushPageAsync(p);
+			await PushPageAsync(factory.Resolve(page));
 		}
 
 		private async Task PopAllPages(int iPage)
@@ -162,8 +161,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Interaction
 
 		public Task PushPageAsync<TPage>() where TPage : Page
 		{
-			TPage page = factory.Get<TPage>();
-			return Navigation.PushAsync(page);
+			return Navigation.PushAsync(factory.Get<TPage>());
 		}
 
 		public Task PushPageAsync(Page page)
@@ -253,8 +251,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Interaction
 
 		public Task PushModalPageAsync<TPage>() where TPage : Page
 		{
-			TPage page = factory.Get<TPage>();
-			return Navigation.PushModalAsync(page);
+			return Navigation.PushModalAsync(factory.Get<TPage>());
 		}
 
 		public Task PushModalPageAsync<TPage, TViewModel>(TViewModel viewModel) 
@@ -382,8 +379,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Interaction
 		/// </summary>
 		public Task PushPopupAsync<TPopupPage>() where TPopupPage : PopupPage
 		{
-			TPopupPage page = factory.Get<TPopupPage>();
-			return PushPopupAsync(page);
+			return PushPopupAsync(factory.Get<TPopupPage>());
 		}
 
 		/// <summary>

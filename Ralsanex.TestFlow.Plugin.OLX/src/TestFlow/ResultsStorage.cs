@@ -65,8 +65,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.TestFlow
             testInfo.TestProperties.Results.CompletionStatus = TestFlowMobile.SDK.CompletionStatus.Completed;
             testInfo.TestProperties.Results.AcquisitionUtcTime = measureCore.TestRecord.Timestamp.ToUniversalTime();
             
-            var file = new TestFile { FilePath = path };
-            testInfo.TestProperties.Results.Files.Add(file);
+            testInfo.TestProperties.Results.Files.Add(new TestFile { FilePath = path });
 
             transaction.Commit();
         }

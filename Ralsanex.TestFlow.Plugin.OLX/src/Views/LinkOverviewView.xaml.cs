@@ -239,8 +239,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Views
         private void OnCanvasViewPaintSurfaceLine(object sender, SKPaintSurfaceEventArgs args)
         {
             SKImageInfo info = args.Info;
-            var surface = args.Surface;
-            var canvas = surface.Canvas;
+            var canvas = args.Surface.Canvas;
 
             canvas.Clear();
 
