@@ -15,8 +15,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.Commands
 
         private DateTime _lastTapDateTime = DateTime.MinValue;
         public event EventHandler CanExecuteChanged;
-        public int NumberOfTapsRequired { get; set; } = 1;
-        public int MaximumMillisecondsBetweenTaps { get; set; } = 500;
+        public int NumberOfTapsRequired { get; set; } = DefaultNumberOfTapsRequired;
+        public int MaximumMillisecondsBetweenTaps { get; set; } = DefaultMaximumMillisecondsBetweenTaps;
 
         public const int DefaultNumberOfTapsRequired = 1;
         public const int DefaultMaximumMillisecondsBetweenTaps = 500;
