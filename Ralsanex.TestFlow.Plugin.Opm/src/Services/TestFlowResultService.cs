@@ -167,11 +167,11 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
                          .Where(property => property.Key == LOCATION_A || property.Key == LOCATION_B)
                          .Select(property =>
                          {
-                             var iDs = new CustomID();
-                             iDs.Value = property.Value;
-                             iDs.Name = property.Key;
-                             iDs.Level = 0;
-                             return iDs;
+                             var customField = new CustomID();
+                             customField.Value = property.Value;
+                             customField.Name = property.Key;
+                             customField.Level = 0;
+                             return customField;
                          }))
             {
                 test.CustomFields.Add(customId);

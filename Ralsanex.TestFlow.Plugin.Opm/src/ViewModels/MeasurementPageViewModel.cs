@@ -309,28 +309,28 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
 
         private ObservableCollection<MeasurementGroup> DivideListIntoGroup(List<TestRecordModel> measureList)
         {
-            var mgp = new ObservableCollection<MeasurementGroup>();
-            var dayGpr = new DayGroups();
+            var measurementGroups = new ObservableCollection<MeasurementGroup>();
+            var dayGroups = new DayGroups();
             // Groups are emitted in the order DayGroups lists them, and empty days are left out,
             // so a list with results from two days yields two groups.
-            foreach (var grp in dayGpr.DayGroup)
+            foreach (var groupName in dayGroups.DayGroup)
             {
                 MeasurementGroup group =
-                    new MeasurementGroup(grp, grp);
+                    new MeasurementGroup(groupName, groupName);
                 // Each record is tested against every day group; a record whose day name matches
                 // no group is not shown.
                 measureList.Where(
                     measure =>
-                            string.Equals(dayGpr.FindGroupName(measure.DateTime), grp, StringComparison.CurrentCultureIgnoreCase))
+                            string.Equals(dayGroups.FindGroupName(measure.DateTime), groupName, StringComparison.CurrentCultureIgnoreCase))
                     .ToList()
                     .ForEach(x => group.Add(x));
                 if (group.Count > 0)
                 {
-                    mgp.Add(group);
+                    measurementGroups.Add(group);
                 }
             }
 
-            return mgp;
+            return measurementGroups;
         }
 
         public ICommand ButtonOkCommand { get; }

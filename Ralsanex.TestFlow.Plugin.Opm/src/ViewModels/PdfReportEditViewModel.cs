@@ -12,7 +12,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
     using System.Linq;
     using System.Windows.Input;
     using Xamarin.Forms;
-    using rr = Ralsanex.TestFlow.Plugin.Opm.Resources.Resources;
+    using Resources = Ralsanex.TestFlow.Plugin.Opm.Resources.Resources;
 
     /// <summary>
     /// Edit form for the report fields. It writes the values back into the current measurement,
@@ -27,23 +27,23 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
         private string information = string.Empty;
         public ICommand CreatePdfReportCommand { get; }
         public ICommand CancelClickCommand { get; }
-        public string TitleCancel => rr.Cancel;
-        public string TitleReportDetails => rr.ReportDetails;
-        public string TitleJobId => rr.JobId;
-        public string TitleOperator => rr.Operator;
-        public string TitleOperatorB => rr.OperatorB;
-        public string TitleCustomer => rr.Customer;
-        public string TitleLocation => rr.Location;
-        public string TitleLocationB => rr.LocationB;
-        public string TitleFiberId => rr.FiberId;
-        public string TitleComments => rr.Comments;
-        public string MeasurementDate => rr.MeasurementDate;
-        public string UnitModelName => rr.UnitModel;
+        public string TitleCancel => Resources.Cancel;
+        public string TitleReportDetails => Resources.ReportDetails;
+        public string TitleJobId => Resources.JobId;
+        public string TitleOperator => Resources.Operator;
+        public string TitleOperatorB => Resources.OperatorB;
+        public string TitleCustomer => Resources.Customer;
+        public string TitleLocation => Resources.Location;
+        public string TitleLocationB => Resources.LocationB;
+        public string TitleFiberId => Resources.FiberId;
+        public string TitleComments => Resources.Comments;
+        public string MeasurementDate => Resources.MeasurementDate;
+        public string UnitModelName => Resources.UnitModel;
         public string TitleCreate
         {
             get
             {
-                pdfReportEdit = rr.Create;
+                pdfReportEdit = Resources.Create;
                 // Android shows this button label in upper case, while the section titles below
                 // are upper-cased on iOS only.
                 return Device.RuntimePlatform == Device.Android ? pdfReportEdit.ToUpper() : pdfReportEdit;
@@ -55,7 +55,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
         {
             get
             {
-                measurementName = rr.Title;
+                measurementName = Resources.Title;
                 return Device.RuntimePlatform == Device.iOS ? measurementName.ToUpper() : measurementName;
             }
         }
@@ -63,7 +63,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
         {
             get
             {
-                identifiers = rr.Identifiers;
+                identifiers = Resources.Identifiers;
                 return Device.RuntimePlatform == Device.iOS ? identifiers.ToUpper() : identifiers;
             }
         }
@@ -71,7 +71,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
         {
             get
             {
-                information = rr.AdditionalInformation;
+                information = Resources.AdditionalInformation;
                 return Device.RuntimePlatform == Device.iOS ? information.ToUpper() : information;
             }
         }
@@ -146,7 +146,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
             set => Set(value);
         }
 
-        public string UnitSerialName => rr.UnitSerialName;
+        public string UnitSerialName => Resources.UnitSerialName;
 
         public string UnitSerialNumber
         {
