@@ -45,8 +45,7 @@ namespace Ralsanex.Opm.Core
         public static byte[] EncodeToByteArray(this string[] data)
         {
             var jsonData = JsonConvert.SerializeObject(new { SupportedTests = data });
-            var bytes = Encoding.ASCII.GetBytes(jsonData);
-            return bytes;
+            return Encoding.ASCII.GetBytes(jsonData);
         }
     }
 }

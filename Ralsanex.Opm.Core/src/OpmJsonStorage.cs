@@ -325,8 +325,7 @@ namespace Ralsanex.Opm.Core
                   // The reader is not disposed, so the caller's stream stays open. StreamReader
                   // detects the encoding and otherwise defaults to UTF-8.
                   var jsonTextReader = new MyJsonTextReader(new StreamReader(stream), nameLookup);
-                  var value = serializer.Deserialize(jsonTextReader, objectType);
-                  return value;
+                  return serializer.Deserialize(jsonTextReader, objectType);
                }
                catch(JsonReaderException e) 
                {
@@ -371,8 +370,7 @@ namespace Ralsanex.Opm.Core
                // The cast throws when the argument is not a JToken. The same error happens when a
                // null argument reaches the reader.
                var jTokenReader = new MyJTokenReader((JToken)jsonObject);
-               var value = serializer.Deserialize(jTokenReader, objectType);
-               return value;
+               return serializer.Deserialize(jTokenReader, objectType);
             }
             
             public object SaveToJsonObject(object value)
