@@ -115,8 +115,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 			byte[] value = await Adapter.GetValueAsync(Session, GattUuids.FirmwareUpdateService, GattUuids.SoftwareTags);
 
 			// The device value may carry trailing NUL padding, which is removed here.
-			string ret = Encoding.UTF8.GetString(value).TrimEnd(new char[] { nullExtraCharacter });
-			return ret;
+			return Encoding.UTF8.GetString(value).TrimEnd(new char[] { nullExtraCharacter });
 		}
 
 		/// <summary>
@@ -128,9 +127,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 
 			byte[] value = await Adapter.GetValueAsync(Session, GattUuids.FirmwareUpdateService, GattUuids.FirmwareUpdateState);
 			// Only the first byte is used as the state.
-			byte ret = value[0];
-
-			return ret;
+			return value[0];
 		}
 
 		/// <summary>

@@ -107,9 +107,7 @@ namespace Ralsanex.Opm.BleDeviceApi
         {
             try
             {
-                var result = await action();
-
-                return result;
+                return await action();
             }
             catch (CharacteristicReadException ex)
             {
