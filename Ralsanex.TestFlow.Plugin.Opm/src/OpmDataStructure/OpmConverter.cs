@@ -19,8 +19,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.OpmDataStructure
 
         private static TestVerdict ApplyGlobalVerdict(IOpmMeasurement measurement)
         {
-            var result = measurement.Status;
-            return result;
+            return measurement.Status;
         }
 
         /// <summary>

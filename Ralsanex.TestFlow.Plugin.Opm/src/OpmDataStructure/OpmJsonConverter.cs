@@ -121,8 +121,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.OpmDataStructure
 
         private OpmOpticalMeasurement MeasureCoreToLocalReportBriefInfoModel(MeasureCore measureCore)
         {
-            var briefInfo = OpmConverter.ToOpticalMeasurement(measureCore);
-            return briefInfo;
+            return OpmConverter.ToOpticalMeasurement(measureCore);
         }
     }
 }

@@ -21,8 +21,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views
         {
             this.InitializeComponent();
             // The view model is resolved here, not passed in.
-            DeviceListViewModel vm = Factory.IocInstance.Get<DeviceListViewModel>();
-            this.BindingContext = vm;
+            this.BindingContext = Factory.IocInstance.Get<DeviceListViewModel>();
         }
 
         /// <summary>

@@ -55,8 +55,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views
                     // one more character until none of the three remain.
                     if (temText.Contains("\'") ||temText.Contains("\"") || temText.Contains("\\"))
                     {
-                        var tempLength = viewSender.Text.Length - 1;
-                        viewSender.Text = temText.Substring(0, tempLength);
+                        viewSender.Text = temText.Substring(0, viewSender.Text.Length - 1);
                     }
                     return;
                 }
@@ -69,9 +68,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Views
                 if (ValidationCharacter.IsInValidString(viewSender.Text))
                 {
                     var tempText = viewSender.Text;
-                    var tempLength = viewSender.Text.Length - 1;
                     //e.NewTextValue contains last character => to remove it
-                    viewSender.Text = tempText.Substring(0, tempLength);
+                    viewSender.Text = tempText.Substring(0, viewSender.Text.Length - 1);
                     //show alert info
                     viewModel.ShowCharInvalidMessage();
 
