@@ -50,10 +50,9 @@ namespace IocFramework
 
             if (suppressTransientWarning)
             {
-                var r = container.GetRegistration(typeof(T));
                 // Only transient registrations of disposable types raise this warning, because the
                 // container never disposes transient instances.
-                r.Registration.SuppressDiagnosticWarning(DiagnosticType.DisposableTransientComponent,
+                container.GetRegistration(typeof(T)).Registration.SuppressDiagnosticWarning(DiagnosticType.DisposableTransientComponent,
                     "Reason of suppression");
             }
         }
