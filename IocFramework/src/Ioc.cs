@@ -152,13 +152,13 @@ namespace IocFramework
             // runs just for the bound component.
             container.RegisterInitializer(i =>
                 {
-                    onActivate((IIoc)this, (T2)i.Instance);
+                    onActivate(this, (T2)i.Instance);
 
                     // Deactivation is tied to the container scope, which ends when the container
                     // is disposed together with its singletons.
                     if (onDeactivate != null)
                         container.ContainerScope
-                            .WhenScopeEnds(() => onDeactivate((IIoc)this, (T2)i.Instance));
+                            .WhenScopeEnds(() => onDeactivate(this, (T2)i.Instance));
                 },
                 ic => typeof(T2).IsAssignableFrom(ic.Registration.ImplementationType));
         }
