@@ -141,7 +141,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 			// on common platforms). For example, a size of 1000 gives 04 E8 03 00 00 00 00 00 00.
 			byte[] bffwSize = BitConverter.GetBytes(fileSize);
 			byte[] packet = new byte[9];
-			packet[0] = 0x04;
+			packet[0] = FirmwareUpdateCommandOpcode.OPCODE_RESERVE_FIRMWARE_SPACE;
 			Buffer.BlockCopy(bffwSize, 0, packet, 1, bffwSize.Length);
 
 			cancellationToken.ThrowIfCancellationRequested();
@@ -197,7 +197,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 						{
 							packet = new byte[bytesLeftToTransfer + 1];
 						}
-						packet[0] = 0x01;
+						packet[0] = FirmwareUpdateCommandOpcode.OPCODE_PUSH_NEW_FIRMWARE_DATA;
 						long chunkStart = firmwareByteStream.Position;
 						firmwareByteStream.Read(packet, 1, packet.Length - 1);
 						try
@@ -239,7 +239,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 				}
 
 				byte[] packet = new byte[1 + hash.Length];
-				packet[0] = 0x02;
+				packet[0] = FirmwareUpdateCommandOpcode.OPCODE_VALIDATE_FIRMWARE_DATA;
 				Buffer.BlockCopy(hash, 0, packet, 1, hash.Length);
 				cancellationToken.ThrowIfCancellationRequested();
 				await Adapter.CallToDeviceAsync(Session, GattUuids.FirmwareUpdateService, GattUuids.FirmwareUpdateCommand, packet, cancellationToken);
@@ -260,7 +260,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 			try
 			{
 				byte[] packet = new byte[1];
-				packet[0] = 0x03;
+				packet[0] = FirmwareUpdateCommandOpcode.OPCODE_UPDATE_FIRMWARE_DATA;
 				cancellationToken.ThrowIfCancellationRequested();
 				await Adapter.CallToDeviceAsync(Session, GattUuids.FirmwareUpdateService, GattUuids.FirmwareUpdateCommand, packet, cancellationToken);
 			}
@@ -276,7 +276,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 		public async Task ResetFirmwareData()
 		{
 			byte[] packet = new byte[1];
-			packet[0] = 0x05;
+			packet[0] = FirmwareUpdateCommandOpcode.OPCODE_RESET_FIRMWARE_DATA;
 			// This uses the service's own token rather than a caller's, so cancelling an update
 			// does not cancel the reset.
 			await Adapter.CallToDeviceAsync(Session, GattUuids.FirmwareUpdateService, GattUuids.FirmwareUpdateCommand, packet, cancellationSourceForReset.Token);
@@ -318,7 +318,7 @@ namespace Ralsanex.Opm.BleDeviceApi
 			}
 			else
 			{
-				packet[0] = 0x20;
+				packet[0] = FirmwareCheckForUpdateOpcode.OPCODE_RESPONSE_CODE;
 				// This byte is 1 when a new version is available and 0 otherwise.
 				packet[1] = Convert.ToByte(isNewVersionAvailable);
 				Buffer.BlockCopy(fieldToSendArray, 0, packet, 2, fieldToSendArray.Length);
