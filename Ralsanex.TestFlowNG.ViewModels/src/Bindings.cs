@@ -271,8 +271,7 @@ namespace Ralsanex.TestFlowNG.ViewModels
 
 			public void SetApplication<T>(T application) where T : IApplication
 			{
-				// The cast is always valid because T is constrained to IApplication.
-				Application = (IApplication)application;
+				Application = application;
 			}
 		}
 	}

@@ -49,7 +49,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
                 }
             }
 
-            ((CompleteJobCommand)commandFactory.Get<CompleteJobCommand>()).Execute(null);
+            commandFactory.Get<CompleteJobCommand>().Execute(null);
 
             return;
         }

@@ -59,7 +59,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
                 }
              }
 
-            ((CompleteJobCommand)commandFactory.Get<CompleteJobCommand>()).Execute(null);
+            commandFactory.Get<CompleteJobCommand>().Execute(null);
 
         }
     }

@@ -35,7 +35,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             this.selfAssignJobViewModel = selfAssignJobViewModel;
             this.authentication = authentication;
 
-            ((NotifierObject)this.selfAssignJobViewModel).PropertyChanged += SelfAssignJobViewModelOnPropertyChanged;
+            this.selfAssignJobViewModel.PropertyChanged += SelfAssignJobViewModelOnPropertyChanged;
         }
 
         /// <summary>

@@ -269,7 +269,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Extensions
 		public void Initialize(TestExtensionProxy extension, TestFlowToolViewProxy view)
 		{
 			GetTestExtensionInfo().Initialize(extension, view);
-			MainView = ((TestFlowViewProxy<ITestFlowToolView>)view).MainView;
+			MainView = view.MainView;
 		}
 	}
 
