@@ -74,9 +74,9 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
         /// </summary>
         public ICommand GetOpenWebPageCommand(string urlAddress)
         {
-            OpenWebPage email = Get<OpenWebPage>();
-            email.Initialize(urlAddress);
-            return email;
+            OpenWebPage command = Get<OpenWebPage>();
+            command.Initialize(urlAddress);
+            return command;
         }
     }
 }

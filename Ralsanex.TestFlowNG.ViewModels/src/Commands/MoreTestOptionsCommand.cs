@@ -38,8 +38,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
                 // Runs off the UI thread because ShowDialogAndWait blocks until the user answers.
                 Mvvm.TaskRunner.Current.RunNotOnUiThread(delegate {
                     testItemViewModel.IsTestLongPressed = true;
-                    var editJobsMenuDialog = dialogService.GetDialogInfo(DialogMessage.DisplayTestOperations);
-                    var response = dialogService.ShowDialogAndWait(editJobsMenuDialog);
+                    var testOperationsMenuDialog = dialogService.GetDialogInfo(DialogMessage.DisplayTestOperations);
+                    var response = dialogService.ShowDialogAndWait(testOperationsMenuDialog);
 
                     // Any response other than Other clears the flag right away.
                     if (response.Response == Mvvm.Dialog.DialogResponse.Other)

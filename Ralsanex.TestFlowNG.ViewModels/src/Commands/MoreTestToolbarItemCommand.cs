@@ -28,8 +28,8 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
             // Off the UI thread so the blocking dialog wait does not freeze the screen.
             Mvvm.TaskRunner.Current.RunNotOnUiThread(delegate
             {
-                var editJobsMenuDialog = dialogService.GetDialogInfo(DialogMessage.TestPageMenu);
-                var response = dialogService.ShowDialogAndWait(editJobsMenuDialog);
+                var testPageMenuDialog = dialogService.GetDialogInfo(DialogMessage.TestPageMenu);
+                var response = dialogService.ShowDialogAndWait(testPageMenuDialog);
 
                 if (response.Response == Mvvm.Dialog.DialogResponse.Other)
                 {

@@ -593,7 +593,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Services
             JobStatusViewModel jobStatus = job.JobViewModelsContainer.GetJobStatus();
             // With no counted verdicts, remaining is reported as 100 percent instead of the
             // status's own undone percentage.
-            int totes = jobStatus.UnkownCount + jobStatus.FailCount + jobStatus.PassCount;
+            int countedVerdicts = jobStatus.UnkownCount + jobStatus.FailCount + jobStatus.PassCount;
             measurement.TestsStats = new TestsStats
             {
                 Count = job.Job.Tests.Count(),
@@ -620,7 +620,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Services
                 Remaining = new TestsStatsRemaining
                 {
                     Count = job.Job.Tests.Count(t => t.Verdict == TestVerdict.Unknown),
-                    Percentage = totes == 0 ? MAX_PERCENTAGE : jobStatus.UnDoneVerdictPercentage,
+                    Percentage = countedVerdicts == 0 ? MAX_PERCENTAGE : jobStatus.UnDoneVerdictPercentage,
                 },
             };
         }

@@ -24,7 +24,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Tests
         
         private readonly OpenInJobTestExtensionCommand _openTestExtension;
         private readonly EditTestCommentCommand _editTestComment;
-        private readonly MoreTestOptionsCommand _moreTestComment;
+        private readonly MoreTestOptionsCommand _moreTestOptions;
         private readonly ViewTestAttachmentCommand _viewTestAttachmentCommand;
         private readonly Ralsanex.Mvvm.Lazy<ICommand> _viewAttachmentCommand;
         private readonly DeleteIdentifierCommand _deleteIdentifierCommand;
@@ -37,7 +37,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Tests
         /// <summary>
         /// Per category: the job's tests for that category, computed once and then cached.
         /// </summary>
-        private readonly Dictionary<Guid, List<ITest>> _testsByCategory2;
+        private readonly Dictionary<Guid, List<ITest>> _jobTestsByCategory;
 
         // populated after the creation
         private TestHeadersViewModel _headersViewModel;
@@ -52,12 +52,12 @@ namespace Ralsanex.TestFlowNG.ViewModels.Tests
         {
             _openTestExtension = commandFactory.Get<OpenInJobTestExtensionCommand>();
             _editTestComment = commandFactory.Get<EditTestCommentCommand>();
-            _moreTestComment = commandFactory.Get<MoreTestOptionsCommand>();
+            _moreTestOptions = commandFactory.Get<MoreTestOptionsCommand>();
             _viewTestAttachmentCommand = commandFactory.Get<ViewTestAttachmentCommand>();
             _deleteIdentifierCommand = commandFactory.Get<DeleteIdentifierCommand>();
 
             _testsByCategory = new Dictionary<Guid, TestItemByCategoryOnDemandList>();
-            _testsByCategory2 = new Dictionary<Guid, List<ITest>>();
+            _jobTestsByCategory = new Dictionary<Guid, List<ITest>>();
 
             _dirtyTests = new List<TestItemViewModel>();
         }
@@ -79,7 +79,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Tests
         public void Dispose()
         {
             _testsByCategory.Clear();
-            _testsByCategory2.Clear();
+            _jobTestsByCategory.Clear();
             _dirtyTests.Clear();
             // Setting this to null lets the next CreateTestLinesViewModel rebuild the lines and
             // capture a new job, headers and callback.
@@ -230,7 +230,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Tests
             // the header found just above.
             var index = currentHeader.IndexOf(currentSelectedCategory);
 
-            var testItem = new TestItemViewModel(test, currentSelectedCategory, index, _onVerdictChange, _openTestExtension, _editTestComment, _moreTestComment, _viewTestAttachmentCommand);
+            var testItem = new TestItemViewModel(test, currentSelectedCategory, index, _onVerdictChange, _openTestExtension, _editTestComment, _moreTestOptions, _viewTestAttachmentCommand);
 
             list.AddItem(testItem);
 
@@ -239,10 +239,10 @@ namespace Ralsanex.TestFlowNG.ViewModels.Tests
 
         public List<ITest> GetTestByCategory(Guid category)
         {
-            if (!_testsByCategory2.TryGetValue(category, out var list))
+            if (!_jobTestsByCategory.TryGetValue(category, out var list))
             {
                 list = _job.Tests.Where(x => x.TestCategory == category).ToList();
-                _testsByCategory2[category] = list;
+                _jobTestsByCategory[category] = list;
             }
             return list;
         }
