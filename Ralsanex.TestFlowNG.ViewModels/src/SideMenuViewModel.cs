@@ -58,8 +58,7 @@ namespace Ralsanex.TestFlowNG.ViewModels
                 {
                     foreach (var extension in extensionContainer.GetExtensionsByFeature(SupportedFeature.ToolView))
                     {
-                        var offJobCommand = commandFactory.GetOpenOffJobExtensionCommand(extension);
-                        offJobItems.Add(new ToolExtensionCommandViewModel(offJobCommand));
+                        offJobItems.Add(new ToolExtensionCommandViewModel(commandFactory.GetOpenOffJobExtensionCommand(extension)));
                     }
 
                     // Setting the property on the UI thread raises its change notification there,

@@ -85,8 +85,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
         {
             TaskRunner.Current.RunNotOnUiThread(() =>
             {
-                Guid testUid = testItem.TestObjectUniqueIdentifier;
-                ITestOperations testOperations = jobManager.GetTestOperationsFor(testUid);
+                ITestOperations testOperations = jobManager.GetTestOperationsFor(testItem.TestObjectUniqueIdentifier);
                 if (testOperations == null)
                 {
                     return;

@@ -326,8 +326,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Comments
 
             if (_currentTestItem.HasComments)
             {
-                var comment = _currentTestItem.GetTestComment();
-                UpdateSelectedComment(comment);
+                UpdateSelectedComment(_currentTestItem.GetTestComment());
             }
         }
     }

@@ -154,8 +154,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Common
       // online, so offline refreshes keep the last stored date.
       if (lastSyncedDateTime != null && _userConfirmed)
       {
-        var localDate = lastSyncedDateTime.Value.ToLocalTime();
-        var date = localDate.ToShortDateString();
+        var date = lastSyncedDateTime.Value.ToLocalTime().ToShortDateString();
         
         var time = _infoService.ConvertToDeviceTimeFormat(lastSyncedDateTime.Value.ToLocalTime());
 

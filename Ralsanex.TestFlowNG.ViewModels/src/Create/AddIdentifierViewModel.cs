@@ -80,8 +80,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Create
             if (PreviewIdentifierList.Count > 5)
             {
                 var list = PreviewIdentifierList.GetRange(0, 2);
-                var valueToBeAdded = "---";
-                list.Add(valueToBeAdded);
+                list.Add("---");
                 list.AddRange(PreviewIdentifierList.GetRange(PreviewIdentifierList.Count - 2, 2));
                 UpdatePreviewList(list);
             }

@@ -250,8 +250,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
 
         public void RefreshAttachment()
         {
-            var hasAttachment = Job.Attachments.Any();
-            HasAttachment = hasAttachment;
+            HasAttachment = Job.Attachments.Any();
         }
 
         private void RefreshComment(JobModel jobModel)
@@ -673,8 +672,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
             // comparison with string.Empty.
             if (userComment != null && userComment.Comment != string.Empty)
             {
-                var commentPair = new KeyValuePair<string, string>("Comment", userComment.Comment);
-                list.Add(commentPair);
+                list.Add(new KeyValuePair<string, string>("Comment", userComment.Comment));
             }
 
             properties.Identifiers = list;

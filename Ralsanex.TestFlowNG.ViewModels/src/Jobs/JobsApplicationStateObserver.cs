@@ -106,8 +106,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Jobs
 							    _appStates.PopModalPage();
 								break;
 							default:
-                                var currentPopupPage = _appStates.CurrentPopupPage;
-                                switch (currentPopupPage)
+                                switch (_appStates.CurrentPopupPage)
                                 {
                                     case ApplicationStates.PopupPage.DuplicateJob:
                                     case ApplicationStates.PopupPage.SelfAssignJob:

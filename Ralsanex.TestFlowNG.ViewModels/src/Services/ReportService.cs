@@ -259,8 +259,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Services
                     List<List<ITest>> listOfSegregatedResults = GetResultsList(selectedJob.Job, testCategories);
                     foreach (List<ITest> testList in listOfSegregatedResults)
                     {
-                        List<string> sortedResultList = await GetSortedResultList(testList, token);
-                        resultIds.AddRange(sortedResultList);
+                        resultIds.AddRange(await GetSortedResultList(testList, token));
                     }
                 }
                 if (resultIds.Any())
@@ -478,9 +477,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Services
             reportModel.Parameters.TemplateId = templateId;
             reportModel.Parameters.TimeZone = GetTimezoneInfo();
 
-            var distanceUnit = userPreferences.IsMetricSelected() ? UNIT_METER : UNIT_FEET;
-
-            reportModel.Parameters.DistanceUnit = distanceUnit;
+            reportModel.Parameters.DistanceUnit = userPreferences.IsMetricSelected() ? UNIT_METER : UNIT_FEET;
             reportModel.Parameters.Locale = localCultureInfoService.GetCultureName();
             reportModel.Metadata.JobId = jobViewModel.JobGuid.ToString();
 

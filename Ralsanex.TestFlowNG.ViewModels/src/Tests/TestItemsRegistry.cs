@@ -205,8 +205,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Tests
             // view model for the same test before creating one.
             if (!_testsByCategory.TryGetValue(testCategory, out var testOnDemandList))
             {
-                var assocatedTests = GetTestByCategory(testCategory);
-                testOnDemandList = new TestItemByCategoryOnDemandList(testIdentifiers, assocatedTests, testCategory, this);
+                testOnDemandList = new TestItemByCategoryOnDemandList(testIdentifiers, GetTestByCategory(testCategory), testCategory, this);
                 _testsByCategory[testCategory] = testOnDemandList;
             }
             else

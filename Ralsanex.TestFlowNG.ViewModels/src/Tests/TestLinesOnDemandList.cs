@@ -30,8 +30,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Tests
 
         protected override TestLineViewModel CreateItem(int index)
         {
-            var identifier = _testIdentifiers.ElementAt(index);
-            return _registry.CreateTestLineViewModel(_testIdentifiers, identifier);
+            return _registry.CreateTestLineViewModel(_testIdentifiers, _testIdentifiers.ElementAt(index));
         }
     }
 }
