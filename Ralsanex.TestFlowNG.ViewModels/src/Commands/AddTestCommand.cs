@@ -37,10 +37,10 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
         {
             // Example: 999 identifiers still open the form, while 1000 shows the limit message
             // with 1000 filled in.
-            if (jobsViewModel.SelectedJob.Job.TestIdentifiers.Count >= 1000)
+            if (jobsViewModel.SelectedJob.Job.TestIdentifiers.Count >= AddIdentifierViewModel.MAX_IDENTIFIER_LIMIT)
             {
                 var dialoginfo = testFlowDialogService.GetDialogInfo(DialogMessage.TestExceedingMaxIdentifierLimit);
-                dialoginfo.Message = string.Format(ResourceTestFlowMobile.TEST_EXCEEDING_MAX_IDENTIFIER_LIMIT, 1000);
+                dialoginfo.Message = string.Format(ResourceTestFlowMobile.TEST_EXCEEDING_MAX_IDENTIFIER_LIMIT, AddIdentifierViewModel.MAX_IDENTIFIER_LIMIT);
                 testFlowDialogService.ShowDialog(dialoginfo);
             }
             else if (jobsViewModel.SelectedJob.IsAnyTestAttentionRequestInProgress())
@@ -64,7 +64,7 @@ namespace Ralsanex.TestFlowNG.ViewModels.Commands
                     {
                         testFlowDialogService.ShowDialog(DialogMessage.TestSynchronizationInProgress);
                     }
-                    else if (jobsViewModel.SelectedJob.Job.TestIdentifiers.Count < 1000)
+                    else if (jobsViewModel.SelectedJob.Job.TestIdentifiers.Count < AddIdentifierViewModel.MAX_IDENTIFIER_LIMIT)
                     {
                         appStates.PushModalPage(ApplicationStates.ModalPage.BaseJobTestCreation);
                     }
