@@ -120,22 +120,8 @@ namespace Ralsanex.TestFlow.Persistency
         IConfigurationFile ReadConfigurationFile(Guid id)
         {
             // Looks the row up by its ObjectUniqueIdentifier; returns null when there is none.
-            return ReadByObjectId(id);
-        }
-        IConfigurationFile ReadByObjectId(Guid objectUniqueIdentifier)
-        {
-            Guid dependentEntityGuid;
-            using (var sqliteCommand = m_sqliteConnectionAdapter.CreateSQLiteCommand("SELECT DependentEntityGuid FROM ConfigurationFile where ObjectUniqueIdentifier = :objectUniqueIdentifier"))
-            {
-                sqliteCommand.Parameters.AddWithValue("objectUniqueIdentifier", objectUniqueIdentifier);
-                using (var reader = sqliteCommand.ExecuteReader())
-                {
-                    if (!reader.Read())
-                        return null;
-                    dependentEntityGuid = (Guid)reader["DependentEntityGuid"];
-                }
-            }
-            return Read(dependentEntityGuid).Find(x => x.ObjectUniqueIdentifier == objectUniqueIdentifier);
+            Guid? dependentEntityGuid = Utility.ReadDependentEntityGuid(m_sqliteConnectionAdapter, "ConfigurationFile", id);
+            return dependentEntityGuid == null ? null : Read(dependentEntityGuid.Value).Find(x => x.ObjectUniqueIdentifier == id);
         }
         void UpdateSyncStatus(Guid objectUniqueIdentifier, byte syncState)
         {
@@ -286,7 +272,7 @@ namespace Ralsanex.TestFlow.Persistency
                 {
                     // The old row must be read before INSERT OR REPLACE overwrites it, or the
                     // history would hold the new values instead of the previous ones.
-                    IConfigurationFile oldConfigFile = ReadByObjectId(jobEntity.ObjectUniqueIdentifier) ?? m_persistencyJobEntityFactory.CreateConfigurationFile();
+                    IConfigurationFile oldConfigFile = ReadConfigurationFile(jobEntity.ObjectUniqueIdentifier) ?? m_persistencyJobEntityFactory.CreateConfigurationFile();
                     UpdateHistoryTable(oldConfigFile, dependentEntityUniqueId);
                 }
                 using (var sqliteCommand = m_sqliteConnectionAdapter.CreateSQLiteCommand())

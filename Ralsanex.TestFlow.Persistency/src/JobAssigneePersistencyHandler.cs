@@ -374,19 +374,8 @@ namespace Ralsanex.TestFlow.Persistency
         /// </summary>
         private IAssignee ReadAssignee(Guid id)
         {
-            Guid ownerId;
-            using (var command = m_sqLiteConnectionAdapter.CreateSQLiteCommand())
-            {
-                command.CommandText = "SELECT DependentEntityGuid FROM Assignee where ObjectUniqueIdentifier = @objectUniqueIdentifier";
-                command.Parameters.AddWithValue("@objectUniqueIdentifier", id);
-                using (var reader = command.ExecuteReader())
-                {
-                    if (!reader.Read())
-                        return null;
-                    ownerId = (Guid)reader["DependentEntityGuid"];
-                }
-            }
-            return Read(ownerId)
+            Guid? ownerId = Utility.ReadDependentEntityGuid(m_sqLiteConnectionAdapter, "Assignee", id);
+            return ownerId == null ? null : Read(ownerId.Value)
               .Find(x => x.ObjectUniqueIdentifier == id);
         }
 

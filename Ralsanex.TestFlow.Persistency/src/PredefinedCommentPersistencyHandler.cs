@@ -334,19 +334,8 @@ namespace Ralsanex.TestFlow.Persistency
            // The parent Guid of the comment is looked up first, then Read returns the comments of
            // that parent and Find picks the one whose own Guid is id. The result is null when no
            // row has that Guid.
-           Guid dependentEntityGuid;
-           using (var command = m_sqliteConnectionAdapter.CreateSQLiteCommand())
-           {
-               command.CommandText = @"SELECT DependentEntityGuid FROM PredefinedComment where ObjectUniqueIdentifier = :objectUniqueIdentifier";
-               command.Parameters.AddWithValue("objectUniqueIdentifier", id);
-               using (var reader = command.ExecuteReader())
-               {
-                   if (!reader.Read())
-                       return null;
-                   dependentEntityGuid = (Guid)reader["DependentEntityGuid"];
-               }
-           }
-           return this.Read(dependentEntityGuid).Find( x=> x.ObjectUniqueIdentifier == id);
+           Guid? dependentEntityGuid = Utility.ReadDependentEntityGuid(m_sqliteConnectionAdapter, "PredefinedComment", id);
+           return dependentEntityGuid == null ? null : this.Read(dependentEntityGuid.Value).Find( x=> x.ObjectUniqueIdentifier == id);
         }
 
 

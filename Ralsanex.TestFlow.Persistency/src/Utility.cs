@@ -2,6 +2,7 @@ namespace Ralsanex.TestFlow.Persistency
 {
     using System;
     using System.Globalization;
+    using Ralsanex.TestFlow.JobManager.Definitions;
 
     /// <summary>
     /// Writing and parsing share one fixed format with seven fraction digits, so a stored value
@@ -9,6 +10,22 @@ namespace Ralsanex.TestFlow.Persistency
     /// </summary>
     internal static class Utility
     {
+        /// <summary>
+        /// The DependentEntityGuid of the table's row with this ObjectUniqueIdentifier, or null when
+        /// there is no such row.
+        /// </summary>
+        public static Guid? ReadDependentEntityGuid(ISQLiteConnectionAdapter sqliteConnectionAdapter, string table, Guid objectUniqueIdentifier)
+        {
+            using (var command = sqliteConnectionAdapter.CreateSQLiteCommand("SELECT DependentEntityGuid FROM " + table + " where ObjectUniqueIdentifier = @objectUniqueIdentifier"))
+            {
+                command.Parameters.AddWithValue("@objectUniqueIdentifier", objectUniqueIdentifier);
+                using (var reader = command.ExecuteReader())
+                {
+                    return reader.Read() ? (Guid)reader["DependentEntityGuid"] : (Guid?)null;
+                }
+            }
+        }
+
         public static string GetSqLiteDateString(DateTime dateTime)
         {
             // The 'Z' is a literal and the value is not converted to UTC; the caller must pass a
