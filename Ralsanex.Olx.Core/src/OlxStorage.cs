@@ -87,16 +87,13 @@ namespace Ralsanex.Olx.Core
                 try 
                 {
                     olxStorage.SaveOlmMeasurement(olmMeasurement, tempFileName, overwrite, options);
-                    // File.Replace swaps the temp file in without deleting the target first;
-                    // File.Move is used when there is no existing target to replace.
-                    if (File.Exists(fileName))
-                        File.Replace(tempFileName, fileName, null);
-                    else
-                        File.Move(tempFileName, fileName);
+                    // The temp file takes the target's place in one move, without deleting the
+                    // target first.
+                    File.Move(tempFileName, fileName, true);
                 }
                 finally 
                 {
-                    // After a successful replace or move the temp file no longer exists and File.Delete
+                    // After a successful move the temp file no longer exists and File.Delete
                     // ignores missing files; after a failure this cleans it up.
                     File.Delete(tempFileName);
                 }

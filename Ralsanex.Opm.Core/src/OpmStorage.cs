@@ -238,12 +238,9 @@ namespace Ralsanex.Opm.Core
                         stream.Flush(true);
                     }
                     
-                    // File.Replace swaps the temp file in without deleting the target first;
-                    // File.Move is used when there is no existing target to replace.
-                    if (File.Exists(fileName))
-                        File.Replace(tmpFile, fileName, null);
-                    else
-                        File.Move(tmpFile, fileName);
+                    // The temp file takes the target's place in one move, without deleting the
+                    // target first.
+                    File.Move(tmpFile, fileName, true);
 
                 }
                 finally
