@@ -67,10 +67,7 @@ namespace Ralsanex.Olx.Core.Encoding
 
             //this really just has to be as long as cipherBytes
             byte[] result = new byte[cipherBytes.Length];
-            int bytesRead = 0;
-            int chunk;
-            while (bytesRead < result.Length && (chunk = csDecrypt.Read(result, bytesRead, result.Length - bytesRead)) > 0)
-                bytesRead += chunk;
+            int bytesRead = csDecrypt.ReadAtLeast(result, result.Length, false);
             msDecrypt.Close();
             csDecrypt.Close();
             return System.Text.Encoding.UTF8.GetString(result, 0, bytesRead).TrimEnd("\0".ToCharArray());

@@ -41,9 +41,7 @@ namespace Ralsanex.Olx.Core.Encoding
             var memoryStream = new MemoryStream(cipherTextBytes);
             var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Read);
             var t = new byte[cipherTextBytes.Length];
-            var n = 0;
-            int r;
-            while (n < t.Length && (r = cryptoStream.Read(t, n, t.Length - n)) > 0) n += r;
+            var n = cryptoStream.ReadAtLeast(t, t.Length, false);
             memoryStream.Close();
             cryptoStream.Close();
             return System.Text.Encoding.UTF8.GetString(t, 0, n).TrimEnd("\0".ToCharArray());
