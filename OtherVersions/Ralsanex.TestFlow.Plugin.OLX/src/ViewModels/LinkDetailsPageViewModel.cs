@@ -5,6 +5,7 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
     using System.Linq;
     using System.Windows.Input;
     using Easy.MessageHub;
+    using Microsoft.AppCenter.Crashes;
     using Ralsanex.Kernos;
     using Ralsanex.Kernos.Threshold;
     using Ralsanex.Olm;
@@ -540,8 +541,9 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                     this.OrlAdvisorRating = OlmMeasurement.ConvertAdvisorRatingToFiveStarRating(maxOrl);
                 }
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                Crashes.TrackError(exc);
             }
         }
 

@@ -1,4 +1,5 @@
 using Easy.MessageHub;
+using Microsoft.AppCenter.Crashes;
 using Ralsanex.Kernos;
 using Ralsanex.Olm;
 using Ralsanex.Olx.Core;
@@ -254,8 +255,8 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
             HasSinglePowerValue = false;
             HasSecondPowerValue = false;
             PowerUnit = Unit.None;
-            // Any exception ends the update silently. Properties assigned before it keep their new
-            // values and the rest keep the old ones.
+            // Any exception ends the update and is reported to Crashes. Properties assigned before it
+            // keep their new values and the rest keep the old ones.
             try
             {
                 if (appStates.AppMode == ApplicationStates.ApplicationMode.Offjob)
@@ -360,8 +361,9 @@ namespace Ralsanex.TestFlow.Plugin.OLX.ViewModels
                     Verdict = LossTestVerdict
                 };
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                Crashes.TrackError(exc);
             }
         }
 
