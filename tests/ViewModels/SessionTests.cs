@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Ralsanex.TestFlow.JobManager.Definitions;
 using Ralsanex.TestFlowNG.ViewModels;
 using Ralsanex.TestFlowNG.ViewModels.Dialog;
 using Ralsanex.TestFlowNG.ViewModels.Login;
@@ -36,6 +37,34 @@ namespace TestFlowMobile.Tests.ViewModels
             host.Get<SideMenuViewModel>().SignOutClicked.Execute(null);
             ViewModelsHost.WaitUntil(() => host.Get<LoginModel>().IsLoggedIn == false, "signed out");
             Assert.Equal(ApplicationStates.Page.JobList, host.States.SelectedPage);
+        }
+
+        [Fact]
+        public void SessionClosedByTheServersSignsTheUserOutAtStart()
+        {
+            host.SignIn();
+            var authentication = host.Get<IUserAuthentication>();
+            // The phone starts again: the registry holds the user of its last run, the servers have
+            // closed the kept session meanwhile, and no re-login handler is attached yet.
+            var registry = new LoginRegistry(new MemoryRegistry());
+            registry.SetCurrentUser(authentication.CurrentLoginUser);
+            Assert.True(new global::Servers.SignInStore(Path.Combine(fixture.DataFolder, "servers")).CloseSession(authentication.ServerSessionToken));
+            var running = host.Get<LoginService>();
+            authentication.UserReLoginRequire -= running.OnUserReLoginRequired;
+            var start = new LoginService(new LoginModel(), registry, host.Get<ServiceFactory>(), authentication);
+            try
+            {
+                start.Refresh();
+                Assert.False(start.LoginModel.GetLoggedIn(true));
+                // Signed out as by the menu: the login page preselects the user's last account.
+                Assert.False(registry.IsValidUser());
+                Assert.Equal("northfield", registry.TryGetUserAccount(ViewModelsHost.User));
+            }
+            finally
+            {
+                authentication.UserReLoginRequire -= start.OnUserReLoginRequired;
+                authentication.UserReLoginRequire += running.OnUserReLoginRequired;
+            }
         }
 
         [Fact]

@@ -69,9 +69,10 @@ namespace Ralsanex.TestFlowNG.ViewModels.Login
 
         public void Logout()
         {
-            // Returns early when not logged in, which keeps repeated logouts (for example from the
-            // re-login event) from touching state a second time.
-            if (!LoginModel.GetLoggedIn(false)) return;
+            // Returns early when neither the model nor the registry holds a user, which keeps
+            // repeated logouts (for example from the re-login event) from touching state a second
+            // time; a session found invalid at start still logs its registered user out.
+            if (!LoginModel.GetLoggedIn(false) && !LoginRegistry.IsValidUser()) return;
 
             // The sync service is disposed and cleared first so that a later ValidateLogin creates
             // a fresh one for the next user.
