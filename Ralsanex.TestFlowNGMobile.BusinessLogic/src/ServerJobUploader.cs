@@ -185,15 +185,17 @@ namespace Ralsanex.TestFlowNGMobile.BusinessLogic
                     Log.LogDebug(this, "Uploading Job data: " + localJobSummary.JobId.ToString());
 
                     jobManager = JobManager.For(localJobSummary.JobId);
-                    // Handlers are attached after For, so a sync finishing before this point is
-                    // not observed and the wait relies on a later event or Dispose.
+                    // The sync is started only once the handlers are attached, so none of its
+                    // events is missed; a job that another sync sent before that needs no wait.
                     jobManager.JobSyncedToServer += this.JobManager_OnJobSyncToServer;
                     jobManager.OnException += this.JobManager_OnException;
                     jobManager.JobUpdated += this.JobManager_OnJobUpdate;
+                    jobManager.SynchroActive = true;
+                    jobManager.SynchroLevel = SynchroLevel.DownUpMirror;
                     Log.LogDebug(this, "WaitOne for Job to Upload: " + localJobSummary.JobId.ToString());
                     // After Dispose nothing is left to signal the handle, so the wait is skipped
                     // to avoid blocking forever.
-                    if (!isDisposed)
+                    if (!isDisposed && jobManager.Job is IJobInternal job && !job.IsJobSynced)
                     {
                         waitHandle.WaitOne();
                     }

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Ralsanex.TestFlow.JobManager.Definitions;
+using Ralsanex.TestFlow.TFSCommunication;
+using Ralsanex.TestFlowNGMobile.BusinessLogic;
 using Xunit;
 using Manager = Ralsanex.TestFlow.JobManager.Client.JobManager;
 
@@ -131,6 +134,41 @@ namespace TestFlowMobile.Tests.JobManager
             var path = CommonUtils.GetJobAttachmentFilePath(attachment.FileName, again.JobOperations.GetLocalPersistencyPath(), jobId.ToString());
             Assert.Equal("second visit", File.ReadAllText(path));
             Manager.Release(jobId);
+        }
+
+        [Fact]
+        public void UploaderSendsAJobWhoseSyncNobodyStarted()
+        {
+            var manager = fixture.CreateJob("Link 31");
+            var jobId = manager.Job.ObjectUniqueIdentifier;
+            Manager.Release(jobId);
+
+            Assert.True(Upload(Manager.GetLocalJobList().Single(s => s.JobId == jobId)), "upload never ended");
+            Assert.Equal("Link 31", fixture.ServerJobs().Single(j => j.jobId == jobId.ToString()).job);
+            Assert.True(Manager.GetLocalJobList().Single(s => s.JobId == jobId).IsSynced);
+        }
+
+        [Fact]
+        public void UploaderEndsForAJobAnotherSyncSentFirst()
+        {
+            var manager = fixture.CreateJob("Link 32");
+            var jobId = manager.Job.ObjectUniqueIdentifier;
+            var summary = Manager.GetLocalJobList().Single(s => s.JobId == jobId);
+            // As 020's JobDownloadUploadService sends it while the uploader works through its list.
+            JobManagerFixture.SyncAndWait(manager, false);
+
+            Assert.True(Upload(summary), "upload never ended");
+            Manager.Release(jobId);
+        }
+
+        /// <summary>As 020's JobUploadService uploads a job of its local list: off the UI thread, with the server's job list.</summary>
+        private bool Upload(IJobSummary summary)
+        {
+            var uploader = ServerJobUploader.CreateServerJobUploader();
+            var filter = new JobListFilterOptions { ShowUnassignedOperatorA = true, ShowUnassignedOperatorB = true };
+            var serverJobs = fixture.ServerJobs();
+            var token = JobManagerFixture.Authentication.ServerSessionToken;
+            return Task.Run(() => uploader.UploadJobToServer(summary, serverJobs, filter, token, true)).Wait(TimeSpan.FromSeconds(30));
         }
     }
 }
