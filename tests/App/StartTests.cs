@@ -191,6 +191,15 @@ namespace TestFlowMobile.Tests.App
             });
         }
 
+        /// <summary>A bindable stack given three views shows all three, in the source's order.</summary>
+        [Fact]
+        public void BindableStackLayoutStacksEveryViewOfItsSource()
+        {
+            var views = new[] { new Xamarin.Forms.Label { Text = "A" }, new Xamarin.Forms.Label { Text = "B" }, new Xamarin.Forms.Label { Text = "C" } };
+            var stack = new Ralsanex.TestFlowNGMobile.App.CustomControls.BindableStackLayout { ItemsSource = views };
+            Assert.Equal(views, ((Xamarin.Forms.StackLayout)stack.Content).Children);
+        }
+
         /// <summary>Runs <paramref name="test"/> with the servers the app's settings file names (this machine) over a fresh data folder.</summary>
         private static void WithServers(Action<string> test)
         {

@@ -87,10 +87,9 @@ namespace Ralsanex.TestFlowNGMobile.App.CustomControls
 				{
 					try
 					{
-						// Children are cleared before each add, so only the last view in the
-						// source stays shown. An item that is not a View is logged and skipped.
+						// Each view in the source is added in turn, so the whole source is
+						// stacked. An item that is not a View is logged and skipped.
 						View controlContent = (View)item;
-						(bindable as BindableStackLayout).Stacklayout.Children.Clear();
 						(bindable as BindableStackLayout).Stacklayout.Children.Add(controlContent);
 					}
 					catch (System.Exception ex)
