@@ -351,7 +351,6 @@ namespace Ralsanex.Opm.BleDeviceApi
 
                             numberOfBytesReceivedForResultById = 0;
                             numberOfPacketsReceivedForResultById = 0;
-                            failCountForGetResultByIdOpCode = 0;
                         }
                         catch (Exception e)
                         {
@@ -611,6 +610,7 @@ namespace Ralsanex.Opm.BleDeviceApi
                         ? resultBuffer.FromByteArrayToObject<OpmMeasurement>()
                         : null;
 
+                    failCountForGetResultByIdOpCode = 0;
                     var testRecord = ResultSummary.Find(x => x.Id == opmData?.Id);
                     var measurementCore = new MeasureCore(opmData, testRecord);
                     msgHub.Publish(new MeasureCoreAvailable{MeasurementCore = measurementCore});

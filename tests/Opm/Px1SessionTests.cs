@@ -110,6 +110,58 @@ namespace TestFlowMobile.Tests.Opm
         }
 
         [Fact]
+        public async Task AResultWhosePacketsFailAfterEachHeaderIsGivenUpOnTheSecondFailure()
+        {
+            var hub = ioc.Get<IMessageHub>();
+            var nearby = await ScanFor(ioc.Get<IDeviceDiscoveryService>(), "PX1-000777");
+            await Next<OpmDeviceSessionOpened>(hub, () => ioc.Get<IDeviceConnectionService>().ConnectDeviceAsync(nearby.Device));
+            var service = ioc.Get<IOpmSessionManager>().CurrentSession.MeasurementService;
+            await Next<ResultIdsAvailable>(hub, () => service.RequestOffJobResultIdList());
+            service.ResultSummary = new List<ITestRecord>();
+            await Next<ResultSummaryAvailable>(hub, () => service.RequestOffJobResultSummaryByIdListAsync());
+            var record = Assert.Single(service.ResultSummary);
+
+            // The meter answers the result with a good header (8 bytes) and then a packet that does not fit it.
+            var result = px1.Services.Single(s => s.Name == "Result");
+            var controlPoint = result.Characteristics.Single(c => c.Name == "Result Command Control Point");
+            var data = result.Characteristics.Single(c => c.Name == "Result Data");
+            var answer = controlPoint.OnWrite;
+            controlPoint.OnWrite = command =>
+            {
+                if (command[0] != 0x01)
+                    return answer(command);
+                Task.Delay(5).ContinueWith(_ =>
+                {
+                    controlPoint.Notify(new byte[] { 0x20, 0x01, 0x01, 8, 0, 0, 0 });
+                    data.Notify(new byte[] { 0x01, 0, 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 });
+                });
+                return true;
+            };
+            // As the plug-in does on StartResultDownload: listen again and ask the result again.
+            var restarts = 0;
+            var token = hub.Subscribe<StartResultDownload>(_ =>
+            {
+                restarts++;
+                Task.Run(async () =>
+                {
+                    await service.RegisterNotifyCallbackAsync();
+                    await service.GetResultById(record.Id, default);
+                });
+            });
+            try
+            {
+                var failed = await Next<ResultDownloadFailed>(hub, () => service.GetResultById(record.Id, default));
+                Assert.Equal("77", failed.ResultId);
+                Assert.Equal(1, restarts);
+                Assert.Contains("77", service.FailedResultIdList);
+            }
+            finally
+            {
+                hub.Unsubscribe(token);
+            }
+        }
+
+        [Fact]
         public async Task AMeterWithoutTheFirmwareUpdateServiceIsRefused()
         {
             var bare = new SimulatedPeripheral(Guid.NewGuid(), "PX1-000888");
