@@ -95,8 +95,8 @@ namespace Ralsanex.Olx.DeviceApi
         #region Util.
 
         /// <summary>
-        /// Async void because the hub calls it as a plain callback; the rethrow leaves the failure
-        /// unobserved by any caller.
+        /// Async void because the hub calls it as a plain callback, so every exception is caught
+        /// here; one escaping would reach the synchronisation context and could end the app.
         /// </summary>
         private async void OnBleDeviceEvent(OlxBleDeviceEvent e)
         {
@@ -108,7 +108,6 @@ namespace Ralsanex.Olx.DeviceApi
             }
             catch (Exception)
             {
-                throw;
             }
         }
 

@@ -4,12 +4,17 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Easy.MessageHub;
 using Newtonsoft.Json.Linq;
+using Plugin.BLE.Abstractions;
+using Plugin.BLE.Abstractions.Contracts;
+using Plugin.BLE.Abstractions.EventArgs;
 using Ralsanex.Olm;
 using Ralsanex.Olx.Core;
 using Ralsanex.Olx.Core.Encoding;
 using Ralsanex.Olx.Core.Models;
 using Ralsanex.Olx.Core.Models.TestFlow;
+using Ralsanex.Olx.DeviceApi;
 using Xunit;
 
 namespace TestFlowMobile.Tests.Olx
@@ -127,6 +132,62 @@ namespace TestFlowMobile.Tests.Olx
             var stored = JObject.Parse(File.ReadAllText(Path.Combine(fixture.SessionFolder, "jobs", job.JobId + ".json")));
             Assert.Equal("Street cabinet 7", (string)stored["Name"]);
             Assert.Equal(20, (await session.DeviceCommandService.GetJobHashCodeAsync(job.JobId, CancellationToken.None)).Length);
+        }
+
+        [Fact]
+        public async Task A_stray_device_that_fails_to_disconnect_throws_nothing_to_the_synchronisation_context()
+        {
+            var stray = (await fixture.ConnectAsync()).BleDevice;
+            var ioc = new Ioc();
+            ioc.BindToInstanceAsSingleton<IIoc>(ioc);
+            ioc.BindToInstanceAsSingleton<IAdapter>(new AdapterThatCannotDisconnect());
+            ioc.BindToInstanceAsSingleton(fixture.Ioc.Get<IHostEnvironment>());
+            ioc.BindToInstanceAsSingleton(fixture.Ioc.Get<IAppSettingsRepository>());
+            IocConfiguration.Register(ioc);
+            ioc.Get<IDeviceConnectionService>();
+            var context = new RecordingContext();
+            var previous = SynchronizationContext.Current;
+
+            // No session is open here, so the device that connects is a stray one and is disconnected again.
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                ioc.Get<IMessageHub>().Publish(new OlxBleDeviceConnected { Device = stray });
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
+            Assert.Empty(context.Errors);
+        }
+
+        /// <summary>The phone's Bluetooth adapter when disconnecting fails.</summary>
+        private class AdapterThatCannotDisconnect : IAdapter
+        {
+            public event EventHandler<DeviceEventArgs> DeviceDiscovered { add { } remove { } }
+            public event EventHandler<DeviceEventArgs> DeviceConnected { add { } remove { } }
+            public event EventHandler<DeviceEventArgs> DeviceDisconnected { add { } remove { } }
+            public event EventHandler<DeviceErrorEventArgs> DeviceConnectionLost { add { } remove { } }
+            public event EventHandler ScanTimeoutElapsed { add { } remove { } }
+            public bool IsScanning => false;
+            public int ScanTimeout { get; set; }
+            public Task StartScanningForDevicesAsync(Guid[] serviceUuids = null, Func<IDevice, bool> deviceFilter = null, bool allowDuplicatesKey = false, CancellationToken cancellationToken = default) => Task.CompletedTask;
+            public Task StopScanningForDevicesAsync() => Task.CompletedTask;
+            public Task<IDevice> ConnectToKnownDeviceAsync(Guid deviceGuid, ConnectParameters connectParameters = default, CancellationToken cancellationToken = default) => Task.FromResult<IDevice>(null);
+            public Task DisconnectDeviceAsync(IDevice device) => Task.FromException(new Exception("Disconnect failed"));
+        }
+
+        /// <summary>Runs what is posted to it at once and keeps what it throws.</summary>
+        private class RecordingContext : SynchronizationContext
+        {
+            public List<Exception> Errors { get; } = new List<Exception>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                try { d(state); }
+                catch (Exception e) { lock (Errors) Errors.Add(e); }
+            }
         }
 
         [Fact]
