@@ -130,6 +130,7 @@ namespace Ralsanex.Opm.Core
         /// <remarks>
         ///  <p>Unless you are implementing your own equipment communications you will never have to use this class. Please see Opm Overview for more information.</p>
         /// </remarks>
+        [DataMember(IsRequired = false)]
         public int Level
         {
             get{ return level;}

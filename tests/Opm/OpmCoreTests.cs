@@ -76,6 +76,23 @@ namespace TestFlowMobile.Tests.Opm
         }
 
         [Fact]
+        public void CustomFieldsKeepTheirLevelThroughTheResultFile()
+        {
+            var storage = new OpmStorage();
+            var measurement = storage.LoadOpmMeasurementFromJson(ResultJson);
+            measurement.TestMetadata = new TestMetadata
+            {
+                CustomFields = new CustomIDCollection { new CustomID("Location A", "CO") { Level = 1 } }
+            };
+            var path = Path.Combine(folder, "ids.opm");
+
+            storage.SaveOpmMeasurement(measurement, path);
+            var field = Assert.Single(storage.LoadOpmMeasurement(path).TestMetadata.CustomFields);
+
+            Assert.Equal(("Location A", "CO", 1), (field.Name, field.Value, field.Level));
+        }
+
+        [Fact]
         public void AMeasurementIsLoadedFromItsJson()
         {
             var loaded = new OpmStorage().LoadOpmMeasurementFromJson(ResultJson);
