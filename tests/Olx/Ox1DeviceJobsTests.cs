@@ -49,6 +49,16 @@ namespace TestFlowMobile.Tests.Olx
         }
 
         [Fact]
+        public async Task Time_zone_hash_the_device_keeps_matches_the_phone_time_zone_it_was_sent()
+        {
+            await fixture.ConnectAsync();
+
+            // The session compares this hash with the device's, to send the time zone only when it changed.
+            var state = JObject.Parse(File.ReadAllText(Path.Combine(fixture.SessionFolder, "state.json")));
+            Assert.True(((byte[])state["TimeZoneHash"]).HashEquals(TimeZoneInfo.Local.ToSerializedString().ComputeHash()));
+        }
+
+        [Fact]
         public async Task Session_reads_the_manufacturer_and_the_hardware_revision_each_from_its_own_characteristic()
         {
             var session = await fixture.ConnectAsync();

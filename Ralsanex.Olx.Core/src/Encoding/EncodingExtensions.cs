@@ -159,7 +159,7 @@ namespace Ralsanex.Olx.Core.Encoding
         {
             using (MemoryStream ms = new MemoryStream())
             {
-                using (StreamWriter sw = new StreamWriter(ms, System.Text.Encoding.UTF8, 4096, true))
+                using (StreamWriter sw = new StreamWriter(ms, new UTF8Encoding(false), 4096, true))
                 {
                     sw.Write(data);
                 }
