@@ -210,6 +210,17 @@ namespace TestFlowMobile.Tests.Olx
         }
 
         [Fact]
+        public void Source_settings_declare_the_units_of_their_stored_numbers()
+        {
+            string UnitOf(string property) => Convert.ToString(((UnitAttribute)System.Attribute.GetCustomAttribute(
+                typeof(Ralsanex.Olx.Core.Services.IAppParametersService).GetProperty(property), typeof(UnitAttribute))).Unit);
+
+            // The modulation is a frequency in Hz (ModulationSource: CW = 0, 270, 330, 1000, 2000).
+            Assert.Equal("Hz", UnitOf("SourceModulationValue"));
+            Assert.Equal("nm", UnitOf("SourceWavelength"));
+        }
+
+        [Fact]
         public void Escaped_strings_keep_their_backslashes_and_escapes_that_cross_the_writer_buffer()
         {
             Assert.Equal(@"C:\temp\n", Utf8StringEncoding.FromString(Utf8StringEncoding.ToString(@"C:\temp\n")));

@@ -64,7 +64,7 @@ namespace Ralsanex.Olx.Core.Services
         /// <summary>
         /// Unit attributes declare the unit of the stored number for conversion and display.
         /// </summary>
-        [Unit(Unit.MilliWatt)]
+        [Unit(Unit.FREQUENCY)]
         Int32 SourceModulationValue { get; set; }
 
         [Unit(Unit.Nanometer)]
