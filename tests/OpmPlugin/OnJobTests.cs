@@ -222,6 +222,27 @@ namespace TestFlowMobile.Tests.OpmPlugin
         }
 
         [Fact]
+        public void AMeterResultOfOneWavelengthInTheTestIsShownWithItsWavelength()
+        {
+            var workspace = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "opm-onjob-" + Guid.NewGuid().ToString("N"))).FullName;
+            var info = NewTest(workspace);
+            // A PX1 result measured with auto wavelength on, at one wavelength.
+            var file = Path.Combine(workspace, Guid.NewGuid() + ".json");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "px1", "1001.json"), file);
+            info.TestProperties.Results.Files.Add(new TestFile { FilePath = file });
+            handle.Test = info;
+            var testView = host.Extension.GetTestView();
+            Device.InvokeOnMainThreadAsync(() =>
+            {
+                Application.Current.MainPage = new NavigationPage(new ContentPage { Title = "Feeder 3", Content = (View)testView.MainView });
+                testView.Enter(handle, info);
+            }).Wait();
+
+            Assert.Contains("Power 1310 nm", host.Run("screen"));
+            Directory.Delete(workspace, true);
+        }
+
+        [Fact]
         public void AResultWithoutValueIsNotSaved()
         {
             var workspace = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "opm-onjob-" + Guid.NewGuid().ToString("N"))).FullName;

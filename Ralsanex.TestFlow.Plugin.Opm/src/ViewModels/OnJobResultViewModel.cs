@@ -114,7 +114,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
             if (resultService.CurrentResult is not null
                 && resultService.CurrentResult.OpmMeasurement is not null)
             {
-                IsMultiWavelength = resultService.CurrentResult.OpmMeasurement.AutoWavelength;
+                IsMultiWavelength = resultService.CurrentResult.OpmMeasurement.Measurements.Length > 1;
                 IsResultAvailable = true;
                 var handle = testFlowResultService.CurrentTest.TestFlowTestHandle;
                 // Manual entry is removed and then added again after the PDF report command, so it
