@@ -108,6 +108,19 @@ namespace TestFlowMobile.Tests.OpmPlugin
         }
 
         [Fact]
+        public void AReportIsMadeForAResultWithoutTestMetadata()
+        {
+            host.Handle.Information[TestFlowInformation.SelectedReportGeneration] = "Local";
+            host.Connect("PX1-000124", "1002 - 12/02/2026 14:40");
+            host.Tap("1002 - 12/02/2026 14:40", "3.92");
+            host.Run("tap \"PDF report\"");
+            host.Run("type 9 JOB-2");
+            host.Run("tap CREATE");
+
+            Assert.Contains("1002.pdf] (application/pdf)", host.WaitForOutput("1002.pdf] (application/pdf)"));
+        }
+
+        [Fact]
         public void ASignedInUserGetsTheReportFromTheReportingServer()
         {
             using (var client = new HttpClient())

@@ -30,6 +30,8 @@ namespace TestFlowMobile.Tests.OpmPlugin
         public string ServersData { get; }
         /// <summary>A second meter that asks for a software update once connected.</summary>
         public Plugin.BLE.Simulation.SimulatedPx1 FirmwarePx1 { get; }
+        /// <summary>A third meter, whose result carries no test metadata.</summary>
+        public Plugin.BLE.Simulation.SimulatedPx1 UnnamedPx1 { get; }
         private readonly Microsoft.AspNetCore.Builder.WebApplication servers;
         private readonly string appData;
 
@@ -66,6 +68,12 @@ namespace TestFlowMobile.Tests.OpmPlugin
             File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "px1", "1001.json"), Path.Combine(firmwareFolder, "1001.json"));
             FirmwarePx1 = new Plugin.BLE.Simulation.SimulatedPx1(Guid.NewGuid(), "PX1-000900", firmwareFolder) { CheckForUpdateDelaySeconds = 1 };
             Plugin.BLE.Simulation.SimulatedPeripherals.Add(FirmwarePx1);
+            var unnamedFolder = Directory.CreateDirectory(Path.Combine(appData, "px1-000124")).FullName;
+            var unnamed = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "px1", "1002.json")));
+            unnamed.Remove("TestMetadata");
+            File.WriteAllText(Path.Combine(unnamedFolder, "1002.json"), unnamed.ToString());
+            UnnamedPx1 = new Plugin.BLE.Simulation.SimulatedPx1(Guid.NewGuid(), "PX1-000124", unnamedFolder) { CheckForUpdateDelaySeconds = 0 };
+            Plugin.BLE.Simulation.SimulatedPeripherals.Add(UnnamedPx1);
             Current = this;
             Phone = new global::AndroidHost.Phone(Output);
             Phone.Start(typeof(OpmActivity));
@@ -131,6 +139,7 @@ namespace TestFlowMobile.Tests.OpmPlugin
         {
             Phone.Stop();
             Plugin.BLE.Simulation.SimulatedPeripherals.Remove(FirmwarePx1);
+            Plugin.BLE.Simulation.SimulatedPeripherals.Remove(UnnamedPx1);
             servers.StopAsync().Wait();
             Directory.Delete(appData, true);
         }

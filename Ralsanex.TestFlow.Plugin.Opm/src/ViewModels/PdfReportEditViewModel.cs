@@ -273,11 +273,15 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
         }
 
         /// <summary>
-        /// Expects TestMetadata to be non-null. Missing JobInformation and CustomFields are created
-        /// first so the assignments below cannot hit null.
+        /// Missing TestMetadata, JobInformation and CustomFields are created first so the
+        /// assignments below cannot hit null.
         /// </summary>
         private void PopulateCurrentMeasure()
         {
+            if(CurrentMeasure.OpmMeasurement.TestMetadata == null)
+            {
+                CurrentMeasure.OpmMeasurement.TestMetadata = new TestMetadata();
+            }
             if(CurrentMeasure.OpmMeasurement.TestMetadata.JobInformation == null)
             {
                 CurrentMeasure.OpmMeasurement.TestMetadata.JobInformation = new JobInformation();
