@@ -222,6 +222,22 @@ namespace TestFlowMobile.Tests.OpmPlugin
         }
 
         [Fact]
+        public void AResultThatCannotBeWrittenIsReportedAndTheEntryStaysOpen()
+        {
+            // The test's workspace folder is missing, so the result file cannot be written.
+            var info = NewTest(Path.Combine(Path.GetTempPath(), "opm-onjob-" + Guid.NewGuid().ToString("N")));
+            handle.Test = info;
+            OpenManualEntry(handle, info);
+            foreach (var command in new[] { "tap \"Manual result wavelength\"", "toggle \"1310 nm\"", "tap ic_tfm_actionbar_back.png", "type 11 -12.5", "tap \"Manual result save\"" })
+                host.Run(command);
+
+            Assert.Contains("== dialog: Error", host.WaitFor("== dialog: Error", 10));
+            Assert.Contains("[Manual result save]", host.Run("answer OK"));
+            Assert.Equal(0, handle.Commits);
+            host.Run("tap ic_tfm_actionbar_back.png");
+        }
+
+        [Fact]
         public void AMeterResultOfOneWavelengthInTheTestIsShownWithItsWavelength()
         {
             var workspace = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "opm-onjob-" + Guid.NewGuid().ToString("N"))).FullName;

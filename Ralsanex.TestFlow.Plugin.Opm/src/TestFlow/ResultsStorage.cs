@@ -69,7 +69,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.TestFlow
 
         /// <summary>
         /// Writes the JSON into the test workspace and updates the test results inside one
-        /// transaction; any failure is swallowed and the transaction is left uncommitted.
+        /// transaction; a failure leaves the transaction uncommitted and is passed to the caller.
         /// </summary>
         public void SaveResults(ITestRecord unsyncedTestRecord, ITestFlowTestHandle testHandle, ITestInfo testInfo,
             MeasureCore measureCore, string deviceName, string uniqueId)
@@ -95,7 +95,7 @@ namespace Ralsanex.TestFlow.Plugin.Opm.TestFlow
             }
             catch
             {
-                // ignored
+                throw;
             }
         }
 
