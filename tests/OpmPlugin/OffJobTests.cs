@@ -121,6 +121,25 @@ namespace TestFlowMobile.Tests.OpmPlugin
         }
 
         [Fact]
+        public void AReportIsMadeForAResultWithoutNameListedFromTheCache()
+        {
+            host.Handle.Information[TestFlowInformation.SelectedReportGeneration] = "Local";
+            host.Connect("PX1-000124", "12/01/2026 10:05");
+            // Once the result is in the phone's cache, the next connection lists it from there, by its own name: none.
+            var cached = Path.Combine(global::Android.App.Application.Context.CacheDir.AbsolutePath, "000124", "1004");
+            for (int i = 0; i < 100 && !File.Exists(cached); i++)
+                System.Threading.Thread.Sleep(100);
+            host.StartTool();
+            host.Connect("PX1-000124", " - 12/01/2026 10:05");
+            host.Tap(" - 12/01/2026 10:05", "3.92");
+            host.Run("tap \"PDF report\"");
+            host.Run("type 9 JOB-3");
+            host.Run("tap CREATE");
+
+            Assert.Contains("/.pdf] (application/pdf)", host.WaitForOutput("/.pdf] (application/pdf)"));
+        }
+
+        [Fact]
         public void ASignedInUserGetsTheReportFromTheReportingServer()
         {
             using (var client = new HttpClient())

@@ -30,7 +30,7 @@ namespace TestFlowMobile.Tests.OpmPlugin
         public string ServersData { get; }
         /// <summary>A second meter that asks for a software update once connected.</summary>
         public Plugin.BLE.Simulation.SimulatedPx1 FirmwarePx1 { get; }
-        /// <summary>A third meter, whose result carries no test metadata.</summary>
+        /// <summary>A third meter, whose results carry no test metadata (1002) or test metadata without a name (1004).</summary>
         public Plugin.BLE.Simulation.SimulatedPx1 UnnamedPx1 { get; }
         private readonly Microsoft.AspNetCore.Builder.WebApplication servers;
         private readonly string appData;
@@ -72,6 +72,10 @@ namespace TestFlowMobile.Tests.OpmPlugin
             var unnamed = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "px1", "1002.json")));
             unnamed.Remove("TestMetadata");
             File.WriteAllText(Path.Combine(unnamedFolder, "1002.json"), unnamed.ToString());
+            unnamed["Id"] = "1004";
+            unnamed["DateTime"] = "2026-12-01T10:05:00Z";
+            unnamed["TestMetadata"] = new Newtonsoft.Json.Linq.JObject { ["Operator"] = "Tech A" };
+            File.WriteAllText(Path.Combine(unnamedFolder, "1004.json"), unnamed.ToString());
             UnnamedPx1 = new Plugin.BLE.Simulation.SimulatedPx1(Guid.NewGuid(), "PX1-000124", unnamedFolder) { CheckForUpdateDelaySeconds = 0 };
             Plugin.BLE.Simulation.SimulatedPeripherals.Add(UnnamedPx1);
             Current = this;

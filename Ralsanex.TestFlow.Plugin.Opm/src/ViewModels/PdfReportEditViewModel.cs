@@ -291,8 +291,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
             }
 
             // Report names are cut to 100 characters. For example, a 130-character name keeps its
-            // first 100. A null ReportName throws here.
-            if (ReportName.Length > MAX_REPORT_NAME_LENGTH)
+            // first 100. A null ReportName is kept as it is.
+            if (ReportName?.Length > MAX_REPORT_NAME_LENGTH)
             {
                 ReportName = ReportName.Substring(0, MAX_REPORT_NAME_LENGTH);
             }
