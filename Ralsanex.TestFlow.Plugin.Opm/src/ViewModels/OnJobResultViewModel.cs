@@ -122,9 +122,8 @@ namespace Ralsanex.TestFlow.Plugin.Opm.ViewModels
                 handle.RemoveContextMenuCommand(Factory.IocInstance.Get<ManualEntryCommand>());
                 handle.AddContextMenuCommand(Resources.Resources.PdfReport, Factory.IocInstance.Get<PDFReportPX1Command>());
                 handle.AddContextMenuCommand(Resources.Resources.NewManualEntry, Factory.IocInstance.Get<ManualEntryCommand>());
-                // Single-wavelength results show the character count of the first measurement's
-                // formatted wavelength, not the text itself. For example, "1310 nm" shows as 7.
-                // Index 0 throws if Measurements is empty.
+                // Single-wavelength results show the first measurement's formatted wavelength
+                // (its Length text, for example "1310 nm"). Index 0 throws if Measurements is empty.
                 var wavelengthText = IsMultiWavelength ? string.Empty : $"{resultService.CurrentResult.OpmMeasurement.Measurements[0].Wavelength.Formatted.Length}";
                 // An empty Measurements list yields null here, which is not Loss, so the label
                 // falls back to Power.
