@@ -105,14 +105,20 @@ namespace TestFlowMobile.Tests.OpmPlugin
         /// <summary>Shows the test view of <paramref name="info"/> as the host does and opens the manual entry.</summary>
         private string OpenManualEntry(TestHandle handle, ITestInfo info)
         {
+            Assert.Contains("No measurement", ShowTestView(handle, info));
+            return host.Run("tap \"Manual entry\"");
+        }
+
+        /// <summary>Shows the test view of <paramref name="info"/> as the host does and returns the screen.</summary>
+        private string ShowTestView(TestHandle handle, ITestInfo info)
+        {
             var testView = host.Extension.GetTestView();
             Device.InvokeOnMainThreadAsync(() =>
             {
                 Application.Current.MainPage = new NavigationPage(new ContentPage { Title = "Feeder 3", Content = (View)testView.MainView });
                 testView.Enter(handle, info);
             }).Wait();
-            Assert.Contains("No measurement", host.Run("screen"));
-            return host.Run("tap \"Manual entry\"");
+            return host.Run("screen");
         }
 
         [Fact]
@@ -247,14 +253,8 @@ namespace TestFlowMobile.Tests.OpmPlugin
             File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "px1", "1001.json"), file);
             info.TestProperties.Results.Files.Add(new TestFile { FilePath = file });
             handle.Test = info;
-            var testView = host.Extension.GetTestView();
-            Device.InvokeOnMainThreadAsync(() =>
-            {
-                Application.Current.MainPage = new NavigationPage(new ContentPage { Title = "Feeder 3", Content = (View)testView.MainView });
-                testView.Enter(handle, info);
-            }).Wait();
 
-            Assert.Contains("Power 1310 nm", host.Run("screen"));
+            Assert.Contains("Power 1310 nm", ShowTestView(handle, info));
             Directory.Delete(workspace, true);
         }
 
