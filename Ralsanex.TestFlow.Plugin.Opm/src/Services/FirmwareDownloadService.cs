@@ -284,6 +284,13 @@ namespace Ralsanex.TestFlow.Plugin.Opm.Services
         {
             try
             {
+                // The last progress report is posted apart from this event and can come after it:
+                // a download that ended without error or cancellation holds the whole file.
+                if (e.Error == null && !e.Cancelled)
+                {
+                    progressPercentage = 100;
+                }
+
                 if (progressPercentage == 100)
                 {
                     errorCode = (byte)FileDownloadErrorCode.UnknownError;
