@@ -28,6 +28,8 @@ namespace TestFlowMobile.Tests.OlxPlugin
         public ITestFlowToolView ToolView { get; private set; }
         public Handle ToolHandle { get; } = new Handle();
         public StringWriter Output { get; } = new StringWriter();
+        /// <summary>The phone's writer on <see cref="Output"/>: each write holds its lock, which a read takes too.</summary>
+        private readonly TextWriter printer;
         public global::AndroidHost.Phone Phone { get; }
         public string DataFolder { get; }
         public string Url { get; }
@@ -61,7 +63,7 @@ namespace TestFlowMobile.Tests.OlxPlugin
             ToolHandle.Information[TestFlowInformation.TAndMReportingServerAddress] = Url;
             ToolHandle.TestFlowAuthenticationToken = SignIn();
             Current = this;
-            Phone = new global::AndroidHost.Phone(Output);
+            Phone = new global::AndroidHost.Phone(printer = TextWriter.Synchronized(Output));
             Phone.Start(typeof(OlxActivity));
         }
 
@@ -234,9 +236,15 @@ namespace TestFlowMobile.Tests.OlxPlugin
         /// <summary>Waits until what the phone printed to its host (toasts, URLs opened) shows <paramref name="text"/>.</summary>
         public string WaitForOutput(string text, int seconds = 20)
         {
-            for (int i = 0; i < seconds * 5 && !Output.ToString().Contains(text); i++)
+            for (int i = 0; i < seconds * 5 && !Printed().Contains(text); i++)
                 Thread.Sleep(200);
-            return Output.ToString();
+            return Printed();
+        }
+
+        private string Printed()
+        {
+            lock (printer)
+                return Output.ToString();
         }
 
         public void Dispose()

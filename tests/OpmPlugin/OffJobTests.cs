@@ -158,12 +158,12 @@ namespace TestFlowMobile.Tests.OpmPlugin
                 host.Run("tap \"PDF report\"");
                 host.Run("type 9 JOB-12");
                 host.Run("tap CREATE");
-                host.WaitForOutput("Feeder 12 power.pdf] (application/pdf)");
+                var opened = host.WaitForOutput("Feeder 12 power.pdf] (application/pdf)");
 
                 // The result was posted to the measurement server and the report made from it was downloaded and opened.
                 var posted = Directory.GetFiles(Path.Combine(host.ServersData, "tm", "results")).Single();
                 Assert.Equal("Cabinet 4", (string)JObject.Parse(File.ReadAllText(posted))["brief"]["FiberInformation"]["LocationB"]);
-                Assert.Contains("Feeder 12 power.pdf] (application/pdf)", host.Output.ToString());
+                Assert.Contains("Feeder 12 power.pdf] (application/pdf)", opened);
                 // The report holds the result's readings with their status and the details typed for it.
                 var pdf = File.ReadAllText(Directory.GetFiles(Path.Combine(host.ServersData, "tm", "reports"), "*.pdf", SearchOption.AllDirectories).OrderBy(File.GetLastWriteTimeUtc).Last());
                 Assert.Contains("1310 nm  -12.34 dBm  Pass", pdf);

@@ -25,6 +25,8 @@ namespace TestFlowMobile.Tests.OpmPlugin
         public ITestFlowToolView ToolView { get; private set; }
         public ToolHandle Handle { get; } = new ToolHandle();
         public StringWriter Output { get; } = new StringWriter();
+        /// <summary>The phone's writer on <see cref="Output"/>: each write holds its lock, which a read takes too.</summary>
+        private readonly TextWriter printer;
         public global::AndroidHost.Phone Phone { get; }
         public string ServersUrl { get; }
         public string ServersData { get; }
@@ -79,7 +81,7 @@ namespace TestFlowMobile.Tests.OpmPlugin
             UnnamedPx1 = new Plugin.BLE.Simulation.SimulatedPx1(Guid.NewGuid(), "PX1-000124", unnamedFolder) { CheckForUpdateDelaySeconds = 0 };
             Plugin.BLE.Simulation.SimulatedPeripherals.Add(UnnamedPx1);
             Current = this;
-            Phone = new global::AndroidHost.Phone(Output);
+            Phone = new global::AndroidHost.Phone(printer = TextWriter.Synchronized(Output));
             Phone.Start(typeof(OpmActivity));
         }
 
@@ -134,9 +136,15 @@ namespace TestFlowMobile.Tests.OpmPlugin
         /// <summary>Waits until what the phone printed to its host (files opened) shows <paramref name="text"/>.</summary>
         public string WaitForOutput(string text, int seconds = 20)
         {
-            for (int i = 0; i < seconds * 5 && !Output.ToString().Contains(text); i++)
+            for (int i = 0; i < seconds * 5 && !Printed().Contains(text); i++)
                 Thread.Sleep(200);
-            return Output.ToString();
+            return Printed();
+        }
+
+        private string Printed()
+        {
+            lock (printer)
+                return Output.ToString();
         }
 
         public void Dispose()
